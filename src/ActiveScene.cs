@@ -1,0 +1,1836 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Token: 0x02000531 RID: 1329
+public class ActiveScene : MonoBehaviour
+{
+	public ActiveScene()
+	{
+	}
+
+
+	private float TimeOfDay
+	{
+		get
+		{
+			return this._timeOfDay;
+		}
+		set
+		{
+			this._timeOfDay = value;
+			this.SetTimeOfDay(this._timeOfDay);
+		}
+	}
+
+	// Token: 0x1700023B RID: 571
+	// (get) Token: 0x060027A1 RID: 10145 RVA: 0x001FCD3D File Offset: 0x001FAF3D
+	// (set) Token: 0x060027A2 RID: 10146 RVA: 0x001FCD45 File Offset: 0x001FAF45
+	public bool HasStarted { get; protected set; }
+
+	// Token: 0x060027A3 RID: 10147 RVA: 0x001FCD4E File Offset: 0x001FAF4E
+	private void Start()
+	{
+		// The plots have to exist before SetAudience, because AddAudienceMember indexes
+		// audiencePlotColumns.
+		this.CreateAudiencePlots();
+		this.SetAudience();
+		this.cat.StartStageBehavior();
+		CatEquipmentMap catEquipmentMap = CustomizationManager.instance.GenerateRandomAccessoryList(true, null);
+		this.runningMate.catAccessories = catEquipmentMap;
+		CustomizationManager.instance.UpdateCatDisplay(this.runningMate, catEquipmentMap);
+		this.runningMate.gameObject.SetActive(false);
+		this.curtainOrigin = this.curtain.transform.localPosition;
+		this.electionArea.gameObject.SetActive(false);
+		// Parks the election area 520 below its layout position, the same distance as
+		// kHideUnderStageHeight. The election transitions depend on this offset.
+		this.electionArea.transform.localPosition += new Vector3(0f, -520f, 0f);
+		// These saved positions are where the cat is placed each time it moves between the rally
+		// and election layers.
+		this.rallyCatPosition = this.cat.transform.localPosition;
+		this.electionCatPosition = this.electionCat.transform.localPosition;
+		this.electionCat.gameObject.SetActive(false);
+		this.InitializeSky();
+		base.StartCoroutine(this.UpdateAudience());
+		base.StartCoroutine(this.CameoRoutine());
+		base.StartCoroutine(this.AbilityPyrotechnicsRoutine());
+		base.StartCoroutine(this.MonitorOnFireRoutine());
+		base.StartCoroutine(this.PassingOfTimeRoutine());
+		this.newlyPurchasedStaff = null;
+		// Only a first-level purchase counts as newly purchased staff. CameoRoutine then shows
+		// that staff member next, ahead of any random pick.
+		TaskManager.instance.OnPassiveTaskPurchased += delegate(PassiveTask task)
+		{
+			if (task.Level == 1)
+			{
+				this.newlyPurchasedStaff = task.identifier;
+			}
+		};
+		this.HasStarted = true;
+	}
+
+	// Token: 0x060027A4 RID: 10148 RVA: 0x001FCE94 File Offset: 0x001FB094
+	private void Update()
+	{
+		float constantValue = (float)BoostManager.instance.GetConstantValue("task_cooldown_reduction_votes", 0.0);
+		float num = 100f;
+		if (this.speedupActive)
+		{
+			num = 5.5f;
+		}
+		// The clouds scroll one texture width every 100 s, or 5.5 s while speedup is active. The
+		// stars scroll three times slower. Taking % 1 keeps the UV offset in (-1, 1).
+		this.primaryClouds.uvRect = new Rect((this.primaryClouds.uvRect.x - Time.deltaTime / num) % 1f, this.primaryClouds.uvRect.y, this.primaryClouds.uvRect.width, this.primaryClouds.uvRect.height);
+		this.starLayer.uvRect = new Rect((this.starLayer.uvRect.x - Time.deltaTime / (3f*num)) % 1f, this.starLayer.uvRect.y, this.starLayer.uvRect.width, this.starLayer.uvRect.height);
+	}
+
+	// Token: 0x060027A5 RID: 10149 RVA: 0x001FCFB6 File Offset: 0x001FB1B6
+	public void ActivateSpeedup()
+	{
+		this.speedupActive = true;
+		if (this.cameoStageLeft != null)
+		{
+			this.cameoStageLeft.SetTimeScale(2.0f);
+		}
+	}
+
+	// Token: 0x060027A6 RID: 10150 RVA: 0x001FCFDF File Offset: 0x001FB1DF
+	public void DeactivateSpeedup()
+	{
+		this.speedupActive = false;
+		if (this.cameoStageLeft != null)
+		{
+			this.cameoStageLeft.SetTimeScale(1f);
+		}
+	}
+
+	// Token: 0x060027A7 RID: 10151 RVA: 0x001FD004 File Offset: 0x001FB204
+	public void DisableBlooping()
+	{
+		this.bloopingDisabled = true;
+		Ability ability = AbilityManager.instance.GetAbility("fundraiser");
+		for (int i = 0; i < this.standingAudienceMembers.Count; i++)
+		{
+			AudienceMember audienceMember = this.standingAudienceMembers[i];
+			if (audienceMember.isActiveAndEnabled)
+			{
+				// While the fundraiser ability is active, bloops already on screen are left
+				// showing. Only new bloops are suppressed.
+				if (audienceMember.bloopShowing && !ability.active)
+				{
+					audienceMember.HideBloop(true);
+				}
+			}
+		}
+	}
+
+	// Token: 0x060027A8 RID: 10152 RVA: 0x001FD082 File Offset: 0x001FB282
+	public void EnableBlooping()
+	{
+		this.bloopingDisabled = false;
+	}
+
+	// Token: 0x060027A9 RID: 10153 RVA: 0x001FD08C File Offset: 0x001FB28C
+	public void SetElectionLocale(ElectionLocale locale)
+	{
+		this.electionLocale = locale;
+		this.LoadCurrentBackgrounds();
+		this.primaryClouds.texture = Resources.Load<Texture2D>(ActiveScene.imagesPrefix + locale.primaryClouds);
+		this.secondaryClouds.sprite = Resources.Load<Sprite>(ActiveScene.imagesPrefix + locale.secondaryClouds);
+		this.secondaryClouds.SetNativeSize();
+		this.ground.sprite = Resources.Load<Sprite>(ActiveScene.imagesPrefix + locale.ground);
+	}
+
+	// Token: 0x060027AA RID: 10154 RVA: 0x001FD128 File Offset: 0x001FB328
+	public List<GoTween> PrimaryBackgroundHideTweens(float speedup, RectTransform trans = null)
+	{
+		if (trans == null)
+		{
+			trans = (this.primaryBackground.transform as RectTransform);
+		}
+		return new List<GoTween>
+		{
+			new GoTween(trans, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 0.97f, 1f), false).localPosition(trans.localPosition + new Vector3(0f, 27f, 0f), false).setEaseType(GoEaseType.SineIn), null),
+			new GoTween(trans, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(trans.localPosition + new Vector3(0f, -520f, 0f), false).setEaseType(GoEaseType.SineIn), null)
+		};
+	}
+
+	// Token: 0x060027AB RID: 10155 RVA: 0x001FD224 File Offset: 0x001FB424
+	public List<GoTween> PrimaryBackgroundShowTweens(float speedup, RectTransform trans = null, float neutralOffset = 0)
+	{
+		if (trans == null)
+		{
+			trans = this.primaryBackground.rectTransform;
+		}
+		// The neutral position is read from the transform when this method is called, so the
+		// offset is measured from where the target sits at that moment.
+		var neutral = trans.localPosition;
+			neutral += new Vector3(0f, neutralOffset, 0f);
+
+		return new List<GoTween>
+		{
+			new GoTween(trans, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(neutral + new Vector3(0f, 27f, 0f), false).setEaseType(GoEaseType.SineOut), null),
+			new GoTween(trans, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 0.98f, 1f), false).localPosition(neutral, false).setEaseType(GoEaseType.SineInOut), null),
+			new GoTween(trans, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.03f, 1f), false).setEaseType(GoEaseType.SineInOut), null),
+			new GoTween(trans, 0.11f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1f, 1f), false).setEaseType(GoEaseType.SineInOut), null)
+		};
+	}
+
+	// Token: 0x060027AC RID: 10156 RVA: 0x001FD37C File Offset: 0x001FB57C
+	public List<GoTween> SecondaryBackgroundHideTweens(float speedup)
+	{
+		return new List<GoTween>
+		{
+			new GoTween(this.secondaryBackground.transform, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 0.97f, 1f), false).localPosition(this.secondaryBackground.transform.localPosition + new Vector3(0f, 27f, 0f), false).setEaseType(GoEaseType.SineIn), null),
+			new GoTween(this.secondaryBackground.transform, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(this.secondaryBackground.transform.localPosition + new Vector3(0f, -520f, 0f), false).setEaseType(GoEaseType.SineIn), null)
+		};
+	}
+
+	// Token: 0x060027AD RID: 10157 RVA: 0x001FD45C File Offset: 0x001FB65C
+	public List<GoTween> SecondaryBackgroundShowTweens(float speedup, float neutralOffset = 0)
+	{
+		// Before it rises, the secondary background spends 0.34×speedup holding a y-squash of 0.8.
+		float y = 0.8f;
+		var neutral = this.secondaryBackground.rectTransform.localPosition;
+			neutral += new Vector3(0f, neutralOffset, 0f);
+
+		return new List<GoTween>
+		{
+			new GoTween(this.secondaryBackground.transform, 0.34f * speedup, new GoTweenConfig().scale(new Vector3(1f, y, 1f), false), null),
+			new GoTween(this.secondaryBackground.transform, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(neutral + new Vector3(0f, 27f, 0f), false).setEaseType(GoEaseType.SineOut), null),
+			new GoTween(this.secondaryBackground.transform, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 0.98f, 1f), false).localPosition(neutral, false).setEaseType(GoEaseType.SineInOut), null),
+			new GoTween(this.secondaryBackground.transform, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.03f, 1f), false).setEaseType(GoEaseType.SineInOut), null),
+			new GoTween(this.secondaryBackground.transform, 0.11f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1f, 1f), false).setEaseType(GoEaseType.SineInOut), null)
+		};
+	}
+
+	// Token: 0x060027AE RID: 10158 RVA: 0x001FD5F0 File Offset: 0x001FB7F0
+	public void TransitionToNextScene(float transitionTime = 0.9f, bool showElection = false)
+	{
+		// Overlapping calls are dropped, not queued. StartTransition is the caller that waits on
+		// this flag before it calls in.
+		if (this.transitioning)
+		{
+			return;
+		}
+		// If the election area is visible when the transition starts, the current stage is the
+		// election, so this call returns to the rally.
+		bool hidingUnderStage = this.electionArea.gameObject.activeInHierarchy;
+		Color targetSkyColor = this.background.color;
+		// If the locale colour fails to parse, TryParseHtmlString still overwrites the out value,
+		// so the background colour set above does not survive as a fallback.
+		ColorUtility.TryParseHtmlString(this.electionLocale.GetCurrentSkyColor(), out targetSkyColor);
+		this.transitioning = true;
+		float num = 0.4f;
+		Vector3 localScale = this.primaryBackground.transform.localScale;
+		Vector3 localScale2 = this.secondaryBackground.transform.localScale;
+		// Finishing any leftover chains snaps their targets to their end state first. The new
+		// chains below then read those settled positions as their base.
+		if (this._primaryChain != null)
+		{
+			this._primaryChain.complete();
+		}
+		if (this._secondaryChain != null)
+		{
+			this._secondaryChain.complete();
+		}
+		if (this._electionChain != null)
+		{
+			this._electionChain.complete();
+		}
+		this._primaryChain = new GoTweenChain();
+		this._secondaryChain = new GoTweenChain();
+		this._electionChain = new GoTweenChain();
+		// num (0.4) scales every tween duration in the chain helpers. For example, the 0.17 s step
+		// becomes 0.068 s.
+		this._primaryChain.prependDelay(0.17f * num);
+		float num2 = 0f;
+		if (showElection)
+		{
+			this._electionChain.prependDelay(0.17f * num);
+			List<GoTween> list = this.PrimaryBackgroundHideTweens(num, this.rallyArea);
+			for (int i = 0; i < list.Count; i++)
+			{
+				GoTween goTween = list[i];
+				if (i == list.Count - 1)
+				{
+					// The cat, cameo and pyro layers are moved under the election layers only when
+					// the rally hide finishes, so they disappear with the rally stage instead of
+					// jumping early. The indices follow TransferableLayers: 0 PyroBack, 1
+					// PyroMiddle, 2 Cameo, 3 Cat, 4 PyroFront.
+					goTween.setOnCompleteHandler(delegate(AbstractGoTween x)
+					{
+						this.cat.transform.SetParent(this.transferableLayersElection[3].transform, false);
+						this.cat.transform.localPosition = this.electionCatPosition;
+						this.cat.StopAllAnimation();
+						this.cat.StartStageBehavior();
+						this.cameoStageLeft.transform.SetParent(this.transferableLayersElection[2].transform, false);
+						this.onFirePyroFront.transform.SetParent(this.transferableLayersElection[1].transform, false);
+						this.abilityActivePyro.transform.SetParent(this.transferableLayersElection[4].transform, false);
+						this.onFirePyroBack.transform.SetParent(this.transferableLayersElection[0].transform, false);
+						this.onFirePyroBack.rectTransform.localPosition = new Vector2(this.electionCatPosition.x, this.onFirePyroBack.transform.localPosition.y);
+					});
+				}
+				this._electionChain.append(goTween);
+			}
+			this.electionArea.gameObject.SetActive(true);
+			// The election area was moved down 520 in Start, so its show tweens settle at that
+			// position shifted up by kHideUnderStageHeight.
+			List<GoTween> list2 = this.PrimaryBackgroundShowTweens(num, this.electionArea, ActiveScene.kHideUnderStageHeight);
+			for (int j = 0; j < list2.Count; j++)
+			{
+				this._electionChain.append(list2[j]);
+			}
+		}
+		if (hidingUnderStage)
+		{
+			List<GoTween> list3 = this.PrimaryBackgroundHideTweens(num, this.electionArea);
+			for (int k = 0; k < list3.Count; k++)
+			{
+				this._electionChain.append(list3[k]);
+				GoTween goTween2 = list3[k];
+				if (k == list3.Count - 1)
+				{
+					// When the election area has finished hiding, the rally backgrounds are
+					// reloaded and the characters are moved back to the rally layers. After that,
+					// OnTransitionComplete(true, false) reports that the old stage is finished.
+					goTween2.setOnCompleteHandler(delegate(AbstractGoTween x)
+					{
+						this.primaryBackground.transform.localScale = new Vector3(1f, 0.8f, 1f);
+						this.LoadCurrentBackgrounds();
+						this.electionArea.gameObject.SetActive(false);
+						this.opponentObj.StopAllAnimations();
+						this.cat.transform.SetParent(this.transferableLayersRally[3]);
+						this.cat.transform.localPosition = this.rallyCatPosition;
+						this.cat.StopAllAnimation();
+						this.cat.StartStageBehavior();
+						this.cameoStageLeft.transform.SetParent(this.transferableLayersRally[2].transform, false);
+						this.onFirePyroFront.transform.SetParent(this.transferableLayersRally[1].transform, false);
+						this.abilityActivePyro.transform.SetParent(this.transferableLayersRally[4].transform, false);
+						this.onFirePyroBack.transform.SetParent(this.transferableLayersRally[0].transform, false);
+						this.onFirePyroBack.rectTransform.localPosition = new Vector2(this.rallyCatPosition.x, this.onFirePyroBack.transform.localPosition.y);
+						if (this.OnTransitionComplete != null)
+						{
+							this.OnTransitionComplete(true, false);
+						}
+					});
+				}
+			}
+			// Records how long the election chain takes up to this point. The primary and
+			// secondary chains wait this long before they show, so the rally backgrounds do not
+			// rise until the election stage has gone.
+			num2 = this._electionChain.totalDuration;
+			List<GoTween> list4 = this.PrimaryBackgroundShowTweens(num, this.rallyArea, ActiveScene.kHideUnderStageHeight);
+			for (int l = 0; l < list4.Count; l++)
+			{
+				this._electionChain.append(list4[l]);
+			}
+		}
+		// The background is only hidden when it is showing. Coming back from the election, it
+		// stayed in place while the election area covered it.
+		if (!hidingUnderStage)
+		{
+			List<GoTween> list5 = this.PrimaryBackgroundHideTweens(num, null);
+			for (int m = 0; m < list5.Count; m++)
+			{
+				GoTween goTween3 = list5[m];
+				if (m == list5.Count - 1)
+				{
+					goTween3.setOnCompleteHandler(delegate(AbstractGoTween x)
+					{
+						// The squashed 0.8 y-scale is where the show tweens start from, and it
+						// matches the first frame of SecondaryBackgroundShowTweens.
+						this.primaryBackground.transform.localScale = new Vector3(1f, 0.8f, 1f);
+						this.LoadCurrentBackgrounds();
+						if (this.OnTransitionComplete != null)
+						{
+							this.OnTransitionComplete(true, false);
+						}
+					});
+				}
+				this._primaryChain.append(goTween3);
+			}
+			List<GoTween> list6 = this.SecondaryBackgroundHideTweens(num);
+			for (int n = 0; n < list6.Count; n++)
+			{
+				this._secondaryChain.append(list6[n]);
+			}
+		}
+		if (!showElection)
+		{
+			this._primaryChain.appendDelay(num2);
+			this._secondaryChain.appendDelay(num2);
+			float neutralOffset = hidingUnderStage ? ActiveScene.kHideUnderStageHeight : 0f;
+			List<GoTween> list7 = this.PrimaryBackgroundShowTweens(num, null, neutralOffset);
+			for (int i = 0; i < list7.Count; i++)
+			{
+				this._primaryChain.append(list7[i]);
+			}
+			List<GoTween> list8 = this.SecondaryBackgroundShowTweens(num, neutralOffset);
+			for (int i = 0; i < list8.Count; i++)
+			{
+				this._secondaryChain.append(list8[i]);
+			}
+		}
+		this._primaryChain.autoRemoveOnComplete = true;
+		this._primaryChain.setOnCompleteHandler(delegate(AbstractGoTween a)
+		{
+			this._primaryChain = null;
+		});
+		this._primaryChain.play();
+		this._secondaryChain.autoRemoveOnComplete = true;
+		// The secondary chain is always the last one to finish here. Its completion handler clears
+		// the transitioning flag and fires OnTransitionComplete(true, true).
+		this._secondaryChain.setOnCompleteHandler(delegate(AbstractGoTween a)
+		{
+			if (this.OnTransitionComplete != null)
+			{
+				this.OnTransitionComplete(true, true);
+			}
+			this.transitioning = false;
+			this._secondaryChain = null;
+		});
+		this._secondaryChain.play();
+		// If the election chain has no tweens (a plain rally-to-rally change), it is destroyed
+		// instead of played, so it never keeps a completion handler alive.
+		if (this._electionChain.totalDuration > 0f)
+		{
+			this._electionChain.autoRemoveOnComplete = true;
+			this._electionChain.setOnCompleteHandler(delegate(AbstractGoTween a)
+			{
+				this._electionChain = null;
+			});
+			this._electionChain.play();
+		}
+		else
+		{
+			this._electionChain.destroy();
+			this._electionChain = null;
+		}
+		if (showElection)
+		{
+			// The curtain drop is meant to take 0.37 of the timing factor, but SetCurtain ignores
+			// the duration it is given.
+			this.SetCurtain(true, num * 0.37f);
+		}
+		else if (hidingUnderStage)
+		{
+			this.SetCurtain(false, num * 0.37f);
+		}
+	}
+
+	// Token: 0x060027AF RID: 10159 RVA: 0x001FD694 File Offset: 0x001FB894
+	public void AddStageItem(string imageName, float location, bool animate = false)
+	{
+		if (imageName == null || imageName.Length == 0)
+		{
+			return;
+		}
+		Image image = Instantiate<Image>(this.podium);
+		image.transform.SetParent(this.stageArea, false);
+		(image.transform as RectTransform).pivot = new Vector2(0.5f, 0f);
+		image.transform.localPosition = new Vector2(location, 0f);
+		image.sprite = Resources.Load<Sprite>(ActiveScene.stageImagesPrefix + imageName);
+		image.SetNativeSize();
+		// The prefab's x scale is kept and used as a uniform factor, so the pop animation works
+		// relative to the item's existing scale.
+		float x = image.transform.localScale.x;
+		this.stageItems.Add(image);
+		if (animate)
+		{
+			image.transform.localScale = new Vector3(x, 0.2f * x, x);
+			image.transform.localPosition += new Vector3(0f, -62f, 0f);
+			GoTweenChain goTweenChain = new GoTweenChain();
+			// The += inside this call moves the item back up by 62 at once, and the tween then
+			// targets that same spot. Only the scale animates.
+			goTweenChain.append(new GoTween(image.transform, 0.2f, new GoTweenConfig().scale(new Vector3(1f * x, 1.1f * x, 1f * x), false).localPosition(image.transform.localPosition += new Vector3(0f, 62f, 0f), false).setEaseType(GoEaseType.SineOut), null));
+			goTweenChain.append(new GoTween(image.transform, 0.17f, new GoTweenConfig().scale(new Vector3(1f * x, 0.98f * x, 1f * x), false).setEaseType(GoEaseType.SineInOut), null));
+			goTweenChain.append(new GoTween(image.transform, 0.17f, new GoTweenConfig().scale(new Vector3(1f * x, 1.03f * x, 1f * x), false).setEaseType(GoEaseType.SineInOut), null));
+			goTweenChain.append(new GoTween(image.transform, 0.11f, new GoTweenConfig().scale(new Vector3(1f * x, 1f * x, 1f * x), false).setEaseType(GoEaseType.SineInOut), null));
+			goTweenChain.autoRemoveOnComplete = true;
+			goTweenChain.play();
+		}
+	}
+
+	// Token: 0x060027B0 RID: 10160 RVA: 0x001FD95C File Offset: 0x001FBB5C
+	public void ClearStageItems()
+	{
+		for (int i = 0; i < this.stageItems.Count; i++)
+		{
+			UnityEngine.Object.Destroy(this.stageItems[i].gameObject);
+		}
+		// The list is replaced instead of cleared, so a caller that kept the old list still sees
+		// the destroyed Image references.
+		this.stageItems = new List<Image>();
+	}
+
+	// Token: 0x060027B1 RID: 10161 RVA: 0x001FD9A8 File Offset: 0x001FBBA8
+	private IEnumerator UpdateAudience()
+	{
+		float timeSinceLastBloop = 0f;
+		float bloopInterval = (float)BoostManager.instance.GetConstantValue("bloop_interval", 0.0);
+		float wait = 0.5f;
+		int expectedAudienceSize = 0;
+		for (; ; )
+		{
+			// Walks at most one member on or off per 0.5 s tick, so the crowd grows and shrinks
+			// gradually.
+			expectedAudienceSize = this.ExpectedAudienceSize();
+			if (expectedAudienceSize > this.audienceSize)
+			{
+				this.AddAudienceMember(3f);
+			}
+			else if (expectedAudienceSize < this.audienceSize)
+			{
+				this.RemoveAudienceMember(0.15f);
+			}
+			// The bloop timer counts in 0.5 s steps, so the real interval is rounded up to the
+			// next tick.
+			if (timeSinceLastBloop > bloopInterval && this.standingAudienceMembers.Count > 0 && !this.bloopingDisabled)
+			{
+				List<AudienceMember> availableMembers = new List<AudienceMember>(this.standingAudienceMembers);
+				AudienceMember audienceMember;
+				// Draws members from a copy until one has no bloop showing. If every member
+				// already has one, nobody is picked.
+				do
+				{
+					audienceMember = availableMembers.PopRandom<AudienceMember>();
+					if (audienceMember.bloopShowing)
+					{
+						audienceMember = null;
+					}
+				}
+				while (audienceMember == null && availableMembers.Count > 0);
+				if (audienceMember != null)
+				{
+					audienceMember.ShowBloop(false);
+				}
+				timeSinceLastBloop = 0f;
+			}
+			timeSinceLastBloop += wait;
+			yield return new WaitForSeconds(wait);
+		}
+		yield break;
+	}
+
+	// Token: 0x060027B2 RID: 10162 RVA: 0x001FD9B4 File Offset: 0x001FBBB4
+	private int ExpectedAudienceSize()
+	{
+		// Never fewer than 5 members, even with no progress. For example, with 0.5 progress on a
+		// 4×20 grid the target is 40.
+		return Math.Max(5, (int)(this.LocaleProgress() * (double)(this.numRows * this.numColumns)));
+	}
+
+	// Token: 0x060027B3 RID: 10163 RVA: 0x001FD9D0 File Offset: 0x001FBBD0
+	private double LocaleProgress()
+	{
+		// Capped at 1, so defeating more locales than the next election level lists never
+		// overfills the grid.
+		return Math.Min(1.0, InventoryManager.instance.InventoryOfItem("defeated_locale") / (double)GameManager.instance.GetNextElectionLevel().localeCount);
+	}
+
+	// Token: 0x060027B4 RID: 10164 RVA: 0x001FDA0C File Offset: 0x001FBC0C
+	public void SetAudience()
+	{
+		// Fills the crowd instantly, with no walk time. This loop runs until the size matches, so
+		// it relies on the grid having at least as many plots as the target.
+		for (int num = this.ExpectedAudienceSize(); this.audienceSize != num; )
+		{
+			if (num > this.audienceSize)
+			{
+				this.AddAudienceMember(0f);
+			}
+			else if (num < this.audienceSize)
+			{
+				this.RemoveAudienceMember(0f);
+			}
+		}
+	}
+
+	// Token: 0x060027B5 RID: 10165 RVA: 0x001FDA50 File Offset: 0x001FBC50
+	private void CreateAudiencePlots()
+	{
+		RectTransform rectTransform = this.audienceMemberPrefab.transform as RectTransform;
+		this.plotWidth = rectTransform.rect.width;
+		// Rows overlap by half a member's height, so the audience stacks tightly in depth.
+		this.plotHeight = rectTransform.rect.height / 2f;
+		this.numRows = Mathf.RoundToInt(this.audienceArea.rect.height / this.plotHeight);
+		RectTransform rectTransform2 = base.transform as RectTransform;
+		RectTransform rectTransform3 = base.transform.parent as RectTransform;
+		float num = this.stage.rectTransform.rect.yMin - this.audienceArea.rect.height;
+
+		this.audienceArea.localPosition = new Vector2(this.audienceArea.localPosition.x, num);
+
+		// The area is reparented to the scene's parent while keeping its world position, so its
+		// width can span the whole parent.
+		this.audienceArea.SetParent(rectTransform3, true);
+		this.audienceArea.localScale = base.transform.localScale;
+		float num2 = rectTransform3.rect.width / rectTransform2.localScale.x;
+		this.numColumns = Mathf.RoundToInt(num2 / this.plotWidth);
+		// The column count is rounded, and the leftover width is split evenly between both sides
+		// to centre the grid. For example, a parent 1000 wide with plots 90 wide gives 11 columns,
+		// 990 wide, inset by 5.
+		float num3 = (float)this.numColumns * rectTransform.rect.width;
+		float num4 = (num2 - num3) * 0.5f;
+		num2 = num3;
+		this.audienceArea.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, num4, num2);
+		this.columnShuffle = new List<int>();
+		for (int i = 0; i < this.numColumns; i++)
+		{
+			this.columnShuffle.Add(i);
+		}
+		this.columnShuffle.Shuffle<int>();
+		List<AudienceMember> list = new List<AudienceMember>();
+		for (int j = 0; j < this.numColumns; j++)
+		{
+			List<AudienceMember> list2 = new List<AudienceMember>();
+			this.audiencePlotColumns.Add(list2);
+			for (int k = 0; k < this.numRows; k++)
+			{
+				AudienceMember audienceMember = UnityEngine.Object.Instantiate<AudienceMember>(this.audienceMemberPrefab);
+				audienceMember.SetColors(AudienceManager.instance.GetRandomColorForCategory("hair"), AudienceManager.instance.GetRandomColorForCategory("skin"), AudienceManager.instance.GetRandomColorForCategory("shirt"), AudienceManager.instance.GetRandomColorForCategory("pants"));
+				audienceMember.transform.SetParent(this.audienceArea, false);
+				audienceMember.destinationPos = this.RandomPositionForPlot(j, k, rectTransform);
+				// Each member starts two of its own heights below the plot, so walking in rises
+				// from below the screen.
+				audienceMember.originalPos = new Vector2(audienceMember.destinationPos.x, -rectTransform.rect.height * 2f);
+				audienceMember.gameObject.SetActive(false);
+				audienceMember.transform.localPosition = (Vector3)audienceMember.originalPos;
+				audienceMember.OnBloopPopped += new AudienceMember.BloopPoppedDelegate(GameController.instance.BloopPopped);
+				list2.Add(audienceMember);
+				list.Add(audienceMember);
+			}
+		}
+		// Members are sorted so higher plots are drawn first. Lower, closer members then render on
+		// top of those behind them.
+		list.Sort((AudienceMember a, AudienceMember b) => b.destinationPos.y.CompareTo(a.destinationPos.y));
+		for (int l = 0; l < list.Count; l++)
+		{
+			list[l].transform.SetSiblingIndex(l);
+		}
+	}
+
+	// Token: 0x060027B6 RID: 10166 RVA: 0x001FDDC4 File Offset: 0x001FC090
+	private AudienceMember AddAudienceMember(float time = 3f)
+	{
+		// Picks the column with the lowest free row, so front rows fill first. A random column
+		// wins ties. A fully occupied column reports 999, which loses every comparison.
+		int num = UnityEngine.Random.Range(0, this.audiencePlotColumns.Count);
+		int num2 = this.FindInactiveMemberInColumn(this.audiencePlotColumns[num]);
+		for (int i = 0; i < this.audiencePlotColumns.Count; i++)
+		{
+			int num3 = this.FindInactiveMemberInColumn(this.audiencePlotColumns[i]);
+			if (num3 < num2)
+			{
+				num2 = num3;
+				num = i;
+			}
+		}
+		AudienceMember audienceMember = this.audiencePlotColumns[num][num2];
+		audienceMember.gameObject.SetActive(true);
+		audienceMember.WalkToStage(time, delegate()
+		{
+			// A member only joins the standing list once its walk ends. Until then it cannot be
+			// picked to bloop.
+			this.standingAudienceMembers.Add(audienceMember);
+		});
+		this.audienceSize++;
+		return audienceMember;
+	}
+
+	// Token: 0x060027B7 RID: 10167 RVA: 0x001FDE90 File Offset: 0x001FC090
+	private AudienceMember RemoveAudienceMember(float time = 0.15f)
+	{
+		// Picks the column with the highest occupied row, so back rows empty first. If every
+		// column is empty, the result stays at -1 and the indexing fails.
+		int num = UnityEngine.Random.Range(0, this.audiencePlotColumns.Count);
+		int num2 = this.FindActiveMemberInColumn(this.audiencePlotColumns[num]);
+		for (int i = 0; i < this.audiencePlotColumns.Count; i++)
+		{
+			int num3 = this.FindActiveMemberInColumn(this.audiencePlotColumns[i]);
+			if (num3 > num2)
+			{
+				num2 = num3;
+				num = i;
+			}
+		}
+		AudienceMember audienceMember = this.audiencePlotColumns[num][num2];
+
+		audienceMember.WalkAway(time, null);
+		this.audienceSize--;
+		this.standingAudienceMembers.Remove(audienceMember);
+		return audienceMember;
+	}
+
+	// Token: 0x060027B8 RID: 10168 RVA: 0x001FDFA0 File Offset: 0x001FC1A0
+	private int FindActiveMemberInColumn(List<AudienceMember> col)
+	{
+		for (int i = col.Count - 1; i >= 0; i--)
+		{
+			if (col[i].gameObject.activeInHierarchy && col[i].state != AudienceMember.AudienceMemberState.Leaving)
+			{
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	// Token: 0x060027B9 RID: 10169 RVA: 0x001FDFF0 File Offset: 0x001FC1F0
+	private int FindInactiveMemberInColumn(List<AudienceMember> col)
+	{
+		for (int i = 0; i < col.Count; i++)
+		{
+			if (!col[i].gameObject.activeInHierarchy || col[i].state == AudienceMember.AudienceMemberState.Leaving)
+			{
+				return i;
+			}
+		}
+		// 999 means the column is full. AddAudienceMember depends on it being larger than any real
+		// row index.
+		return 999;
+	}
+
+	// Token: 0x060027BA RID: 10170 RVA: 0x001FE03C File Offset: 0x001FC23C
+	private Vector2 RandomPositionForPlot(int columnIdx, int rowIdx, RectTransform trans)
+	{
+		float num = (float)columnIdx * this.plotWidth + trans.rect.width / 2f;
+		float num2 = trans.rect.width * 0.15f;
+		float num3 = -((float)rowIdx * this.plotHeight + trans.rect.height * trans.localScale.y / 2f);
+		float num4 = trans.rect.height * trans.localScale.y * 0.15f;
+		return new Vector2(UnityEngine.Random.Range(num - num2, num + num2), UnityEngine.Random.Range(num3 - num4, num3 + num4));
+	}
+
+	// Token: 0x060027BB RID: 10171 RVA: 0x001FE0D4 File Offset: 0x001FC2D4
+	public AudienceMember ProvideRandomAudienceMember()
+	{
+		AudienceMember result = null;
+		if (this.audienceArea.childCount > 0)
+		{
+			// Visits at most numColumns+1 shuffled columns. If every column is empty, the result
+			// is null.
+			for (int i = 0; result == null && i <= this.numColumns; i++)
+			{
+				this.columnShuffleIndex++;
+				if (this.columnShuffleIndex > this.numColumns)
+				{
+					this.columnShuffleIndex = 0;
+					this.columnShuffle.Shuffle<int>();
+				}
+				// columnShuffleIndex can reach numColumns, and the modulo folds that back to
+				// column 0.
+				int idx = this.columnShuffle[this.columnShuffleIndex % this.numColumns];
+				int num = this.FindActiveMemberInColumn(this.audiencePlotColumns[idx]);
+				if (num != -1)
+				{
+					result = this.audiencePlotColumns[idx][num];
+				}
+			}
+		}
+		return result;
+	}
+
+	// Token: 0x060027BC RID: 10172 RVA: 0x001FE188 File Offset: 0x001FC388
+	public Vector2 PositionForVotes()
+	{
+		Vector2 vector;
+		AudienceMember member = this.ProvideRandomAudienceMember();
+		RectTransform rectTransform = (member != null) ? (member.transform as RectTransform) : null;
+		if (rectTransform != null)
+		{
+			vector = rectTransform.localPosition;
+			// Places the vote popup just above the member's head, at 0.7 of its height plus 2.
+			vector += new Vector2(0f, rectTransform.rect.height * 0.7f + 2f);
+		}
+		else
+		{
+			// If nobody is standing, a random point anywhere in the audience area is used.
+			Rect rect = this.audienceArea.GetComponent<RectTransform>().rect;
+			vector = new Vector2(UnityEngine.Random.Range(rect.xMin, rect.xMax), UnityEngine.Random.Range(rect.yMin, rect.yMax));
+		}
+		return vector;
+	}
+
+	// Token: 0x060027BD RID: 10173 RVA: 0x001FE22C File Offset: 0x001FC42C
+	public List<AudienceMember> GetStandingAudienceMembers()
+	{
+		return new List<AudienceMember>(this.standingAudienceMembers);
+	}
+
+	// Token: 0x060027BE RID: 10174 RVA: 0x001FE23C File Offset: 0x001FC43C
+	public void SetCurtain(bool enabled, float duration = 0.25f)
+	{
+		if (this.curtainTween != null && this.curtainTween.state == GoTweenState.Running)
+		{
+			this.curtainTween.pause();
+			this.curtainTween.destroy();
+			this.curtainTween = null;
+		}
+		if (enabled)
+		{
+			this.curtain.enabled = true;
+		}
+		// The tween always takes 0.25 s, whatever duration is passed. The curtain rises by its own
+		// height when enabled and goes back to its origin when disabled.
+		this.curtainTween = Go.to(this.curtain.transform, 0.25f, new GoTweenConfig().localPosition(new Vector2(this.curtainOrigin.x, this.curtainOrigin.y - ((!enabled) ? 0f : this.curtain.rectTransform.rect.height)), false).setEaseType(GoEaseType.SineOut).onComplete(delegate(AbstractGoTween g)
+		{
+			// Hiding the curtain waits until it has slid back, so it never vanishes halfway
+			// through the move.
+			this.curtain.enabled = enabled;
+		}));
+	}
+
+	// Token: 0x060027BF RID: 10175 RVA: 0x001FE2CF File Offset: 0x001FC4CF
+	public void EnterElection()
+	{
+		this.opponentObj.SetOpponent(GameManager.instance.currentOpponent);
+		this.opponentObj.StartAnimation("Idle");
+
+		this.electionCatPodium.sprite = this.podium.sprite;
+		this.electionDogPodium.sprite = this.podium.sprite;
+		this.electionCatPodium.SetNativeSize();
+		this.electionDogPodium.SetNativeSize();
+
+		base.StartCoroutine(this.StartTransition(0.9f, true));
+	}
+
+	// Token: 0x060027C0 RID: 10176 RVA: 0x001FE30C File Offset: 0x001FC50C
+	public void EndElection()
+	{
+		base.StartCoroutine(this.StartTransition(0.9f, false));
+	}
+
+	// Token: 0x060027C1 RID: 10177 RVA: 0x001FE321 File Offset: 0x001FC521
+	public IEnumerator StartTransition(float duration, bool showElection)
+	{
+		// Waits out any running transition, because TransitionToNextScene drops calls while one is
+		// active.
+		while (this.transitioning)
+		{
+			yield return null;
+		}
+		this.TransitionToNextScene(duration, showElection);
+		yield break;
+	}
+
+	// Token: 0x060027C2 RID: 10178 RVA: 0x001FE348 File Offset: 0x001FC548
+	public void LoadCurrentBackgrounds()
+	{
+		int num = this.electionLocale.primaryBackgrounds.Count;
+		Sprite sprite = null;
+		Sprite sprite2 = null;
+		Sprite sprite3 = null;
+		Sprite sprite4 = null;
+		string str = "-lights";
+		// Tries each primary background at most once. A locale whose primary or secondary sprite
+		// is missing is skipped by advancing the locale index.
+		while ((sprite == null || sprite2 == null) && num > 0)
+		{
+			string str2 = ActiveScene.imagesPrefix + this.electionLocale.GetCurrentPrimaryBackground();
+			string str3 = ActiveScene.imagesPrefix + this.electionLocale.GetCurrentSecondaryBackground();
+			sprite = BackendManager.instance.LoadAsset<Sprite>(str2);
+			sprite2 = BackendManager.instance.LoadAsset<Sprite>(str3);
+			// The lights overlays are optional. When one is missing, its layer is just hidden.
+			sprite3 = BackendManager.instance.LoadAsset<Sprite>(str2 + str);
+			sprite4 = BackendManager.instance.LoadAsset<Sprite>(str3 + str);
+			num--;
+			if (sprite == null || sprite2 == null)
+			{
+				this.electionLocale.index++;
+			}
+		}
+		this.primaryBackground.sprite = sprite;
+		this.primaryBackground.SetNativeSize();
+		this.secondaryBackground.sprite = sprite2;
+		this.secondaryBackground.SetNativeSize();
+		if (sprite3 != null)
+		{
+			this.primaryBackgroundLights.gameObject.SetActive(true);
+			this.primaryBackgroundLights.sprite = sprite3;
+			this.primaryBackgroundLights.SetNativeSize();
+		}
+		else
+		{
+			this.primaryBackgroundLights.gameObject.SetActive(false);
+		}
+		if (sprite4 != null)
+		{
+			this.secondaryBackgroundLights.gameObject.SetActive(true);
+			this.secondaryBackgroundLights.sprite = sprite4;
+			this.secondaryBackgroundLights.SetNativeSize();
+		}
+		else
+		{
+			this.secondaryBackgroundLights.gameObject.SetActive(false);
+		}
+	}
+
+	// Token: 0x060027C3 RID: 10179 RVA: 0x001FE4A0 File Offset: 0x001FC6A0
+	public void ActivateRunningMateAbility(float duration)
+	{
+		base.StartCoroutine(this._RunningMateAbility(duration));
+	}
+
+	// Token: 0x060027C4 RID: 10180 RVA: 0x001FE4B0 File Offset: 0x001FC6B0
+	private IEnumerator _RunningMateAbility(float duration)
+	{
+		this.ActivateRunningMate();
+		yield return new WaitForSeconds(duration);
+		float hideDuration = this.DeactivateRunningMate();
+		yield return new WaitForSeconds(hideDuration);
+		yield break;
+	}
+
+	// Token: 0x060027C5 RID: 10181 RVA: 0x001FE4D4 File Offset: 0x001FC6D4
+	private void ActivateRunningMate()
+	{
+		float num = 0.2f;
+		if (this.runningMate != null)
+		{
+			this.runningMate.gameObject.SetActive(true);
+			RectTransform rectTransform = this.runningMate.transform as RectTransform;
+			Vector3 vector = this.ShrunkScale(rectTransform);
+			GoTweenConfig config = this.SideCharacterAppearTween(rectTransform);
+			rectTransform.localScale = vector;
+			config.onComplete((AbstractGoTween x) => {
+				this.runningMate.TalkInfinitely();
+			});
+			Go.to(rectTransform, num, config);
+		}
+	}
+
+	// Token: 0x060027C6 RID: 10182 RVA: 0x001FE570 File Offset: 0x001FC770
+	private float DeactivateRunningMate()
+	{
+		float num = 0.2f;
+		if (this.runningMate != null)
+		{
+			this.runningMate.StopAllAnimation();
+			RectTransform rectTransform = this.runningMate.transform as RectTransform;
+			// The scale is saved before the shrink so that it can be restored once hidden. The
+			// next appear tween reads its target from that scale.
+			Vector3 startScale = this.runningMate.transform.localScale;
+			GoTweenConfig config = this.SideCharacterDisappearTween(rectTransform);
+			config.onComplete((AbstractGoTween x) => {
+				this.runningMate.gameObject.SetActive(false);
+				this.runningMate.transform.localScale = startScale;
+			});
+			Go.to(rectTransform, num, config);
+		}
+		return num;
+	}
+
+	// Token: 0x060027C7 RID: 10183 RVA: 0x001FE60B File Offset: 0x001FC80B
+	public IEnumerator LerpAlpha(GameObject obj, float aFrom, float aTo, float duration = 1f)
+	{
+		return GameController.instance.LerpAlpha(obj, aFrom, aTo, duration, 0f);
+	}
+
+	// Token: 0x060027C8 RID: 10184 RVA: 0x001FE634 File Offset: 0x001FC834
+	public IEnumerator CameoRoutine()
+	{
+		float defaultLifetime = 5f;
+		float defaultDelay = 0.05f;
+		float elapsed = 0f;
+		float delay = 0f;
+		float lifetime = 0f;
+		InvestmentScene scene = null;
+		bool cameoActive = false;
+		for (; ; )
+		{
+			delay = defaultDelay;
+			lifetime = defaultLifetime;
+			List<PassiveTask> ownedRandoms = new List<PassiveTask>(TaskManager.instance.ownedPassives);
+			if (ownedRandoms.Count == 0)
+			{
+				if (this.cameoStageLeft != null)
+				{
+					this.cameoStageLeft.GetComponent<CanvasGroup>().alpha = 0f;
+				}
+				yield return new WaitForSeconds(1f);
+			}
+			else
+			{
+				// With only one owned staff, the cameo is never swapped. The loop only idles after
+				// that cameo is first shown.
+				if (ownedRandoms.Count == 1)
+				{
+					if (cameoActive)
+					{
+						yield return new WaitForSeconds(0.5f);
+						continue;
+					}
+					delay = ((this.newlyPurchasedStaff == null) ? 0.2f : 0f);
+				}
+				else if (this.showingCameo != null && this.newlyPurchasedStaff == null)
+				{
+					for (int k = 0; k < ownedRandoms.Count; k++)
+					{
+						if (ownedRandoms[k].image.Equals(this.showingCameo))
+						{
+							ownedRandoms.RemoveAt(k);
+							break;
+						}
+					}
+				}
+				scene = null;
+				PassiveTask randomTask = null;
+				int attempts = 0;
+				if (this.newlyPurchasedStaff != null)
+				{
+					for (int j = 0; j < ownedRandoms.Count; j++)
+					{
+						if (ownedRandoms[j].identifier.Equals(this.newlyPurchasedStaff))
+						{
+							randomTask = ownedRandoms[j];
+							this.newlyPurchasedStaff = null;
+							break;
+						}
+					}
+					// If the newly purchased identifier matches no owned task, randomTask is still
+					// null here.
+					scene = Resources.Load<InvestmentScene>(randomTask.image);
+				}
+				else
+				{
+					do
+					{
+						randomTask = ownedRandoms.GetRandom<PassiveTask>();
+						scene = Resources.Load<InvestmentScene>(randomTask.image);
+						attempts++;
+					}
+					while (ownedRandoms.Count > 1 && ((this.showingCameo == null || !this.showingCameo.Equals(randomTask.image)) && scene == null && attempts < 20));
+					if (attempts >= 20)
+					{
+						Debug.LogWarning("Reached max attempts trying to pick random cameo");
+					}
+				}
+				this.showingCameo = randomTask.image;
+				scene = Instantiate<InvestmentScene>(scene);
+				SceneCharacter oldCameo = this.cameoStageLeft;
+				RectTransform parent = this.cameoStageLeft.transform.parent as RectTransform;
+				Vector2 cameoLeftPosition = this.cameoStageLeft.transform.localPosition;
+				// The new cameo is created at the old one's position and parent. Anchors, offsets
+				// and scale are copied below so it takes the same slot.
+				this.cameoStageLeft = scene.CreatePerson(cameoLeftPosition, parent);
+				this.cameoStageLeft.gameObject.AddComponent<CanvasGroup>();
+				this.cameoStageLeft.GetComponent<CanvasGroup>().alpha = 0f;
+				RectTransform cameoRect = this.cameoStageLeft.rectTransform;
+				cameoRect.anchorMin = oldCameo.rectTransform.anchorMin;
+				cameoRect.anchorMax = oldCameo.rectTransform.anchorMax;
+				cameoRect.offsetMin = oldCameo.rectTransform.offsetMin;
+				cameoRect.offsetMax = oldCameo.rectTransform.offsetMax;
+				cameoRect.localScale = oldCameo.rectTransform.localScale;
+				if (this.speedupActive)
+				{
+					this.cameoStageLeft.SetTimeScale(2f);
+				}
+				else
+				{
+					this.cameoStageLeft.SetTimeScale(1f);
+				}
+				UnityEngine.Object.Destroy(scene.gameObject);
+				cameoActive = false;
+				GoTweenConfig disappear = this.SideCharacterDisappearTween(oldCameo.rectTransform);
+				disappear.onComplete(delegate(AbstractGoTween x)
+				{
+					UnityEngine.Object.Destroy(oldCameo.gameObject);
+					oldCameo = null;
+				});
+				Go.to(oldCameo.rectTransform, 0.2f, disappear);
+				elapsed = 0f;
+				while (elapsed < delay)
+				{
+					// Both waits count game time at double speed during speedup, to match the
+					// cameo's doubled time scale.
+					elapsed += Time.deltaTime * ((this.speedupActive) ? 2f : 1f);
+					yield return null;
+				}
+				GoTweenConfig appear = this.SideCharacterAppearTween(cameoRect);
+				cameoRect.localScale = this.ShrunkScale(cameoRect);
+				this.cameoStageLeft.GetComponent<CanvasGroup>().alpha = 1f;
+				Go.to(cameoRect, 0.2f, appear);
+				cameoActive = true;
+				elapsed = 0f;
+				while (elapsed < lifetime)
+				{
+					elapsed += Time.deltaTime * ((this.speedupActive) ? 2f : 1f);
+					// A new staff purchase cuts the current cameo short after 1 s, so the purchase
+					// appears promptly.
+					if (this.newlyPurchasedStaff != null)
+					{
+						if (elapsed > 1f)
+						{
+							break;
+						}
+					}
+					yield return null;
+				}
+			}
+		}
+	}
+
+	// Token: 0x060027C9 RID: 10185 RVA: 0x001FE650 File Offset: 0x001FC850
+	public GoTweenConfig SideCharacterAppearTween(RectTransform trans)
+	{
+		Vector3 localScale = trans.localScale;
+		GoTweenConfig goTweenConfig = new GoTweenConfig();
+		goTweenConfig.scale(localScale, false);
+		goTweenConfig.setEaseType(GoEaseType.ElasticIn);
+		return goTweenConfig;
+	}
+
+	// Token: 0x060027CA RID: 10186 RVA: 0x001FE680 File Offset: 0x001FC880
+	public Vector3 ShrunkScale(RectTransform trans)
+	{
+		// The y scale goes to nearly zero instead of exactly zero, and x to 60%, so a shrunk
+		// character still has a scale that can be inverted.
+		Vector3 result = new Vector3(trans.localScale.x * 0.6f, 0.001f, trans.localScale.z);
+		return result;
+	}
+
+	// Token: 0x060027CB RID: 10187 RVA: 0x001FE6B8 File Offset: 0x001FC8B8
+	public GoTweenConfig SideCharacterDisappearTween(RectTransform trans)
+	{
+		Vector3 vector = this.ShrunkScale(trans);
+		GoTweenConfig goTweenConfig = new GoTweenConfig();
+		goTweenConfig.scale(vector, false);
+		goTweenConfig.setEaseType(GoEaseType.ElasticIn);
+		return goTweenConfig;
+	}
+
+	// Token: 0x060027CC RID: 10188 RVA: 0x001FE6E4 File Offset: 0x001FC8E4
+	public void RetirementCelebrationStart()
+	{
+		// Started by name, so that StopAllFireworks can stop this endless routine with
+		// StopCoroutine(string).
+		base.StartCoroutine("FireworksOutForCatrambe");
+		for (int i = 0; i < this.standingAudienceMembers.Count; i++)
+		{
+			AudienceMember audienceMember = this.standingAudienceMembers[i];
+			audienceMember.ForceExcitement(100f);
+		}
+		this.cat.OnFireInfinitely();
+		base.StartCoroutine(this.CatRocketRoutine());
+		this.DisableBlooping();
+	}
+
+	// Token: 0x060027CD RID: 10189 RVA: 0x001FE850 File Offset: 0x001FCA50
+	public void RetirementCelebrationEnd()
+	{
+		this.StopAllFireworks();
+		for (int i = 0; i < this.standingAudienceMembers.Count; i++)
+		{
+			AudienceMember audienceMember = this.standingAudienceMembers[i];
+			audienceMember.CancelForcedEmotions();
+		}
+		this.cat.IdleInfinitely();
+		this.EnableBlooping();
+	}
+
+	// Token: 0x060027CE RID: 10190 RVA: 0x001FE8A4 File Offset: 0x001FCAA4
+	public IEnumerator CatRocketRoutine()
+	{
+		float elapsed = 0f;
+		float warmUpDuration = 1.5f;
+		float takeoffDuration = 0.5f;
+		SkeletonGraphic rocketFuel = Instantiate<SkeletonGraphic>(this.onFirePyroBack);
+		RectTransform rocketTrans = rocketFuel.rectTransform;
+		rocketFuel.gameObject.SetActive(true);
+		rocketTrans.SetParent(this.cat.transform.parent, false);
+		rocketTrans.SetAsFirstSibling();
+		// The rocket fuel is a copy of the back pyro flipped upside down, so the flame points down
+		// under the cat.
+		rocketFuel.rectTransform.localScale = new Vector3(rocketFuel.rectTransform.localScale.x, rocketFuel.rectTransform.localScale.y * -1f);
+		this.ResetAndStartAnimation(rocketFuel, "back");
+		Vector2 rocketStartPosition = new Vector2(0f, -60f);
+		RectTransform catTrans = this.cat.transform as RectTransform;
+		Vector2 catStartPosition = catTrans.anchoredPosition;
+		float raiseUp = 60f;
+		float waver = 7f;
+		while (elapsed < warmUpDuration)
+		{
+			float t = elapsed / warmUpDuration;
+			// The cat wobbles 5 times (sin over 10π) with a 7 px amplitude while it rises 60 px
+			// during the warm-up.
+			catTrans.anchoredPosition = new Vector2(catStartPosition.x + waver * Mathf.Sin(10f * t * 3.1415927f), catStartPosition.y + t * raiseUp);
+			rocketTrans.anchoredPosition = new Vector2(rocketStartPosition.x + waver * Mathf.Sin(10f * t * 3.1415927f), rocketStartPosition.y + t * raiseUp);
+			elapsed += Time.deltaTime;
+			yield return null;
+		}
+		RectTransform sceneRect = base.transform as RectTransform;
+		// During takeoff the cat climbs one full scene height, which carries it off screen.
+		float rocketHeight = sceneRect.rect.height;
+		elapsed = 0f;
+		while (elapsed < takeoffDuration)
+		{
+			float t = elapsed / takeoffDuration;
+			catTrans.anchoredPosition = new Vector2(catStartPosition.x, catStartPosition.y + t * rocketHeight);
+			rocketTrans.anchoredPosition = new Vector2(rocketStartPosition.x, rocketStartPosition.y + t * rocketHeight);
+			elapsed += Time.deltaTime;
+			yield return null;
+		}
+		UnityEngine.Object.Destroy(rocketFuel.gameObject);
+		yield return new WaitForSeconds(1.5f);
+		// After a pause the cat snaps back to where it was before the launch.
+		catTrans.anchoredPosition = catStartPosition;
+		yield break;
+	}
+
+	// Token: 0x060027CF RID: 10191 RVA: 0x001FE8C0 File Offset: 0x001FCAC0
+	private IEnumerator AbilityPyrotechnicsRoutine()
+	{
+		// Holds the manager's live list, so additions and removals show up on every 0.1 s poll.
+		List<Ability> activeAbilities = AbilityManager.instance.activeAbilities;
+		for (; ; )
+		{
+			if (activeAbilities.Count > 0 && !this.abilityActivePyro.isActiveAndEnabled)
+			{
+				this.abilityActivePyro.gameObject.SetActive(true);
+				this.ResetAndStartAnimation(this.abilityActivePyro, "power_up");
+			}
+			else if (this.abilityActivePyro.isActiveAndEnabled && activeAbilities.Count == 0)
+			{
+				this.StopAnimation(this.abilityActivePyro);
+				this.abilityActivePyro.gameObject.SetActive(false);
+			}
+			yield return new WaitForSeconds(0.1f);
+		}
+		yield break;
+	}
+
+	// Token: 0x060027D0 RID: 10192 RVA: 0x001FE8DC File Offset: 0x001FCADC
+	private IEnumerator MonitorOnFireRoutine()
+	{
+		for (; ; )
+		{
+			// The threshold is read again on every poll, so changes to the boost constant take
+			// effect at once.
+			double onFireThreshold = BoostManager.instance.GetConstantValue("on_fire_threshold", 5.0);
+			// fireCoroutine being null ensures only one on-fire display runs. The display clears
+			// the field itself when it ends.
+			if (this.fireCoroutine == null && GameController.instance.secondsClicking >= onFireThreshold)
+			{
+				this.fireCoroutine = base.StartCoroutine(this.OnFirePyrotechnicsRoutine());
+				double crowdSize = this.LocaleProgress();
+				// The cheer gets louder with crowd progress, in thirds.
+				if (crowdSize <= 0.33)
+				{
+					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer1, 128, false, false, 1f);
+				}
+				else if (crowdSize <= 0.66)
+				{
+					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer2, 128, false, false, 1f);
+				}
+				else
+				{
+					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer3, 128, false, false, 1f);
+				}
+			}
+			yield return new WaitForSeconds(0.25f);
+		}
+		yield break;
+	}
+
+	// Token: 0x060027D1 RID: 10193 RVA: 0x001FE8F8 File Offset: 0x001FCAF8
+	private IEnumerator OnFirePyrotechnicsRoutine()
+	{
+		double onFireThreshold = BoostManager.instance.GetConstantValue("on_fire_threshold", 5.0);
+		this.onFirePyroBack.gameObject.SetActive(true);
+		this.onFirePyroFront.gameObject.SetActive(true);
+		this.ResetAndStartAnimation(this.onFirePyroBack, "back");
+		this.ResetAndStartAnimation(this.onFirePyroFront, "front-1");
+		yield return new WaitForSeconds(0.2f);
+		this.ResetAndStartAnimation(this.onFirePyroFront, "front-2");
+		// The first firework comes 2 s after going on fire. After that there is one every 0.15 s
+		// while clicking stays above the threshold.
+		float fireworkWait = 2f;
+		float interval = 0.15f;
+		do
+		{
+			yield return new WaitForSeconds(interval);
+			fireworkWait -= interval;
+			if (fireworkWait <= 0f)
+			{
+				this.AddFirework();
+				fireworkWait = interval;
+			}
+		}
+		while (GameController.instance.secondsClicking >= onFireThreshold);
+		this.ResetAndStartAnimation(this.onFirePyroFront, "front-3");
+		yield return new WaitForSeconds(0.2f);
+		this.StopAnimation(this.onFirePyroBack);
+		this.StopAnimation(this.onFirePyroFront);
+		this.onFirePyroBack.gameObject.SetActive(false);
+		this.onFirePyroFront.gameObject.SetActive(false);
+		// StopAllFireworks can stop this routine before it gets here, in which case the field is
+		// never cleared.
+		this.fireCoroutine = null;
+		yield break;
+	}
+
+	// Token: 0x060027D2 RID: 10194 RVA: 0x001FE914 File Offset: 0x001FCB14
+	private void ResetAndStartAnimation(SkeletonGraphic obj, string animation)
+	{
+		Spine.AnimationState animationState = obj.AnimationState;
+		if (animationState != null)
+		{
+			animationState.ClearTracks();
+			animationState.SetAnimation(0, animation, true);
+		}
+	}
+
+	// Token: 0x060027D3 RID: 10195 RVA: 0x001FE938 File Offset: 0x001FCB38
+	private void StopAnimation(SkeletonGraphic obj)
+	{
+		Spine.AnimationState animationState = obj.AnimationState;
+		if (animationState != null)
+		{
+			animationState.ClearTracks();
+		}
+	}
+
+	// Token: 0x060027D4 RID: 10196 RVA: 0x001FE954 File Offset: 0x001FCB54
+	private void AddFirework()
+	{
+		SkeletonGraphic skeletonGraphic;
+		if (this.fireworkPool.Count > 0)
+		{
+			// Fireworks are reused from the pool. A new one is made only when the pool is empty.
+			skeletonGraphic = this.fireworkPool.Pop(0);
+		}
+		else
+		{
+			skeletonGraphic = Instantiate<SkeletonGraphic>(this.fireworkPrefab);
+			skeletonGraphic.rectTransform.SetParent(this.fireworksLayer, false);
+		}
+		skeletonGraphic.gameObject.SetActive(true);
+		// A shared static deck of skins. It is shuffled each time it runs out, so every type
+		// appears once per round.
+		if (ActiveScene.fireworkIndex >= ActiveScene.fireworkTypes.Count)
+		{
+			ActiveScene.fireworkTypes.Shuffle<string>();
+			ActiveScene.fireworkIndex = 0;
+		}
+		skeletonGraphic.Skeleton.SetSkin(ActiveScene.fireworkTypes[ActiveScene.fireworkIndex++]);
+		skeletonGraphic.Skeleton.SetToSetupPose();
+		Color random = this.fireworkColors.GetRandom<Color>();
+		for (int i = 1; i <= 5; i++)
+		{
+			// Only slots named "1-outer" to "5-outer" that exist in the skin are tinted. Missing
+			// slots are skipped.
+			Spine.Slot slot = skeletonGraphic.Skeleton.FindSlot(string.Empty + i + "-outer");
+			if (slot != null)
+			{
+				slot.SetColor(random);
+			}
+		}
+		skeletonGraphic.rectTransform.localPosition = new Vector3(UnityEngine.Random.Range(-this.fireworksLayer.rect.width * 0.5f, this.fireworksLayer.rect.width * 0.5f), UnityEngine.Random.Range(-this.fireworksLayer.rect.height * 0.5f, this.fireworksLayer.rect.height * 0.5f));
+		// Half of the fireworks are mirrored for variety.
+		if (UnityEngine.Random.Range(0, 2) == 0)
+		{
+			skeletonGraphic.rectTransform.localScale = new Vector3(skeletonGraphic.rectTransform.localScale.x * -1f, skeletonGraphic.rectTransform.localScale.y, skeletonGraphic.rectTransform.localScale.z);
+		}
+		base.StartCoroutine(this.FireworkCoroutine(skeletonGraphic));
+	}
+
+	// Token: 0x060027D5 RID: 10197 RVA: 0x001FEB45 File Offset: 0x001FCD45
+	private IEnumerator FireworkCoroutine(SkeletonGraphic firework)
+	{
+		firework.AnimationState.ClearTracks();
+		firework.AnimationState.SetAnimation(0, "firework", false);
+		// 0.7 s is assumed to cover the one-shot animation before the firework goes back to the
+		// pool.
+		yield return new WaitForSeconds(0.7f);
+		firework.gameObject.SetActive(false);
+		this.fireworkPool.Add(firework);
+		yield break;
+	}
+
+	// Token: 0x060027D6 RID: 10198 RVA: 0x001FEB61 File Offset: 0x001FCD61
+	private IEnumerator FireworksOutForCatrambe()
+	{
+		this.onFirePyroFront.gameObject.SetActive(true);
+		this.ResetAndStartAnimation(this.onFirePyroFront, "front-2");
+		for (; ; )
+		{
+			this.AddFirework();
+			yield return new WaitForSeconds(0.1f);
+		}
+		yield break;
+	}
+
+	// Token: 0x060027D7 RID: 10199 RVA: 0x001FEB80 File Offset: 0x001FCD80
+	private void StopAllFireworks()
+	{
+		this.StopAnimation(this.abilityActivePyro);
+		this.StopAnimation(this.onFirePyroFront);
+		this.onFirePyroFront.gameObject.SetActive(false);
+		if (this.fireCoroutine != null)
+		{
+			base.StopCoroutine(this.fireCoroutine);
+		}
+		base.StopCoroutine("FireworksOutForCatrambe");
+	}
+
+	// Token: 0x060027D8 RID: 10200 RVA: 0x001FEBD8 File Offset: 0x001FCDD8
+	public void InitializeSky()
+	{
+		for (int i = 0; i < this.skyImages.Count; i++)
+		{
+			Image image = this.skyImages[i];
+			image.GetComponent<CanvasRenderer>().SetAlpha(0f);
+		}
+	}
+
+	// Token: 0x060027D9 RID: 10201 RVA: 0x001FEC18 File Offset: 0x001FCE18
+	private void SetTimeOfDay(float militaryTime)
+	{
+		// Wraps the hour into 0..24 before anything else, so the segment search below always finds
+		// a slot even when the caller passes an unwrapped value such as 25.5 (it becomes 1.5).
+		militaryTime %= 24f;
+		Image last = this.skyImages.GetLast<Image>();
+		// The sky stack is laid out in one of two orders: forward, unflipped, for morning (hour
+		// below 12), and reversed and mirrored on x for afternoon. The sibling index of the last
+		// image says which layout is current, so the rebuild only runs once per half of the day.
+		if (militaryTime < 12f && last.transform.GetSiblingIndex() != this.skyImages.Count - 1)
+		{
+			for (int i = 0; i < this.skyImages.Count; i++)
+			{
+				Image image = this.skyImages[i];
+				image.transform.SetSiblingIndex(i);
+				image.transform.localScale = Vector3.one;
+				// In the morning layout only the first image stays opaque as the base layer; every
+				// other image starts hidden so the crossfade below controls it.
+				if (i != 0)
+				{
+					image.GetComponent<CanvasRenderer>().SetAlpha(0f);
+				}
+			}
+		}
+		else if (militaryTime >= 12f && last.transform.GetSiblingIndex() != 0)
+		{
+			for (int j = 0; j < this.skyImages.Count; j++)
+			{
+				Image image2 = this.skyImages[j];
+				image2.transform.SetSiblingIndex(this.skyImages.Count - j - 1);
+				image2.transform.localScale = new Vector3(-1f, 1f, 1f);
+				// In the afternoon layout the last image becomes the base layer and stays opaque,
+				// because the stack is reversed.
+				if (j != this.skyImages.Count - 1)
+				{
+					image2.GetComponent<CanvasRenderer>().SetAlpha(0f);
+				}
+			}
+		}
+
+		// Segment boundaries every 3 hours. Each segment crossfades one sky image into the next,
+		// so 8 segments cover the day.
+		List<float> list = new List<float>
+		{
+			0f,
+			3f,
+			6f,
+			9f,
+			12f,
+			15f,
+			18f,
+			21f,
+			24f
+		};
+		for (int k = 0; k < list.Count - 1; k++)
+		{
+			// Both comparisons are strict, so an hour that lands exactly on a boundary (0, 3, …,
+			// 21) matches no segment and leaves the alphas and colours from the previous frame.
+			if (list[k] < militaryTime && militaryTime < list[k + 1])
+			{
+				int index2;
+				int index3;
+				// Up to the last sky image the segment walks forward through the images. After
+				// that it walks back down them, which mirrors the morning sequence in the
+				// afternoon. For example, with 5 images, segment k=5 (15–18h) blends image 3 into
+				// image 2, because 9-5-1=3 and 9-5-2=2.
+				if (k < this.skyImages.Count - 1)
+				{
+					index2 = k;
+					index3 = k + 1;
+				}
+				else
+				{
+					// The mirrored indices assume there are at most as many sky images as
+					// boundaries, and that the colour lists have at least as many entries as the
+					// sky images. Otherwise index2 or index3 runs past the lists.
+					index2 = list.Count - k - 1;
+					index3 = list.Count - k - 2;
+				}
+				Image image3 = this.skyImages[index2];
+				Image image4 = this.skyImages[index3];
+				// For 0.02 hours at each end of a segment the sky is held at the pure start or end
+				// state. This snaps the colours exactly onto the palette entries.
+				float num = 0.02f;
+				float num2 = militaryTime - list[k];
+				float num3 = 1f;
+				float alpha;
+				if (num2 < num)
+				{
+					alpha = 0f;
+					primaryBackground.color = this.backgroundColors[index2];
+					secondaryBackground.color = this.backgroundColors[index2];
+					primaryClouds.color = this.primaryCloudColors[index2];
+					secondaryClouds.color = this.secondaryCloudColors[index2];
+				}
+				else if (num2 > list[k + 1] - num)
+				{
+					num3 = 0f;
+					alpha = 1f;
+					primaryBackground.color = this.backgroundColors[index3];
+					secondaryBackground.color = this.backgroundColors[index3];
+                    primaryClouds.color = this.primaryCloudColors[index3];
+					secondaryClouds.color = this.secondaryCloudColors[index3];
+				}
+				else
+				{
+					float num4 = list[k + 1] - list[k];
+					// Rescales the middle part of the segment onto 0..1. For example, in a 3h
+					// segment at 1.5h in: t = (1.5-0.02)/(3-0.04) = 0.5.
+					float t = (num2 - num) / (num4 - 2f * num);
+					alpha = Mathf.Lerp(0f, 1f, t);
+					primaryBackground.color = Color.Lerp(this.backgroundColors[index2], this.backgroundColors[index3], t);
+					secondaryBackground.color = Color.Lerp(this.backgroundColors[index2], this.backgroundColors[index3], t);
+					primaryClouds.color = Color.Lerp(this.primaryCloudColors[index2], this.primaryCloudColors[index3], t);
+					secondaryClouds.color = Color.Lerp(this.secondaryCloudColors[index2], this.secondaryCloudColors[index3], t);
+				}
+				image3.GetComponent<CanvasRenderer>().SetAlpha(num3);
+				image4.GetComponent<CanvasRenderer>().SetAlpha(alpha);
+				break;
+			}
+		}
+		// Star visibility: fully shown before 3h and after 21h, fading out between 3h and 6h,
+		// fading in between 18h and 21h, and hidden from 6h to 18h. For example, at 4.5h the alpha
+		// is (6-4.5)/3 = 0.5.
+		float alpha2 = 0f;
+		if (militaryTime < list[1] || militaryTime > list[7])
+		{
+			alpha2 = 1f;
+		}
+		else if (militaryTime < list[2])
+		{
+			alpha2 = (list[2] - militaryTime) / (list[2] - list[1]);
+		}
+		else if (militaryTime > list[6])
+		{
+			alpha2 = (militaryTime - list[6]) / (list[7] - list[6]);
+		}
+		this.starLayer.GetComponent<CanvasRenderer>().SetAlpha(alpha2);
+		if (this.primaryBackgroundLights.isActiveAndEnabled)
+		{
+			CanvasRenderer component = this.primaryBackgroundLights.GetComponent<CanvasRenderer>();
+			// The building lights just switch on or off once it is dark enough. Primary lights use
+			// a 0.1 threshold and secondary lights use 0.15, so the two layers switch at slightly
+			// different times. The alpha is only set when it changes.
+			if (alpha2 > 0.1f && component.GetAlpha() != 1f)
+			{
+				component.SetAlpha(1f);
+			}
+			else if (alpha2 <= 0.1f && component.GetAlpha() != 0f)
+			{
+				component.SetAlpha(0f);
+			}
+		}
+		if (this.secondaryBackgroundLights.isActiveAndEnabled)
+		{
+			CanvasRenderer component2 = this.secondaryBackgroundLights.GetComponent<CanvasRenderer>();
+			if (alpha2 > 0.15f && component2.GetAlpha() != 1f)
+			{
+				component2.SetAlpha(1f);
+			}
+			else if (alpha2 <= 0.15f && component2.GetAlpha() != 0f)
+			{
+				component2.SetAlpha(0f);
+			}
+		}
+		// The sun pivot turns one full revolution per day: 180° at midnight, 0° at noon.
+		this.sun.transform.parent.localRotation = Quaternion.Euler(0f, 0f, 180f - militaryTime / 24f * 360f);
+	}
+
+	// Token: 0x060027DA RID: 10202 RVA: 0x001FF190 File Offset: 0x001FD390
+	private IEnumerator PassingOfTimeRoutine()
+	{
+		// The int overload of Random.Range excludes its upper bound, so the starting hour is a
+		// whole number from 0 to 23.
+		float randomTimeOfDay = UnityEngine.Random.Range(0, 24);
+		if (AchievementManager.instance.GetRecord("seconds_played") < 60.0)
+		{
+			// Players with under 60 seconds of play time always start at 9h, a morning sky.
+			randomTimeOfDay = 9;
+		}
+		this.TimeOfDay = randomTimeOfDay;
+		float fullRotation = 180f;
+		for (; ; )
+		{
+			float speedup = 1f;
+			if (this.speedupActive)
+			{
+				speedup = 15f;
+			}
+			// One in-game day lasts fullRotation real seconds (180 s), or 12 s while speedup is
+			// active. For example, the normal rate is 24/180 ≈ 0.133 hours per second.
+			float adjustment = 24f * speedup / fullRotation;
+			// Going through the property runs SetTimeOfDay every frame.
+			this.TimeOfDay = (this.TimeOfDay + Time.deltaTime * adjustment) % 24f;
+			yield return null;
+		}
+		yield break;
+	}
+
+	// Token: 0x040025D8 RID: 9688
+	public const float audiencePlotExpansion = 0.3f;
+
+	// Token: 0x040025D9 RID: 9689
+	public const int minAudienceSize = 5;
+
+	public const string imagesPrefix = "Images/Backgrounds/";
+
+	public const string stageImagesPrefix = "Images/Backgrounds/Decorations/";
+
+	// Token: 0x040025DA RID: 9690
+	private const float kHideUnderStageHeight = 520f;
+
+	// Token: 0x040025DB RID: 9691
+	private const float kSpeedupFactor = 2f;
+
+	// Token: 0x040025DC RID: 9692
+	public Image background;
+
+	// Token: 0x040025DD RID: 9693
+	public Image primaryBackground;
+
+	// Token: 0x040025DE RID: 9694
+	public Image secondaryBackground;
+
+	// Token: 0x040025DF RID: 9695
+	public Image primaryBackgroundLights;
+
+	// Token: 0x040025E0 RID: 9696
+	public Image secondaryBackgroundLights;
+
+	// Token: 0x040025E1 RID: 9697
+	public RawImage primaryClouds;
+
+	// Token: 0x040025E2 RID: 9698
+	public Image secondaryClouds;
+
+	// Token: 0x040025E3 RID: 9699
+	public Image sun;
+
+	// Token: 0x040025E4 RID: 9700
+	public Image ground;
+
+	// Token: 0x040025E5 RID: 9701
+	public Image stage;
+
+	// Token: 0x040025E6 RID: 9702
+	public Image podium;
+
+	// Token: 0x040025E7 RID: 9703
+	public Image curtain;
+
+	// Token: 0x040025E8 RID: 9704
+	public Cat cat;
+
+	// Token: 0x040025E9 RID: 9705
+	public Cat runningMate;
+
+	// Token: 0x040025EB RID: 9707
+	public List<Image> skyImages;
+
+	// Token: 0x040025EC RID: 9708
+	public RawImage starLayer;
+
+	// Token: 0x040025ED RID: 9709
+	private float _timeOfDay;
+
+	// Token: 0x040025EE RID: 9710
+	public List<Color> backgroundColors;
+
+	// Token: 0x040025EF RID: 9711
+	public List<Color> primaryCloudColors;
+
+	// Token: 0x040025F0 RID: 9712
+	public List<Color> secondaryCloudColors;
+
+	// Token: 0x040025F1 RID: 9713
+	public RectTransform electionArea;
+
+	// Token: 0x040025F2 RID: 9714
+	public RectTransform rallyArea;
+
+	// Token: 0x040025F3 RID: 9715
+	public Image electionCatPodium;
+
+	// Token: 0x040025F4 RID: 9716
+	public Image electionDogPodium;
+
+	// Token: 0x040025F5 RID: 9717
+	public Cat electionCat;
+
+	// Token: 0x040025F6 RID: 9718
+	public OpponentObject opponentObj;
+
+	// Token: 0x040025F7 RID: 9719
+	private Vector3 rallyCatPosition;
+
+	// Token: 0x040025F8 RID: 9720
+	private Vector3 electionCatPosition;
+
+	// Token: 0x040025F9 RID: 9721
+	public AudienceMember audienceMemberPrefab;
+
+	// Token: 0x040025FA RID: 9722
+	public RectTransform audienceArea;
+
+	// Token: 0x040025FB RID: 9723
+	public RectTransform stageArea;
+
+	// Token: 0x040025FC RID: 9724
+	public RectTransform balloonLayer;
+
+	// Token: 0x040025FD RID: 9725
+	public RectTransform cameoContainer;
+
+	// Token: 0x040025FE RID: 9726
+	public SceneCharacter cameoStageLeft;
+
+	// Token: 0x040025FF RID: 9727
+	private string showingCameo;
+
+	// Token: 0x04002600 RID: 9728
+	[NonSerialized]
+	public List<Image> stageItems = new List<Image>();
+
+	// Token: 0x04002601 RID: 9729
+	public List<RectTransform> transferableLayersRally;
+
+	// Token: 0x04002602 RID: 9730
+	public List<RectTransform> transferableLayersElection;
+
+	// Token: 0x04002603 RID: 9731
+	public RectTransform fireworksLayer;
+
+	// Token: 0x04002604 RID: 9732
+	private List<SkeletonGraphic> fireworkPool = new List<SkeletonGraphic>();
+
+	// Token: 0x04002605 RID: 9733
+	public SkeletonGraphic fireworkPrefab;
+
+	// Token: 0x04002606 RID: 9734
+	private static List<string> fireworkTypes = new List<string>
+	{
+		"firework-cat",
+		"firework-small",
+		"firework-large"
+	};
+
+	// Token: 0x04002607 RID: 9735
+	private static int fireworkIndex = 0;
+
+	// Token: 0x04002608 RID: 9736
+	public List<Color> fireworkColors;
+
+	// Token: 0x04002609 RID: 9737
+	private bool speedupActive;
+
+	// Token: 0x0400260A RID: 9738
+	private bool bloopingDisabled;
+
+	// Token: 0x0400260B RID: 9739
+	[NonSerialized]
+	private string newlyPurchasedStaff;
+
+	// Token: 0x0400260C RID: 9740
+	private List<List<AudienceMember>> audiencePlotColumns = new List<List<AudienceMember>>();
+
+	// Token: 0x0400260D RID: 9741
+	private List<AudienceMember> standingAudienceMembers = new List<AudienceMember>();
+
+	// Token: 0x0400260E RID: 9742
+	[NonSerialized]
+	public bool transitioning;
+
+	// Token: 0x04002611 RID: 9745
+	[NonSerialized]
+	public List<int> columnShuffle;
+
+	// Token: 0x04002612 RID: 9746
+	private int columnShuffleIndex;
+
+	// Token: 0x04002613 RID: 9747
+	private GoTweenChain _primaryChain;
+
+	// Token: 0x04002614 RID: 9748
+	private GoTweenChain _secondaryChain;
+
+	// Token: 0x04002615 RID: 9749
+	private GoTweenChain _electionChain;
+
+	// Token: 0x04002616 RID: 9750
+	private float plotWidth;
+
+	// Token: 0x04002617 RID: 9751
+	private float plotHeight;
+
+	// Token: 0x04002618 RID: 9752
+	private int numRows;
+
+	// Token: 0x04002619 RID: 9753
+	private int numColumns;
+
+	// Token: 0x0400261A RID: 9754
+	private int audienceSize;
+
+	// Token: 0x0400261B RID: 9755
+	private GoTween curtainTween;
+
+	// Token: 0x0400261C RID: 9756
+	private Vector2 curtainOrigin;
+
+	// Token: 0x0400261D RID: 9757
+	public SkeletonGraphic onFirePyroBack;
+
+	// Token: 0x0400261E RID: 9758
+	public SkeletonGraphic onFirePyroFront;
+
+	// Token: 0x0400261F RID: 9759
+	public SkeletonGraphic abilityActivePyro;
+
+	// Token: 0x04002620 RID: 9760
+	public Coroutine fireCoroutine;
+
+	// Token: 0x04002621 RID: 9761
+	private ElectionLocale electionLocale;
+
+	// Token: 0x04002622 RID: 9762
+	public ActiveScene.TransitionCompleteDelegate OnTransitionComplete;
+
+	// Token: 0x02000A50 RID: 2640
+	private enum TransferableLayers
+	{
+		// Token: 0x04002A49 RID: 10825
+		PyroBack,
+		// Token: 0x04002A4A RID: 10826
+		PyroMiddle,
+		// Token: 0x04002A4B RID: 10827
+		Cameo,
+		// Token: 0x04002A4C RID: 10828
+		Cat,
+		// Token: 0x04002A4D RID: 10829
+		PyroFront
+	}
+
+	// Token: 0x02000A51 RID: 2641
+	// (Invoke) Token: 0x060060AB RID: 24747
+	public delegate void TransitionCompleteDelegate(bool oldTownComplete, bool newTownComplete);
+}
