@@ -20,6 +20,11 @@ public class FiniteBoost : Boost, IFiniteBoost
 		this.globalModifier = globalModifier;
 	}
 
+	public FiniteBoost(double multiplier, string flag, float duration, bool globalModifier) : this(multiplier, duration, globalModifier)
+	{
+		this.flag = flag;
+	}
+
 	public FiniteBoost(FiniteBoost boost) : base(boost)
 	{
 		// A copy starts with its full duration remaining.

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Tacticsoft;
 using Opencoding.CommandHandlerSystem;
-using CommandHandlers;
 
 /// <summary>
 /// Shows one friend and acts as the chat list's data source. Rows come from friendData.chats.

@@ -963,7 +963,7 @@ public class FriendManager : Singleton<FriendManager> {
     /// Throws if friendId is not in allFriends. The status flips to friends before the backend
     /// replies, so the UI updates at once, and it stays set even if the call fails.
     /// </summary>
-    public void AcceptFriend(string friendId, BackendCallback<bool> callback) {
+    public void AcceptFriend(string friendId, BackendCallback<bool> callback = null) {
         var friend = allFriends[friendId];
         friend.status = vFriends;
 
@@ -1039,7 +1039,7 @@ public class FriendManager : Singleton<FriendManager> {
     /// Local state is removed before the backend call. A failed call still leaves the friend gone
     /// from the client until the next full refresh.
     /// </summary>
-    public void RemoveFriend(string friendId, BackendCallback<bool> callback) {
+    public void RemoveFriend(string friendId, BackendCallback<bool> callback = null) {
         // remove any minor boosts that were added to the queue
         // major boosts have already been sent and aren't removed
         if (boostQueue.ContainsKey(friendId)) {
@@ -1133,7 +1133,7 @@ public class FriendManager : Singleton<FriendManager> {
         });
     }
 
-    public void SendChat(string friendId, string message, BackendCallback<bool> callback) {
+    public void SendChat(string friendId, string message, BackendCallback<bool> callback = null) {
         var friend = allFriends[friendId];
         // "o" marks a message sent by this player. The date uses the same UTC string format as the
         // boost and accept timestamps.

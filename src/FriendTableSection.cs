@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using HutongGames.PlayMaker;
 using Opencoding.CommandHandlerSystem;
-using CommandHandlers;
 using Tacticsoft;
 using System.Collections.Generic;
 

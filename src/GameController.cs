@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 using System.Linq;
 using IdleEngine;
 using UnityEngine.Purchasing;
-using IdleEngine.Security;
 
 public class GameController : Singleton<GameController>, ITaskManagerListener {
 	public const float minApprovalForSparkle = 0.6f;
@@ -1913,7 +1912,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 		bottomMenu.TabClicked(InvestmentTab.Endorsements, bottomMenu.endorsementButton);
 		retirementAnimationDialog.CloseRetirement ();
-		while (this.retirementAnimationDialog.state != RetirementAnimationDialog.RetirementState.Inactive) {
+		while (this.retirementAnimationDialog.state != RetirementAnimationDialog.RetirementState.Idle) {
 			yield return new WaitForSeconds (0.20f);
 		}
 		this.retirementAnimationDialog.gameObject.SetActive (false);

@@ -138,7 +138,7 @@ public class GenericDialog : MonoBehaviour
         }
     }
 
-    public void ShowDialog(string labelText, bool showCancel, GenericDialogResult callback)
+    public void ShowDialog(string labelText, bool showCancel = false, GenericDialogResult callback = null)
     {
         this.callback = callback;
 

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Full-screen offer for a bundle package: what it contains, its price and the time left to buy
+/// it. Buying goes through InventoryManager; the dialog closes once that package is bought, when
+/// the offer runs out, or on close / back.
+/// </summary>
+public class BundleDialog : MonoBehaviour
+{
+	public Image icon;
+	public Text titleLabel;
+	public Text detailsLabel;
+	public Text contentsLabel;
+	public Text priceLabel;
+	public Text expirationLabel;
+	public Button buyButton;
+	public Button closeButton;
+
+	private Package package;
+	private float elapsed;
+
+	void Update()
+	{
+		if (package == null || !package.HasExpiration()) {
+			return;
+		}
+		elapsed += Time.deltaTime;
+		if (elapsed >= 1f) {
+			elapsed = 0;
+			UpdateExpiration();
+		}
+	}
+
+	public void SetPackage(Package package)
+	{
+		this.package = package;
+
+		Sprite sprite = Resources.Load<Sprite>("Images/" + package.IconName);
+		if (sprite != null) {
+			icon.sprite = sprite;
+		}
+		titleLabel.text = package.DisplayName;
+		detailsLabel.text = package.Details;
+		contentsLabel.text = ContentsString(package);
+		priceLabel.text = PackageCell.PriceString(package);
+		expirationLabel.gameObject.SetActive(package.HasExpiration());
+		UpdateExpiration();
+
+		Singleton<InventoryManager>.instance.OnPackagePurchased += PackagePurchased;
+		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed += PackagePurchaseFailed;
+		Singleton<GameController>.instance.OnBackButtonPressed += ClosePressed;
+	}
+
+	/// <summary>
+	/// One line per item the bundle gives, using its description where the package has one.
+	/// </summary>
+	private static string ContentsString(Package package)
+	{
+		List<string> lines = new List<string>();
+		if (package.Yield != null) {
+			foreach (KeyValuePair<string, double> item in package.Yield) {
+				string description;
+				if (package.YieldDescriptions != null && package.YieldDescriptions.TryGetValue(item.Key, out description) && !string.IsNullOrEmpty(description)) {
+					lines.Add(description);
+				} else {
+					lines.Add(Singleton<InventoryManager>.instance.FormatValueString(item.Value) + " " + item.Key);
+				}
+			}
+		}
+		return string.Join("\n", lines.ToArray());
+	}
+
+	private void UpdateExpiration()
+	{
+		if (!package.HasExpiration()) {
+			return;
+		}
+		TimeSpan remaining = package.Expiration().Subtract(DateTime.Now);
+		if (remaining.TotalSeconds > 0) {
+			expirationLabel.text = GameManager.TimeStringForSeconds((int)remaining.TotalSeconds) + " left";
+		} else {
+			Close();
+		}
+	}
+
+	public void BuyPressed()
+	{
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		if (package.IsIAP()) {
+			Singleton<InventoryManager>.instance.PurchasePackage(package);
+			return;
+		}
+		Package bundle = package;
+		Singleton<InventoryManager>.instance.AttemptBackedPurchase(bundle.CostCurrency, bundle.CostAmount, delegate(bool success) {
+			if (success) {
+				Singleton<InventoryManager>.instance.PurchasePackage(bundle);
+			}
+		});
+	}
+
+	public void ClosePressed()
+	{
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Close();
+	}
+
+	private void PackagePurchased(Package purchased)
+	{
+		if (purchased == package) {
+			Close();
+		}
+	}
+
+	private void PackagePurchaseFailed(Package failed)
+	{
+		if (failed == package) {
+			Singleton<GameController>.instance.GetGenericDialog().ShowDialog("There was an error with your purchase. Please try again or contact customer support.", false, null);
+		}
+	}
+
+	private void Close()
+	{
+		Singleton<InventoryManager>.instance.OnPackagePurchased -= PackagePurchased;
+		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed -= PackagePurchaseFailed;
+		Singleton<GameController>.instance.OnBackButtonPressed -= ClosePressed;
+		Destroy(gameObject);
+	}
+}

@@ -1,0 +1,100 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Purchasing;
+
+/// <summary>
+/// Shop row for one package or bundle: what it gives, its price (the store price for a real-money
+/// package, else its cost in game currency) and, for a bundle, the time left to buy it.
+/// </summary>
+public class PackageCell : Tacticsoft.TableViewCell
+{
+	public Image icon;
+	public Text nameLabel;
+	public Text detailsLabel;
+	public Text priceLabel;
+	public Text sashLabel;
+	public Text bonusLabel;
+	public Text expirationLabel;
+	public Button buyButton;
+	public Package package;
+
+	private float elapsed = 0;
+
+	void Update()
+	{
+		if (package == null || !package.HasExpiration()) {
+			return;
+		}
+		elapsed += Time.deltaTime;
+		if (elapsed >= 1f) {
+			elapsed = 0;
+			UpdateExpiration();
+		}
+	}
+
+	public void SetPackage(Package package)
+	{
+		this.package = package;
+
+		Sprite sprite = Resources.Load<Sprite>("Images/" + package.IconName);
+		if (sprite != null) {
+			icon.sprite = sprite;
+		}
+		nameLabel.text = package.DisplayName;
+		detailsLabel.text = package.Details;
+
+		sashLabel.gameObject.SetActive(!string.IsNullOrEmpty(package.SashText));
+		sashLabel.text = package.SashText;
+		bonusLabel.gameObject.SetActive(!string.IsNullOrEmpty(package.BonusText));
+		bonusLabel.text = package.BonusText;
+
+		priceLabel.text = PriceString(package);
+		buyButton.interactable = true;
+
+		expirationLabel.gameObject.SetActive(package.HasExpiration());
+		UpdateExpiration();
+	}
+
+	public static string PriceString(Package package)
+	{
+		if (package.IsIAP()) {
+			Product product = Singleton<InventoryManager>.instance.GetProductInfo(package.Identifier);
+			return product != null ? product.metadata.localizedPriceString : "N/A";
+		}
+		return Singleton<InventoryManager>.instance.FormatValueString(package.CostAmount);
+	}
+
+	void UpdateExpiration()
+	{
+		if (!package.HasExpiration()) {
+			return;
+		}
+		TimeSpan remaining = package.Expiration().Subtract(DateTime.Now);
+		if (remaining.TotalSeconds > 0) {
+			expirationLabel.text = GameManager.TimeStringForSeconds((int)remaining.TotalSeconds) + " left";
+		} else {
+			expirationLabel.text = "Expired";
+			buyButton.interactable = false;
+		}
+	}
+
+	public void BuyButtonClicked()
+	{
+		if (package == null) {
+			return;
+		}
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		if (package.IsIAP()) {
+			Singleton<InventoryManager>.instance.PurchasePackage(package);
+			return;
+		}
+		// A package priced in game currency: top up first if short, then PurchasePackage charges it.
+		Package boughtPackage = package;
+		Singleton<InventoryManager>.instance.AttemptBackedPurchase(boughtPackage.CostCurrency, boughtPackage.CostAmount, delegate(bool success) {
+			if (success) {
+				Singleton<InventoryManager>.instance.PurchasePackage(boughtPackage);
+			}
+		});
+	}
+}

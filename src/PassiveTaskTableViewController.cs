@@ -1,0 +1,37 @@
+using UnityEngine;
+using Tacticsoft;
+
+/// <summary>
+/// Feeds TaskTableView one InvestmentCell per passive task, in TaskManager order.
+/// </summary>
+public class PassiveTaskTableViewController : MonoBehaviour, ITableViewDataSource
+{
+	public TableView TaskTableView;
+	public InvestmentCell cellPrefab;
+
+	void Start()
+	{
+		TaskTableView.dataSource = this;
+	}
+
+	public int GetNumberOfRowsForTableView(TableView tableView)
+	{
+		return Singleton<TaskManager>.instance.passiveTasks.Count;
+	}
+
+	public float GetHeightForRowInTableView(TableView tableView, int row)
+	{
+		return (cellPrefab.transform as RectTransform).rect.height;
+	}
+
+	public TableViewCell GetCellForRowInTableView(TableView tableView, int row)
+	{
+		InvestmentCell cell = tableView.GetReusableCell(cellPrefab.reuseIdentifier) as InvestmentCell;
+		if (cell == null) {
+			cell = Instantiate(cellPrefab) as InvestmentCell;
+			cell.gameObject.SetActive(true);
+		}
+		cell.SetTask(Singleton<TaskManager>.instance.passiveTasks[row]);
+		return cell;
+	}
+}

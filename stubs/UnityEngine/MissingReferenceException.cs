@@ -1,0 +1,10 @@
+// Stand-in for Unity's UnityEngine.MissingReferenceException: thrown when a destroyed object is used.
+using System;
+
+namespace UnityEngine
+{
+	public class MissingReferenceException : Exception
+	{
+		public MissingReferenceException(string message) : base(message) { }
+	}
+}

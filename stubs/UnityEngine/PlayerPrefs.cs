@@ -1,0 +1,108 @@
+// Stand-in for Unity's UnityEngine.PlayerPrefs: ints, floats and strings by key, kept in
+// <persistentDataPath>/PlayerPrefs.json, written on Save() and when the app quits.
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	public static class PlayerPrefs
+	{
+		class Store
+		{
+			public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
+			public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
+			public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
+		}
+
+		static Store store;
+
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+		static Store Prefs
+		{
+			get
+			{
+				if (store == null)
+				{
+					string path = FilePath;
+					if (File.Exists(path))
+						store = JsonSerializer.Deserialize<Store>(File.ReadAllText(path));
+					if (store == null)
+						store = new Store();
+				}
+				return store;
+			}
+		}
+
+		internal static void Reset() { store = null; }
+
+		public static int GetInt(string key) { return GetInt(key, 0); }
+
+		public static int GetInt(string key, int defaultValue)
+		{
+			int value;
+			return Prefs.ints.TryGetValue(key, out value) ? value : defaultValue;
+		}
+
+		public static void SetInt(string key, int value)
+		{
+			Remove(key);
+			Prefs.ints[key] = value;
+		}
+
+		public static float GetFloat(string key) { return GetFloat(key, 0f); }
+
+		public static float GetFloat(string key, float defaultValue)
+		{
+			float value;
+			return Prefs.floats.TryGetValue(key, out value) ? value : defaultValue;
+		}
+
+		public static void SetFloat(string key, float value)
+		{
+			Remove(key);
+			Prefs.floats[key] = value;
+		}
+
+		public static string GetString(string key) { return GetString(key, ""); }
+
+		public static string GetString(string key, string defaultValue)
+		{
+			string value;
+			return Prefs.strings.TryGetValue(key, out value) ? value : defaultValue;
+		}
+
+		public static void SetString(string key, string value)
+		{
+			Remove(key);
+			Prefs.strings[key] = value ?? "";
+		}
+
+		public static bool HasKey(string key)
+		{
+			return Prefs.ints.ContainsKey(key) || Prefs.floats.ContainsKey(key) || Prefs.strings.ContainsKey(key);
+		}
+
+		public static void DeleteKey(string key) { Remove(key); }
+
+		public static void DeleteAll()
+		{
+			Prefs.ints.Clear();
+			Prefs.floats.Clear();
+			Prefs.strings.Clear();
+		}
+
+		public static void Save()
+		{
+			File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs, new JsonSerializerOptions { WriteIndented = true }));
+		}
+
+		static void Remove(string key)
+		{
+			Prefs.ints.Remove(key);
+			Prefs.floats.Remove(key);
+			Prefs.strings.Remove(key);
+		}
+	}
+}
