@@ -183,9 +183,9 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 	/// </summary>
 	public void DismissItem(PrestigeItem item)
 	{
-		InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, -CostOfDismiss());
-
 		double bonus = DismissBonus(item);
+
+		InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, -CostOfDismiss());
 		if (bonus > 0) {
 			InventoryManager.instance.ChangeInventory(item.costCurrency, bonus);
 		}

@@ -93,7 +93,9 @@ public static class SceneSetup
 		Canvas canvas = root.AddComponent<Canvas>();
 		Component screen = Add(root, "LoadingScreen");
 		if (screen != null)
-			FillList(screen, "splashImages", 9);
+			foreach (Component image in FillList(screen, "splashImages", 9))
+				if (image.GetComponent<CanvasRenderer>() == null)
+					image.gameObject.AddComponent<CanvasRenderer>();
 		if (canvas.worldCamera != null && canvas.worldCamera.GetComponent<AudioListener>() == null)
 			canvas.worldCamera.gameObject.AddComponent<AudioListener>();
 	}
@@ -119,19 +121,27 @@ public static class SceneSetup
 		return go.AddComponent(type);
 	}
 
-	// Fills a list or array field with that many blank children carrying its element type.
-	static void FillList(Component owner, string fieldName, int count)
+	// Fills a list or array field with that many blank children carrying its element type; returns the components.
+	static List<Component> FillList(Component owner, string fieldName, int count)
 	{
+		List<Component> made = new List<Component>();
 		FieldInfo field = owner.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (field == null)
-			return;
+			return made;
 		Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
 		IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
 		for (int i = 0; i < count; i++)
 		{
 			GameObject go = new GameObject(fieldName + i);
 			go.transform.SetParent(owner.transform, false);
-			items.Add(element == typeof(GameObject) ? (object)go : go.AddComponent(element));
+			if (element == typeof(GameObject))
+				items.Add(go);
+			else
+			{
+				Component c = go.AddComponent(element);
+				items.Add(c);
+				made.Add(c);
+			}
 		}
 		if (field.FieldType.IsArray)
 		{
@@ -141,6 +151,7 @@ public static class SceneSetup
 		}
 		else
 			field.SetValue(owner, items);
+		return made;
 	}
 
 	static Assembly game;
