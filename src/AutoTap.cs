@@ -17,14 +17,14 @@ public class AutoTap {
 	}
 	
 	/// <summary>
-	/// The tap interval is never shorter than 0.1s. tapMultiplier is baseTapRate / tapRate, which
-	/// is 1 for any base rate of 0.1 or more.
+	/// The tap interval is never shorter than 0.1s. tapMultiplier is tapRate / baseTapRate, which
+	/// is 1 for any base rate of 0.1 or more, so faster rates keep their taps per second.
 	/// </summary>
 	public void SetRate(float baseTapRate)
 	{
 		float adjTapRate = Math.Max(MaxAutoTapRate, baseTapRate);
 		tapRate = adjTapRate;
-		tapMultiplier = baseTapRate / adjTapRate;
+		tapMultiplier = adjTapRate / baseTapRate;
 	}
 
 }

@@ -163,13 +163,13 @@ public class BackendManager : Singleton<BackendManager>
 					// Platform auth failure falls back to the device id account.
 					LoginWithCustomId(callback);
 				} else if (Social.localUser.id != prefId) {
-					GamePlatformMismatch();
+					GamePlatformMismatch(delegate(bool keep) { LoginWithCustomId(callback); });
 				} else {
 					LoginWithPlatform(callback);
 				}
 			});
 		} else if (Social.localUser.id != prefId) {
-			GamePlatformMismatch();
+			GamePlatformMismatch(delegate(bool keep) { LoginWithCustomId(callback); });
 		} else {
 			Debug.Log("Game platform found in PlayerPrefs, logging in with it...");
 			LoginWithPlatform(callback);
@@ -291,7 +291,7 @@ public class BackendManager : Singleton<BackendManager>
 		if (error.Error == PlayFabErrorCode.AccountAlreadyLinked)
 		{
 			Debug.Log("Playfab account already linked to another platform account");
-			GamePlatformMismatch();
+			GamePlatformMismatch(callback);
 
 		}
 		else if (error.Error == PlayFabErrorCode.LinkedAccountAlreadyClaimed)
@@ -308,7 +308,11 @@ public class BackendManager : Singleton<BackendManager>
 		}
 	}
 
-	private void GamePlatformMismatch()
+	/// <summary>
+	/// Switch stores the platform id and resets to load its cloud save; keep forgets the platform
+	/// id and goes on through keepCallback, so loading does not wait forever.
+	/// </summary>
+	private void GamePlatformMismatch(BackendCallback<bool> keepCallback)
 	{
 		backendDelegate.GameLinkedToDifferentPlatformId(delegate(bool result) {
 			if (result)
@@ -323,6 +327,8 @@ public class BackendManager : Singleton<BackendManager>
 				PlayerPrefs.DeleteKey("gamePlatformId");
 				PlayerPrefs.Save();
 				PlayerPrefs.SetInt("localOverride", 1);
+				if (keepCallback != null)
+					keepCallback(true);
 			}
 		});
 	}

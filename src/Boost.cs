@@ -80,6 +80,8 @@ public class Boost
 	{
 		this.multiplier = boost.multiplier;
 		this.identifier = boost.identifier;
+		this.flag = boost.flag;
+		this.isNotSaveable = boost.isNotSaveable;
 		// The same list instances are shared with the source boost, so editing one boost's lists
 		// changes both.
 		this.whitelistedTaskIDs = boost.whitelistedTaskIDs;

@@ -125,13 +125,12 @@ public class DailyRewardsDialog : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The boost is run, then the dialog fades out over 0.2 seconds and a gift box shows the
-	/// amount.
+	/// The dialog fades out over 0.2 seconds, then a gift box shows the amount and grants it when
+	/// its icon lands.
 	/// </summary>
 	public IEnumerator PresentReward(Boost reward){
 		Debug.Log("Got reward: " + reward.ToString());
 
-		BoostManager.instance.RunBoost (reward);
 		CanvasGroup renderer = this.GetComponent<CanvasGroup> ();
 		float fadeOutTime = .2f;
 		float elapsed = 0;

@@ -34,7 +34,7 @@ public class ElectionButton : MonoBehaviour {
         }
 	}
 
-    void OnEnabled(){
+    void OnEnable(){
         UpdateUI();
     }
 
@@ -82,10 +82,10 @@ public class ElectionButton : MonoBehaviour {
         playerDPS *= (1 + BoostManager.instance.GetConstantValue("voters_per_tap_percent", 0));
         
         //Passive bonus to DPS from taps
-        double passivedps = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0)*TaskManager.instance.CurrencyPerSecond(false, false);
+        double passivedps = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0)*TaskManager.instance.CurrencyPerSecond(false, false, "votes");
         playerDPS += passivedps;
         
-        double totalDPS = TaskManager.instance.CurrencyPerSecond(true, true);
+        double totalDPS = TaskManager.instance.CurrencyPerSecond(true, true, "votes");
         // Taps per second are assumed from a constant that defaults to 4.
         double estimatedTapDPS = playerDPS * BoostManager.instance.GetConstantValue("estimated_taps_per_second", 4);
         totalDPS = totalDPS+estimatedTapDPS;

@@ -579,7 +579,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             // what a tap gives at the normal level. Both must be changed together.
             votesPerTap *= 1.0 + Singleton<BoostManager>.instance.GetConstantValue("voters_per_tap_percent", 0);
             //This percentage effectively becomes the new max click rate.
-            double maxIncomeBonus = Singleton<BoostManager>.instance.GetConstantValue("tap_bonus_vps_percent", 0) * Singleton<TaskManager>.instance.CurrencyPerSecond(false);
+            double maxIncomeBonus = Singleton<BoostManager>.instance.GetConstantValue("tap_bonus_vps_percent", 0) * Singleton<TaskManager>.instance.CurrencyPerSecond(false, false, "votes");
             votesPerTap += maxIncomeBonus;
 
             if (votesPerTapLabel != null) {
@@ -597,7 +597,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
         }
 
         if (votersPerSecondLabel != null) {
-            double currDelta = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true);
+            double currDelta = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "votes");
             votersPerSecondLabel.text = Singleton<InventoryManager>.instance.FormatValueString(currDelta) + " <color=#35d2d3ff>votes/sec</color>";
         }
     }
@@ -721,7 +721,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		if (!tapEnabled)
 			return;
 		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.tapSounds, 255, false, true);
-		double bonusMultiplier = Singleton<BoostManager>.instance.GetConstantValue ("tap_bonus_vps_percent", 0) * Singleton<TaskManager>.instance.CurrencyPerSecond(false);
+		double bonusMultiplier = Singleton<BoostManager>.instance.GetConstantValue ("tap_bonus_vps_percent", 0) * Singleton<TaskManager>.instance.CurrencyPerSecond(false, false, "votes");
 		// PerformTask runs the tap task once. Its value is raised by the per-tap percent,
 		// multiplied by the cheat level, and then given the flat bonus taken from a share of votes
 		// per second. For example, 10 × 1.5 × 1 + 20 gives 35.
@@ -1989,7 +1989,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             };
 
             // Figure out what cash stack size to use
-            double cashPerSec = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true);
+            double cashPerSec = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "votes");
             double cashPerSecModified = cashPerSec * Singleton<IdleManager>.instance.GetMultiplierForCurrency("votes");
             cashPerSecModified *= (1.0 + Singleton<BoostManager>.instance.GetConstantValue("idle_income_percent", 0));
 
@@ -2066,11 +2066,10 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             cashIcon.destination = destination;
             cashIcon.scaleIn = false;
             cashIcon.BeginAnimation();
-            // Each icon's lambda captures cashAmount itself, not its value at this point. If the
-            // last burst changes the amount before earlier icons arrive, those icons credit the
-            // new amount.
+            // Each icon credits its own burst's amount, so the bursts add up to cashGained.
+            double burstAmount = cashAmount;
             cashIcon.OnIconDestinationReached += delegate () {
-                Singleton<InventoryManager>.instance.ChangeInventory("coin", cashAmount);
+                Singleton<InventoryManager>.instance.ChangeInventory("coin", burstAmount);
             };
 
             yield return new WaitForSeconds(0.05f);

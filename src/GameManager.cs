@@ -161,7 +161,7 @@ public class GameManager : Singleton<GameManager> {
 				IdleManager.instance.idleCurrencyIDs.Add (SECONDARY_CURRENCY_ID);
 				// Maximum idle hours is in hours so convert to seconds
 				double maxIdleSeconds = BoostManager.instance.GetConstantValue ("maximum_idle_hours", 2 * 24d) * 60 * 60;
-				IdleManager.instance.SetLimitsForCurrency ("coin", maxIdleSeconds, 0);
+				IdleManager.instance.SetLimitsForCurrency (SECONDARY_CURRENCY_ID, maxIdleSeconds, 0);
 
 				// Add an analytics hook for sending the super properties we need
 				AnalyticsManager.instance.GetSuperProperties += GetSuperProperties;
@@ -255,8 +255,8 @@ public class GameManager : Singleton<GameManager> {
 			// After more than an hour in the background the whole scene reloads instead of only
 			// crediting idle income. A resume with no recorded suspend time never resets.
 			if (suspendTime != null && DateTime.UtcNow.Subtract(suspendTime.Value).TotalSeconds >= 60 * 60) {
-				// Reset the game if we've been gone for more than an hour
-				ResetGame();
+				// Reset the game if we've been gone for more than an hour; the suspend save keeps its time for the idle income
+				ResetGame(false);
 			} else if (started) {
 				// Otherwise check for idle income after resuming
 				GenerateIdleCurrency ();
@@ -650,7 +650,7 @@ public class GameManager : Singleton<GameManager> {
 		int electionLevel = (int)InventoryManager.instance.InventoryOfItem (ELECTION_CURRENCY_ID);
 
 		int electionPowerBase = (int)Singleton<BoostManager>.instance.GetConstantValue ("prestige_election_formula_base", 50);
-		double electionPowerBoost = Singleton<BoostManager>.instance.GetConstantValue ("prestige_election_formula_base", 0.07);
+		double electionPowerBoost = Singleton<BoostManager>.instance.GetConstantValue ("prestige_election_formula_boost", 0.07);
 		// n*(n-1) is always even, so the integer halving is exact. With n = 10 elections: 50 +
 		// 0.07 * 45 = 53.15, which rounds to 53 before the bonus.
 		double electionWon = electionPowerBase + electionPowerBoost * (electionLevel * (electionLevel - 1) / 2);

@@ -98,6 +98,7 @@ public class GenericDialog : MonoBehaviour
 
     public void OkButtonClicked()
     {
+        GameController.instance.OnBackButtonPressed -= BackButtonPressed;
         AudioManager.instance.PlaySound(AudioManager.instance.menuTap);
         
         if (callback != null)
@@ -120,6 +121,7 @@ public class GenericDialog : MonoBehaviour
 
     public void CancelButtonClicked()
     {
+        GameController.instance.OnBackButtonPressed -= BackButtonPressed;
         AudioManager.instance.PlaySound(AudioManager.instance.menuTap);
         
         if (callback != null)
@@ -152,8 +154,7 @@ public class GenericDialog : MonoBehaviour
             backButtonMeansAccept = false;
         }
 
-        // Each show adds a back-button handler, and only a back press removes it, so closing with
-        // OK or Cancel leaves it attached.
+        // Each show adds a back-button handler; closing the dialog removes it.
         GameController.instance.OnBackButtonPressed += BackButtonPressed;
 
         gameObject.SetActive(true);

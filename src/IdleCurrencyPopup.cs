@@ -77,9 +77,10 @@ public class IdleCurrencyPopup : MonoBehaviour {
         state = adAvailable ? State.AdAvailable : State.Inactive;
         SetActionButtonStatus();
 
-        // The handler is an anonymous delegate that is never removed, so it keeps referring to
-        // this popup after AcceptClicked destroys it.
+        // The handler is an anonymous delegate that is never removed; once the popup is destroyed
+        // or doubled it does nothing, so the earnings double only once.
         AdManager.instance.availabilityChangedCallback += delegate (bool available) {
+            if (this == null || doubled) return;
             adAvailable = available;
             state = adAvailable ? State.AdAvailable : State.Inactive;
             SetActionButtonStatus();

@@ -35,6 +35,8 @@ public class PackageCell : Tacticsoft.TableViewCell
 
 	public void SetPackage(Package package)
 	{
+		// A reused row drops the purchase it was waiting on for its previous package.
+		StopListening();
 		this.package = package;
 
 		Sprite sprite = Resources.Load<Sprite>("Images/" + package.IconName);
@@ -85,6 +87,12 @@ public class PackageCell : Tacticsoft.TableViewCell
 			return;
 		}
 		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		// Listens for this purchase's result until it arrives.
+		Singleton<InventoryManager>.instance.OnPackagePurchased -= PackagePurchased;
+		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed -= PackagePurchaseFailed;
+		Singleton<InventoryManager>.instance.OnPackagePurchased += PackagePurchased;
+		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed += PackagePurchaseFailed;
+		buyButton.interactable = false;
 		if (package.IsIAP()) {
 			Singleton<InventoryManager>.instance.PurchasePackage(package);
 			return;
@@ -94,7 +102,35 @@ public class PackageCell : Tacticsoft.TableViewCell
 		Singleton<InventoryManager>.instance.AttemptBackedPurchase(boughtPackage.CostCurrency, boughtPackage.CostAmount, delegate(bool success) {
 			if (success) {
 				Singleton<InventoryManager>.instance.PurchasePackage(boughtPackage);
+			} else {
+				StopListening();
+				buyButton.interactable = true;
 			}
 		});
+	}
+
+	private void PackagePurchased(Package purchased)
+	{
+		if (purchased != package) {
+			return;
+		}
+		StopListening();
+		SetPackage(package);
+	}
+
+	private void PackagePurchaseFailed(Package failed)
+	{
+		if (failed != package) {
+			return;
+		}
+		StopListening();
+		buyButton.interactable = true;
+		Singleton<GameController>.instance.GetGenericDialog().ShowDialog("There was an error with your purchase. Please try again or contact customer support.", false, null);
+	}
+
+	private void StopListening()
+	{
+		Singleton<InventoryManager>.instance.OnPackagePurchased -= PackagePurchased;
+		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed -= PackagePurchaseFailed;
 	}
 }

@@ -50,8 +50,7 @@ public class PollWidget : MonoBehaviour
         set
         {
             _opponent = value;
-            // The cell update waits until electionSlideActive clears; nothing shown here clears
-            // it.
+            // The cell update waits until electionSlideActive clears at the end of a mode switch.
             StartCoroutine(UpdateOpponentCell());
         }
     }
@@ -133,6 +132,7 @@ public class PollWidget : MonoBehaviour
                     pollingCoroutine = null;
                 }
             }
+            electionSlideActive = false;
         }
     }
 

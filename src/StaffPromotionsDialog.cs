@@ -325,7 +325,7 @@ public class StaffPromotionDialog : MonoBehaviour
             detailTierHighLabel.text = string.Format("Tier {0}", (tier + 2));
             // Progress text and bar update only while a higher tier exists, e.g. 6 of 10 gives
             // "6/10" and a fill of 0.6.
-            if (tier + 1 < GildManager.instance.GildTierThresholds.Count)
+            if (tier < GildManager.instance.GildTierThresholds.Count)
             {
                 // Set progress for tier label
                 float prog = (float)promoMap[staff.identifier];

@@ -158,7 +158,7 @@ public class GildManager: Singleton<GildManager> {
         }
 
         // Reached only when the level is at or above every threshold.
-        return 0;
+        return GildTierThresholds.Count;
     }
 
     public void ClearAllGildBoosts () {
@@ -205,7 +205,7 @@ public class GildManager: Singleton<GildManager> {
             // The whitelist limits this boost to its own task.
             indefiniteBoost.whitelistedTaskIDs = new List<string>(new string[]{ passiveTask.identifier });
             indefiniteBoost.identifier = GildBoostPrefix + passiveTask.identifier;
-            indefiniteBoost.clearOnPrestige = true;
+            indefiniteBoost.clearOnPrestige = false;
             BoostManager.instance.AddIndefiniteBoost( indefiniteBoost );
 
             // The map key is the task object itself, so later lookups need that same object.
@@ -220,13 +220,14 @@ public class GildManager: Singleton<GildManager> {
         var indefiniteBoostTier = new IndefiniteBoost((double)((float)totalTierLevel * GildTierBonus));
         // One global boost from the summed tiers. With a 0.1 bonus, tiers 2+1+3 give 0.6.
         indefiniteBoostTier.identifier = GildBoostPrefix + "tier";
-        indefiniteBoostTier.clearOnPrestige = true;
+        indefiniteBoostTier.clearOnPrestige = false;
         BoostManager.instance.AddIndefiniteBoost( indefiniteBoostTier );
 
         // Set boost
+        if ( minLevel == -1 ) minLevel = 0;
         var indefiniteBoostSet = new IndefiniteBoost((double)((float)minLevel * GildSetBonus));
         indefiniteBoostSet.identifier = GildBoostPrefix + "set";
-        indefiniteBoostSet.clearOnPrestige = true;
+        indefiniteBoostSet.clearOnPrestige = false;
         BoostManager.instance.AddIndefiniteBoost( indefiniteBoostSet );
         this.completedSets = minLevel;
 

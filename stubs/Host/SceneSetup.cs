@@ -1,12 +1,15 @@
 // The stand-in host's scene set-up: the builders of the game's scenes, the prefab templates Resources.Load gives,
-// and the fields whose blank objects start inactive (what the code shows with SetActive(true), and prefabs it
-// instantiates). Game types are found by name, so the host builds whatever part of the game compiles.
+// the fields whose blank objects start inactive (what the code shows with SetActive(true), and prefabs it
+// instantiates) or stay empty, and what the real scene's objects hold beyond blanks (components the code gets from
+// them, containers, lists it reads by index). Game types are found by name, so the host builds whatever part of the
+// game compiles.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static class SceneSetup
@@ -22,12 +25,21 @@ public static class SceneSetup
 		{ "Prefabs/AppRatingDialog", "AppRatingDialog" },
 		{ "Prefabs/BackedPurchaseDialog", "BackedPurchaseDialog" },
 		{ "Prefabs/PremiumSpeedupDialog", "PremiumSpeedupDialog" },
+		{ "Prefabs/EventBalloon", "EventBalloon" },
+		// The staff scenes named by the image column of Data/tasks.csv.
+		{ "Prefabs/Staff/intern", "InvestmentScene" },
+		{ "Prefabs/Staff/phone_banker", "InvestmentScene" },
+		{ "Prefabs/Staff/canvasser", "InvestmentScene" },
+		{ "Prefabs/Staff/treasurer", "InvestmentScene" },
+		{ "Prefabs/Staff/speechwriter", "InvestmentScene" },
+		{ "Prefabs/Staff/pollster", "InvestmentScene" },
+		{ "Prefabs/Staff/super_pac", "InvestmentScene" },
 	};
 
 	static readonly string[] StartInactive =
 	{
 		"AbilityButton.inUseBar", "AbilityButton.rechargeTimer", "AbilityButton.rechargingOverlay", "AbilityCell.actionLabel",
-		"AchievementList.achievementCellPrefab", "ActiveScene.abilityActivePyro", "ActiveScene.audienceMemberPrefab",
+		"AchievementList.achievementCellPrefab", "GameController.basicTapEmitterPrefab", "GameController.specialTapEmitterPrefab", "ActiveScene.abilityActivePyro", "ActiveScene.audienceMemberPrefab",
 		"ActiveScene.electionArea", "ActiveScene.fireworkPrefab", "ActiveScene.onFirePyroBack", "ActiveScene.onFirePyroFront",
 		"ActiveScene.podium", "ActiveScene.primaryBackgroundLights", "ActiveScene.runningMate", "ActiveScene.secondaryBackgroundLights",
 		"BottomMenu.menuPanel", "CatCustomCell.purchaseButton", "CatCustomizationWidget.customCellPrefab",
@@ -37,15 +49,15 @@ public static class SceneSetup
 		"FriendList.friendDialog", "FriendList.friendListCellPrefab", "FriendList.separatorCellPrefab", "FriendList.shareFriendCodeDialog",
 		"FriendListCell.FBInfoPanel", "FriendListCell.acceptButton", "FriendListCell.boostButton", "FriendListCell.rejectButton",
 		"FriendListCell.supportingImage", "GameController.achievementList", "GameController.balloonDialog",
-		"GameController.dailyRewardsDialog", "GameController.debugMenu", "GameController.electionTimeLabel",
+		"GameController.dailyRewardsButton", "GameController.dailyRewardsDialog", "GameController.debugMenu", "GameController.electionTimeLabel",
 		"GameController.endorsementInfoDialogPrefab", "GameController.friendListButton", "GameController.friendsList",
 		"GameController.genericDialogPrefab", "GameController.idlePrefab", "GameController.investmentDetailDialog",
-		"GameController.joinEventDialog", "GameController.liveEventsDialog", "GameController.localeProgressWidget",
+		"GameController.catCustomizationWidget", "GameController.joinEventDialog", "GameController.messageSupportersDialog", "GameController.selectCatWidget", "GameController.liveEventsDialog",
 		"GameController.messageDialog", "GameController.newEndorsementDialogPreb", "GameController.newPositionDialog",
 		"GameController.newPromotionDialogPrefab", "GameController.politicalSpotIcon", "GameController.presentPrefab",
 		"GameController.prestigePrefab", "GameController.retirementAnimationDialog", "GameController.spinnerDialog",
 		"GameController.staffPromotionDialog", "GameController.startElectionButton", "GenericDialog.characterContainer",
-		"GuideManager.Finger", "GuideManager.Twinkle", "HybridTableviewController.abilityCellPrefab", "HybridTableviewController.activeCellPrefab",
+		"HybridTableviewController.abilityCellPrefab", "HybridTableviewController.activeCellPrefab",
 		"HybridTableviewController.bannerCellPrefab", "HybridTableviewController.buyEndorsementCellPrefab",
 		"HybridTableviewController.customizationCellPrefab", "HybridTableviewController.endorsementCellPrefab",
 		"HybridTableviewController.investmentCellPrefab", "HybridTableviewController.newPromotionCell", "HybridTableviewController.offerwallCellPrefab",
@@ -62,12 +74,121 @@ public static class SceneSetup
 		"SettingsMenu.restorePurchasesButton", "SpinnerDialog.fireworksLayer", "SpinnerDialog.slotSlice",
 		"SpinnerDialog.twinkleEmitter", "SpinnerDialog.wheel", "StaffPromotionCell.staffScene", "StaffPromotionDialog.detailContainer",
 		"StaffPromotionDialog.detailStaffScene", "StaffPromotionDialog.staffCellPrefab", "StaffPromotionDialog.tapForDetailsLabel",
-		"StarterPackButton.bundleDialogPrefab",	};
+		"StarterPackButton.bundleDialogPrefab", "GameController.liveEventsButton",	};
+
+	// Fields the real scene leaves empty because the code finds or loads the object itself.
+	static readonly string[] LeftEmpty =
+	{
+		"GuideManager.Finger", "GuideManager.Twinkle", "LocaleProgressWidget.activeScene",
+		// The poll widget's locale bar is the controller's one (linked in BuildCatClicker).
+		"PollWidget.localeWidget",
+		// An epic text zooms the Text it sits on (found in Start).
+		"EpicText.epicText",
+		// A staff scene's rectTransform is its own (set in Register).
+		"InvestmentScene.rectTransform",
+	};
+
+	// What the real scene's objects carry that the code gets from them: "Type.field" is the object made for that
+	// field, "Type" every object with that component; the part is a component on it ("CanvasGroup") or on a child
+	// ("Text/Text").
+	static readonly string[,] Carries =
+	{
+		{ "ActiveScene.cameoStageLeft", "CanvasGroup" },
+		{ "ActiveSkillCell.skillUpgradeButton", "Image" },
+		{ "AchievementCell.rewardButton", "Image" },
+		{ "DailyRewardsDialog", "CanvasGroup" },
+		{ "ElectionFeedbackWidget.catName", "EpicText" },
+		{ "ElectionFeedbackWidget.electionLabel", "EpicText" },
+		{ "ElectionFeedbackWidget.extraLabel", "EpicText" },
+		{ "ElectionFeedbackWidget.opponentName", "EpicText" },
+		{ "ElectionFeedbackWidget.wonLabel", "EpicText" },
+		{ "NewPositionDialog.positionLabel", "EpicText" },
+		{ "AudienceMember.spineContainer", "skeleton/SkeletonGraphic" },
+		{ "GameController.basicTapEmitterPrefab", "ParticleSystem" },
+		{ "GameController.confettiEmitter", "confetti/ParticleSystem" },
+		{ "GameController.specialTapEmitterPrefab", "ParticleSystem" },
+		{ "InvestmentCell.buyPanel", "Image" },
+		{ "InvestmentCell.payoutContainer", "CanvasGroup" },
+		{ "InvestmentCell.thresholdHitContainer", "CanvasGroup" },
+		{ "NewsFeed", "Text" },
+		{ "AbilityButton", "CanvasGroup" },
+		{ "PrestigeDialog", "CanvasRenderer" },
+		{ "PrestigeDialog.messageLabel", "LayoutElement" },
+		{ "SceneCharacter", "skeleton/SkeletonGraphic" },
+		// Buttons and badges whose label the code sets through GetComponentInChildren<Text>().
+		{ "AchievementButton.badge", "Text/Text" },
+		{ "AchievementCell.premiumBonus", "Text/Text" },
+		{ "AppRatingDialog.AcceptButton", "Text/Text" },
+		{ "AppRatingDialog.RejectButton", "Text/Text" },
+		{ "IdleCurrencyPopup.doubleButton", "Text/Text" },
+		{ "LoadingScreen.acceptButton", "Text/Text" },
+		{ "LoadingScreen.updateButton", "Text/Text" },
+		{ "MessageSupportersDialog.actionButton", "Text/Text" },
+		{ "SettingsButton.badge", "Text/Text" },
+		{ "SettingsMenu.clearSaveButton", "Text/Text" },
+		{ "SettingsMenu.contactBadge", "Text/Text" },
+		{ "SettingsMenu.syncButton", "Text/Text" },
+	};
+
+	// Objects the code reaches through their parent (shows, hides or turns it, or reads a component up the chain): in
+	// the scene each sits in a container of its own, "name" or "name/Type" carrying that component.
+	static readonly string[,] Contained =
+	{
+		{ "ActiveScene.sun", "sunPivot" },
+		{ "GameController.gemWidget", "gemPanel" },
+		{ "GameController.prestigeTokenWidget", "prestigeTokenPanel" },
+		{ "LocaleProgressWidget.localeProgressBar", "progressBarBack/Image" },
+		// The retire prompt's message shares its panel with the breakdown, which it hides below the minimum.
+		{ "PrestigeDialog.messageLabel", "messagePanel" },
+	};
+
+	// Lists the code reads by fixed indices or picks from at random, with as many items as the scene holds: blank
+	// children carrying the element type, or copies of the value given.
+	static readonly object[,] Lists =
+	{
+		// Five sky images crossfade over the day's eight segments (mirrored after the fifth), with a colour each.
+		{ "ActiveScene.skyImages", 5, null },
+		{ "ActiveScene.backgroundColors", 5, Color.white },
+		{ "ActiveScene.primaryCloudColors", 5, Color.white },
+		{ "ActiveScene.secondaryCloudColors", 5, Color.white },
+		{ "ActiveScene.fireworkColors", 1, Color.white },
+		{ "ActiveScene.transferableLayersElection", 5, null },
+		{ "ActiveScene.transferableLayersRally", 5, null },
+		{ "InvestmentScene.characterLayers", 1, null },
+		// The retire prompt's three rows: political progress, elections won, total.
+		{ "PrestigeDialog.prestigeBreakdownLabels", 3, null },
+		{ "PrestigeDialog.prestigeTotalLabels", 3, null },
+		{ "SceneCharacter.idleAnimationNames", 1, "Idle" },
+	};
 
 	public static void Register()
 	{
 		foreach (string field in StartInactive)
 			Player.StartInactive(field);
+		foreach (string field in LeftEmpty)
+			Player.LeaveEmpty(field);
+		for (int i = 0; i < Carries.GetLength(0); i++)
+		{
+			string part = Carries[i, 1];
+			Player.RegisterContent(Carries[i, 0], go => Carry(go, part));
+		}
+		for (int i = 0; i < Contained.GetLength(0); i++)
+		{
+			string container = Contained[i, 1];
+			Player.RegisterContent(Contained[i, 0], go => InContainer(go, container));
+		}
+		for (int i = 0; i < Lists.GetLength(0); i++)
+		{
+			string[] typeAndField = ((string)Lists[i, 0]).Split('.');
+			int count = (int)Lists[i, 1];
+			object value = Lists[i, 2];
+			Player.RegisterContent(typeAndField[0], go => FillList(go.GetComponent(GameType(typeAndField[0])), typeAndField[1], count, value));
+		}
+		// The staff dialog's cells sit in a scroll view's viewport.
+		Player.RegisterContent("StaffPromotionDialog.cellContainer", InScrollView);
+		Player.RegisterContent("InvestmentScene", go => go.GetComponent(GameType("InvestmentScene")).GetType().GetField("rectTransform").SetValue(go.GetComponent(GameType("InvestmentScene")), go.transform));
+		// The stage fills the canvas (the audience grid is laid out across it).
+		Player.RegisterContent("GameController.activeScene", go => Stretch((RectTransform)go.transform));
 		for (int i = 0; i < Prefabs.GetLength(0); i++)
 			Player.RegisterPrefab(Prefabs[i, 0], Template(Prefabs[i, 0], Prefabs[i, 1]));
 		Player.RegisterScene("LoadingScene", BuildLoadingScene);
@@ -93,16 +214,45 @@ public static class SceneSetup
 		Canvas canvas = root.AddComponent<Canvas>();
 		Component screen = Add(root, "LoadingScreen");
 		if (screen != null)
-			foreach (Component image in FillList(screen, "splashImages", 9))
-				if (image.GetComponent<CanvasRenderer>() == null)
-					image.gameObject.AddComponent<CanvasRenderer>();
+			FillList(screen, "splashImages", 9, null);
 		if (canvas.worldCamera != null && canvas.worldCamera.GetComponent<AudioListener>() == null)
 			canvas.worldCamera.gameObject.AddComponent<AudioListener>();
 	}
 
+	// The main scene: the game's canvas fills the screen, and the scene objects hang below its controller.
 	static void BuildCatClicker()
 	{
-		Add(new GameObject("GameController"), "GameController");
+		GameObject root = new GameObject("GameController");
+		((RectTransform)root.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+		Component controller = Add(root, "GameController");
+		FieldInfo canvas = controller == null ? null : controller.GetType().GetField("canvas");
+		if (canvas != null && canvas.GetValue(controller) != null)
+			Stretch(((Component)canvas.GetValue(controller)).transform as RectTransform);
+		// One locale bar in the scene: the poll widget switches the bar the controller updates.
+		Component poll = controller == null ? null : controller.GetType().GetField("pollWidget").GetValue(controller) as Component;
+		if (poll != null)
+			poll.GetType().GetField("localeWidget").SetValue(poll, controller.GetType().GetField("localeProgressWidget").GetValue(controller));
+		Add(new GameObject("SettingsButton"), "SettingsButton");
+		Add(new GameObject("AchievementButton"), "AchievementButton");
+		// The ability bar: a button for each ability of Data/abilities.csv, bound by its identifier.
+		foreach (string ability in new[] { "invisible_hand", "auto_tap", "campaign_manager", "fundraiser" })
+		{
+			Component button = Add(new GameObject("AbilityButton-" + ability), "AbilityButton");
+			if (button != null)
+				button.GetType().GetField("abilityIdentifier").SetValue(button, ability);
+		}
+		// The starter pack offer sits on the controller's starterPackButton and hides while the live events button
+		// (hidden until an event shows it) is up.
+		Component starter = controller == null ? null : Add(((Component)controller.GetType().GetField("starterPackButton").GetValue(controller)).gameObject, "StarterPackButton");
+		if (starter != null)
+			starter.GetType().GetField("liveEventsButton").SetValue(starter, ((Component)controller.GetType().GetField("liveEventsButton").GetValue(controller)).gameObject);
+	}
+
+	static void Stretch(RectTransform rect)
+	{
+		rect.anchorMin = Vector2.zero;
+		rect.anchorMax = Vector2.one;
+		rect.sizeDelta = Vector2.zero;
 	}
 
 	static void BuildClearScene()
@@ -121,27 +271,25 @@ public static class SceneSetup
 		return go.AddComponent(type);
 	}
 
-	// Fills a list or array field with that many blank children carrying its element type; returns the components.
-	static List<Component> FillList(Component owner, string fieldName, int count)
+	// Fills an empty list or array field with that many copies of the value, or else blank children carrying its
+	// element type.
+	static void FillList(Component owner, string fieldName, int count, object value)
 	{
-		List<Component> made = new List<Component>();
-		FieldInfo field = owner.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		if (field == null)
-			return made;
+		FieldInfo field = owner == null ? null : owner.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (field == null || (field.GetValue(owner) as IList ?? new object[0]).Count > 0)
+			return;
 		Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
 		IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
 		for (int i = 0; i < count; i++)
 		{
+			if (value != null)
+			{
+				items.Add(value);
+				continue;
+			}
 			GameObject go = new GameObject(fieldName + i);
 			go.transform.SetParent(owner.transform, false);
-			if (element == typeof(GameObject))
-				items.Add(go);
-			else
-			{
-				Component c = go.AddComponent(element);
-				items.Add(c);
-				made.Add(c);
-			}
+			items.Add(element == typeof(GameObject) ? (object)go : typeof(Transform).IsAssignableFrom(element) ? go.transform : go.AddComponent(element));
 		}
 		if (field.FieldType.IsArray)
 		{
@@ -151,7 +299,43 @@ public static class SceneSetup
 		}
 		else
 			field.SetValue(owner, items);
-		return made;
+	}
+
+	// Adds the part: "Type" on the object, "child/Type" on a new child of that name.
+	static void Carry(GameObject go, string part)
+	{
+		int slash = part.IndexOf('/');
+		if (slash >= 0)
+		{
+			GameObject child = new GameObject(part.Substring(0, slash));
+			child.transform.SetParent(go.transform, false);
+			go = child;
+		}
+		Type type = FindType(part.Substring(slash + 1));
+		if (go.GetComponent(type) == null)
+			go.AddComponent(type);
+	}
+
+	// Puts the object into a new container ("name" or "name/Type") where it was.
+	static void InContainer(GameObject go, string container)
+	{
+		string[] parts = container.Split('/');
+		GameObject box = new GameObject(parts[0]);
+		box.transform.SetParent(go.transform.parent, false);
+		if (parts.Length > 1)
+			box.AddComponent(FindType(parts[1]));
+		go.transform.SetParent(box.transform, false);
+	}
+
+	// Puts the object in a scroll view's viewport, as the view's content.
+	static void InScrollView(GameObject content)
+	{
+		GameObject view = new GameObject("scrollView");
+		view.transform.SetParent(content.transform.parent, false);
+		ScrollRect scroll = view.AddComponent<ScrollRect>();
+		Object.Destroy(scroll.content.gameObject);
+		content.transform.SetParent(scroll.viewport, false);
+		scroll.content = (RectTransform)content.transform;
 	}
 
 	static Assembly game;

@@ -1,5 +1,6 @@
-// Stand-in for PlayFab SDK's PlayFabClientAPI: each call is answered on a later frame by this machine's stand-in backend
-// (StandInStore), which reloads the shared store file, does the call's work on it, writes it back and then calls back.
+// Stand-in for PlayFab SDK's PlayFabClientAPI: each call is done when sent by this machine's stand-in backend
+// (StandInStore), which reloads the shared store file, does the call's work on it and writes it back; the answer
+// (the callback) comes on a later frame.
 using System;
 using System.Collections.Generic;
 using PlayFab.ClientModels;
@@ -27,20 +28,22 @@ namespace PlayFab
 
 		static void Call<TResult>(bool needsLogin, bool writes, Work<TResult> work, Action<TResult> resultCallback, Action<PlayFabError> errorCallback)
 		{
+			// The request reaches the backend when it is sent (so a save sent as the app leaves is kept); only the
+			// answer waits for a later frame.
+			TResult result = default(TResult);
+			PlayFabError error = null;
+			try {
+				var store = StandInStore.Load();
+				StandInPlayer me = store.Player(session);
+				if (needsLogin && me == null)
+					throw new StandInError(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
+				result = work(store, me);
+				if (writes)
+					store.Save();
+			} catch (StandInError e) {
+				error = e.error;
+			}
 			Player.RunNextFrame(() => {
-				TResult result = default(TResult);
-				PlayFabError error = null;
-				try {
-					var store = StandInStore.Load();
-					StandInPlayer me = store.Player(session);
-					if (needsLogin && me == null)
-						throw new StandInError(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
-					result = work(store, me);
-					if (writes)
-						store.Save();
-				} catch (StandInError e) {
-					error = e.error;
-				}
 				if (error != null) {
 					if (errorCallback != null)
 						errorCallback(error);

@@ -1,6 +1,6 @@
 // Stands in for PlayFab's backend storage: one JSON file shared by every player of this machine (PLAYFAB_STANDIN_FILE,
 // default <GAME_DATA_DIR>/../playfab-standin.json), read before each call and written after each change, and the title
-// data from PlayFab/TitleData.json next to the program.
+// data from PlayFab/TitleData.json next to the program (or the file PLAYFAB_STANDIN_TITLEDATA names).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,11 +75,13 @@ namespace PlayFab
 			return player;
 		}
 
-		/// <summary>Title data: each top-level value of TitleData.json, strings as they are, objects and arrays as their JSON text.</summary>
+		/// <summary>Title data: each top-level value of TitleData.json (or of the file PLAYFAB_STANDIN_TITLEDATA names), strings as they are, objects and arrays as their JSON text.</summary>
 		public static Dictionary<string, string> TitleData()
 		{
 			var data = new Dictionary<string, string>();
-			string file = Path.Combine(AppContext.BaseDirectory, "PlayFab", "TitleData.json");
+			string file = Environment.GetEnvironmentVariable("PLAYFAB_STANDIN_TITLEDATA");
+			if (String.IsNullOrEmpty(file))
+				file = Path.Combine(AppContext.BaseDirectory, "PlayFab", "TitleData.json");
 			if (!File.Exists(file))
 				return data;
 			using (var doc = JsonDocument.Parse(File.ReadAllText(file)))

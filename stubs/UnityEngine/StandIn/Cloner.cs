@@ -103,6 +103,9 @@ namespace UnityEngine.StandIn
 			Type t = value.GetType();
 			if (t.IsValueType || value is string || value is Delegate || depth > 7)
 				return value;
+			// Listeners added at run time are not part of a copy: each copy gets its own empty event.
+			if (value is UnityEngine.Events.UnityEvent)
+				return Activator.CreateInstance(t);
 			Array array = value as Array;
 			if (array != null)
 			{

@@ -77,17 +77,18 @@ namespace UnityEngine.StandIn
 			Player.Register(c);
 		}
 
-		// Types named by [RequireComponent] attributes, whoever declares that attribute.
+		// Types named by [RequireComponent] attributes on the type or its bases, whoever declares that attribute.
 		static IEnumerable<Type> RequiredComponents(Type type)
 		{
-			foreach (CustomAttributeData a in type.GetCustomAttributesData())
-			{
-				if (a.AttributeType.Name != "RequireComponent")
-					continue;
-				foreach (CustomAttributeTypedArgument arg in a.ConstructorArguments)
-					if (arg.Value is Type)
-						yield return (Type)arg.Value;
-			}
+			for (Type t = type; t != null; t = t.BaseType)
+				foreach (CustomAttributeData a in t.GetCustomAttributesData())
+				{
+					if (a.AttributeType.Name != "RequireComponent")
+						continue;
+					foreach (CustomAttributeTypedArgument arg in a.ConstructorArguments)
+						if (arg.Value is Type)
+							yield return (Type)arg.Value;
+				}
 		}
 
 		// Awake once, then OnEnable if enabled; queued while something is being put together.

@@ -79,6 +79,19 @@ namespace UnityEngine.StandIn
 		// "TypeName.fieldName": the blank object the scene stand-in makes for that field starts inactive.
 		public static void StartInactive(string typeDotField) { SceneFiller.startInactive.Add(typeDotField); }
 
+		// "TypeName.fieldName": the scene stand-in leaves that field empty, as the real scene does (the code finds the object).
+		public static void LeaveEmpty(string typeDotField) { SceneFiller.leftEmpty.Add(typeDotField); }
+
+		// What the real scene's objects hold beyond blanks: complete runs (before Awake) on the blank object the scene
+		// stand-in makes for "TypeName.fieldName", or on each object a "TypeName" component is added to.
+		public static void RegisterContent(string key, Action<GameObject> complete)
+		{
+			List<Action<GameObject>> actions;
+			if (!SceneFiller.content.TryGetValue(key, out actions))
+				SceneFiller.content[key] = actions = new List<Action<GameObject>>();
+			actions.Add(complete);
+		}
+
 		public static void KeyDown(KeyCode key) { Input.Press(key); }
 
 		public static void Shake() { Input.ShakeNextFrame(); }

@@ -1,7 +1,8 @@
 // Part of the engine stand-in: the scene stand-in. When a component is added, each serialized field still null gets
 // what a scene would hold: a blank child object (named after the field) for a GameObject or component field, the
-// singleton's instance for a Singleton subclass, an empty list or array, "" for a string, a new instance of a
-// serializable class. Fields the host names start inactive (dialogs, panels, prefabs).
+// singleton's instance for a Singleton subclass, an empty list or array, a new instance of a
+// serializable class. Fields the host names start inactive (dialogs, panels, prefabs) or stay empty (the code finds
+// the object itself), and the host completes the objects it names with what the real scene's objects hold.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,11 +16,15 @@ namespace UnityEngine.StandIn
 		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		internal static readonly HashSet<string> startInactive = new HashSet<string>();
+		internal static readonly HashSet<string> leftEmpty = new HashSet<string>();
+		internal static readonly Dictionary<string, List<Action<GameObject>>> content = new Dictionary<string, List<Action<GameObject>>>();
 		static readonly List<Type> filling = new List<Type>();
 
 		internal static void Reset()
 		{
 			startInactive.Clear();
+			leftEmpty.Clear();
+			content.Clear();
 			filling.Clear();
 		}
 
@@ -93,12 +98,15 @@ namespace UnityEngine.StandIn
 			{
 				foreach (FieldInfo f in Fields(type))
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null)
+					if (!IsSerialized(f) || f.GetValue(c) != null || Named(leftEmpty, type, f.Name))
 						continue;
 					object value = ValueFor(c, f);
 					if (value != null)
 						f.SetValue(c, value);
 				}
+				// What the host says every object with this component holds.
+				for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+					Complete(TypeName(t), c.gameObject_);
 			}
 			finally
 			{
@@ -110,9 +118,9 @@ namespace UnityEngine.StandIn
 		{
 			Type t = f.FieldType;
 			if (t == typeof(GameObject))
-				return Blank(owner, f).gameObject;
+				return Completed(owner, f, Blank(owner, f));
 			if (typeof(Transform).IsAssignableFrom(t))
-				return Blank(owner, f).transform;
+				return Completed(owner, f, Blank(owner, f)).transform;
 			if (typeof(Component).IsAssignableFrom(t))
 			{
 				// A type already being filled further up (a cell pointing back at its dialog) stays null,
@@ -122,16 +130,16 @@ namespace UnityEngine.StandIn
 				Object instance = SingletonInstance(t) as Object;
 				if (instance != null && t.IsInstanceOfType(instance))
 					return instance;
-				return Blank(owner, f).AddComponent(t);
+				Component made = Blank(owner, f).AddComponent(t);
+				Completed(owner, f, made.gameObject_);
+				return made;
 			}
 			return PlainValue(t, 0);
 		}
 
-		// Values of fields that are not engine objects: "", empty lists and arrays, new serializable objects.
+		// Values of fields that are not engine objects: empty lists and arrays, new serializable objects.
 		internal static object PlainValue(Type t, int depth)
 		{
-			if (t == typeof(string))
-				return "";
 			if (t.IsArray)
 				return Array.CreateInstance(t.GetElementType(), 0);
 			if (IsList(t))
@@ -157,23 +165,40 @@ namespace UnityEngine.StandIn
 		{
 			GameObject go = new GameObject(f.Name);
 			go.transform.SetParent(owner.transform, false);
-			if (StartsInactive(owner.GetType(), f.Name))
+			if (Named(startInactive, owner.GetType(), f.Name))
 				go.SetActiveRaw(false);
 			return go;
 		}
 
-		static bool StartsInactive(Type type, string field)
+		// The blank made for owner's field, with what the host says the scene's object there holds.
+		static GameObject Completed(Component owner, FieldInfo f, GameObject blank)
+		{
+			for (Type t = owner.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+				Complete(TypeName(t) + "." + f.Name, blank);
+			return blank;
+		}
+
+		static void Complete(string key, GameObject go)
+		{
+			List<Action<GameObject>> actions;
+			if (content.TryGetValue(key, out actions))
+				foreach (Action<GameObject> action in actions)
+					action(go);
+		}
+
+		// Whether "TypeName.field" is in the set for the type or one of its bases.
+		static bool Named(HashSet<string> set, Type type, string field)
 		{
 			for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
-			{
-				string name = t.Name;
-				int tick = name.IndexOf('`');
-				if (tick >= 0)
-					name = name.Substring(0, tick);
-				if (startInactive.Contains(name + "." + field))
+				if (set.Contains(TypeName(t) + "." + field))
 					return true;
-			}
 			return false;
+		}
+
+		static string TypeName(Type t)
+		{
+			int tick = t.Name.IndexOf('`');
+			return tick >= 0 ? t.Name.Substring(0, tick) : t.Name;
 		}
 
 		// The instance of the project's Singleton<T> base, found by its name since the engine cannot see the game.

@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(CanvasRenderer))]
 	public abstract class Graphic : UIBehaviour
 	{
 		public virtual Color color { get; set; } = Color.white;
@@ -11,16 +12,10 @@ namespace UnityEngine.UI
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-		// Every graphic carries a CanvasRenderer; one is added the first time it is asked for.
+		// Every graphic carries a CanvasRenderer (added with it).
 		public CanvasRenderer canvasRenderer
 		{
-			get
-			{
-				CanvasRenderer renderer = GetComponent<CanvasRenderer>();
-				if (renderer == null)
-					renderer = gameObject.AddComponent<CanvasRenderer>();
-				return renderer;
-			}
+			get { return GetComponent<CanvasRenderer>(); }
 		}
 
 		// Marks the graphic for redrawing; there is nothing to redraw here.

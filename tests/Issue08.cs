@@ -1,0 +1,105 @@
+// Issue 8: the game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
+// for a new player and for the same player again, restarts from ClearScene, and a tap on the stage raises the votes.
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class Issue08
+{
+	static void Tap(GameBoot game, double holdSeconds = 0)
+	{
+		game.Run("call GameController.ClickDown");
+		if (holdSeconds > 0)
+			game.Wait(holdSeconds);
+		game.Run("call GameController.Click 300,600");
+		game.Run("call GameController.ClickUp");
+	}
+
+	static double Votes() { return InventoryManager.instance.InventoryOfItem("votes"); }
+
+	static void AssertInMainScene(GameBoot game)
+	{
+		Assert.True(SceneManager.GetSceneByName("CatClicker").isLoaded);
+		Assert.False(SceneManager.GetSceneByName("LoadingScene").isLoaded);
+		Assert.True(BackendManager.instance.loggedIn);
+		Assert.Equal("GameController#1 GameController active", game.Run("list GameController"));
+		Assert.DoesNotContain("Exception:", game.Log);
+	}
+
+	[Fact]
+	public void NewPlayerBootsTapsAndComesBackToTheSameGame()
+	{
+		GameBoot first = new GameBoot();
+		string folder = first.Folder, playerId;
+		try
+		{
+			AssertInMainScene(first);
+			Assert.Contains("No save found, starting a new game", first.Log);
+			playerId = BackendManager.instance.playfabID;
+			// A new player is greeted by the candidate picker, the first tutorial step.
+			Assert.Contains("GuideManager Step Started: 0 - CreateCat", first.Log);
+			Assert.Equal(0, Votes());
+
+			Tap(first);
+			first.Wait(2);
+			Assert.Equal(1, Votes());
+			Assert.Equal("1", first.Run("get GameController.votersLabel"));
+			Assert.DoesNotContain("Exception:", first.Log);
+			first.Run("quit");
+		}
+		finally
+		{
+			first.Dispose(true);
+		}
+		using (GameBoot again = new GameBoot(folder))
+		{
+			AssertInMainScene(again);
+			Assert.Equal(playerId, BackendManager.instance.playfabID);
+			Assert.Contains("Loading local save", again.Log);
+			Assert.Equal(1, Votes());
+			Assert.Equal("1", again.Run("get GameController.votersLabel"));
+		}
+	}
+
+	[Fact]
+	public void ResetGameRestartsFromLoadingSceneWithTheSave()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Tap(game);
+			game.Wait(2);
+			object oldController = GameController.instance;
+			game.Run("call GameManager.ResetGame true");
+			game.Wait(20);
+			Assert.NotSame(oldController, GameController.instance);
+			AssertInMainScene(game);
+			Assert.Contains("Loading local save", game.Log);
+			Assert.Equal(1, Votes());
+			// The restarted scene takes taps as the first one did.
+			Tap(game);
+			game.Wait(2);
+			Assert.Equal(2, Votes());
+		}
+	}
+
+	[Fact]
+	public void DuplicateClicksAndLongHoldsGiveNoVotes()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Tap(game);
+			// The same click delivered twice in one frame counts once.
+			game.Run("call GameController.Click 300,600");
+			// A press held past tap_hold_threshold (1.5 s by default) is no tap.
+			game.Wait(0.5);
+			Tap(game, 2);
+			game.Wait(2);
+			Assert.Equal(1, Votes());
+			double taps = AchievementManager.instance.GetRecord("num_taps");
+			Tap(game);
+			game.Wait(2);
+			Assert.Equal(2, Votes());
+			Assert.Equal(taps + 1, AchievementManager.instance.GetRecord("num_taps"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+}
