@@ -39,7 +39,7 @@ public class FiniteBoost : Boost, IFiniteBoost
 
 	public void SetDuration(float duration)
 	{
-		this.duration = duration;
+		this.duration = this.currentDuration = duration;
 	}
 
 	public float GetDuration()

@@ -909,9 +909,8 @@ public class TaskManager : Singleton<TaskManager>
 
             FiniteBoost finiteBoost = finiteBoosts[i] as FiniteBoost;
 
-            // A non-empty whitelist limits the boost to the tasks listed. The blacklist always
-            // excludes a task.
-            if ((finiteBoost.whitelistedTaskIDs.Count > 0 && !finiteBoost.whitelistedTaskIDs.Contains(task.identifier)) || finiteBoost.blacklistedTaskIDs.Contains(task.identifier))
+            // The boost reaches the tasks live play gives it: its flag, else its whitelist less its blacklist.
+            if (!BoostManager.instance.ApplicableTasksForBoost(finiteBoost).Contains(task.identifier))
             {
                 // not included (hence doesn't contribute), continue
                 continue;

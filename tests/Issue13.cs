@@ -110,6 +110,7 @@ public class Issue13
 			}
 			for (int i = 0; i < 10 && !game.Log.Contains("event complete_election"); i++)
 				game.Wait(1);
+			System.IO.File.WriteAllText("/tmp/I13/game1.log", game.Log + game.Run("get GameController.electionTimeRemaining") + " " + game.Run("get GameController._activeElection") + " " + game.Run("get GameManager.electionActive")+ " " + UnityEngine.Time.time);
 			Assert.Contains("[GooglePlayGames] achievement YOUR_PLAY_GAMES_ID_ELECTION_100 progress 1", game.Log);
 			AchievementButton badge = UnityEngine.Object.FindObjectOfType<AchievementButton>();
 			Assert.Equal(2, badge.unlockedAchievements);

@@ -115,15 +115,28 @@ public static class SceneSetup
 		{ "PrestigeDialog", "CanvasRenderer" },
 		{ "PrestigeDialog.messageLabel", "LayoutElement" },
 		{ "SceneCharacter", "skeleton/SkeletonGraphic" },
+		// The political spot wheel: slices (an image with a label) copied from a template, blur copies of the wheel
+		// faded through their CanvasGroup, and the twinkles of a 3x or 4x win.
+		{ "SpinnerDialog.slotSlice", "Image" },
+		{ "SpinnerDialog.slotSlice", "Text/Text" },
+		{ "SpinnerDialog.wheel", "CanvasGroup" },
+		{ "SpinnerDialog.twinkleEmitter", "ParticleSystem" },
 		// Buttons and badges whose label the code sets through GetComponentInChildren<Text>().
 		{ "AchievementButton.badge", "Text/Text" },
 		{ "AchievementCell.premiumBonus", "Text/Text" },
 		{ "AppRatingDialog.AcceptButton", "Text/Text" },
+		{ "FriendList.facebookButton", "Text/Text" },
+		{ "FriendListCell.boostButton", "Text/Text" },
+		// The Support/Collect All row is a button with a label.
+		{ "FriendButtonCell", "Button" },
+		{ "FriendButtonCell", "Text/Text" },
 		{ "AppRatingDialog.RejectButton", "Text/Text" },
 		{ "IdleCurrencyPopup.doubleButton", "Text/Text" },
 		{ "LoadingScreen.acceptButton", "Text/Text" },
 		{ "LoadingScreen.updateButton", "Text/Text" },
 		{ "MessageSupportersDialog.actionButton", "Text/Text" },
+		{ "PoliticalSpotDialog.actionButton", "Text/Text" },
+		{ "SpinnerDialog.actionButton", "Text/Text" },
 		{ "SettingsButton.badge", "Text/Text" },
 		{ "SettingsMenu.clearSaveButton", "Text/Text" },
 		{ "SettingsMenu.contactBadge", "Text/Text" },
@@ -143,7 +156,8 @@ public static class SceneSetup
 	};
 
 	// Lists the code reads by fixed indices or picks from at random, with as many items as the scene holds: blank
-	// children carrying the element type, or copies of the value given.
+	// children carrying the element type (blank assets for sprites), or copies of the value given (an array gives one
+	// item each).
 	static readonly object[,] Lists =
 	{
 		// Five sky images crossfade over the day's eight segments (mirrored after the fifth), with a colour each.
@@ -159,6 +173,19 @@ public static class SceneSetup
 		{ "PrestigeDialog.prestigeBreakdownLabels", 3, null },
 		{ "PrestigeDialog.prestigeTotalLabels", 3, null },
 		{ "SceneCharacter.idleAnimationNames", 1, "Idle" },
+		// The political spot's banners and wheel slices: one sprite each for 2x, 3x and 4x.
+		{ "SpinnerIcon.bannerSprites", 3, null },
+		{ "SpinnerDialog.slotImages", 3, null },
+		// The six bubbles and TVs of the older political spot dialogs.
+		{ "MessageSupportersDialog.bubbles", 6, null },
+		{ "PoliticalSpotDialog.cells", 6, null },
+		// The customization screen's tabs, one a category: a grid, a tab button, its icons and its badge each.
+		{ "CatCustomizationWidget.categories", 5, new[] { "Skin", "Head", "Face", "Neck", "Back" } },
+		{ "CatCustomizationWidget.contentPanes", 5, null },
+		{ "CatCustomizationWidget.tabButtons", 5, null },
+		{ "CatCustomizationWidget.tabIcons", 5, null },
+		{ "CatCustomizationWidget.tabSelectedIcons", 5, null },
+		{ "CatCustomizationWidget.tabBadges", 5, null },
 	};
 
 	public static void Register()
@@ -184,6 +211,9 @@ public static class SceneSetup
 			object value = Lists[i, 2];
 			Player.RegisterContent(typeAndField[0], go => FillList(go.GetComponent(GameType(typeAndField[0])), typeAndField[1], count, value));
 		}
+		// A political spot bubble or TV carries the name of the campaign it runs: here its object's name.
+		foreach (string spot in new[] { "MessageSupporterBubble", "PoliticalSpotCell" })
+			Player.RegisterContent(spot, go => go.GetComponent(GameType(spot)).GetType().GetField("displayName").SetValue(go.GetComponent(GameType(spot)), go.name));
 		// The staff dialog's cells sit in a scroll view's viewport.
 		Player.RegisterContent("StaffPromotionDialog.cellContainer", InScrollView);
 		Player.RegisterContent("InvestmentScene", go => go.GetComponent(GameType("InvestmentScene")).GetType().GetField("rectTransform").SetValue(go.GetComponent(GameType("InvestmentScene")), go.transform));
@@ -284,7 +314,13 @@ public static class SceneSetup
 		{
 			if (value != null)
 			{
-				items.Add(value);
+				object item = value is Array ? ((Array)value).GetValue(i) : value;
+				items.Add(element.IsEnum && item is string ? Enum.Parse(element, (string)item) : item);
+				continue;
+			}
+			if (element != typeof(GameObject) && !typeof(Component).IsAssignableFrom(element))
+			{
+				items.Add(Activator.CreateInstance(element));
 				continue;
 			}
 			GameObject go = new GameObject(fieldName + i);

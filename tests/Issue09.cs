@@ -1,0 +1,315 @@
+// Issue 9: the main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
+// and thresholds they rest on.
+using System;
+using System.Threading;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class Issue09
+{
+	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
+
+	static double Record(string id) { return AchievementManager.instance.GetRecord(id); }
+
+	// Taps on the stage, one a frame or so (taps closer than 0.02 s count once).
+	static void Tap(GameBoot game, int times = 1)
+	{
+		for (int i = 0; i < times; i++)
+		{
+			game.Run("call GameController.ClickDown");
+			game.Run("call GameController.Click 300,600");
+			game.Run("call GameController.ClickUp");
+			game.Wait(0.05);
+		}
+	}
+
+	// Fills a town before the first election (25 votes at 1 vote a tap) and waits for the next town to come up.
+	static void Rally(GameBoot game)
+	{
+		Tap(game, 26);
+		game.Wait(2);
+	}
+
+	static T Cell<T>(Func<T, bool> match) where T : Object
+	{
+		return Array.Find(Object.FindObjectsOfType<T>(), c => match(c));
+	}
+
+	[Fact]
+	public void TapsAddVotesWhenTheirIconsLandAndALongHoldGivesNothing()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Tap(game, 3);
+			game.Wait(2);
+			Assert.Equal(3, Item("votes"));
+			Assert.Equal(3, Record("num_taps"));
+			Assert.Equal("3", game.Run("get GameController.votersLabel"));
+			Assert.StartsWith("1 ", game.Run("get GameController.votesPerTapLabel"));
+
+			// A press held longer than tap_hold_threshold (1.5 s) is no tap.
+			game.Run("call GameController.ClickDown");
+			game.Wait(1.6);
+			game.Run("call GameController.Click 300,600");
+			game.Run("call GameController.ClickUp");
+			game.Wait(2);
+			Assert.Equal(3, Item("votes"));
+			Assert.Equal(3, Record("num_taps"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void StaffTabHiresAndUpgradesForCashAndStaffPayEveryCycle()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Rally(game);
+			Assert.Equal(10, Item("coin"));
+			game.Run("call BottomMenu.TabClicked Staff");
+			InvestmentCell intern = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
+			InvestmentCell banker = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "phone_banker");
+
+			// The phone banker costs 25: the buy button is locked and a tap on it changes nothing.
+			Assert.False(banker.buyPanel.interactable);
+			game.Do(banker.BuyButtonClicked);
+			Assert.Equal(0, banker.task.Level);
+			Assert.Equal(10, Item("coin"));
+
+			Assert.True(intern.buyPanel.interactable);
+			Assert.Equal("10", intern.costLabel.text);
+			game.Do(intern.BuyButtonClicked);
+			Assert.Equal(1, intern.task.Level);
+			Assert.Equal(0, Item("coin"));
+			Assert.Equal("1", intern.levelLabel.text);
+			Assert.Equal("12", intern.costLabel.text);
+			game.Wait(0.1);
+			Assert.StartsWith("0.5 ", game.Run("get GameController.votersPerSecondLabel"));
+			// The intern pays a vote every 2 s.
+			double votes = Item("votes");
+			game.Wait(4.1);
+			Assert.Equal(votes + 2, Item("votes"));
+
+			// The second town starts the first election; once it is lost the third town pays for the upgrade.
+			Rally(game);
+			game.Wait(31);
+			Assert.False(GameManager.instance.IsElectionActive());
+			Rally(game);
+			Assert.Equal(20, Item("coin"));
+			game.Do(intern.BuyButtonClicked);
+			Assert.Equal(2, intern.task.Level);
+			Assert.Equal(8, Item("coin"));
+			Assert.Equal("2", intern.levelLabel.text);
+			Assert.Equal("13", intern.costLabel.text);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void TapPowerUpgradeRaisesVotesPerTapAndTheTitleChangesAtItsLevel()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Rally(game);
+			game.Run("call BottomMenu.TabClicked Cat");
+			ActiveSkillCell cell = Cell<ActiveSkillCell>(c => c.isActiveAndEnabled);
+			Assert.Equal("Lvl 1", cell.skillLevelLabel.text);
+			Assert.Equal("6", cell.upgradeCostLabel.text);
+			game.Do(cell.UpgradeButtonClicked);
+			Assert.Equal(2, TaskManager.instance.activeTasks[0].Level);
+			Assert.Equal(4, Item("coin"));
+			Assert.Equal("2/tap", cell.skillBonusLabel.text);
+			game.Wait(0.1);
+			Assert.StartsWith("2 ", game.Run("get GameController.votesPerTapLabel"));
+			double votes = Item("votes");
+			Tap(game);
+			game.Wait(2);
+			Assert.Equal(votes + 2, Item("votes"));
+
+			// Not enough cash for the next level (6): nothing is bought.
+			game.Do(cell.UpgradeButtonClicked);
+			Assert.Equal(2, TaskManager.instance.activeTasks[0].Level);
+			Assert.Equal(4, Item("coin"));
+
+			// A save at tap power 9: the next level (14) reaches the "Intern" title of politician_levels.csv.
+			game.Run("call TaskManager.SetStateOfTask tap 9 0");
+			Assert.Equal("Volunteer", GameController.instance.GetActiveLevel().name);
+			Tap(game, 3);
+			game.Wait(2);
+			Assert.Equal(14, Item("coin"));
+			game.Do(cell.UpgradeButtonClicked);
+			Assert.Equal(10, TaskManager.instance.activeTasks[0].Level);
+			Assert.Equal("Intern", GameController.instance.GetActiveLevel().name);
+			Assert.Equal("Cat lands a coveted campaign internship.", game.Run("get NewsFeed._newMsg"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void RalliesFillTheBarPayTheTownAndStartTheElection()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Assert.Equal("0/25", game.Run("get LocaleProgressWidget.localeProgressLabel"));
+			Assert.Equal("0/2", game.Run("get LocaleProgressWidget.localeCount"));
+			Assert.Equal("Homeroom", game.Run("get LocaleProgressWidget.localeNameLabel"));
+			Tap(game, 10);
+			game.Wait(2);
+			Assert.Equal(0.4f, LocaleBar(), 3);
+			Assert.Equal("10/25", game.Run("get LocaleProgressWidget.localeProgressLabel"));
+
+			Tap(game, 16);
+			game.Wait(2);
+			Assert.Equal(1, Item("defeated_locale"));
+			Assert.Equal(10, Item("coin"));
+			Assert.Equal("1/2", game.Run("get LocaleProgressWidget.localeCount"));
+			Assert.Equal("Cafeteria", game.Run("get LocaleProgressWidget.localeNameLabel"));
+			Assert.False(GameManager.instance.IsElectionActive());
+			Assert.Equal("False", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
+
+			// After the office's two towns the election starts by itself, with half of the 100 voters won.
+			Rally(game);
+			Assert.Equal(2, Item("defeated_locale"));
+			Assert.Equal(20, Item("coin"));
+			Assert.True(GameManager.instance.IsElectionActive());
+			Assert.Equal(100, InventoryManager.instance.MaximumForItem("votes"));
+			Assert.InRange(Item("votes"), 40, 70);
+			Assert.Equal("Election", game.Run("get PollWidget.Mode"));
+			Assert.Equal("LEAVE", game.Run("get ElectionButton.buttonText"));
+			Assert.Equal("True", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	static float LocaleBar() { return GameController.instance.localeProgressWidget.localeProgressBar.fillAmount; }
+
+	[Fact]
+	public void WinningTheElectionMovesToTheNextTerm()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Rally(game);
+			Rally(game);
+			Assert.True(GameManager.instance.IsElectionActive());
+			Tap(game, 70);
+			game.Wait(3);
+			Assert.False(GameManager.instance.IsElectionActive());
+			Assert.Equal(1, Record("num_won_elections"));
+			Assert.Equal(1, Item("elections_won_0323"));
+			Assert.Equal(0, Item("defeated_locale"));
+			Assert.Equal("Class President", GameManager.instance.CurrentElectionLevel().name);
+			Assert.Equal(60, InventoryManager.instance.MaximumForItem("votes"));
+			// The win's boost (victory_multiplier_gain), and the cash: the next town's reward twice over.
+			Assert.Equal(1.1, BoostManager.instance.MultiplierForTask("tap", false, true), 6);
+			Assert.Equal(20 + 2 * 25, Item("coin"));
+			Assert.Equal("Principal Barkley", GameManager.instance.currentOpponent.name);
+			Assert.Equal("principal", game.Run("get PollWidget.opponentCell.skeleton.initialSkinName"));
+			Assert.Equal("NonElection", game.Run("get PollWidget.Mode"));
+			Assert.Equal("Cat elected to Class President. The campaign continues.", game.Run("get NewsFeed._newMsg"));
+			Assert.Equal("0/2", game.Run("get LocaleProgressWidget.localeCount"));
+			Assert.Equal("False", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void WithdrawingOrLosingResetsTheVotesAndCountsTheLoss()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Rally(game);
+			Rally(game);
+			game.Run("call ElectionButton.button.onClick.Invoke");
+			game.Wait(0.1);
+			Assert.False(GameManager.instance.IsElectionActive());
+			Assert.Equal(0, Item("votes"));
+			Assert.Equal(25, InventoryManager.instance.MaximumForItem("votes"));
+			Assert.Equal(1, Record("num_lost_elections"));
+			Assert.Equal("Withdrew!", game.Run("get LocaleProgressWidget.localeNameLabel"));
+			Assert.Equal("HOLD", game.Run("get ElectionButton.buttonText"));
+			Assert.Equal("NonElection", game.Run("get PollWidget.Mode"));
+
+			// A second tap on the button within 0.6 s is ignored; a later one runs again.
+			game.Run("call ElectionButton.button.onClick.Invoke");
+			Assert.False(GameManager.instance.IsElectionActive());
+			Thread.Sleep(650);
+			game.Run("call ElectionButton.button.onClick.Invoke");
+			Assert.True(GameManager.instance.IsElectionActive());
+			Assert.Equal(50, Item("votes"));
+
+			// Left alone, the opponent's attacks take the votes and the election is lost.
+			game.Wait(31);
+			Assert.False(GameManager.instance.IsElectionActive());
+			Assert.Equal(2, Record("num_lost_elections"));
+			Assert.Equal(0, Item("votes"));
+			Assert.Equal(0, Record("num_won_elections"));
+			Assert.Equal("CAT loses election for Concerned Citizen in stunning upset.", game.Run("get NewsFeed._newMsg"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	// Ends the running election's clock on the next frame.
+	static void EndClock(GameBoot game)
+	{
+		game.Run("set GameController.electionTimeRemaining 0.01");
+		game.Wait(0.1);
+	}
+
+	[Fact]
+	public void ElectionsAreWonAboveHalfTheVoteOrAtALandslideAndLostAtATieOrTheWithdrawLine()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			// A tie at the bell is a loss.
+			game.Do(GameManager.instance.BeginElection);
+			EndClock(game);
+			Assert.Equal(1, Record("num_lost_elections"));
+
+			// 5% of the vote ends the election at once, lost.
+			game.Do(GameManager.instance.BeginElection);
+			InventoryManager.instance.ChangeInventory("votes", -45);
+			game.Wait(0.1);
+			Assert.False(GameManager.instance.IsElectionActive());
+			Assert.Equal(2, Record("num_lost_elections"));
+
+			// 95% ends it at once, won; with the endorsement guide done the term's political capital comes as a gift.
+			game.Do(EndorsementGuide.instance.GuideFinish);
+			game.Do(GameManager.instance.BeginElection);
+			InventoryManager.instance.ChangeInventory("votes", 45);
+			game.Wait(3);
+			Assert.Equal(1, Record("num_won_elections"));
+			Assert.Equal(GameManager.instance.GetElectionLevel(1).victoryPrestigeTokenGain, Item("political_capital"));
+
+			// One vote over half at the bell wins the next term (300 voters).
+			game.Do(GameManager.instance.BeginElection);
+			Assert.Equal(150, Item("votes"));
+			InventoryManager.instance.ChangeInventory("votes", 1);
+			EndClock(game);
+			Assert.Equal(2, Record("num_won_elections"));
+			Assert.Equal("City Council", GameManager.instance.GetNextElectionLevel().name);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void VotesStopAtTheTownsCapAndTapsDuringTheTownChangeAreLost()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Tap(game, 24);
+			game.Wait(2);
+			Assert.Equal(24, Item("votes"));
+			// The 25th vote fills the town; the two after it land on the full or changing town.
+			Tap(game, 3);
+			for (int i = 0; i < 30; i++)
+			{
+				Assert.True(Item("votes") <= 25);
+				game.Wait(0.05);
+			}
+			Assert.Equal(27, Record("num_taps"));
+			Assert.Equal(1, Item("defeated_locale"));
+			Assert.Equal(0, Item("votes"));
+			Assert.Equal(25, InventoryManager.instance.MaximumForItem("votes"));
+		}
+	}
+}
