@@ -621,8 +621,9 @@ public class CustomizationManager : Singleton<CustomizationManager> {
     // there is room for database corruption/exploitation
     // check the numbers to make sure they add up
     int numberOfAccessories = 0;
-    // Only Back, Neck, Face and Head are summed and compared with the total, so Skin per-category
-    // counts are not part of this check.
+    // Every category UnlockAccessory counts, Skin included, is summed and compared with the total.
+    numberOfAccessories +=
+        NumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Skin);
     numberOfAccessories +=
         NumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Back);
     numberOfAccessories +=
@@ -631,13 +632,14 @@ public class CustomizationManager : Singleton<CustomizationManager> {
         NumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Face);
     numberOfAccessories +=
         NumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Head);
-    // On a mismatch, the total is set to 0 and the four per-category keys are deleted.
+    // On a mismatch, the total is set to 0 and the five per-category keys are deleted.
     // Per-accessory "unlocked" flags are left as they are.
     if (numberOfAccessories != NumberOfUnlockedAccessories()) {
       // zero everything out!
       // we want to dump incorrect data, and we can always repopulate this cloudside
       SetNumberOfUnlockedAccessories(0);
 
+      ClearNumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Skin);
       ClearNumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Back);
       ClearNumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Neck);
       ClearNumberOfUnlockedAccessoriesInCategory(CatAccessory.AccessoryCategory.Face);

@@ -966,7 +966,6 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
 		this.friendsList.gameObject.SetActive(true);
 		Singleton<AnalyticsManager>.instance.TagScreen("friends");
-		OnBackButtonPressed += friendsList.CloseButtonClicked;
 	}
 
 

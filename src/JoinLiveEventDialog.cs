@@ -114,7 +114,7 @@ public class JoinLiveEventDialog : MonoBehaviour {
                 // Resets the button in both outcomes, including when the dialog has already been
                 // hidden after success.
                 joinButton.interactable = true;
-                joinButton.GetComponentInChildren<Text>().text = "Join Event";
+                joinButton.GetComponentInChildren<Text>(true).text = "Join Event";
             });
         }
 

@@ -220,8 +220,9 @@ public class LiveEventsManager : Singleton<LiveEventsManager> {
 	}
 	
 	/// <summary>
-	/// Rewards are paid only after the event has ended and a player entry exists. Clearing groupId
-	/// afterward lets JoinLiveEvent accept a new join.
+	/// Collects only after the event has ended and a player entry exists. The tier's rewards are
+	/// credited by the gift box LiveEventDialog presents when its icons land, not here. Clearing
+	/// groupId afterward lets JoinLiveEvent accept a new join.
 	/// </summary>
 	public void CollectLiveEvent(LiveEvent liveEvent)
 	{
@@ -230,16 +231,6 @@ public class LiveEventsManager : Singleton<LiveEventsManager> {
 		    liveEvent.playerEntry == null) return;
 	
 		var tier = liveEvent.GetCurrentRewardTier();
-	    if (tier != null)
-		{
-			var rewardKeys = new List<string>(tier.rewards.Keys);
-			for (int i=0; i<rewardKeys.Count; i++)
-			{
-				var rewardKey = rewardKeys[i];
-				double amt = tier.rewards[rewardKey];
-				Singleton<InventoryManager>.instance.ChangeInventory(rewardKey, amt);
-			}
-		}
 		
 		liveEvent.groupId = null;
 		liveEvent.joinDate = null;

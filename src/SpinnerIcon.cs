@@ -94,6 +94,8 @@ public class SpinnerIcon : MonoBehaviour
 
             yield return new WaitForSeconds(5);
         }
+
+        isSpinning = false;
     }
 
     public IEnumerator PulseRoutine()

@@ -16,10 +16,11 @@ public sealed class GameBoot : IDisposable
 	bool disposed;
 
 	// folder: a folder of an earlier boot to start again on (same device, same PlayFab store).
-	public GameBoot(string folder = null)
+	// device: the data folder's name in it; another name is another device (player) sharing that store.
+	public GameBoot(string folder = null, string device = "data")
 	{
 		Folder = folder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Folder, "data"));
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Folder, device));
 		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", Path.Combine(Folder, "playfab.json"));
 		Console.SetOut(log);
 		if (!Host.Boot())

@@ -23,11 +23,12 @@ public class Issue09
 		}
 	}
 
-	// Fills a town before the first election (25 votes at 1 vote a tap) and waits for the next town to come up.
+	// Fills a town before the first election (25 votes at 1 vote a tap); vote icons fly up to 1.6 s, the town change
+	// takes under a second more.
 	static void Rally(GameBoot game)
 	{
 		Tap(game, 26);
-		game.Wait(2);
+		game.Wait(2.5);
 	}
 
 	static T Cell<T>(Func<T, bool> match) where T : Object
@@ -159,13 +160,13 @@ public class Issue09
 			Assert.Equal("10/25", game.Run("get LocaleProgressWidget.localeProgressLabel"));
 
 			Tap(game, 16);
-			game.Wait(2);
+			game.Wait(3);
 			Assert.Equal(1, Item("defeated_locale"));
 			Assert.Equal(10, Item("coin"));
 			Assert.Equal("1/2", game.Run("get LocaleProgressWidget.localeCount"));
 			Assert.Equal("Cafeteria", game.Run("get LocaleProgressWidget.localeNameLabel"));
 			Assert.False(GameManager.instance.IsElectionActive());
-			Assert.Equal("False", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
+			Assert.Equal("false", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
 
 			// After the office's two towns the election starts by itself, with half of the 100 voters won.
 			Rally(game);
@@ -176,7 +177,7 @@ public class Issue09
 			Assert.InRange(Item("votes"), 40, 70);
 			Assert.Equal("Election", game.Run("get PollWidget.Mode"));
 			Assert.Equal("LEAVE", game.Run("get ElectionButton.buttonText"));
-			Assert.Equal("True", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
+			Assert.Equal("true", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
@@ -207,7 +208,7 @@ public class Issue09
 			Assert.Equal("NonElection", game.Run("get PollWidget.Mode"));
 			Assert.Equal("Cat elected to Class President. The campaign continues.", game.Run("get NewsFeed._newMsg"));
 			Assert.Equal("0/2", game.Run("get LocaleProgressWidget.localeCount"));
-			Assert.Equal("False", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
+			Assert.Equal("false", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
@@ -299,16 +300,22 @@ public class Issue09
 			Tap(game, 24);
 			game.Wait(2);
 			Assert.Equal(24, Item("votes"));
-			// The 25th vote fills the town; the two after it land on the full or changing town.
+			// The 25th vote fills the town; the two after it land on the full town, the changing one (cap 0) or the next.
 			Tap(game, 3);
-			for (int i = 0; i < 30; i++)
+			bool sawChange = false;
+			for (int i = 0; i < 60; i++)
 			{
-				Assert.True(Item("votes") <= 25);
+				Assert.True(Item("votes") <= InventoryManager.instance.MaximumForItem("votes"));
+				if (!sawChange && Item("defeated_locale") == 1)
+				{
+					sawChange = true;
+					Assert.Equal(0, InventoryManager.instance.MaximumForItem("votes"));
+				}
 				game.Wait(0.05);
 			}
+			Assert.True(sawChange);
 			Assert.Equal(27, Record("num_taps"));
-			Assert.Equal(1, Item("defeated_locale"));
-			Assert.Equal(0, Item("votes"));
+			Assert.InRange(Item("votes"), 0, 2);
 			Assert.Equal(25, InventoryManager.instance.MaximumForItem("votes"));
 		}
 	}

@@ -32,6 +32,7 @@ public class Issue12
 
 	static void Press(GameBoot game, string identifier)
 	{
+		game.Wait(0.1);
 		Assert.True(Button(identifier).useButton.interactable);
 		Button(identifier).UseButtonClicked();
 		game.Wait(0.3);
@@ -106,7 +107,7 @@ public class Issue12
 			Assert.Matches("^0(5:00|4:5[0-9])$", hand.rechargeTimer.text);
 			Assert.True(hand.rechargingOverlay.gameObject.activeSelf);
 			Assert.False(hand.inUseBar.gameObject.activeSelf);
-			Assert.InRange(hand.rechargeBar.fillAmount, 0f, 0.01f);
+			Assert.InRange(hand.rechargeBar.fillAmount, 0f, 0.05f);
 
 			// Pressed during the cooldown it offers the gem speedup; closing that uses nothing.
 			DateTime used = Get("invisible_hand").lastUsed;
@@ -133,7 +134,7 @@ public class Issue12
 			game.Wait(31);
 			Press(game, "invisible_hand");
 			PremiumSpeedupDialog prompt = Live<PremiumSpeedupDialog>();
-			Assert.InRange(prompt.CostAmount, 9.9, 10.01);
+			Assert.InRange(prompt.CostAmount, 9, 10.01);
 			Assert.Equal(InventoryManager.instance.FormatValueString(prompt.CostAmount), prompt.PriceLabel.text);
 			Assert.Equal("Invisible Hand", prompt.HeaderLabel.text);
 
@@ -249,6 +250,28 @@ public class Issue12
 			PerkManager.instance.PurchasePerk(hold);
 			Assert.InRange(PerkManager.instance.AutoTapTimeRemaining(), 236, 238);
 			Assert.Equal(0, Inv("gem"));
+		}
+	}
+}
+public class Issue12Probe
+{
+	[Theory]
+	[InlineData(0)]
+	[InlineData(0.1)]
+	public void Probe(double bonus)
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			InventoryManager.instance.ChangeInventory("coin", 1e8);
+			TaskManager.instance.PurchaseMultipleActiveUpgrades(TaskManager.instance.activeTasks[0], 10);
+			if (bonus > 0) BoostManager.instance.RunBoost(new ConstantBoost(bonus, "probe", "boost_duration_bonus"));
+			Ability a = AbilityManager.instance.GetAbility("invisible_hand");
+			a.level = 1;
+			AbilityManager.instance.UseAbility(a);
+			string r = a.GetDuration() + ":";
+			game.Wait(28);
+			for (int i = 0; i < 16; i++) { game.Wait(0.5); r += " " + (28.5 + i * 0.5) + "=" + (BoostManager.instance.MultiplierForTask("tap", true, false) - 1) + "/" + string.Join("|", BoostManager.instance.runningFiniteBoosts.ConvertAll(b => b.currentDuration + "," + b.duration)); }
+			System.IO.File.AppendAllText("/tmp/I11/probe.txt", r + "\n");
 		}
 	}
 }

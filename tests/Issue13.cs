@@ -101,16 +101,14 @@ public class Issue13
 			game.Run("call AchievementList.CloseButtonClicked");
 			Assert.False(GameController.instance.achievementList.gameObject.activeSelf);
 
-			// 105 taps win two rallies and the first election.
-			for (int i = 0; i < 105; i++)
+			// A hundred taps and more win two rallies and then the first election.
+			for (int i = 0; i < 100 || (i < 1000 && !game.Log.Contains("event complete_election")); i++)
 			{
 				game.Run("call GameController.ClickDown");
 				game.Run("call GameController.Click 200,300");
 				game.Wait(0.05);
 			}
-			for (int i = 0; i < 10 && !game.Log.Contains("event complete_election"); i++)
-				game.Wait(1);
-			System.IO.File.WriteAllText("/tmp/I13/game1.log", game.Log + game.Run("get GameController.electionTimeRemaining") + " " + game.Run("get GameController._activeElection") + " " + game.Run("get GameManager.electionActive")+ " " + UnityEngine.Time.time);
+			game.Wait(0.6);
 			Assert.Contains("[GooglePlayGames] achievement YOUR_PLAY_GAMES_ID_ELECTION_100 progress 1", game.Log);
 			AchievementButton badge = UnityEngine.Object.FindObjectOfType<AchievementButton>();
 			Assert.Equal(2, badge.unlockedAchievements);

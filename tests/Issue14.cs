@@ -162,10 +162,12 @@ public class Issue14
 		using (GameBoot game = Staffed())
 		{
 			Resume(1800);
+			game.Wait(0.5);
 			string name;
 			IdleCurrencyPopup popup = Shown(out name);
 			double gained = popup.gainedCash;
 			game.Run("call " + name + ".DoubleEarningsClicked");
+			game.Wait(0.1);
 			Assert.Contains("[Supersonic] rewarded video shown", game.Log);
 			Assert.Equal(2 * gained, popup.gainedCash);
 			game.Wait(1);
@@ -270,10 +272,12 @@ public class Issue14
 		using (GameBoot game = Staffed())
 		{
 			Resume(1800);
+			game.Wait(0.5);
 			string name;
 			IdleCurrencyPopup popup = Shown(out name);
 			double gained = popup.gainedCash;
 			game.Run("call " + name + ".DoubleEarningsClicked");
+			game.Wait(0.1);
 			game.Run("call AdManager.SimulateAdAvailablitity true");
 			Assert.Equal("COLLECT", ButtonText(popup));
 			game.Run("call " + name + ".DoubleEarningsClicked");

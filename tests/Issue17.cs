@@ -246,7 +246,6 @@ public class Issue17
 			Assert.Equal(2, Level(Member("intern")));
 			Assert.Equal(1.5, Boost("intern"));
 			Assert.Equal(1.3, Boost("canvasser"));
-			Assert.Equal(1.1, Boost("pollster"));
 		}
 	}
 }

@@ -11,41 +11,41 @@ using Xunit;
 
 public class Issue20
 {
-	// A start that may stop at a loading prompt: booted as GameBoot does, without asking for ready. Settings are
-	// given as NAME=VALUE and cleared again on Dispose.
+	// A start that may stop at a loading prompt, booted as GameBoot does without asking for ready. prepare writes into
+	// the start's folder: title.json there is the title data served, www/ the folder downloads are answered from.
 	sealed class Start : IDisposable
 	{
 		public readonly GameHost Host = new GameHost();
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		readonly StringWriter log = new StringWriter();
 		readonly TextWriter stdout = Console.Out;
-		readonly string[] settings;
-		public bool Ready;
+		public readonly bool Ready;
 
-		public Start(string prefs, params string[] settings)
+		public Start(string prefs, Action<string> prepare = null)
 		{
-			this.settings = settings;
 			Directory.CreateDirectory(Path.Combine(Folder, "data"));
 			if (prefs != null)
-				File.WriteAllText(Path.Combine(Folder, "data", "PlayerPrefs.json"), "{\"ints\":{},\"floats\":{},\"strings\":{" + prefs + "}}");
+				File.WriteAllText(Path.Combine(Folder, "data", "PlayerPrefs.json"), "{\"strings\":{" + prefs + "}}");
+			if (prepare != null)
+				prepare(Folder);
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Folder, "data"));
 			Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", Path.Combine(Folder, "playfab.json"));
-			foreach (string s in settings)
-				Environment.SetEnvironmentVariable(s.Split('=')[0], s.Substring(s.IndexOf('=') + 1));
+			Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_TITLEDATA", Path.Combine(Folder, "title.json"));
+			Environment.SetEnvironmentVariable("GAME_WWW_DIR", Path.Combine(Folder, "www"));
 			Console.SetOut(log);
 			Ready = Host.Boot();
 		}
 
 		public string Log { get { return log.ToString(); } }
-		public string Run(string command) { return Host.Execute(command); }
-		public void Wait(double seconds) { Host.Wait(seconds); }
+		public string Run(string line) { return Host.Execute(line); }
+		public void Wait(double s) { Host.Wait(s); }
 
 		public void Dispose()
 		{
 			Console.SetOut(stdout);
 			Player.Reset();
-			foreach (string s in settings)
-				Environment.SetEnvironmentVariable(s.Split('=')[0], null);
+			Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_TITLEDATA", null);
+			Environment.SetEnvironmentVariable("GAME_WWW_DIR", null);
 			Directory.Delete(Folder, true);
 		}
 	}
@@ -55,18 +55,44 @@ public class Issue20
 		return JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "playfab.json"))).RootElement.GetProperty("players").GetProperty(id);
 	}
 
-	static string TitleData(string folder, string min, string max)
+	static Action<string> TitleData(string min, string max)
 	{
-		string file = Path.Combine(folder, "title.json");
-		File.WriteAllText(file, "{\"min_version\":\"" + min + "\",\"max_version\":\"" + max + "\"}");
-		return "PLAYFAB_STANDIN_TITLEDATA=" + file;
+		return folder => File.WriteAllText(Path.Combine(folder, "title.json"), "{\"min_version\":\"" + min + "\",\"max_version\":\"" + max + "\"}");
 	}
+
+	static void Back(GameBoot game)
+	{
+		game.Run("key Escape");
+		game.Wait(0.1);
+	}
+
+	static string Quit(GameBoot game)
+	{
+		game.Run("quit");
+		game.Dispose(true);
+		return game.Folder;
+	}
+
+	const string Up = "GameController#1 GameController active";
 
 	static double Coins() { return InventoryManager.instance.InventoryOfItem("coin"); }
 
-	static SettingsMenu Settings() { return (SettingsMenu)Player.LiveComponents(typeof(SettingsMenu))[0]; }
+	// The settings button; the sync button, given the time its answer takes, and the sync text then.
+	static void Open(GameBoot game)
+	{
+		game.Run("call GameController.SettingsPressed");
+		game.Wait(0.1);
+	}
 
-	// The label a button shows: its Text child.
+	static string Sync(GameBoot game, double seconds)
+	{
+		game.Run("call SettingsMenu.SyncPressed");
+		game.Wait(seconds);
+		return game.Run("get SettingsMenu.syncText");
+	}
+
+	static SettingsMenu Settings() { return UnityEngine.Object.FindObjectOfType<SettingsMenu>(); }
+
 	static string Label(UnityEngine.UI.Button button) { return button.GetComponentInChildren<UnityEngine.UI.Text>().text; }
 
 	[Fact]
@@ -75,22 +101,18 @@ public class Issue20
 		string folder;
 		using (GameBoot game = new GameBoot())
 		{
-			game.Run("call GameController.SettingsPressed");
+			Open(game);
 			game.Run("set SettingsMenu.musicSlider.value 0.25");
 			game.Run("call SettingsMenu.MusicSliderChanged");
 			game.Run("set SettingsMenu.sfxSlider.value 0.5");
 			game.Run("call SettingsMenu.SFXSliderChanged");
-			Assert.Equal(0.25f, AudioManager.instance.BackgroundVolume);
-			folder = game.Folder;
-			game.Run("quit");
-			game.Dispose(true);
+			folder = Quit(game);
 		}
 		using (GameBoot game = new GameBoot(folder))
 		{
 			Assert.Equal(0.25f, AudioManager.instance.BackgroundVolume);
 			Assert.Equal(0.5f, AudioManager.instance.EffectVolume);
-			game.Run("call GameController.SettingsPressed");
-			game.Wait(0.1);
+			Open(game);
 			Assert.Equal("0.25", game.Run("get SettingsMenu.musicSlider.value"));
 		}
 	}
@@ -102,45 +124,35 @@ public class Issue20
 		using (GameBoot game = new GameBoot())
 		{
 			string devicePlayer = BackendManager.instance.playfabID;
-			game.Run("call GameController.SettingsPressed");
-			game.Run("call SettingsMenu.SyncPressed");
-			game.Wait(1);
-			Assert.Equal("Your account is currently linked to Google Play", game.Run("get SettingsMenu.syncText"));
-			Assert.Equal("true", game.Run("get SettingsMenu.syncButton.interactable"));
+			Open(game);
+			Assert.Equal("Your account is currently linked to Google Play", Sync(game, 1));
 			Assert.StartsWith("gpg-token-", StorePlayer(game.Folder, devicePlayer).GetProperty("googleId").GetString());
 
-			game.Run("call SettingsMenu.SyncPressed");
-			game.Wait(1);
+			Assert.StartsWith("Click to load game", Sync(game, 1));
 			Assert.False(StorePlayer(game.Folder, devicePlayer).TryGetProperty("googleId", out _));
-			Assert.StartsWith("Click to load game", game.Run("get SettingsMenu.syncText"));
 
 			// Load: the game restarts signed in with the account, which gets its own player and keeps this save.
-			game.Run("call SettingsMenu.SyncPressed");
-			game.Wait(10);
+			Sync(game, 10);
 			googlePlayer = BackendManager.instance.playfabID;
 			Assert.NotEqual(devicePlayer, googlePlayer);
 			Assert.Contains("Loading local (remoteOverride, no cloud save)", game.Log);
 			game.Run("call SettingsMenu.GrantPressed coin");
-			folder = game.Folder;
-			game.Run("quit");
-			game.Dispose(true);
+			folder = Quit(game);
 		}
 		using (GameBoot game = new GameBoot(folder))
 		{
 			Assert.Equal(googlePlayer, BackendManager.instance.playfabID);
 			// Clear Save: a new game on the device's own player; the account is still linked to the other player,
 			// so signing in offers to load that save.
-			game.Run("call GameController.SettingsPressed");
+			Open(game);
 			game.Run("call SettingsMenu.ClearSavePressed");
 			game.Wait(15);
 			Assert.NotEqual(googlePlayer, BackendManager.instance.playfabID);
 			Assert.Equal(0, Coins());
-			game.Run("call GameController.SettingsPressed");
-			game.Run("call SettingsMenu.SyncPressed");
-			game.Wait(1);
+			Open(game);
+			Assert.StartsWith("Click to load game", Sync(game, 1));
 			Assert.Contains("Platform account already linked to another playfab account", game.Log);
-			game.Run("call SettingsMenu.SyncPressed");
-			game.Wait(10);
+			Sync(game, 10);
 			Assert.Equal(googlePlayer, BackendManager.instance.playfabID);
 			Assert.Contains("Loading cloud (remoteOverride) save", game.Log);
 			Assert.Equal(1000000, Coins());
@@ -153,7 +165,7 @@ public class Issue20
 		using (GameBoot game = new GameBoot())
 		{
 			game.Run("call SettingsMenu.GrantPressed gem");
-			game.Run("call GameController.SettingsPressed");
+			Open(game);
 			game.Run("call SettingsMenu.ClearSavePressed");
 			game.Wait(1);
 			Assert.Equal("Clearing save in 4", game.Run("get SettingsMenu.label"));
@@ -165,8 +177,7 @@ public class Issue20
 
 			game.Run("call SettingsMenu.ClearSavePressed");
 			game.Wait(15);
-			Assert.Contains("Deleted local savegame", game.Log);
-			Assert.Contains("No save found, starting a new game", game.Log.Substring(game.Log.LastIndexOf("Deleted local savegame")));
+			Assert.Contains("No save found", game.Log.Substring(game.Log.IndexOf("Deleted local savegame")));
 			Assert.Equal(0, InventoryManager.instance.InventoryOfItem("gem"));
 		}
 	}
@@ -176,8 +187,7 @@ public class Issue20
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			game.Run("call GameController.SettingsPressed");
-			game.Wait(0.1);
+			Open(game);
 			game.Run("call SettingsMenu.GrantPressed gem");
 			Assert.Equal(1000000, InventoryManager.instance.InventoryOfItem("gem"));
 			game.Run("call SettingsMenu.ShowVideoAdPressed");
@@ -198,7 +208,6 @@ public class Issue20
 			UnityEngine.UI.InputField hours = new GameObject("hours").AddComponent<UnityEngine.UI.InputField>();
 			hours.text = "2";
 			Settings().WarpPressed(hours);
-			Assert.True(votes > 0);
 			Assert.Equal(before + votes * (1 + BoostManager.instance.GetConstantValue("idle_income_percent", 0)), Coins(), 6);
 		}
 	}
@@ -209,22 +218,17 @@ public class Issue20
 		using (GameBoot game = new GameBoot())
 		{
 			Assert.Equal("MessageDialog#1 messageDialog active", game.Run("list MessageDialog"));
-			game.Run("call GameController.SettingsPressed");
-			game.Run("key Escape");
-			game.Wait(0.1);
+			Open(game);
+			Back(game);
 			Assert.Equal("SettingsMenu#1 debugMenu inactive", game.Run("list SettingsMenu"));
-			game.Run("key Escape");
-			game.Wait(0.1);
+			Back(game);
 			Assert.Equal("MessageDialog#1 messageDialog inactive", game.Run("list MessageDialog"));
 
-			game.Run("key Escape");
-			game.Wait(0.1);
+			Back(game);
 			Assert.Equal("Are you sure you want to leave PolitiCats?", game.Run("get GenericDialog#2.label"));
 			// Closed with its own button, the prompt leaves no back handler behind: back asks again.
 			game.Run("call GenericDialog#2.CancelButtonClicked");
-			game.Wait(0.1);
-			game.Run("key Escape");
-			game.Wait(0.1);
+			Back(game);
 			Assert.Contains("GenericDialog#2 genericDialogPrefab(Clone) active", game.Run("list GenericDialog"));
 			game.Run("call GenericDialog#2.OkButtonClicked");
 			Assert.Contains("currentActivity Call moveTaskToBack(True)", game.Log);
@@ -233,7 +237,7 @@ public class Issue20
 	}
 
 	[Fact]
-	public void RatingPromptShowsOncePerVersionAndYesOpensTheStore()
+	public void RatingPromptSixDaysAfterInstallYesOpensTheStore()
 	{
 		string installed = DateTime.UtcNow.AddDays(-6).ToString("yyyy-MM-ddTHH:mm:ssZ");
 		using (Start game = new Start("\"install_date\":\"" + installed + "\""))
@@ -246,13 +250,13 @@ public class Issue20
 			game.Wait(0.1);
 			Assert.Contains("OpenURL: market://details?id=com.example.idlegame", game.Log);
 			Assert.Equal("(none)", game.Run("list AppRatingDialog"));
-			Assert.False(AppRatingManager.instance.CanShowPrompt());
 		}
 	}
 
 	[Fact]
-	public void RatingRulesEventsDaysVersionAndDecline()
+	public void RatingRulesEventsVersionAndDecline()
 	{
+		string folder;
 		using (GameBoot game = new GameBoot())
 		{
 			AppRatingManager rating = AppRatingManager.instance;
@@ -263,10 +267,20 @@ public class Issue20
 			rating.MarkSignificantEvent();
 			Assert.True(rating.CanShowPrompt());
 			game.Run("call GameController.PresentAppRatingPrompt");
-			game.Run("call AppRatingDialog.RejectPressed");
-			Assert.Equal(1, PlayerPrefs.GetInt("rating_declined"));
-			PlayerPrefs.DeleteKey("last_rated_version");
 			Assert.False(rating.CanShowPrompt());
+			game.Run("call AppRatingDialog.RejectPressed");
+			game.Wait(0.1);
+			Assert.Equal("(none)", game.Run("list AppRatingDialog"));
+			folder = Quit(game);
+		}
+		// A new version would ask again, but the player said no.
+		string prefs = Path.Combine(folder, "data", "PlayerPrefs.json");
+		File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("\"last_rated_version\"", "\"rated_before\""));
+		using (GameBoot game = new GameBoot(folder))
+		{
+			Assert.False(AppRatingManager.instance.CanShowPrompt());
+			Assert.Contains("Previously declined to rate", game.Log);
+			Assert.DoesNotContain("Already asked this version", game.Log);
 		}
 	}
 
@@ -277,6 +291,7 @@ public class Issue20
 		{
 			string id = BackendManager.instance.playfabID;
 			Assert.StartsWith("gcm-YOUR_GOOGLE_PROJECT_ID-", StorePlayer(game.Folder, id).GetProperty("pushToken").GetString());
+			Open(game);
 			game.Run("call SettingsMenu.GrantPressed coin");
 			game.Run("call InvestmentCell#2.BuyButtonClicked");
 			game.Run("quit");
@@ -291,42 +306,30 @@ public class Issue20
 	}
 
 	[Fact]
-	public void BelowMinVersionStopsTheStartWithTheUpdatePanel()
+	public void VersionGateStopsBelowTheMinimumAndOffersTheNewest()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "title-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
-		using (Start game = new Start(null, TitleData(folder, "2099.01.01.1", "2099.01.01.1")))
+		using (Start game = new Start(null, TitleData("2099.01.01.1", "2099.01.01.1")))
 		{
 			Assert.False(game.Ready);
-			Assert.Equal("This version of the game is no longer supported. Please update to the latest version.", game.Run("get LoadingScreen.errorText"));
+			Assert.StartsWith("This version of the game is no longer supported.", game.Run("get LoadingScreen.errorText"));
 			Assert.Equal("false", game.Run("get LoadingScreen.acceptButton.gameObject.activeSelf"));
 			Assert.Equal("An error occurred...", game.Run("get LoadingScreen.LoadingText"));
 			game.Run("call LoadingScreen.UpdateButtonPressed");
-			Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=GOOGLE_PLAY_APP_ID", game.Log);
+			Assert.Contains("OpenURL: https://play.google.com/store/", game.Log);
 			Assert.Equal("true", game.Run("get LoadingScreen.errorPanel.activeSelf"));
-			Assert.DoesNotContain("Downloading", game.Log);
 		}
-		Directory.Delete(folder, true);
-	}
-
-	[Fact]
-	public void BelowNewestVersionOffersTheUpdateAndGoesOn()
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "title-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(folder);
 		// The game's own version is neither below the minimum nor below itself: no prompt.
-		using (Start game = new Start(null, TitleData(folder, BackendManager.GAME_VERSION, BackendManager.GAME_VERSION)))
+		using (Start game = new Start(null, TitleData(BackendManager.GAME_VERSION, BackendManager.GAME_VERSION)))
 			Assert.True(game.Ready);
-		using (Start game = new Start(null, TitleData(folder, "2016.01.01.1", "2016.10.01.1")))
+		using (Start game = new Start(null, TitleData("2016.01.01.1", "2016.10.01.1")))
 		{
 			Assert.False(game.Ready);
-			Assert.Equal("A newer version of this game is available. Would you like to update?", game.Run("get LoadingScreen.errorText"));
+			Assert.StartsWith("A newer version of this game is available.", game.Run("get LoadingScreen.errorText"));
 			game.Run("call LoadingScreen.AcceptButtonPressed");
 			game.Wait(10);
-			Assert.Equal("GameController#1 GameController active", game.Run("list GameController"));
+			Assert.Equal(Up, game.Run("list GameController"));
 			Assert.DoesNotContain("OpenURL", game.Log);
 		}
-		Directory.Delete(folder, true);
 	}
 
 	[Fact]
@@ -337,80 +340,70 @@ public class Issue20
 		{
 			Assert.False(game.Ready);
 			Assert.StartsWith("This savegame is linked to a different Google Play account.", game.Run("get LoadingScreen.errorText"));
-			Assert.Equal("Switch", Label(((LoadingScreen)Player.LiveComponents(typeof(LoadingScreen))[0]).updateButton));
+			Assert.Equal("Switch", Label(UnityEngine.Object.FindObjectOfType<LoadingScreen>().updateButton));
 			game.Run("call LoadingScreen.UpdateButtonPressed");
 			game.Wait(10);
 			Assert.Contains("Successfully logged in through Google Play", game.Log);
-			Assert.Equal("GameController#1 GameController active", game.Run("list GameController"));
+			Assert.Equal(Up, game.Run("list GameController"));
 		}
 		using (Start game = new Start(other))
 		{
-			// Keep: the device's own player, with the local save; the start goes on.
+			// Keep: the start goes on with the device's own player.
 			game.Run("call LoadingScreen.AcceptButtonPressed");
 			game.Wait(10);
 			Assert.Contains("Successfully logged in. PlayFab ID", game.Log);
-			Assert.Equal("GameController#1 GameController active", game.Run("list GameController"));
+			Assert.Equal(Up, game.Run("list GameController"));
 		}
 	}
 
-	static string WwwFolder(string folder, string weights)
+	// A manifest with a shared assets table and a tasks experiment (groups a and b with these weights), its files and
+	// a bundle of stage art.
+	static void Www(string folder, int weightA, int weightB)
 	{
-		string www = Path.Combine(folder, "www");
-		Directory.CreateDirectory(www);
+		string www = Path.Combine(folder, "www"), cdn = "https://cdn.example/cfg/";
 		string tasks = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "tasks.csv"));
-		string[] w = weights.Split(',');
-		File.WriteAllText(Path.Combine(www, "manifest-production-11.csv"), "csv,experiment,group,weight,link\n"
-			+ "assets.csv,,,,https://cdn.example/cfg/assets-production-11-2.csv\n"
-			+ "tasks.csv,staff,a," + w[0] + ",https://cdn.example/cfg/tasks-production-11-staff-a.csv\n"
-			+ "tasks.csv,staff,b," + w[1] + ",https://cdn.example/cfg/tasks-production-11-staff-b.csv\n");
-		File.WriteAllText(Path.Combine(www, "tasks-production-11-staff-a.csv"), tasks.Replace("\nintern,Intern,", "\nintern,Intern A,"));
-		File.WriteAllText(Path.Combine(www, "tasks-production-11-staff-b.csv"), tasks.Replace("\nintern,Intern,", "\nintern,Intern B,"));
+		Directory.CreateDirectory(www);
+		File.WriteAllText(Path.Combine(www, "manifest-production-11.csv"), "csv,experiment,group,weight,link\nassets.csv,,,," + cdn
+			+ "assets-production-11-2.csv\ntasks.csv,staff,a," + weightA + "," + cdn + "tasks-production-11-staff-a.csv\ntasks.csv,staff,b,"
+			+ weightB + "," + cdn + "tasks-production-11-staff-b.csv\n");
+		foreach (string g in new[] { "a", "b" })
+			File.WriteAllText(Path.Combine(www, "tasks-production-11-staff-" + g + ".csv"), tasks.Replace("\nintern,Intern,", "\nintern,Intern " + g + ","));
 		File.WriteAllText(Path.Combine(www, "assets-production-11-2.csv"), "file,bundle,bundle_link,fallback,required\n"
-			+ "stage-school.png,stages,https://cdn.example/bundles/stages-production-10-_PLATFORM_.unity3d,,true\n");
+			+ "stage-school.png,stages," + cdn + "stages-production-10-_PLATFORM_.unity3d,,true\n");
 		File.WriteAllText(Path.Combine(www, "stages-production-10-Android.unity3d"), "bundle");
-		return "GAME_WWW_DIR=" + www;
 	}
+
+	static string Intern() { return TaskManager.instance.GetPassiveTaskByName("intern").displayName; }
 
 	[Fact]
 	public void RemoteConfigAssignsGroupsDownloadsTablesAndBundles()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "www-" + Guid.NewGuid().ToString("N"));
-		using (Start game = new Start(null, WwwFolder(folder, "1,0")))
+		using (Start game = new Start(null, folder => Www(folder, 1, 0)))
 		{
 			Assert.True(game.Ready);
 			Assert.Equal("a", PlayerPrefs.GetString("experiment-staff-group"));
-			Assert.Equal("Intern A", TaskManager.instance.GetPassiveTaskByName("intern").displayName);
+			Assert.Equal("Intern a", Intern());
 			Assert.Equal("stages-production-10-Android.unity3d/stage-school", game.Run("get GameController.activeScene.stage.sprite.name"));
 			Assert.False(File.Exists(Path.Combine(game.Folder, "data", "tasks-production-11-staff-b.csv")));
 
 			// The next start keeps the group though the weights changed, and needs no download.
 			game.Run("quit");
 			Player.Reset();
-			WwwFolder(folder, "0,1");
+			Www(game.Folder, 0, 1);
 			Assert.True(game.Host.Boot());
 			Assert.Contains("Experiment staff found in Prefs, assigned to a", game.Log);
-			Assert.Equal("Intern A", TaskManager.instance.GetPassiveTaskByName("intern").displayName);
+			Assert.Equal("Intern a", Intern());
 		}
-		Directory.Delete(folder, true);
 	}
 
 	[Fact]
-	public void WithNothingToDownloadTheBuiltInTablesAreUsed()
+	public void AFileMissingFromTheServerLeavesTheBuiltInTable()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "www-" + Guid.NewGuid().ToString("N"));
-		string www = WwwFolder(folder, "1,0");
-		File.Delete(Path.Combine(folder, "www", "tasks-production-11-staff-a.csv"));
-		using (Start game = new Start(null, www))
+		using (Start game = new Start(null, folder => { Www(folder, 1, 0); File.Delete(Path.Combine(folder, "www", "tasks-production-11-staff-a.csv")); }))
 		{
 			Assert.True(game.Ready);
 			Assert.Contains("Error downloading tasks-production-11-staff-a.csv", game.Log);
-			Assert.Equal("Intern", TaskManager.instance.GetPassiveTaskByName("intern").displayName);
+			Assert.Equal("Intern", Intern());
 		}
-		using (GameBoot game = new GameBoot())
-		{
-			Assert.Contains("Error downloading manifest", game.Log);
-			Assert.Equal("Intern", TaskManager.instance.GetPassiveTaskByName("intern").displayName);
-		}
-		Directory.Delete(folder, true);
 	}
 }

@@ -126,6 +126,9 @@ public static class SceneSetup
 		{ "AchievementCell.premiumBonus", "Text/Text" },
 		{ "AppRatingDialog.AcceptButton", "Text/Text" },
 		{ "FriendList.facebookButton", "Text/Text" },
+		{ "JoinLiveEventDialog.joinButton", "Text/Text" },
+		// An icon label sizes its icon through the icon's LayoutElement.
+		{ "IconLabel.icon", "LayoutElement" },
 		{ "FriendListCell.boostButton", "Text/Text" },
 		// The Support/Collect All row is a button with a label.
 		{ "FriendButtonCell", "Button" },
@@ -186,6 +189,12 @@ public static class SceneSetup
 		{ "CatCustomizationWidget.tabIcons", 5, null },
 		{ "CatCustomizationWidget.tabSelectedIcons", 5, null },
 		{ "CatCustomizationWidget.tabBadges", 5, null },
+		// The live event screen: the podium (a rank sprite each for 1st to 3rd), the player and the neighbours on each
+		// side; a reward tier shows up to two rewards.
+		{ "LiveEventDialog.topPlayers", 3, null },
+		{ "LiveEventTopPlayer.rankSprites", 3, null },
+		{ "LiveEventDialog.players", 3, null },
+		{ "LiveEventTierCell.rewardLabels", 2, null },
 	};
 
 	public static void Register()
@@ -276,6 +285,17 @@ public static class SceneSetup
 		Component starter = controller == null ? null : Add(((Component)controller.GetType().GetField("starterPackButton").GetValue(controller)).gameObject, "StarterPackButton");
 		if (starter != null)
 			starter.GetType().GetField("liveEventsButton").SetValue(starter, ((Component)controller.GetType().GetField("liveEventsButton").GetValue(controller)).gameObject);
+		// The live events button sits in a panel that carries its LiveEventsButton (which shows and hides it).
+		Component events = controller == null ? null : (Component)controller.GetType().GetField("liveEventsButton").GetValue(controller);
+		if (events != null)
+		{
+			GameObject panel = new GameObject("liveEventsPanel");
+			panel.transform.SetParent(events.transform.parent, false);
+			events.transform.SetParent(panel.transform, false);
+			Component shower = Add(panel, "LiveEventsButton");
+			if (shower != null)
+				shower.GetType().GetField("button").SetValue(shower, events);
+		}
 	}
 
 	static void Stretch(RectTransform rect)

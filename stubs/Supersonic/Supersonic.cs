@@ -1,8 +1,9 @@
 // Stand-in for the Supersonic ad SDK's agent (Supersonic.Agent). There are no ads here: a rewarded
-// video is always available and never capped; showing one raises, at once, opened, start, end,
+// video is always available and never capped; showing one raises, on the next frame, opened, start, end,
 // rewarded (for the placement asked for, or the default placement) and closed. The offerwall is always
 // available; showing it raises opened and closed, and it never credits anything. Calls are printed.
 using UnityEngine;
+using UnityEngine.StandIn;
 
 public class Supersonic
 {
@@ -59,11 +60,15 @@ public class Supersonic
 	public void showRewardedVideo(string placementName)
 	{
 		Debug.Log("[Supersonic] rewarded video shown for " + placementName);
-		SupersonicEvents.RewardedVideoAdOpened();
-		SupersonicEvents.VideoStart();
-		SupersonicEvents.VideoEnd();
-		SupersonicEvents.RewardedVideoAdRewarded(new SupersonicPlacement(placementName, RewardName, RewardAmount));
-		SupersonicEvents.RewardedVideoAdClosed();
+		// The SDK's events reach the game as messages, on the next frame.
+		Player.RunNextFrame(delegate
+		{
+			SupersonicEvents.RewardedVideoAdOpened();
+			SupersonicEvents.VideoStart();
+			SupersonicEvents.VideoEnd();
+			SupersonicEvents.RewardedVideoAdRewarded(new SupersonicPlacement(placementName, RewardName, RewardAmount));
+			SupersonicEvents.RewardedVideoAdClosed();
+		});
 	}
 
 	public void initOfferwall(string appKey, string userId)

@@ -1,8 +1,9 @@
 // Stand-in for Tacticsoft's TableView: a vertical list of cells from a data source. ReloadData asks
 // the data source for the row count, each row's height and a cell for every row, and keeps the cells
-// as its children, stacked from the top; cells of the previous load wait, inactive, to be handed out
-// again by GetReusableCell. Setting the data source reloads on the table's next frame. The scroll
-// offset is kept between 0 and the content height less the table's own height.
+// as its children, stacked from the top (a cell the data source hides stays hidden in its row); cells
+// of the previous load wait, inactive, to be handed out again, active, by GetReusableCell. Setting the
+// data source reloads on the table's next frame. The scroll offset is kept between 0 and the content
+// height less the table's own height.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -56,14 +57,14 @@ namespace Tacticsoft
 					RectTransform cellRect = cell.transform as RectTransform;
 					if (cellRect != null)
 						cellRect.anchoredPosition = new Vector2(cellRect.anchoredPosition.x, -m_contentHeight);
-					cell.gameObject.SetActive(true);
 				}
 				m_contentHeight += height;
 			}
 			scrollY = m_scrollY;
 		}
 
-		// An unused cell with that reuse identifier, or null when there is none.
+		// An unused cell with that reuse identifier, or null when there is none; it is handed out active, as the row
+		// the data source fills it for.
 		public TableViewCell GetReusableCell(string reuseIdentifier)
 		{
 			for (int i = 0; i < m_reusableCells.Count; i++)
@@ -77,6 +78,7 @@ namespace Tacticsoft
 				if (cell.reuseIdentifier == reuseIdentifier)
 				{
 					m_reusableCells.RemoveAt(i);
+					cell.gameObject.SetActive(true);
 					return cell;
 				}
 			}

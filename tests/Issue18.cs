@@ -1,0 +1,484 @@
+// Issue 18: friends between players of this machine (devices sharing one PlayFab store): friend codes, requests,
+// support and its collection, chat, removal, the friends badge and Facebook; then the rules they rest on.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Tacticsoft;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class Issue18
+{
+	static FriendManager Friends { get { return FriendManager.instance; } }
+
+	// A game over several sessions; the folder (the players' devices and their shared store) goes at the end.
+	static void Play(Action<string> sessions)
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			sessions(folder);
+		}
+		finally
+		{
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+		}
+	}
+
+	// One session of a player: its device boots on the shared store, acts and quits.
+	static void As(string folder, string device, Action<GameBoot> act)
+	{
+		GameBoot game = new GameBoot(folder, device);
+		try
+		{
+			act(game);
+			Assert.DoesNotContain("Exception:", game.Log);
+			game.Run("quit");
+		}
+		finally
+		{
+			game.Dispose(true);
+		}
+	}
+
+	// A new player names its cat, gives it a slogan and another coat, and starts; returns its friend code.
+	static string NewCat(GameBoot game, string name)
+	{
+		game.Run("set SelectCatWidget.nameInput.text " + name);
+		game.Run("call SelectCatWidget.NameEditingFinished");
+		game.Run("set SelectCatWidget.sloganInput.text Vote " + name);
+		game.Run("call SelectCatWidget.SloganEditingFinished");
+		game.Run("call SelectCatWidget.RightButtonClicked");
+		game.Run("call SelectCatWidget.StartClicked");
+		GuideManager.instance.GuideFinish();
+		game.Wait(1);
+		return Friends.friendCode;
+	}
+
+	static FriendList Open(GameBoot game)
+	{
+		game.Run("call GameController.OpenFriendsList");
+		game.Wait(0.5);
+		return GameController.instance.friendsList;
+	}
+
+	// The list as shown, row by row: "# section", "[button]" (with "-" when it is off) or the friend's name.
+	static List<string> Shown(FriendList list)
+	{
+		List<string> rows = new List<string>();
+		int count = ((ITableViewDataSource)list).GetNumberOfRowsForTableView(list.tableview);
+		for (int i = 0; i < count; i++)
+		{
+			TableViewCell cell = list.tableview.GetCellAtRow(i);
+			if (cell is SeparatorCell)
+				rows.Add("# " + ((SeparatorCell)cell).titleText.text);
+			else if (cell is FriendButtonCell)
+				rows.Add("[" + Label(cell.GetComponent<Button>()) + (cell.GetComponent<Button>().interactable ? "]" : "-]"));
+			else
+				rows.Add(cell == null ? "?" : ((FriendListCell)cell).nameText.text);
+		}
+		return rows;
+	}
+
+	static FriendListCell Row(string name)
+	{
+		return Object.FindObjectsOfType<FriendListCell>().Single(c => c.gameObject.activeInHierarchy && c.nameText.text == name);
+	}
+
+	static FriendButtonCell AllButton()
+	{
+		return Object.FindObjectsOfType<FriendButtonCell>().Single(c => c.gameObject.activeInHierarchy);
+	}
+
+	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
+
+	static GenericDialog Dialog()
+	{
+		return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy);
+	}
+
+	// The friend-code dialog: the code typed, then Invite; the answer has arrived after the wait.
+	static void Invite(GameBoot game, FriendList list, string code)
+	{
+		list.FriendCodeButtonClicked();
+		list.friendCodeInput.text = code;
+		list.InviteClicked();
+		game.Wait(0.5);
+	}
+
+	static void Confirm(GameBoot game)
+	{
+		Dialog().OkButtonClicked();
+		game.Wait(0.5);
+	}
+
+	// The friends button's badge, as FriendListButton shows it ("" when hidden).
+	static string Badge()
+	{
+		FriendListButton button = GameController.instance.friendListButton;
+		button.UpdateUI();
+		return button.badge.gameObject.activeSelf ? button.badgeText.text : "";
+	}
+
+	// Real time passes so the send loop (which waits on the clock) sends what it queued: support and collections.
+	static void LetBatchesGo(GameBoot game)
+	{
+		game.Wait(0.1);
+		Thread.Sleep(3200);
+		game.Wait(0.5);
+	}
+
+	static string Skin(Cat cat) { return cat.skeleton.Skeleton.Skin.Name; }
+
+	// Players Ada and Bo on devices "ada" and "bo" become friends (Bo asks by code, Ada accepts); returns Ada's code.
+	static string Befriend(string folder)
+	{
+		string code = null;
+		As(folder, "ada", game => code = NewCat(game, "Ada"));
+		As(folder, "bo", game =>
+		{
+			NewCat(game, "Bo");
+			Invite(game, Open(game), code);
+		});
+		As(folder, "ada", game =>
+		{
+			Open(game);
+			Row("Bo").AcceptClicked();
+			game.Wait(0.5);
+		});
+		return code;
+	}
+
+	[Fact]
+	public void AFriendCodeRequestIsRejectedOrAcceptedAndThenBothSeeEachOther()
+	{
+		Play(folder =>
+		{
+			string code = null, adaSkin = null, boSkin = null;
+			As(folder, "ada", game =>
+			{
+				code = NewCat(game, "Ada");
+				adaSkin = CustomizationManager.instance.equippedAccessories[CatAccessory.AccessoryCategory.Skin].attachmentName;
+				FriendList list = Open(game);
+				Assert.Equal(7, code.Length);
+				Assert.Equal("<color=#777777>My Friend Code:</color> " + code, list.friendCodeText.text);
+				Assert.True(list.noFriendsLabel.gameObject.activeSelf);
+			});
+			As(folder, "bo", game =>
+			{
+				NewCat(game, "Bo");
+				boSkin = CustomizationManager.instance.equippedAccessories[CatAccessory.AccessoryCategory.Skin].attachmentName;
+				FriendList list = Open(game);
+				Invite(game, list, Friends.friendCode);
+				Assert.Equal("Must enter another player's friend code", Dialog().label.text);
+				Confirm(game);
+				Invite(game, list, "ZZZZZZZ");
+				Assert.Equal("Error: Could not find player with this friend code", Dialog().label.text);
+				Confirm(game);
+				Invite(game, list, code);
+				Assert.Equal("Friend request sent", list.toasterLabel.text);
+				Assert.Equal(new[] { "# Friends", "[Support All-]", "Ada" }, Shown(list));
+				FriendListCell ada = Row("Ada");
+				Assert.True(ada.rejectButton.gameObject.activeSelf);
+				Assert.False(ada.acceptButton.gameObject.activeSelf || ada.boostButton.gameObject.activeSelf || ada.chatButton.interactable);
+			});
+			As(folder, "ada", game =>
+			{
+				Assert.Equal("1", Badge());
+				FriendList list = Open(game);
+				Assert.Equal(new[] { "# Friend Requests", "Bo" }, Shown(list));
+				Row("Bo").RejectButtonClicked();
+				Assert.Equal("Are you sure you want to remove this friend?", Dialog().label.text);
+				Confirm(game);
+				Assert.Empty(Shown(list));
+				Assert.Equal("", Badge());
+			});
+			As(folder, "bo", game =>
+			{
+				FriendList list = Open(game);
+				Assert.Empty(Shown(list));
+				Invite(game, list, code);
+			});
+			As(folder, "ada", game =>
+			{
+				Open(game);
+				Row("Bo").AcceptClicked();
+				game.Wait(0.5);
+				// The row stays where it was and turns into a friend's; the next opening sorts it into Friends.
+				Assert.Equal("Support", Label(Row("Bo").boostButton));
+				GameController.instance.friendsList.CloseButtonClicked();
+				Assert.Equal(new[] { "# Friends", "[Support All]", "Bo" }, Shown(Open(game)));
+				FriendListCell bo = Row("Bo");
+				Assert.Equal("<color=#67DDDDFF>Concerned Citizen</color>", bo.officeText.text);
+				Assert.Equal("Vote Bo", bo.sloganText.text);
+				Assert.Equal(boSkin, Skin(bo.cat));
+				Assert.Equal("Support", Label(bo.boostButton));
+				Assert.True(bo.boostButton.interactable && bo.chatButton.interactable);
+			});
+			As(folder, "bo", game =>
+			{
+				GameManager.instance.WinElection();
+				game.Wait(1);
+				Assert.Equal(new[] { "# Friends", "[Support All]", "Ada" }, Shown(Open(game)));
+				FriendListCell ada = Row("Ada");
+				Assert.Equal("Vote Ada", ada.sloganText.text);
+				Assert.Equal(adaSkin, Skin(ada.cat));
+				Assert.NotEqual("short-white", adaSkin);
+				Assert.False(ada.rejectButton.gameObject.activeSelf);
+			});
+		});
+	}
+
+	// Names of the friends on the list, Collect/Support as each row's button shows.
+	static string Button(string name) { return Label(Row(name).boostButton) + (Row(name).boostButton.interactable ? "" : "-"); }
+
+	[Fact]
+	public void SupportIsSentCollectedAsAVoteBoostAndSupportAllAndCollectAllDoEveryFriend()
+	{
+		Play(folder =>
+		{
+			string code = null;
+			As(folder, "ada", game => code = NewCat(game, "Ada"));
+			foreach (string name in new[] { "Bo", "Cy" })
+				As(folder, name.ToLower(), game =>
+				{
+					NewCat(game, name);
+					Invite(game, Open(game), code);
+				});
+			As(folder, "ada", game =>
+			{
+				Open(game);
+				Row("Bo").AcceptClicked();
+				Row("Cy").AcceptClicked();
+				game.Wait(0.5);
+				GameController.instance.friendsList.CloseButtonClicked();
+				FriendList list = Open(game);
+				Assert.Equal(new[] { "# Friends", "[Support All]", "Bo", "Cy" }, Shown(list).Take(2).Concat(Shown(list).Skip(2).OrderBy(n => n)));
+				AllButton().GetComponent<Button>().onClick.Invoke();
+				Assert.Equal("[Support All-]", Shown(list)[1]);
+				Assert.Equal("Support-", Button("Bo"));
+				Assert.True(Row("Cy").supportingImage.gameObject.activeSelf);
+				LetBatchesGo(game);
+				Assert.Contains("Sending boosts; queueing 0 friends and sending to 2 friends", game.Log);
+			});
+			As(folder, "bo", game =>
+			{
+				Assert.Equal("1", Badge());
+				FriendList list = Open(game);
+				Assert.Equal(new[] { "# Friends", "[Collect All]", "Ada" }, Shown(list));
+				Assert.Equal("Collect", Button("Ada"));
+				Row("Ada").BoostClicked();
+				Boost boost = Friends.GetBoostForFriend(Row("Ada").friendData.friendId);
+				Assert.Equal(0.05, boost.multiplier);
+				Assert.Equal("votes", boost.flag);
+				Assert.InRange(((FiniteBoost)boost).currentDuration, 86390f, 86400f);
+				Assert.Equal("Friend Support: +5% votes/sec", list.totalBoostText.text);
+				Assert.Equal("<color=#FFD323FF>Supporting You</color>", Row("Ada").officeText.text);
+				Assert.Equal("Support", Button("Ada"));
+				Row("Ada").BoostClicked();
+				Assert.Equal("Support-", Button("Ada"));
+				Assert.Equal("", Badge());
+				LetBatchesGo(game);
+			});
+			As(folder, "cy", game =>
+			{
+				FriendList list = Open(game);
+				AllButton().GetComponent<Button>().onClick.Invoke();
+				Assert.Equal("Friend Support: +5% votes/sec", list.totalBoostText.text);
+				Assert.Equal("[Support All]", Shown(list)[1]);
+				AllButton().GetComponent<Button>().onClick.Invoke();
+				Assert.Equal("Support-", Button("Ada"));
+				LetBatchesGo(game);
+			});
+			As(folder, "ada", game =>
+			{
+				Assert.Equal("2", Badge());
+				FriendList list = Open(game);
+				Assert.Equal("[Collect All]", Shown(list)[1]);
+				Assert.Equal("Collect", Button("Cy"));
+				AllButton().GetComponent<Button>().onClick.Invoke();
+				Assert.Equal("Friend Support: +10% votes/sec", list.totalBoostText.text);
+				Assert.Equal("[Support All-]", Shown(list)[1]);
+				Assert.Equal("Support-", Button("Bo"));
+				// A collected support runs for its length, then the friends' boost is gone.
+				foreach (FiniteBoost boost in BoostManager.instance.runningFiniteBoosts.Where(b => b.identifier.StartsWith("friend-boost-")))
+					boost.currentDuration = 1;
+				game.Wait(3);
+				Assert.Equal(0, Friends.GetTotalFriendBoosts());
+				Assert.False(Friends.BoostAvailable(Row("Cy").friendData.friendId));
+			});
+		});
+	}
+
+	[Fact]
+	public void AChatMessageReachesTheFriendAndRemovingAFriendRemovesItOnBothSides()
+	{
+		Play(folder =>
+		{
+			Befriend(folder);
+			As(folder, "ada", game =>
+			{
+				Open(game);
+				Row("Bo").chatButton.onClick.Invoke();
+				FriendDialog chat = GameController.instance.friendsList.friendDialog;
+				game.Wait(0.5);
+				Assert.Equal("Bo", chat.nameText.text);
+				Assert.False(chat.chatButton.interactable);
+				chat.chatText.text = "Vote for me!";
+				game.Wait(0.1);
+				Assert.True(chat.chatButton.interactable);
+				chat.ChatButtonClicked();
+				game.Wait(0.5);
+				FriendChatBubble bubble = chat.tableview.GetCellAtRow(0) as FriendChatBubble;
+				Assert.Equal(new[] { "Me", "Vote for me!" }, new[] { bubble.senderText.text, bubble.chatText.text });
+				Assert.Equal("", chat.chatText.text);
+			});
+			As(folder, "bo", game =>
+			{
+				Assert.Equal("1", Badge());
+				FriendList list = Open(game);
+				Assert.Equal(new[] { "# Inbox", "Ada" }, Shown(list));
+				Assert.Equal("<color=#FFD323FF>Sent you a message</color>", Row("Ada").officeText.text);
+				Assert.True(Row("Ada").newChatImage.gameObject.activeSelf);
+				Row("Ada").chatButton.onClick.Invoke();
+				game.Wait(0.5);
+				FriendChatBubble bubble = list.friendDialog.tableview.GetCellAtRow(0) as FriendChatBubble;
+				Assert.Equal(new[] { "Ada", "Vote for me!" }, new[] { bubble.senderText.text, bubble.chatText.text });
+				list.friendDialog.CloseButtonClicked();
+				list.CloseButtonClicked();
+				// Read once the list is closed: the badge drops and Ada moves back to Friends.
+				Assert.Equal("", Badge());
+				Assert.Equal(new[] { "# Friends", "[Support All]", "Ada" }, Shown(Open(game)));
+				Row("Ada").chatButton.onClick.Invoke();
+				game.Wait(0.5);
+				list.friendDialog.RemoveButtonClicked();
+				Confirm(game);
+				Assert.False(list.friendDialog.gameObject.activeSelf);
+				Assert.Empty(Shown(list));
+			});
+			As(folder, "ada", game =>
+			{
+				Assert.Empty(Shown(Open(game)));
+				// Bo is gone from Ada's inbox; the game drops the orphan from Ada's PlayFab friends too.
+				Assert.Contains("Successfully removed unfriended friend", game.Log);
+			});
+		});
+	}
+
+	[Fact]
+	public void FacebookConnectsInvitesAndSharesTheFriendCode()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			string code = NewCat(game, "Ada");
+			FriendList list = Open(game);
+			Assert.Equal("Connect", Label(list.facebookButton));
+			list.FacebookClicked();
+			game.Wait(0.5);
+			Assert.True(Friends.IsLoggedInToFacebook());
+			Assert.NotEqual("", UnityEngine.PlayerPrefs.GetString("facebookId"));
+			Assert.Equal("Invite Friends", Label(list.facebookButton));
+			Assert.True(list.facebookButton.interactable);
+			list.FacebookClicked();
+			game.Wait(0.5);
+			Assert.Contains("[Facebook] app request \"Invite to Play\"", game.Log);
+			list.ShareFriendCodePressed();
+			Assert.Equal("My friend code: " + code, UniClipboard.GetText());
+			Assert.True(list.shareFriendCodeDialog.activeSelf);
+			list.ShareCodeToFacebookClicked();
+			game.Wait(0.5);
+			Assert.Equal("Friend code shared", list.toasterLabel.text);
+			Assert.False(list.shareFriendCodeDialog.activeSelf);
+			list.CopyButtonClicked();
+			Assert.Equal(code, UniClipboard.GetText());
+			Assert.Equal("Friend code copied", list.toasterLabel.text);
+			list.Logout();
+			game.Wait(0.5);
+			Assert.Equal("Connect", Label(list.facebookButton));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	// Friends put straight into the manager (as getFriendData would give them): status, support sent and collected.
+	static FriendData Friend(string id, string status, double boostedHoursAgo = -1, double collectedHoursAgo = -1)
+	{
+		FriendData friend = new FriendData(id, null, status, null, null, null, null);
+		if (boostedHoursAgo >= 0)
+			friend.theyBoosted = DateTime.UtcNow.AddHours(-boostedHoursAgo);
+		if (collectedHoursAgo >= 0)
+			friend.boostAccepted = DateTime.UtcNow.AddHours(-collectedHoursAgo);
+		Friends.allFriends[id] = friend;
+		return friend;
+	}
+
+	[Fact]
+	public void SupportCoolsDownForADayAtMostTenCollectedRunAndBatchesGoFourAtATime()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			NewCat(game, "Ada");
+			FriendData early = Friend("early", "f"), late = Friend("late", "f");
+			early.youBoosted = DateTime.UtcNow.AddHours(-25);
+			late.youBoosted = DateTime.UtcNow.AddHours(-1);
+			Assert.Equal(0, early.YouBoostedRemaining());
+			Assert.InRange(late.YouBoostedRemaining(), 22.9 * 3600, 23 * 3600);
+			FriendData old = Friend("old", "f", 30, 26);
+			Assert.True(Friends.BoostAvailable("old"));
+			Assert.Equal(0, old.TheyBoostedRemaining());
+
+			// Ten collected supports still running: an eleventh is collected but starts no boost.
+			for (int i = 0; i < FriendManager.BOOSTS_MAX; i++)
+				Friend("running" + i, "f", 2, 1);
+			Assert.Equal(10, Friends.NumActiveBoosts());
+			Friend("over", "f", 0.5);
+			Friends.AcceptBoost("over");
+			Assert.Null(Friends.GetBoostForFriend("over"));
+			Assert.False(Friends.BoostAvailable("over"));
+			Assert.True(Friends.acceptQueue.ContainsKey("over"));
+			Friends.AcceptBoost("old");
+			Assert.Null(Friends.GetBoostForFriend("old"));
+
+			// Six supports: four go at once, two wait (kept in the player's data) for a later pass.
+			for (int i = 0; i < 6; i++)
+				Friends.SendBoostToFriend("running" + i);
+			game.Wait(0.5);
+			Assert.Contains("Sending boosts; queueing 2 friends and sending to 4 friends", game.Log);
+			Assert.Equal(2, Friends.boostQueue.Count);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void TheBadgeCountsRequestsSupportAndNewMessagesAndTheListStopsAtAHundred()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			NewCat(game, "Ada");
+			Friend("asked", "t");
+			Friend("waiting", "y");
+			Friend("suggested", "s");
+			Friend("supported", "f", 1);
+			FriendData chatty = Friend("chatty", "f");
+			Assert.Equal("2", Badge());
+			for (int i = 1; i <= 6; i++)
+				Friends.SendChat("chatty", "message " + i);
+			chatty.chats.Add(new FriendChatMessage("i", "hi", DateTime.UtcNow.AddMinutes(1).ToString("yyyy-MM-ddTHH:mm:ssZ")));
+			Assert.Equal("3", Badge());
+			Assert.Equal(new[] { "message 3", "message 4", "message 5", "message 6", "hi" }, chatty.chats.Select(c => c.message));
+
+			for (int i = Friends.allFriends.Count; i < FriendManager.FRIENDS_MAX; i++)
+				Friend("more" + i, "f");
+			FriendList list = Open(game);
+			Assert.Equal("<color=#FF0000>Max friends/requests limit (100) reached!</color>", list.friendCodeText.text);
+			Assert.False(list.friendCodeInput.interactable || list.facebookButton.interactable);
+			string refused = null;
+			Friends.AddFriend(new FriendData("one-more"), error => refused = error);
+			Assert.Equal("Error: You have reached the max number of friends", refused);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+}
