@@ -426,7 +426,7 @@ public class Issue18
 			late.youBoosted = DateTime.UtcNow.AddHours(-1);
 			Assert.Equal(0, early.YouBoostedRemaining());
 			Assert.InRange(late.YouBoostedRemaining(), 22.9 * 3600, 23 * 3600);
-			FriendData old = Friend("old", "f", 30, 26);
+			FriendData old = Friend("old", "f", 26, 30);
 			Assert.True(Friends.BoostAvailable("old"));
 			Assert.Equal(0, old.TheyBoostedRemaining());
 
@@ -464,11 +464,13 @@ public class Issue18
 			Friend("supported", "f", 1);
 			FriendData chatty = Friend("chatty", "f");
 			Assert.Equal("2", Badge());
+			chatty.chats.Add(new FriendChatMessage("i", "hi", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")));
+			Assert.Equal("3", Badge());
+			// A chat keeps its last five messages.
 			for (int i = 1; i <= 6; i++)
 				Friends.SendChat("chatty", "message " + i);
-			chatty.chats.Add(new FriendChatMessage("i", "hi", DateTime.UtcNow.AddMinutes(1).ToString("yyyy-MM-ddTHH:mm:ssZ")));
-			Assert.Equal("3", Badge());
-			Assert.Equal(new[] { "message 3", "message 4", "message 5", "message 6", "hi" }, chatty.chats.Select(c => c.message));
+			Assert.Equal(new[] { "message 2", "message 3", "message 4", "message 5", "message 6" }, chatty.chats.Select(c => c.message));
+			Assert.Equal("2", Badge());
 
 			for (int i = Friends.allFriends.Count; i < FriendManager.FRIENDS_MAX; i++)
 				Friend("more" + i, "f");
