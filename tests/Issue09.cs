@@ -288,6 +288,10 @@ public class Issue09
 			EndClock(game);
 			Assert.Equal(2, Record("num_won_elections"));
 			Assert.Equal("City Council", GameManager.instance.GetNextElectionLevel().name);
+			// A new office is announced.
+			Assert.Equal("City Council", game.Run("get NewPositionDialog.positionLabel"));
+			game.Wait(3);
+			Assert.Equal("newPositionDialog inactive", game.Run("list NewPositionDialog").Substring(19));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}

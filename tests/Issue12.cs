@@ -174,6 +174,24 @@ public class Issue12
 	}
 
 	[Fact]
+	public void LongerBoostsLengthenTheEffectAsTheButtonShows()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			Ready(game, 5);
+			Row("invisible_hand").BuyButtonClicked();
+			// An endorsement such as Napawleon makes boosts last 10% longer.
+			BoostManager.instance.RunBoost(new ConstantBoost(0.1, "longer_boosts", "boost_duration_bonus"));
+			Press(game, "invisible_hand");
+			Assert.Equal("00:33", Button("invisible_hand").rechargeTimer.text);
+			game.Wait(32);
+			Assert.Equal(1, Boost("tap"));
+			game.Wait(2);
+			Assert.Equal(0, Boost("tap"));
+		}
+	}
+
+	[Fact]
 	public void UpgradingInTheCellRaisesEffectAndCost()
 	{
 		string folder;
@@ -250,28 +268,6 @@ public class Issue12
 			PerkManager.instance.PurchasePerk(hold);
 			Assert.InRange(PerkManager.instance.AutoTapTimeRemaining(), 236, 238);
 			Assert.Equal(0, Inv("gem"));
-		}
-	}
-}
-public class Issue12Probe
-{
-	[Theory]
-	[InlineData(0)]
-	[InlineData(0.1)]
-	public void Probe(double bonus)
-	{
-		using (GameBoot game = new GameBoot())
-		{
-			InventoryManager.instance.ChangeInventory("coin", 1e8);
-			TaskManager.instance.PurchaseMultipleActiveUpgrades(TaskManager.instance.activeTasks[0], 10);
-			if (bonus > 0) BoostManager.instance.RunBoost(new ConstantBoost(bonus, "probe", "boost_duration_bonus"));
-			Ability a = AbilityManager.instance.GetAbility("invisible_hand");
-			a.level = 1;
-			AbilityManager.instance.UseAbility(a);
-			string r = a.GetDuration() + ":";
-			game.Wait(28);
-			for (int i = 0; i < 16; i++) { game.Wait(0.5); r += " " + (28.5 + i * 0.5) + "=" + (BoostManager.instance.MultiplierForTask("tap", true, false) - 1) + "/" + string.Join("|", BoostManager.instance.runningFiniteBoosts.ConvertAll(b => b.currentDuration + "," + b.duration)); }
-			System.IO.File.AppendAllText("/tmp/I11/probe.txt", r + "\n");
 		}
 	}
 }

@@ -126,7 +126,7 @@ public class Issue13
 			Assert.Equal(1, taps.achievement.level);
 			Assert.Equal("Tap 1K times", taps.nameLabel.text);
 			Assert.Equal("REWARD", taps.actionText.text);
-			// A claimed tier gives nothing a second time.
+			// The handler run again (the button is off by now) finds the tier claimed: nothing more.
 			taps.RewardClick();
 			Assert.Equal(gems + 5, Gems());
 			Assert.Equal(1, taps.achievement.level);

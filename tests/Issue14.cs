@@ -122,6 +122,7 @@ public class Issue14
 			Assert.Null(Shown());
 			Assert.Equal(gained, Coin());
 			game.Run("key Escape");
+			game.Run("call AdManager.SimulateAdAvailablitity true");
 			game.Wait(1);
 			Assert.Equal(gained, Coin());
 			Assert.DoesNotContain("at IdleCurrencyPopup", game.Log);

@@ -464,7 +464,7 @@ public class Issue18
 			Friend("supported", "f", 1);
 			FriendData chatty = Friend("chatty", "f");
 			Assert.Equal("2", Badge());
-			chatty.chats.Add(new FriendChatMessage("i", "hi", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")));
+			chatty.chats = new List<FriendChatMessage> { new FriendChatMessage("i", "hi", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")) };
 			Assert.Equal("3", Badge());
 			// A chat keeps its last five messages.
 			for (int i = 1; i <= 6; i++)
@@ -480,6 +480,10 @@ public class Issue18
 			string refused = null;
 			Friends.AddFriend(new FriendData("one-more"), error => refused = error);
 			Assert.Equal("Error: You have reached the max number of friends", refused);
+			// Closed by its button, the list leaves the back button to whatever else is open (or the quit prompt).
+			list.CloseButtonClicked();
+			GameController.BackButtonPressed back = GameController.instance.OnBackButtonPressed;
+			Assert.True(back == null || back.GetInvocationList().All(d => d.Target != list));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}

@@ -223,6 +223,8 @@ public static class SceneSetup
 		// A political spot bubble or TV carries the name of the campaign it runs: here its object's name.
 		foreach (string spot in new[] { "MessageSupporterBubble", "PoliticalSpotCell" })
 			Player.RegisterContent(spot, go => go.GetComponent(GameType(spot)).GetType().GetField("displayName").SetValue(go.GetComponent(GameType(spot)), go.name));
+		// Each supporter bubble's button picks that bubble.
+		Player.RegisterContent("MessageSupportersDialog", WireBubbles);
 		// The staff dialog's cells sit in a scroll view's viewport.
 		Player.RegisterContent("StaffPromotionDialog.cellContainer", InScrollView);
 		Player.RegisterContent("InvestmentScene", go => go.GetComponent(GameType("InvestmentScene")).GetType().GetField("rectTransform").SetValue(go.GetComponent(GameType("InvestmentScene")), go.transform));
@@ -296,6 +298,14 @@ public static class SceneSetup
 			if (shower != null)
 				shower.GetType().GetField("button").SetValue(shower, events);
 		}
+	}
+
+	static void WireBubbles(GameObject go)
+	{
+		Component dialog = go.GetComponent(GameType("MessageSupportersDialog"));
+		MethodInfo pick = dialog.GetType().GetMethod("SpotClicked");
+		foreach (Component bubble in (IList)dialog.GetType().GetField("bubbles").GetValue(dialog))
+			((Button)bubble.GetType().GetField("button").GetValue(bubble)).onClick.AddListener(() => pick.Invoke(dialog, new object[] { bubble }));
 	}
 
 	static void Stretch(RectTransform rect)

@@ -1,0 +1,134 @@
+// Issue 19: live events (the stand-in's title data runs tournament_2026, with tournament_2050 to come): the button after
+// a first retirement, the join dialog and joining through a retirement, the score from rallies and elections reported
+// to the group, the event screen, and collecting the tier's reward once; then the rules they rest on.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class Issue19
+{
+	static LiveEvent Running { get { return LiveEventsManager.instance.liveEvents["tournament_2026"]; } }
+
+	static double Best { get { return AchievementManager.instance.GetRecord("_live_event_tournament_points"); } }
+
+	static double Run { get { return AchievementManager.instance.GetRecord("_le_temp_tournament_points"); } }
+
+	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
+
+	static void NewCat(GameBoot game, string name)
+	{
+		game.Run("set SelectCatWidget.nameInput.text " + name);
+		game.Run("call SelectCatWidget.NameEditingFinished");
+		game.Run("call SelectCatWidget.StartClicked");
+		GuideManager.instance.GuideFinish();
+		game.Wait(1);
+	}
+
+	static GenericDialog Dialog()
+	{
+		return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy);
+	}
+
+	// The retire prompt (opened by the caller) is accepted and the retirement plays out.
+	static void AcceptRetirement(GameBoot game)
+	{
+		game.Wait(0.5);
+		Object.FindObjectsOfType<PrestigeDialog>().Single(d => d.gameObject.activeInHierarchy).AcceptPressed();
+		game.Wait(12);
+	}
+
+	static void Retire(GameBoot game)
+	{
+		GameController.instance.ShowPrestigePrompt(false);
+		AcceptRetirement(game);
+	}
+
+	static bool ButtonShown() { return Object.FindObjectOfType<LiveEventsButton>().button.gameObject.activeSelf; }
+
+	// The live events button is tapped, Join pressed, the retire-first prompt accepted and the retirement made.
+	static void Join(GameBoot game)
+	{
+		Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
+		GameController.instance.joinEventDialog.JoinButtonPressed();
+		game.Wait(0.2);
+		Dialog().OkButtonClicked();
+		AcceptRetirement(game);
+	}
+
+	// Fills the town (25 votes at a vote a tap) and waits for the next one.
+	static void Rally(GameBoot game)
+	{
+		for (int i = 0; i < 26; i++)
+		{
+			game.Run("call GameController.ClickDown");
+			game.Run("call GameController.Click 300,600");
+			game.Run("call GameController.ClickUp");
+			game.Wait(0.05);
+		}
+		game.Wait(2);
+	}
+
+	static void WinElections(GameBoot game, int count)
+	{
+		for (int i = 0; i < count; i++)
+			GameManager.instance.WinElection();
+		game.Wait(1);
+	}
+
+	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
+
+	static string[] Tiers(ScrollRect view)
+	{
+		return view.content.GetComponentsInChildren<LiveEventTierCell>().Select(c => c.nameText.text + " " + c.thresholdText.text + " " + string.Join("+", c.rewardLabels.Where(l => l.gameObject.activeSelf).Select(l => l.text.text))).ToArray();
+	}
+
+	[Fact]
+	public void AfterAFirstRetirementTheButtonOffersTheEventAndJoiningTakesARetirement()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			NewCat(game, "Ada");
+			game.Wait(1.5);
+			Assert.False(ButtonShown());
+			Retire(game);
+			Assert.True(ButtonShown());
+
+			Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
+			game.Wait(0.5);
+			JoinLiveEventDialog join = GameController.instance.joinEventDialog;
+			Assert.True(join.gameObject.activeSelf);
+			Assert.Equal("Rallies = <color=#F7B003FF>1pts</color>", join.rallyText.text);
+			Assert.Equal("Elections = <color=#F7B003FF>10pts</color>", join.electionText.text);
+			int hours = (int)Math.Floor((new DateTime(2080, 12, 31, 23, 59, 59, DateTimeKind.Utc) - DateTime.UtcNow).TotalHours);
+			Assert.Matches("^" + hours + ":[0-5][0-9]:[0-5][0-9] Left to Join$", join.dateText.text);
+			Assert.Equal(new[] { "Gold 1 - 3 50+10", "Silver 4 - 10 25+5", "Bronze 11 - 50 10", "Participant 51 - 100 5" }, Tiers(join.tableview));
+
+			join.JoinButtonPressed();
+			game.Wait(0.2);
+			Assert.Equal("You must retire first before joining a live event. Press OK to be taken to the retirment screen.", Dialog().label.text);
+			Dialog().OkButtonClicked();
+			Assert.False(join.gameObject.activeSelf);
+			AcceptRetirement(game);
+			Assert.Equal(2, AchievementManager.instance.GetRecord("num_prestige"));
+			Assert.Equal("tournament_2026-production2-1", Running.groupId);
+			Assert.Equal("Join Event", Label(join.joinButton));
+
+			LiveEventDialog screen = GameController.instance.liveEventsDialog;
+			Assert.True(screen.gameObject.activeSelf && !join.gameObject.activeSelf);
+			Assert.Matches("^Time Left: (72:00:00|71:59:[0-5][0-9])$", screen.dateText.text);
+			Assert.Equal(100, Running.leaderboard.Count);
+			Assert.Equal(Running.leaderboard.Take(3).Select(e => e.GetTag("name")), screen.topPlayers.Select(p => p.nameText.text));
+			// The player (last among those at 0) with a neighbour above; the tiers from the lowest, the current marked.
+			Assert.Equal(Running.playerRank + ". Ada III", screen.players[1].nameText.text);
+			Assert.StartsWith((Running.playerRank - 1) + ". ", screen.players[0].nameText.text);
+			Assert.Equal(new[] { "Current", "Next", "Silver", "Gold" }, screen.tableview.content.GetComponentsInChildren<LiveEventTierCell>().Select(c => c.nameText.text));
+			game.Wait(1.5);
+			Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
+			Assert.True(screen.gameObject.activeSelf);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+}
