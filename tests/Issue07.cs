@@ -59,6 +59,7 @@ public class Issue07
 		InventoryManager.instance.ChangeInventory("gem", 40);
 		game.Run("call CatCustomizationCell.AccessoriesClicked");
 		game.Wait(0.1);
+		game.Run("call CatCustomizationWidget.TabClicked 1");
 		game.Do(() => Find<CatCustomCell>(c => c.accessory != null && c.accessory.identifier == "top-hat").purchaseButton.onClick.Invoke());
 		game.Run("call CatCustomizationWidget.CloseClicked");
 		EconomyTests.UseAbility(game, "campaign_manager");
@@ -107,6 +108,7 @@ public class Issue07
 		using (GameBoot again = new GameBoot(folder))
 		{
 			Assert.Contains("Loading local save", again.Log);
+			System.IO.File.WriteAllText("/tmp/I22/before.txt", before); System.IO.File.WriteAllText("/tmp/I22/after.txt", State()); System.IO.File.WriteAllText("/tmp/I22/again.log", again.Log);
 			Assert.Equal(before, State());
 		}
 	}

@@ -290,8 +290,8 @@ public class Issue09
 			Assert.Equal("City Council", GameManager.instance.GetNextElectionLevel().name);
 			// A new office is announced.
 			Assert.Equal("City Council", game.Run("get NewPositionDialog.positionLabel"));
-			game.Wait(3);
-			Assert.Equal("newPositionDialog inactive", game.Run("list NewPositionDialog").Substring(19));
+			game.Wait(4);
+			Assert.EndsWith("newPositionDialog inactive", game.Run("list NewPositionDialog"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}

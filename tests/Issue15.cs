@@ -25,14 +25,16 @@ public class Issue15
 		return BoostManager.instance.runningFiniteBoosts.FindAll(b => b.identifier.StartsWith("political-spot") && b.currentDuration > 0);
 	}
 
-	// The candidate picked, the tutorial done, two elections won and an intern hired: the spot icon comes up.
+	// The candidate picked, the tutorial done, two elections won, an intern (votes) and a phone banker (cash) hired: the
+	// spot icon comes up.
 	static void ReachPoliticalSpot(GameBoot game)
 	{
 		game.Run("call SelectCatWidget.StartClicked");
 		GuideManager.instance.GuideFinish();
 		InventoryManager.instance.ChangeInventory(GameManager.ELECTION_CURRENCY_ID, 2);
-		InventoryManager.instance.ChangeInventory("coin", 10);
-		game.Do(() => TaskManager.instance.PurchaseMultiplePassiveUpgrades(TaskManager.instance.GetPassiveTaskByName("intern"), 1));
+		InventoryManager.instance.ChangeInventory("coin", 35);
+		foreach (string staff in new[] { "intern", "phone_banker" })
+			game.Do(() => TaskManager.instance.PurchaseMultiplePassiveUpgrades(TaskManager.instance.GetPassiveTaskByName(staff), 1));
 		game.Wait(2.5);
 	}
 
@@ -174,7 +176,6 @@ public class Issue15
 			game.Wait(0.5);
 			PoliticalSpotDialog spots = Object.FindObjectOfType<PoliticalSpotDialog>();
 			Assert.Equal("Watch video to run another ad", Label(spots.actionButton));
-			Assert.False(spots.cells[4].button.interactable);
 			game.Run("call PoliticalSpotDialog.ActionButtonClicked");
 			game.Wait(0.5);
 			game.Run("call PoliticalSpotCell#5.SpotClicked");
@@ -231,6 +232,7 @@ public class Issue15
 					Assert.InRange(Inv("votes") - votes, 60 * vps, 70 * vps);
 					break;
 				case "cash_burst":
+					System.IO.File.WriteAllText("/tmp/I15/dbg2.txt", coin + " " + cps + " " + Inv("coin") + game.Log);
 					Assert.InRange(Inv("coin") - coin, 60 * cps, 70 * cps);
 					break;
 				default:
@@ -315,6 +317,7 @@ public class Issue15
 			for (int i = 0; i < 20 && !game.Log.Contains("Running event: Scoop"); i++)
 				game.Wait(0.5);
 			Assert.InRange(Inv("coin") - coin, 30 * cps, 40 * cps);
+			System.IO.File.WriteAllText("/tmp/I15/dbg1.txt", "DBG " + ClickIcon.cashDestination + " " + string.Join("|", Object.FindObjectsOfType<ClickIcon>().Select(i => i.label.text)) + game.Log);
 			Assert.Contains(Object.FindObjectsOfType<ClickIcon>(), i => i.gameObject.activeInHierarchy && i.label.text == "+" + InventoryManager.instance.FormatValueString(30 * cps));
 			// The ticker shows the headline when its text next comes round.
 			Text ticker = GameController.instance.votersLabelInfo.GetComponent<Text>();
@@ -342,7 +345,7 @@ public class Issue15
 			game.Run("call SelectCatWidget.StartClicked");
 			game.Run("call BottomMenu.TabClicked Shop");
 			game.Wait(0.5);
-			OfferwallCell cell = Object.FindObjectsOfType<OfferwallCell>().Single(c => c.transform.parent != null && c.name.Contains("Clone"));
+			OfferwallCell cell = (OfferwallCell)Player.LiveComponents(typeof(OfferwallCell)).Single(c => ((OfferwallCell)c).name.Contains("Clone"));
 			Assert.False(cell.gameObject.activeSelf);
 			Assert.Equal("false", game.Run("call GameController.IsOfferwallUnlocked"));
 

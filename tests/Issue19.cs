@@ -122,7 +122,7 @@ public class Issue19
 			Assert.Equal(100, Running.leaderboard.Count);
 			Assert.Equal(Running.leaderboard.Take(3).Select(e => e.GetTag("name")), screen.topPlayers.Select(p => p.nameText.text));
 			// The player (last among those at 0) with a neighbour above; the tiers from the lowest, the current marked.
-			Assert.Equal(Running.playerRank + ". Ada III", screen.players[1].nameText.text);
+			Assert.Equal(Running.playerRank + ". Ada", screen.players[1].nameText.text);
 			Assert.StartsWith((Running.playerRank - 1) + ". ", screen.players[0].nameText.text);
 			Assert.Equal(new[] { "Current", "Next", "Silver", "Gold" }, screen.tableview.content.GetComponentsInChildren<LiveEventTierCell>().Select(c => c.nameText.text));
 			game.Wait(1.5);

@@ -158,4 +158,152 @@ public class Issue21
 			Assert.DoesNotContain("Exception:", again.Log);
 		}
 	}
+
+	[Fact]
+	public void UpgradeGuidesLeadToFourTapPowerThenFourStaffUpgradesOnceTheCashIsThere()
+	{
+		using (GameBoot game = PastTutorial())
+		{
+			// Cash for four tap-power upgrades: the guide starts at the next town change.
+			InventoryManager.instance.ChangeInventory("coin", 20);
+			Rally(game);
+			Assert.Equal("UpgradeActiveGuide", GuideManager.instance.ActiveGuide);
+			Assert.Equal("catButton", Twinkle());
+			Assert.Equal("catButton", Finger());
+			game.Run("call BottomMenu.TabClicked Cat");
+			game.Wait(0.3);
+			Assert.Equal(1, UpgradeActiveGuide.instance.CurrentStepIndex());
+			Assert.Equal("skillUpgradeButton", Finger());
+			Assert.Null(Twinkle());
+			ActiveSkillCell cell = Live<ActiveSkillCell>();
+			for (int i = 0; i < 3; i++)
+				game.Do(cell.UpgradeButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal(1, UpgradeActiveGuide.instance.CurrentStepIndex());
+			game.Do(cell.UpgradeButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal(5, TaskManager.instance.activeTasks[0].Level);
+			Assert.True(UpgradeActiveGuide.instance.HasGuideFinished());
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			Assert.Null(Finger());
+
+			// Then the staff guide, once the cash covers four intern levels.
+			game.Run("call BottomMenu.CloseMenu");
+			InventoryManager.instance.ChangeInventory("coin", 60 - Item("coin"));
+			Rally(game);
+			Assert.Equal("UpgradePassiveGuide", GuideManager.instance.ActiveGuide);
+			Assert.Equal("staffTableButton", Twinkle());
+			game.Run("call BottomMenu.TabClicked Staff");
+			game.Wait(0.3);
+			InvestmentCell intern = Array.Find(Object.FindObjectsOfType<InvestmentCell>(), c => c.isActiveAndEnabled && c.task.identifier == "intern");
+			Assert.Same(intern.buyPanel.transform, GuideManager.instance.Finger.transform.parent);
+			for (int i = 0; i < 4; i++)
+				game.Do(intern.BuyButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal(4, intern.task.Level);
+			Assert.True(UpgradePassiveGuide.instance.HasGuideFinished());
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			Assert.Null(Finger());
+			Assert.Equal(2, PlayerPrefs.GetInt("UpgradePassiveGuideStep"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void LostElectionGuidePointsAtTheElectionButtonAndSupportersGuideEndsAtOnceAtTheSecondWin()
+	{
+		using (GameBoot game = PastTutorial(UpgradeActiveGuide.instance.GuideFinish, UpgradePassiveGuide.instance.GuideFinish))
+		{
+			// An election is withdrawn from; with 2 votes a tap (8 a second) against the opponent's 5, the next town
+			// change shows the finger tapping the election button.
+			game.Run("call TaskManager.SetStateOfTask tap 2 0");
+			game.Do(GameManager.instance.BeginElection);
+			game.Wait(0.7);
+			game.Run("call ElectionButton.button.onClick.Invoke");
+			game.Wait(0.1);
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			Tap(game, 13);
+			game.Wait(2.5);
+			Assert.Equal("LoseElectionGuide", GuideManager.instance.ActiveGuide);
+			Assert.Same(GameController.instance.startElectionButton.button.transform, GuideManager.instance.Finger.transform.parent);
+			Assert.True(GuideManager.instance.Finger.ShouldTap);
+			System.Threading.Thread.Sleep(650);
+			game.Run("call ElectionButton.button.onClick.Invoke");
+			game.Wait(0.3);
+			Assert.True(GameManager.instance.IsElectionActive());
+			Assert.True(LoseElectionGuide.instance.HasGuideFinished());
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			Assert.Null(Finger());
+			InventoryManager.instance.ChangeInventory("votes", 45);
+			game.Wait(3);
+
+			// The first win leaves the supporters guide waiting; after the second the political-spot icon starts it
+			// and its one step ends at once, which lets the daily rewards show.
+			game.Wait(1.1);
+			Assert.False(SupportersGuide.instance.HasGuideFinished());
+			Assert.Equal("false", game.Run("get GameController.politicalSpotIcon.gameObject.activeSelf"));
+			WinElection(game);
+			game.Wait(1.1);
+			Assert.True(SupportersGuide.instance.HasGuideFinished());
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			Assert.Equal("true", game.Run("get GameController.politicalSpotIcon.gameObject.activeSelf"));
+			Assert.Contains("SupportersGuide Step Started: 0 - InstantlyComplete", game.Log);
+			Assert.Equal(1, PlayerPrefs.GetInt("SupportersGuideStep"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void EndorsementGuidePaysTheThirdWinsCapitalAndLeadsToTheFirstEndorsement()
+	{
+		using (GameBoot game = PastTutorial(UpgradeActiveGuide.instance.GuideFinish, UpgradePassiveGuide.instance.GuideFinish, LoseElectionGuide.instance.GuideFinish))
+		{
+			// The first two wins pay no political capital while the guide is not done.
+			WinElection(game);
+			WinElection(game);
+			Assert.Equal(0, Item("political_capital"));
+			Assert.False(EndorsementGuide.instance.HasGuideStarted() && EndorsementGuide.instance.CurrentStepIndex() > 0);
+			WinElection(game);
+			// The third win (City Council, 40 capital) starts it: the capital comes as a gift and a popup explains it.
+			Assert.Equal("EndorsementGuide", GuideManager.instance.ActiveGuide);
+			Assert.Equal(40, Item("political_capital"));
+			GenericDialog popup = Live<GenericDialog>();
+			Assert.StartsWith("Winning elections earns you Political Capital!", popup.label.text);
+			Assert.Equal(0, EndorsementGuide.instance.CurrentStepIndex());
+			game.Do(popup.OkButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal("endorsementButton", Twinkle());
+			Assert.Equal("endorsementButton", Finger());
+			game.Run("call BottomMenu.TabClicked Endorsements");
+			game.Wait(0.3);
+			BuyEndorsementCell buy = Live<BuyEndorsementCell>();
+			Assert.Same(buy.buyButton.transform, GuideManager.instance.Finger.transform.parent);
+			Assert.Null(Twinkle());
+			// Closing the drawer by mistake moves the finger back to the tab.
+			game.Run("call BottomMenu.CloseMenu");
+			game.Wait(0.3);
+			Assert.Equal("endorsementButton", Finger());
+			game.Run("call BottomMenu.TabClicked Endorsements");
+			game.Wait(0.3);
+			buy = Live<BuyEndorsementCell>();
+			Assert.Same(buy.buyButton.transform, GuideManager.instance.Finger.transform.parent);
+			game.Do(buy.BuyButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal(2, EndorsementGuide.instance.CurrentStepIndex());
+			game.Do(Live<NewEndorsementDialog>().Accept);
+			game.Wait(0.3);
+			Assert.Single(PrestigeItemManager.instance.GetOwnedPrestigeItems());
+			Assert.True(EndorsementGuide.instance.HasGuideFinished());
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			Assert.Null(Finger());
+			Assert.Equal(3, PlayerPrefs.GetInt("EndorsementGuideStep"));
+
+			// From now on every win pays its capital.
+			double capital = Item("political_capital");
+			game.Run("call BottomMenu.CloseMenu");
+			WinElection(game);
+			Assert.Equal(capital + GameManager.instance.CurrentElectionLevel().victoryPrestigeTokenGain, Item("political_capital"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
 }
