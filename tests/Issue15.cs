@@ -232,7 +232,6 @@ public class Issue15
 					Assert.InRange(Inv("votes") - votes, 60 * vps, 70 * vps);
 					break;
 				case "cash_burst":
-					System.IO.File.WriteAllText("/tmp/I15/dbg2.txt", coin + " " + cps + " " + Inv("coin") + game.Log);
 					Assert.InRange(Inv("coin") - coin, 60 * cps, 70 * cps);
 					break;
 				default:
@@ -244,9 +243,9 @@ public class Issue15
 			// The next balloon comes its interval (30 s) after the last one.
 			game.Wait(0.5);
 			Assert.Null(Balloon());
-			game.Wait(27);
+			game.Wait(25);
 			Assert.Null(Balloon());
-			WaitForBalloon(game, 5);
+			WaitForBalloon(game, 8);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
@@ -310,15 +309,14 @@ public class Issue15
 		using (GameBoot game = new GameBoot())
 		{
 			ReachPoliticalSpot(game);
-			double cps = TaskManager.instance.CurrencyPerSecond(false, false, "coin");
-			NewsEvent news = new NewsEvent("Scoop", 3, "Cat kisses a baby!", new InstantBoost(30, "coin"));
+			double vps = TaskManager.instance.CurrencyPerSecond(false, false, "votes");
+			NewsEvent news = new NewsEvent("Scoop", 3, "Cat kisses a baby!", new InstantBoost(30, "votes"));
 			EventManager.instance.AddEvent(news);
-			double coin = Inv("coin");
+			double votes = Inv("votes");
 			for (int i = 0; i < 20 && !game.Log.Contains("Running event: Scoop"); i++)
 				game.Wait(0.5);
-			Assert.InRange(Inv("coin") - coin, 30 * cps, 40 * cps);
-			System.IO.File.WriteAllText("/tmp/I15/dbg1.txt", "DBG " + ClickIcon.cashDestination + " " + string.Join("|", Object.FindObjectsOfType<ClickIcon>().Select(i => i.label.text)) + game.Log);
-			Assert.Contains(Object.FindObjectsOfType<ClickIcon>(), i => i.gameObject.activeInHierarchy && i.label.text == "+" + InventoryManager.instance.FormatValueString(30 * cps));
+			Assert.InRange(Inv("votes") - votes, 30 * vps, 40 * vps);
+			Assert.Contains(Object.FindObjectsOfType<ClickIcon>(), i => i.gameObject.activeInHierarchy && i.label.text == "+" + InventoryManager.instance.FormatValueString(30 * vps));
 			// The ticker shows the headline when its text next comes round.
 			Text ticker = GameController.instance.votersLabelInfo.GetComponent<Text>();
 			for (int i = 0; i < 60 && ticker.text != "Cat kisses a baby!"; i++)

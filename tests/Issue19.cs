@@ -131,4 +131,154 @@ public class Issue19
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
+
+	// One session of a player (a device) on the folder's shared store.
+	static void As(string folder, string device, Action<GameBoot> act)
+	{
+		GameBoot game = new GameBoot(folder, device);
+		try
+		{
+			act(game);
+			Assert.DoesNotContain("Exception:", game.Log);
+			game.Run("quit");
+		}
+		finally
+		{
+			game.Dispose(true);
+		}
+	}
+
+	[Fact]
+	public void RalliesAndElectionsScoreAndTheGroupSeesTheReportedScores()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			string ada = null;
+			As(folder, "ada", game =>
+			{
+				NewCat(game, "Ada");
+				Retire(game);
+				Join(game);
+				Rally(game);
+				Assert.Equal(1, Best);
+				WinElections(game, 2);
+				Assert.Equal(new[] { 21.0, 21.0 }, new[] { Run, Best });
+				Assert.Equal(21, Running.playerEntry.score);
+				Assert.Equal("21", GameController.instance.liveEventsDialog.players[1].scoreText.text);
+				ada = BackendManager.instance.playfabID;
+			});
+			// Next launch: the score goes to the group at once.
+			As(folder, "ada", game =>
+			{
+				Assert.Contains("Reporting scores: {\"tournament_2026\":{\"groupId\":\"tournament_2026-production2-1\",\"score\":21}}", game.Log);
+				Assert.Equal(21, Running.playerEntry.score);
+			});
+			// Another player joins the group and finds Ada there with her score, and climbs past her.
+			As(folder, "bo", game =>
+			{
+				NewCat(game, "Bo");
+				Retire(game);
+				Join(game);
+				Assert.Equal("tournament_2026-production2-1", Running.groupId);
+				LiveEventEntry entry = Running.leaderboard.Single(e => e.playerId == ada);
+				Assert.Equal(new[] { "Ada", "21" }, new[] { entry.GetTag("name"), entry.score.ToString() });
+				Assert.True(Running.leaderboard.IndexOf(entry) < Running.playerRank - 1);
+				WinElections(game, 3);
+				Assert.True(Running.leaderboard.IndexOf(entry) > Running.playerRank - 1);
+				LiveEventDialog screen = GameController.instance.liveEventsDialog;
+				screen.CloseButtonClicked();
+				game.Wait(1.5);
+				Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
+				Assert.Contains(Running.playerRank + ". Bo", screen.players.Select(p => p.nameText.text));
+			});
+		}
+		finally
+		{
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+		}
+	}
+
+	[Fact]
+	public void AfterTheEventEndsTheTiersRewardIsCollectedOnce()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			NewCat(game, "Ada");
+			Retire(game);
+			Join(game);
+			WinElections(game, 11);
+			double gems = Item("gem"), capital = Item("political_capital");
+			// Three days pass: the player's run of the event is over.
+			Running.joinDate = DateTime.UtcNow.AddSeconds(-Running.duration - 60);
+			game.Wait(1.5);
+			LiveEventDialog screen = GameController.instance.liveEventsDialog;
+			Assert.Equal("Event Has Ended", screen.dateText.text);
+			Assert.True(screen.collectPanel.activeSelf && screen.collectButton.interactable);
+			Assert.Equal("Gold", screen.rewardTierCell.nameText.text);
+
+			screen.ButtonClicked();
+			game.Wait(5);
+			Assert.False(screen.gameObject.activeSelf);
+			Assert.Equal(new[] { gems + 50, capital + 10 }, new[] { Item("gem"), Item("political_capital") });
+			Assert.False(Running.HasJoined());
+			LiveEventsManager.instance.CollectLiveEvent(Running);
+			game.Wait(5);
+			Assert.Equal(new[] { gems + 50, capital + 10 }, new[] { Item("gem"), Item("political_capital") });
+			// The button offers the running event again, to join anew.
+			Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
+			Assert.True(GameController.instance.joinEventDialog.gameObject.activeSelf);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void PointsCountOnlyWhileJoinedARetirementStartsANewRunAndACancelledJoinIsForgotten()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			NewCat(game, "Ada");
+			Retire(game);
+			WinElections(game, 1);
+			Assert.Equal(0, Best);
+
+			// Join pressed, then the retire prompt declined: a later retirement joins nothing.
+			Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
+			GameController.instance.joinEventDialog.JoinButtonPressed();
+			game.Wait(0.2);
+			Dialog().OkButtonClicked();
+			game.Wait(0.5);
+			Object.FindObjectsOfType<PrestigeDialog>().Single(d => d.gameObject.activeInHierarchy).DeclinePressed();
+			Retire(game);
+			Assert.False(Running.HasJoined());
+
+			Join(game);
+			WinElections(game, 2);
+			Retire(game);
+			Assert.Equal(new[] { 0.0, 20.0 }, new[] { Run, Best });
+			WinElections(game, 1);
+			Assert.Equal(new[] { 10.0, 20.0 }, new[] { Run, Best });
+			WinElections(game, 2);
+			Assert.Equal(new[] { 30.0, 30.0 }, new[] { Run, Best });
+			Running.joinDate = DateTime.UtcNow.AddSeconds(-Running.duration - 60);
+			WinElections(game, 1);
+			Assert.Equal(30, Best);
+
+			// Ranks fall into tiers by their bounds; an event not running refuses to be joined.
+			int[] ranks = { 1, 3, 4, 10, 11, 50, 51, 100, 101 };
+			Assert.Equal(new[] { "Gold", "Gold", "Silver", "Silver", "Bronze", "Bronze", "Participant", "Participant", null }, ranks.Select(rank =>
+			{
+				Running.playerRank = rank;
+				LiveEventRewardTier tier = Running.GetCurrentRewardTier();
+				return tier == null ? null : tier.name;
+			}));
+			bool? joined = null;
+			LiveEventsManager.instance.JoinLiveEvent(LiveEventsManager.instance.liveEvents["tournament_2050"], null, result => joined = result);
+			game.Wait(0.5);
+			Assert.False(joined);
+			Assert.False(LiveEventsManager.instance.liveEvents["tournament_2050"].HasJoined());
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
 }

@@ -286,9 +286,11 @@ public class Issue21
 			game.Run("call BottomMenu.TabClicked Endorsements");
 			game.Wait(0.3);
 			buy = Live<BuyEndorsementCell>();
+			Assert.True(buy != null, game.Run("list BuyEndorsementCell") + game.Run("get BottomMenu.menuPanel.activeSelf"));
 			Assert.Same(buy.buyButton.transform, GuideManager.instance.Finger.transform.parent);
 			game.Do(buy.BuyButtonClicked);
 			game.Wait(0.3);
+			Assert.True(false, "X");
 			Assert.Equal(2, EndorsementGuide.instance.CurrentStepIndex());
 			game.Do(Live<NewEndorsementDialog>().Accept);
 			game.Wait(0.3);
