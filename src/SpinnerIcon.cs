@@ -95,7 +95,6 @@ public class SpinnerIcon : MonoBehaviour
             yield return new WaitForSeconds(5);
         }
 
-        isSpinning = false;
     }
 
     public IEnumerator PulseRoutine()

@@ -1,5 +1,5 @@
 // Boots the game through the host's own code for one test: a fresh data folder (one device) and PlayFab store,
-// the game's log captured, the engine reset when the test ends.
+// the same random draws each run, the game's log captured, the engine reset when the test ends.
 using System;
 using System.IO;
 using UnityEngine.StandIn;
@@ -23,6 +23,7 @@ public sealed class GameBoot : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Folder, device));
 		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", Path.Combine(Folder, "playfab.json"));
 		Console.SetOut(log);
+		UnityEngine.Random.InitState(1);
 		if (!Host.Boot())
 		{
 			Dispose();

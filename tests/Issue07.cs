@@ -127,14 +127,53 @@ public class Issue07
 		{
 			first.Dispose(true);
 		}
-		// A new data folder keeping only the device's id: the same PlayFab account, no local save.
-		string device = System.IO.Path.Combine(folder, "reinstalled");
-		System.IO.Directory.CreateDirectory(device);
-		System.IO.File.Copy(System.IO.Path.Combine(folder, "data", "device-id.txt"), System.IO.Path.Combine(device, "device-id.txt"));
-		using (GameBoot again = new GameBoot(folder, "reinstalled"))
+		using (GameBoot again = new GameBoot(folder, Reinstall(folder)))
 		{
 			Assert.Contains("Loading cloud save", again.Log);
 			Assert.Equal(before, State());
+		}
+	}
+
+	// A new data folder holding only the device's id: the app reinstalled on the same device (same PlayFab account).
+	static string Reinstall(string folder)
+	{
+		string device = System.IO.Path.Combine(folder, "reinstalled");
+		System.IO.Directory.CreateDirectory(device);
+		System.IO.File.Copy(System.IO.Path.Combine(folder, "data", "device-id.txt"), System.IO.Path.Combine(device, "device-id.txt"));
+		return "reinstalled";
+	}
+
+	[Fact]
+	public void ClearSaveStartsANewGameThatReplacesTheCloudSave()
+	{
+		GameBoot first = new GameBoot();
+		string folder = first.Folder;
+		try
+		{
+			Rally(first);
+			first.Run("call BottomMenu.TabClicked Staff");
+			first.Do(Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern").BuyButtonClicked);
+			first.Run("call GameController.SaveGame");
+			first.Wait(0.2);
+
+			first.Run("call GameController.SettingsPressed");
+			first.Run("call SettingsMenu.ClearSavePressed");
+			first.Wait(20);
+			Assert.Contains("Loading", first.Log);
+			Assert.Contains("No save found", first.Log.Substring(first.Log.IndexOf("Deleted local savegame")));
+			Assert.Equal(0, TaskManager.instance.GetPassiveTaskByName("intern").Level);
+			Assert.Equal(0, Item("defeated_locale"));
+			first.Run("quit");
+		}
+		finally
+		{
+			first.Dispose(true);
+		}
+		using (GameBoot again = new GameBoot(folder, Reinstall(folder)))
+		{
+			Assert.Contains("Loading cloud save", again.Log);
+			Assert.Equal(0, TaskManager.instance.GetPassiveTaskByName("intern").Level);
+			Assert.Equal(0, Item("defeated_locale"));
 		}
 	}
 
@@ -202,17 +241,26 @@ public class Issue07
 		}
 	}
 
-	// The game restarts through ClearScene without saving; returns where the save came from.
-	static string Restart(GameBoot game)
+	// The game restarts through ClearScene (without saving first, or with save as ResetGame's own); returns its log.
+	static string Restart(GameBoot game, Action reset = null)
 	{
 		int from = game.Log.Length;
-		game.Run("call GameManager.ResetGame false");
+		if (reset == null)
+			game.Run("call GameManager.ResetGame false");
+		else
+			game.Do(reset);
 		game.Wait(15);
-		string log = game.Log.Substring(from);
-		int at = log.IndexOf("Loading ");
-		at = log.IndexOf("Loading ", at + 1);
-		System.IO.File.WriteAllText("/tmp/I22/restart.log", log);
-		return log;
+		return game.Log.Substring(from);
+	}
+
+	static GenericDialog Dialog() { return Find<GenericDialog>(d => d.isActiveAndEnabled); }
+
+	static Dictionary<string, PlayFab.ClientModels.UserDataRecord> Cloud(GameBoot game)
+	{
+		Dictionary<string, PlayFab.ClientModels.UserDataRecord> data = null;
+		BackendManager.instance.LoadRemote(d => data = d);
+		game.Wait(0.2);
+		return data;
 	}
 
 	[Fact]
@@ -223,10 +271,36 @@ public class Issue07
 			InventoryManager.instance.ChangeInventory("gem", 5);
 			SaveManager.instance.SaveGame();
 			game.Wait(0.2);
+			// Support edits the account's cloud save: it is loaded though older, its message shown, and the save the
+			// game makes then removes the edits, so the next start takes the newer save again.
 			PushCloud(game, 50, -1, new Dictionary<string, string> { { "admin_edits", "{\"msg\":\"Support restored your gems.\"}" } });
-			string log = Restart(game);
-			Assert.Contains("Loading cloud (admin edits) save", log);
+			Assert.Contains("Loading cloud (admin edits) save", Restart(game));
 			Assert.Equal(50, Item("gem"));
+			Assert.Equal("Support restored your gems.", Dialog().label.text);
+			Assert.False(Cloud(game).ContainsKey("admin_edits"));
+			game.Do(Dialog().OkButtonClicked);
+			InventoryManager.instance.ChangeInventory("gem", 1);
+			SaveManager.instance.SaveGame();
+			Assert.Contains("Loading local save", Restart(game));
+			Assert.Equal(51, Item("gem"));
+			Assert.Null(Dialog());
+
+			// The old one-record cloud save of an earlier version, three elections further on, is offered once: yes
+			// loads it.
+			PoliticatsSaveState old = new PoliticatsSaveState();
+			old.SetToCurrentGameState();
+			old.inventoryDictionary["gem"] = 80;
+			old.recordsDictionary["num_won_elections"] = 3;
+			PlayFab.PlayFabClientAPI.UpdateUserData(new PlayFab.ClientModels.UpdateUserDataRequest {
+				Data = new Dictionary<string, string> { { BackendManager.SAVE_DATA_KEY, old.Serialize() } } }, r => { }, e => { });
+			game.Wait(0.2);
+			Assert.Contains("Loading local save", Restart(game));
+			Assert.StartsWith("We've detected an old savegame", Dialog().label.text);
+			Assert.Contains("Loading legacy save", Restart(game, Dialog().OkButtonClicked));
+			Assert.Equal(80, Item("gem"));
+			Assert.Equal(3, AchievementManager.instance.GetRecord("num_won_elections"));
+			Assert.Null(Dialog());
+			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 }

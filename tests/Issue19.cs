@@ -182,7 +182,7 @@ public class Issue19
 				Join(game);
 				Assert.Equal("tournament_2026-production2-1", Running.groupId);
 				LiveEventEntry entry = Running.leaderboard.Single(e => e.playerId == ada);
-				Assert.Equal(new[] { "Ada", "21" }, new[] { entry.GetTag("name"), entry.score.ToString() });
+				Assert.Equal(new[] { "Ada III", "21" }, new[] { entry.GetTag("name"), entry.score.ToString() });
 				Assert.True(Running.leaderboard.IndexOf(entry) < Running.playerRank - 1);
 				WinElections(game, 3);
 				Assert.True(Running.leaderboard.IndexOf(entry) > Running.playerRank - 1);

@@ -262,9 +262,9 @@ public class Issue21
 			WinElection(game);
 			WinElection(game);
 			Assert.Equal(0, Item("political_capital"));
-			Assert.False(EndorsementGuide.instance.HasGuideStarted() && EndorsementGuide.instance.CurrentStepIndex() > 0);
+			Assert.Null(GuideManager.instance.ActiveGuide);
 			WinElection(game);
-			// The third win (City Council, 40 capital) starts it: the capital comes as a gift and a popup explains it.
+			// The third win (City Council, 40 capital, enough for any first endorsement) starts it: the capital comes as a gift and a popup explains it.
 			Assert.Equal("EndorsementGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal(40, Item("political_capital"));
 			GenericDialog popup = Live<GenericDialog>();
@@ -286,11 +286,9 @@ public class Issue21
 			game.Run("call BottomMenu.TabClicked Endorsements");
 			game.Wait(0.3);
 			buy = Live<BuyEndorsementCell>();
-			Assert.True(buy != null, game.Run("list BuyEndorsementCell") + game.Run("get BottomMenu.menuPanel.activeSelf"));
 			Assert.Same(buy.buyButton.transform, GuideManager.instance.Finger.transform.parent);
 			game.Do(buy.BuyButtonClicked);
 			game.Wait(0.3);
-			Assert.True(false, "X");
 			Assert.Equal(2, EndorsementGuide.instance.CurrentStepIndex());
 			game.Do(Live<NewEndorsementDialog>().Accept);
 			game.Wait(0.3);
