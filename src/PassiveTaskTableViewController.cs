@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Tacticsoft;
 
@@ -8,6 +9,8 @@ public class PassiveTaskTableViewController : MonoBehaviour, ITableViewDataSourc
 {
 	public TableView TaskTableView;
 	public InvestmentCell cellPrefab;
+	// The staff scenes the cells show, made once per task and shared by the cells, as in the Staff tab's table.
+	private Dictionary<string, InvestmentScene> sceneCache = new Dictionary<string, InvestmentScene>();
 
 	void Start()
 	{
@@ -30,6 +33,7 @@ public class PassiveTaskTableViewController : MonoBehaviour, ITableViewDataSourc
 		if (cell == null) {
 			cell = Instantiate(cellPrefab) as InvestmentCell;
 			cell.gameObject.SetActive(true);
+			cell.sceneCache = sceneCache;
 		}
 		cell.SetTask(Singleton<TaskManager>.instance.passiveTasks[row]);
 		return cell;

@@ -95,6 +95,7 @@ public class SpinnerIcon : MonoBehaviour
             yield return new WaitForSeconds(5);
         }
 
+        isSpinning = false;
     }
 
     public IEnumerator PulseRoutine()

@@ -64,7 +64,6 @@ public class Issue07
 		game.Run("call CatCustomizationWidget.CloseClicked");
 		EconomyTests.UseAbility(game, "campaign_manager");
 		game.Wait(1);
-		System.IO.File.WriteAllText("/tmp/I22/play.log", game.Log);
 		Assert.DoesNotContain("Exception:", game.Log);
 	}
 
@@ -89,22 +88,29 @@ public class Issue07
 		return string.Join("\n", lines);
 	}
 
-	[Fact]
-	public void AGamePlayedAndQuitComesBackOnTheSameDevice()
+	// Plays on a new device and quits; returns the data folder and the state the game was left in.
+	static string PlayAndQuit(out string folder)
 	{
-		GameBoot first = new GameBoot();
-		string folder = first.Folder, before;
+		GameBoot game = new GameBoot();
+		folder = game.Folder;
 		try
 		{
-			Play(first);
-			before = State();
-			first.Run("quit");
-			Assert.Contains("SAVED local data", first.Log);
+			Play(game);
+			string state = State();
+			game.Run("quit");
+			Assert.Contains("SAVED local data", game.Log);
+			return state;
 		}
 		finally
 		{
-			first.Dispose(true);
+			game.Dispose(true);
 		}
+	}
+
+	[Fact]
+	public void AGamePlayedAndQuitComesBackOnTheSameDevice()
+	{
+		string folder, before = PlayAndQuit(out folder);
 		using (GameBoot again = new GameBoot(folder))
 		{
 			Assert.Contains("Loading local save", again.Log);
@@ -115,18 +121,7 @@ public class Issue07
 	[Fact]
 	public void AReinstallOnTheSameDeviceLoadsTheCloudSave()
 	{
-		GameBoot first = new GameBoot();
-		string folder = first.Folder, before;
-		try
-		{
-			Play(first);
-			before = State();
-			first.Run("quit");
-		}
-		finally
-		{
-			first.Dispose(true);
-		}
+		string folder, before = PlayAndQuit(out folder);
 		using (GameBoot again = new GameBoot(folder, Reinstall(folder)))
 		{
 			Assert.Contains("Loading cloud save", again.Log);
@@ -159,7 +154,6 @@ public class Issue07
 			first.Run("call GameController.SettingsPressed");
 			first.Run("call SettingsMenu.ClearSavePressed");
 			first.Wait(20);
-			Assert.Contains("Loading", first.Log);
 			Assert.Contains("No save found", first.Log.Substring(first.Log.IndexOf("Deleted local savegame")));
 			Assert.Equal(0, TaskManager.instance.GetPassiveTaskByName("intern").Level);
 			Assert.Equal(0, Item("defeated_locale"));

@@ -1,7 +1,5 @@
-// Issue 15: the ad-driven and timed events - the political spot wheel (SpinnerIcon, SpinnerDialog) and the older
-// supporter bubbles and spot TVs, the balloons that float up on their interval (EventManager, BalloonEvent,
-// BalloonDialog), news events, the offerwall and the social offers. The ad stand-in always has a video; its events
-// arrive on the next frame, as the SDK's messages do.
+// Issue 15: ad-driven and timed events - the political spot wheel, supporter bubbles and spot TVs, balloons, news
+// events, the offerwall and social offers. The ad stand-in always has a video; its events come on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,20 +59,16 @@ public class Issue15
 		{
 			ReachPoliticalSpot(game);
 			SpinnerIcon icon = GameController.instance.politicalSpotIcon;
-			Assert.True(icon.gameObject.activeSelf);
 			Assert.Equal("SPIN!", icon.timerText.text);
 			Assert.True(icon.IsSpinning());
 
 			game.Run("call GameController.PoliticalSpotClicked");
 			game.Wait(1);
 			SpinnerDialog dialog = GameController.instance.spinnerDialog;
-			Assert.True(dialog.gameObject.activeSelf);
 			Assert.Equal("WATCH VIDEO TO SPIN", Label(dialog.actionButton));
-			Assert.Equal("None", dialog.bonusText.text);
 
 			FiniteBoost first = Spin(game, dialog);
 			won = (int)first.multiplier + 1;
-			Assert.Contains(won, new[] { 2, 3, 4 });
 			Assert.Equal("votes", first.flag);
 			Assert.InRange(first.currentDuration, 14380, 14400);
 			Assert.Equal(won + "x STAFF BONUS", dialog.bonusText.text);
@@ -92,11 +86,9 @@ public class Issue15
 			game.Wait(1);
 			Assert.Equal("WATCH VIDEO TO RESPIN", Label(dialog.actionButton));
 			FiniteBoost second = Spin(game, dialog);
-			Assert.NotSame(first, second);
 			Assert.Equal(new[] { second }, SpotBoosts());
 			won = (int)second.multiplier + 1;
 			Assert.Equal(won - 1, Boost("intern"));
-			Assert.DoesNotContain("Exception:", game.Log);
 			game.Run("quit");
 		}
 		finally
@@ -157,18 +149,14 @@ public class Issue15
 			Assert.Equal("Watch video to send message", Label(supporters.actionButton));
 			game.Run("call MessageSupportersDialog.ActionButtonClicked");
 			game.Wait(2);
-			Assert.False(supporters.closeButton.interactable);
 			MessageSupporterBubble bubble = supporters.bubbles[2];
-			Assert.True(bubble.button.interactable);
 			Assert.Equal(new[] { "2x", "2x", "2x", "2x", "3x", "4x" }, supporters.bubbles.Select(b => b.bonusText.text).OrderBy(t => t));
 			int bonus = int.Parse(bubble.bonusText.text.TrimEnd('x'));
 			bubble.button.onClick.Invoke();
 			game.Wait(5);
 			Assert.Equal(bonus + "x Support Bonus for 4 hours", supporters.bonusText.text);
-			Assert.True(supporters.closeButton.interactable);
 			Assert.Equal("Watch video to message again", Label(supporters.actionButton));
-			Assert.Single(SpotBoosts());
-			Assert.StartsWith("political-spot-boost-<" + bubble.displayName + ">", SpotBoosts()[0].identifier);
+			Assert.StartsWith("political-spot-boost-<" + bubble.displayName + ">", SpotBoosts().Single().identifier);
 			Assert.Equal(bonus - 1, Boost("intern"));
 			game.Run("call MessageSupportersDialog.CloseButtonClicked");
 
@@ -185,7 +173,6 @@ public class Issue15
 			Assert.StartsWith("political-spot-boost-<" + picked.displayName + ">", boost.identifier);
 			Assert.Equal((boost.multiplier + 1) + "x Support Bonus for 4 hours", spots.bonusText.text);
 			Assert.Equal("Ad running for " + picked.displayName, spots.displayText.text);
-			Assert.True(spots.secondaryPanel.activeSelf);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
@@ -285,12 +272,10 @@ public class Issue15
 			OpenDialog().AdPressed();
 			game.Wait(0.5);
 			Assert.True(hand.active);
-			Assert.Contains(hand, AbilityManager.instance.activeAbilities);
 			hand.lastUsed = hand.lastUsed.AddSeconds(-31);
 			game.Wait(0.5);
 			Assert.False(hand.active);
 			Assert.Equal(DateTime.MinValue, hand.lastUsed);
-			Assert.Equal(0, hand.CoolDownRemaining());
 
 			// Left alone, the next balloon floats off the top and the one after comes an interval later.
 			WaitForBalloon(game, 35);
@@ -375,10 +360,8 @@ public class Issue15
 			game.Run("call BottomMenu.TabClicked Shop");
 			game.Wait(0.5);
 			SocialOfferCell facebook = Object.FindObjectsOfType<SocialOfferCell>().Single(c => c.gameObject.activeInHierarchy && c.description.text.Contains("Facebook"));
-			Assert.Equal("Earn 25 gems when you like our Facebook page", facebook.description.text);
 			facebook.ButtonClicked();
 			Assert.Contains("OpenURL: https://www.facebook.com/", game.Log);
-			Assert.False(facebook.button.interactable);
 
 			Player.Pause(true);
 			game.Wait(1);

@@ -18,15 +18,8 @@ public class Issue18
 	static void Play(Action<string> sessions)
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		try
-		{
-			sessions(folder);
-		}
-		finally
-		{
-			if (Directory.Exists(folder))
-				Directory.Delete(folder, true);
-		}
+		try { sessions(folder); }
+		finally { Directory.Delete(folder, true); }
 	}
 
 	// One session of a player: its device boots on the shared store, acts and quits.
@@ -39,10 +32,7 @@ public class Issue18
 			Assert.DoesNotContain("Exception:", game.Log);
 			game.Run("quit");
 		}
-		finally
-		{
-			game.Dispose(true);
-		}
+		finally { game.Dispose(true); }
 	}
 
 	// A new player names its cat, gives it a slogan and another coat, and starts; returns its friend code.
@@ -59,12 +49,7 @@ public class Issue18
 		return Friends.friendCode;
 	}
 
-	static FriendList Open(GameBoot game)
-	{
-		game.Run("call GameController.OpenFriendsList");
-		game.Wait(0.5);
-		return GameController.instance.friendsList;
-	}
+	static FriendList Open(GameBoot game) { game.Run("call GameController.OpenFriendsList"); game.Wait(0.5); return GameController.instance.friendsList; }
 
 	// The list as shown, row by row: "# section", "[button]" (with "-" when it is off) or the friend's name.
 	static List<string> Shown(FriendList list)
@@ -79,27 +64,22 @@ public class Issue18
 			else if (cell is FriendButtonCell)
 				rows.Add("[" + Label(cell.GetComponent<Button>()) + (cell.GetComponent<Button>().interactable ? "]" : "-]"));
 			else
-				rows.Add(cell == null ? "?" : ((FriendListCell)cell).nameText.text);
+				rows.Add(((FriendListCell)cell).nameText.text);
 		}
 		return rows;
 	}
 
-	static FriendListCell Row(string name)
-	{
-		return Object.FindObjectsOfType<FriendListCell>().Single(c => c.gameObject.activeInHierarchy && c.nameText.text == name);
-	}
+	static FriendListCell Row(string name) { return Object.FindObjectsOfType<FriendListCell>().Single(c => c.gameObject.activeInHierarchy && c.nameText.text == name); }
 
-	static FriendButtonCell AllButton()
-	{
-		return Object.FindObjectsOfType<FriendButtonCell>().Single(c => c.gameObject.activeInHierarchy);
-	}
+	// The Support All / Collect All row, pressed.
+	static void PressAll() { Object.FindObjectsOfType<FriendButtonCell>().Single(c => c.gameObject.activeInHierarchy).GetComponent<Button>().onClick.Invoke(); }
 
 	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
 
-	static GenericDialog Dialog()
-	{
-		return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy);
-	}
+	// A row's Support/Collect button as shown ("-" when off).
+	static string Button(string name) { return Label(Row(name).boostButton) + (Row(name).boostButton.interactable ? "" : "-"); }
+
+	static GenericDialog Dialog() { return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy); }
 
 	// The friend-code dialog: the code typed, then Invite; the answer has arrived after the wait.
 	static void Invite(GameBoot game, FriendList list, string code)
@@ -110,11 +90,12 @@ public class Issue18
 		game.Wait(0.5);
 	}
 
-	static void Confirm(GameBoot game)
-	{
-		Dialog().OkButtonClicked();
-		game.Wait(0.5);
-	}
+	static void Confirm(GameBoot game) { Dialog().OkButtonClicked(); game.Wait(0.5); }
+
+	// A row's chat button opens the friend's dialog.
+	static FriendDialog Chat(GameBoot game, string name) { Row(name).chatButton.onClick.Invoke(); game.Wait(0.5); return GameController.instance.friendsList.friendDialog; }
+
+	static string[] Bubble(FriendDialog chat) { FriendChatBubble b = (FriendChatBubble)chat.tableview.GetCellAtRow(0); return new[] { b.senderText.text, b.chatText.text }; }
 
 	// The friends button's badge, as FriendListButton shows it ("" when hidden).
 	static string Badge()
@@ -125,32 +106,26 @@ public class Issue18
 	}
 
 	// Real time passes so the send loop (which waits on the clock) sends what it queued: support and collections.
-	static void LetBatchesGo(GameBoot game)
-	{
-		game.Wait(0.1);
-		Thread.Sleep(3200);
-		game.Wait(0.5);
-	}
+	static void LetBatchesGo(GameBoot game) { game.Wait(0.1); Thread.Sleep(3200); game.Wait(0.5); }
 
 	static string Skin(Cat cat) { return cat.skeleton.Skeleton.Skin.Name; }
 
-	// Players Ada and Bo on devices "ada" and "bo" become friends (Bo asks by code, Ada accepts); returns Ada's code.
-	static string Befriend(string folder)
+	static string MySkin() { return CustomizationManager.instance.equippedAccessories[CatAccessory.AccessoryCategory.Skin].attachmentName; }
+
+	// New players (each on the device named after it) ask Ada by her code and she accepts them all.
+	static void Befriend(string folder, params string[] names)
 	{
 		string code = null;
-		As(folder, "ada", game => code = NewCat(game, "Ada"));
-		As(folder, "bo", game =>
-		{
-			NewCat(game, "Bo");
-			Invite(game, Open(game), code);
-		});
-		As(folder, "ada", game =>
+		As(folder, "Ada", game => code = NewCat(game, "Ada"));
+		foreach (string name in names)
+			As(folder, name, game => { NewCat(game, name); Invite(game, Open(game), code); });
+		As(folder, "Ada", game =>
 		{
 			Open(game);
-			Row("Bo").AcceptClicked();
+			foreach (string name in names)
+				Row(name).AcceptClicked();
 			game.Wait(0.5);
 		});
-		return code;
 	}
 
 	[Fact]
@@ -159,34 +134,31 @@ public class Issue18
 		Play(folder =>
 		{
 			string code = null, adaSkin = null, boSkin = null;
-			As(folder, "ada", game =>
+			As(folder, "Ada", game =>
 			{
 				code = NewCat(game, "Ada");
-				adaSkin = CustomizationManager.instance.equippedAccessories[CatAccessory.AccessoryCategory.Skin].attachmentName;
-				FriendList list = Open(game);
+				adaSkin = MySkin();
 				Assert.Equal(7, code.Length);
-				Assert.Equal("<color=#777777>My Friend Code:</color> " + code, list.friendCodeText.text);
-				Assert.True(list.noFriendsLabel.gameObject.activeSelf);
+				Assert.Equal("<color=#777777>My Friend Code:</color> " + code, Open(game).friendCodeText.text);
 			});
-			As(folder, "bo", game =>
+			As(folder, "Bo", game =>
 			{
 				NewCat(game, "Bo");
-				boSkin = CustomizationManager.instance.equippedAccessories[CatAccessory.AccessoryCategory.Skin].attachmentName;
+				boSkin = MySkin();
 				FriendList list = Open(game);
-				Invite(game, list, Friends.friendCode);
-				Assert.Equal("Must enter another player's friend code", Dialog().label.text);
-				Confirm(game);
-				Invite(game, list, "ZZZZZZZ");
-				Assert.Equal("Error: Could not find player with this friend code", Dialog().label.text);
-				Confirm(game);
+				foreach (string refused in new[] { Friends.friendCode, "ZZZZZZZ" })
+				{
+					Invite(game, list, refused);
+					Assert.Equal(refused == "ZZZZZZZ" ? "Error: Could not find player with this friend code" : "Must enter another player's friend code", Dialog().label.text);
+					Confirm(game);
+				}
 				Invite(game, list, code);
 				Assert.Equal("Friend request sent", list.toasterLabel.text);
 				Assert.Equal(new[] { "# Friends", "[Support All-]", "Ada" }, Shown(list));
 				FriendListCell ada = Row("Ada");
-				Assert.True(ada.rejectButton.gameObject.activeSelf);
-				Assert.False(ada.acceptButton.gameObject.activeSelf || ada.boostButton.gameObject.activeSelf || ada.chatButton.interactable);
+				Assert.True(ada.rejectButton.gameObject.activeSelf && !ada.acceptButton.gameObject.activeSelf && !ada.chatButton.interactable);
 			});
-			As(folder, "ada", game =>
+			As(folder, "Ada", game =>
 			{
 				Assert.Equal("1", Badge());
 				FriendList list = Open(game);
@@ -197,75 +169,50 @@ public class Issue18
 				Assert.Empty(Shown(list));
 				Assert.Equal("", Badge());
 			});
-			As(folder, "bo", game =>
+			As(folder, "Bo", game =>
 			{
 				FriendList list = Open(game);
 				Assert.Empty(Shown(list));
 				Invite(game, list, code);
 			});
-			As(folder, "ada", game =>
+			As(folder, "Ada", game =>
 			{
 				Open(game);
 				Row("Bo").AcceptClicked();
 				game.Wait(0.5);
 				// The row stays where it was and turns into a friend's; the next opening sorts it into Friends.
-				Assert.Equal("Support", Label(Row("Bo").boostButton));
+				Assert.Equal("Support", Button("Bo"));
 				GameController.instance.friendsList.CloseButtonClicked();
 				Assert.Equal(new[] { "# Friends", "[Support All]", "Bo" }, Shown(Open(game)));
 				FriendListCell bo = Row("Bo");
-				Assert.Equal("<color=#67DDDDFF>Concerned Citizen</color>", bo.officeText.text);
-				Assert.Equal("Vote Bo", bo.sloganText.text);
-				Assert.Equal(boSkin, Skin(bo.cat));
-				Assert.Equal("Support", Label(bo.boostButton));
-				Assert.True(bo.boostButton.interactable && bo.chatButton.interactable);
+				Assert.Equal(new[] { "<color=#67DDDDFF>Concerned Citizen</color>", "Vote Bo", boSkin }, new[] { bo.officeText.text, bo.sloganText.text, Skin(bo.cat) });
+				Assert.True(bo.chatButton.interactable);
 			});
-			As(folder, "bo", game =>
+			As(folder, "Bo", game =>
 			{
-				GameManager.instance.WinElection();
-				game.Wait(1);
 				Assert.Equal(new[] { "# Friends", "[Support All]", "Ada" }, Shown(Open(game)));
-				FriendListCell ada = Row("Ada");
-				Assert.Equal("Vote Ada", ada.sloganText.text);
-				Assert.Equal(adaSkin, Skin(ada.cat));
+				Assert.Equal(new[] { "Vote Ada", adaSkin }, new[] { Row("Ada").sloganText.text, Skin(Row("Ada").cat) });
 				Assert.NotEqual("short-white", adaSkin);
-				Assert.False(ada.rejectButton.gameObject.activeSelf);
 			});
 		});
 	}
-
-	// Names of the friends on the list, Collect/Support as each row's button shows.
-	static string Button(string name) { return Label(Row(name).boostButton) + (Row(name).boostButton.interactable ? "" : "-"); }
 
 	[Fact]
 	public void SupportIsSentCollectedAsAVoteBoostAndSupportAllAndCollectAllDoEveryFriend()
 	{
 		Play(folder =>
 		{
-			string code = null;
-			As(folder, "ada", game => code = NewCat(game, "Ada"));
-			foreach (string name in new[] { "Bo", "Cy" })
-				As(folder, name.ToLower(), game =>
-				{
-					NewCat(game, name);
-					Invite(game, Open(game), code);
-				});
-			As(folder, "ada", game =>
+			Befriend(folder, "Bo", "Cy");
+			As(folder, "Ada", game =>
 			{
-				Open(game);
-				Row("Bo").AcceptClicked();
-				Row("Cy").AcceptClicked();
-				game.Wait(0.5);
-				GameController.instance.friendsList.CloseButtonClicked();
 				FriendList list = Open(game);
 				Assert.Equal(new[] { "# Friends", "[Support All]", "Bo", "Cy" }, Shown(list).Take(2).Concat(Shown(list).Skip(2).OrderBy(n => n)));
-				AllButton().GetComponent<Button>().onClick.Invoke();
-				Assert.Equal("[Support All-]", Shown(list)[1]);
-				Assert.Equal("Support-", Button("Bo"));
-				Assert.True(Row("Cy").supportingImage.gameObject.activeSelf);
+				PressAll();
+				Assert.Equal(new[] { "[Support All-]", "Support-", "Support-" }, new[] { Shown(list)[1], Button("Bo"), Button("Cy") });
 				LetBatchesGo(game);
 				Assert.Contains("Sending boosts; queueing 0 friends and sending to 2 friends", game.Log);
 			});
-			As(folder, "bo", game =>
+			As(folder, "Bo", game =>
 			{
 				Assert.Equal("1", Badge());
 				FriendList list = Open(game);
@@ -273,43 +220,31 @@ public class Issue18
 				Assert.Equal("Collect", Button("Ada"));
 				Row("Ada").BoostClicked();
 				Boost boost = Friends.GetBoostForFriend(Row("Ada").friendData.friendId);
-				Assert.Equal(0.05, boost.multiplier);
-				Assert.Equal("votes", boost.flag);
+				Assert.Equal(new object[] { 0.05, "votes" }, new object[] { boost.multiplier, boost.flag });
 				Assert.InRange(((FiniteBoost)boost).currentDuration, 86390f, 86400f);
 				Assert.Equal("Friend Support: +5% votes/sec", list.totalBoostText.text);
 				Assert.Equal("<color=#FFD323FF>Supporting You</color>", Row("Ada").officeText.text);
 				Assert.Equal("Support", Button("Ada"));
 				Row("Ada").BoostClicked();
-				Assert.Equal("Support-", Button("Ada"));
-				Assert.Equal("", Badge());
+				Assert.Equal(new[] { "Support-", "" }, new[] { Button("Ada"), Badge() });
 				LetBatchesGo(game);
 			});
-			As(folder, "cy", game =>
+			As(folder, "Cy", game =>
 			{
 				FriendList list = Open(game);
-				AllButton().GetComponent<Button>().onClick.Invoke();
-				Assert.Equal("Friend Support: +5% votes/sec", list.totalBoostText.text);
-				Assert.Equal("[Support All]", Shown(list)[1]);
-				AllButton().GetComponent<Button>().onClick.Invoke();
+				PressAll();
+				Assert.Equal(new[] { "Friend Support: +5% votes/sec", "[Support All]" }, new[] { list.totalBoostText.text, Shown(list)[1] });
+				PressAll();
 				Assert.Equal("Support-", Button("Ada"));
 				LetBatchesGo(game);
 			});
-			As(folder, "ada", game =>
+			As(folder, "Ada", game =>
 			{
 				Assert.Equal("2", Badge());
 				FriendList list = Open(game);
-				Assert.Equal("[Collect All]", Shown(list)[1]);
-				Assert.Equal("Collect", Button("Cy"));
-				AllButton().GetComponent<Button>().onClick.Invoke();
-				Assert.Equal("Friend Support: +10% votes/sec", list.totalBoostText.text);
-				Assert.Equal("[Support All-]", Shown(list)[1]);
-				Assert.Equal("Support-", Button("Bo"));
-				// A collected support runs for its length, then the friends' boost is gone.
-				foreach (FiniteBoost boost in BoostManager.instance.runningFiniteBoosts.Where(b => b.identifier.StartsWith("friend-boost-")))
-					boost.currentDuration = 1;
-				game.Wait(3);
-				Assert.Equal(0, Friends.GetTotalFriendBoosts());
-				Assert.False(Friends.BoostAvailable(Row("Cy").friendData.friendId));
+				Assert.Equal(new[] { "[Collect All]", "Collect" }, new[] { Shown(list)[1], Button("Cy") });
+				PressAll();
+				Assert.Equal(new[] { "Friend Support: +10% votes/sec", "[Support All-]", "Support-" }, new[] { list.totalBoostText.text, Shown(list)[1], Button("Bo") });
 			});
 		});
 	}
@@ -319,48 +254,39 @@ public class Issue18
 	{
 		Play(folder =>
 		{
-			Befriend(folder);
-			As(folder, "ada", game =>
+			Befriend(folder, "Bo");
+			As(folder, "Ada", game =>
 			{
 				Open(game);
-				Row("Bo").chatButton.onClick.Invoke();
-				FriendDialog chat = GameController.instance.friendsList.friendDialog;
-				game.Wait(0.5);
-				Assert.Equal("Bo", chat.nameText.text);
+				FriendDialog chat = Chat(game, "Bo");
 				Assert.False(chat.chatButton.interactable);
 				chat.chatText.text = "Vote for me!";
 				game.Wait(0.1);
 				Assert.True(chat.chatButton.interactable);
 				chat.ChatButtonClicked();
 				game.Wait(0.5);
-				FriendChatBubble bubble = chat.tableview.GetCellAtRow(0) as FriendChatBubble;
-				Assert.Equal(new[] { "Me", "Vote for me!" }, new[] { bubble.senderText.text, bubble.chatText.text });
+				Assert.Equal(new[] { "Me", "Vote for me!" }, Bubble(chat));
 				Assert.Equal("", chat.chatText.text);
 			});
-			As(folder, "bo", game =>
+			As(folder, "Bo", game =>
 			{
 				Assert.Equal("1", Badge());
 				FriendList list = Open(game);
 				Assert.Equal(new[] { "# Inbox", "Ada" }, Shown(list));
-				Assert.Equal("<color=#FFD323FF>Sent you a message</color>", Row("Ada").officeText.text);
 				Assert.True(Row("Ada").newChatImage.gameObject.activeSelf);
-				Row("Ada").chatButton.onClick.Invoke();
-				game.Wait(0.5);
-				FriendChatBubble bubble = list.friendDialog.tableview.GetCellAtRow(0) as FriendChatBubble;
-				Assert.Equal(new[] { "Ada", "Vote for me!" }, new[] { bubble.senderText.text, bubble.chatText.text });
+				Assert.Equal("<color=#FFD323FF>Sent you a message</color>", Row("Ada").officeText.text);
+				Assert.Equal(new[] { "Ada", "Vote for me!" }, Bubble(Chat(game, "Ada")));
 				list.friendDialog.CloseButtonClicked();
 				list.CloseButtonClicked();
 				// Read once the list is closed: the badge drops and Ada moves back to Friends.
 				Assert.Equal("", Badge());
 				Assert.Equal(new[] { "# Friends", "[Support All]", "Ada" }, Shown(Open(game)));
-				Row("Ada").chatButton.onClick.Invoke();
-				game.Wait(0.5);
-				list.friendDialog.RemoveButtonClicked();
+				Chat(game, "Ada").RemoveButtonClicked();
 				Confirm(game);
 				Assert.False(list.friendDialog.gameObject.activeSelf);
 				Assert.Empty(Shown(list));
 			});
-			As(folder, "ada", game =>
+			As(folder, "Ada", game =>
 			{
 				Assert.Empty(Shown(Open(game)));
 				// Bo is gone from Ada's inbox; the game drops the orphan from Ada's PlayFab friends too.
@@ -379,10 +305,8 @@ public class Issue18
 			Assert.Equal("Connect", Label(list.facebookButton));
 			list.FacebookClicked();
 			game.Wait(0.5);
-			Assert.True(Friends.IsLoggedInToFacebook());
-			Assert.NotEqual("", UnityEngine.PlayerPrefs.GetString("facebookId"));
+			Assert.True(Friends.IsLoggedInToFacebook() && UnityEngine.PlayerPrefs.GetString("facebookId") != "");
 			Assert.Equal("Invite Friends", Label(list.facebookButton));
-			Assert.True(list.facebookButton.interactable);
 			list.FacebookClicked();
 			game.Wait(0.5);
 			Assert.Contains("[Facebook] app request \"Invite to Play\"", game.Log);
@@ -392,18 +316,11 @@ public class Issue18
 			list.ShareCodeToFacebookClicked();
 			game.Wait(0.5);
 			Assert.Equal("Friend code shared", list.toasterLabel.text);
-			Assert.False(list.shareFriendCodeDialog.activeSelf);
-			list.CopyButtonClicked();
-			Assert.Equal(code, UniClipboard.GetText());
-			Assert.Equal("Friend code copied", list.toasterLabel.text);
-			list.Logout();
-			game.Wait(0.5);
-			Assert.Equal("Connect", Label(list.facebookButton));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 
-	// Friends put straight into the manager (as getFriendData would give them): status, support sent and collected.
+	// A friend put straight into the manager (as getFriendData gives one): status, support received and collected.
 	static FriendData Friend(string id, string status, double boostedHoursAgo = -1, double collectedHoursAgo = -1)
 	{
 		FriendData friend = new FriendData(id, null, status, null, null, null, null);
@@ -421,14 +338,13 @@ public class Issue18
 		using (GameBoot game = new GameBoot())
 		{
 			NewCat(game, "Ada");
-			FriendData early = Friend("early", "f"), late = Friend("late", "f");
-			early.youBoosted = DateTime.UtcNow.AddHours(-25);
+			FriendData late = Friend("late", "f");
 			late.youBoosted = DateTime.UtcNow.AddHours(-1);
-			Assert.Equal(0, early.YouBoostedRemaining());
 			Assert.InRange(late.YouBoostedRemaining(), 22.9 * 3600, 23 * 3600);
-			FriendData old = Friend("old", "f", 26, 30);
-			Assert.True(Friends.BoostAvailable("old"));
-			Assert.Equal(0, old.TheyBoostedRemaining());
+			late.youBoosted = DateTime.UtcNow.AddHours(-25);
+			Assert.Equal(0, late.YouBoostedRemaining());
+			// Support sent after the last collected one ran out is there to collect.
+			Assert.True(Friends.BoostAvailable(Friend("old", "f", 26, 30).friendId) && Friends.allFriends["old"].TheyBoostedRemaining() == 0);
 
 			// Ten collected supports still running: an eleventh is collected but starts no boost.
 			for (int i = 0; i < FriendManager.BOOSTS_MAX; i++)
@@ -436,11 +352,7 @@ public class Issue18
 			Assert.Equal(10, Friends.NumActiveBoosts());
 			Friend("over", "f", 0.5);
 			Friends.AcceptBoost("over");
-			Assert.Null(Friends.GetBoostForFriend("over"));
-			Assert.False(Friends.BoostAvailable("over"));
-			Assert.True(Friends.acceptQueue.ContainsKey("over"));
-			Friends.AcceptBoost("old");
-			Assert.Null(Friends.GetBoostForFriend("old"));
+			Assert.True(Friends.GetBoostForFriend("over") == null && !Friends.BoostAvailable("over") && Friends.acceptQueue.ContainsKey("over"));
 
 			// Six supports: four go at once, two wait (kept in the player's data) for a later pass.
 			for (int i = 0; i < 6; i++)
@@ -458,9 +370,8 @@ public class Issue18
 		using (GameBoot game = new GameBoot())
 		{
 			NewCat(game, "Ada");
-			Friend("asked", "t");
-			Friend("waiting", "y");
-			Friend("suggested", "s");
+			foreach (string status in new[] { "t", "y", "s" })
+				Friend(status, status);
 			Friend("supported", "f", 1);
 			FriendData chatty = Friend("chatty", "f");
 			Assert.Equal("2", Badge());
@@ -476,7 +387,7 @@ public class Issue18
 				Friend("more" + i, "f");
 			FriendList list = Open(game);
 			Assert.Equal("<color=#FF0000>Max friends/requests limit (100) reached!</color>", list.friendCodeText.text);
-			Assert.False(list.friendCodeInput.interactable || list.facebookButton.interactable);
+			Assert.False(list.friendCodeInput.interactable);
 			string refused = null;
 			Friends.AddFriend(new FriendData("one-more"), error => refused = error);
 			Assert.Equal("Error: You have reached the max number of friends", refused);

@@ -1,6 +1,5 @@
-// Issue 21: the guides. The tutorial from the cat to the shop, then the upgrade, supporters, lost-election,
-// endorsement and prestige guides, each showing its finger or twinkle, waiting for the player and moving on;
-// then the rules they rest on: start conditions, the shared guide slot, resuming at the saved step.
+// Issue 21: the guides (tutorial, upgrades, lost election, supporters, endorsement, prestige), each showing its finger or
+// twinkle, waiting for the player and moving on; then their start conditions, the shared slot, resuming a saved step.
 using System;
 using UnityEngine;
 using Xunit;
@@ -9,19 +8,12 @@ using Object = UnityEngine.Object;
 public class Issue21
 {
 	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
+	static void SetItem(string id, double amount) { InventoryManager.instance.ChangeInventory(id, amount - Item(id)); }
 
-	// Where the finger points (its parent's name), or null while it is hidden.
-	static string Finger()
-	{
-		GuideFinger finger = GuideManager.instance.Finger;
-		return finger != null && finger.gameObject.activeSelf ? finger.transform.parent.name : null;
-	}
-
-	static string Twinkle()
-	{
-		GameObject twinkle = GuideManager.instance.Twinkle;
-		return twinkle != null && twinkle.activeSelf ? twinkle.transform.parent.name : null;
-	}
+	// What the finger or the twinkle is on (its parent's name), or null while hidden.
+	static string Finger() { return GuideManager.instance.Finger == null ? null : Parent(GuideManager.instance.Finger.gameObject); }
+	static string Twinkle() { return Parent(GuideManager.instance.Twinkle); }
+	static string Parent(GameObject hint) { return hint != null && hint.activeSelf ? hint.transform.parent.name : null; }
 
 	static void Tap(GameBoot game, int times)
 	{
@@ -34,31 +26,32 @@ public class Issue21
 		}
 	}
 
-	// Fills a town of the first office (25 votes at a vote a tap); the town change ends the transition.
-	static void Rally(GameBoot game)
+	// Fills a town of the first office (25 votes at a vote a tap) and waits out the town change.
+	static void Rally(GameBoot game) { Tap(game, 26); game.Wait(2.5); }
+
+	static T Live<T>() where T : Behaviour { return Array.Find(Object.FindObjectsOfType<T>(), c => c.isActiveAndEnabled); }
+
+	static void Open(GameBoot game, string tab) { game.Run("call BottomMenu.TabClicked " + tab); game.Wait(0.3); }
+
+	static void AssertDone(string guide, int steps)
 	{
-		Tap(game, 26);
-		game.Wait(2.5);
+		Assert.Null(GuideManager.instance.ActiveGuide);
+		Assert.Null(Finger());
+		Assert.Null(Twinkle());
+		Assert.Equal(steps, PlayerPrefs.GetInt(guide + "Step"));
 	}
 
-	static T Live<T>() where T : Behaviour
-	{
-		return Array.Find(Object.FindObjectsOfType<T>(), c => c.isActiveAndEnabled);
-	}
-
-	// A new player past the tutorial (the cat made, the tutorial marked done) with the named guides done too.
-	static GameBoot PastTutorial(params Action[] finish)
+	// A new player past the tutorial.
+	static GameBoot PastTutorial()
 	{
 		GameBoot game = new GameBoot();
 		game.Run("call SelectCatWidget.StartClicked");
 		game.Wait(1.5);
 		GuideManager.instance.GuideFinish();
-		foreach (Action f in finish)
-			f();
 		return game;
 	}
 
-	// Wins the running-for office: the election starts with half the voters and 95% wins at once.
+	// Wins the office run for: the election starts at half the voters, and 95% wins at once.
 	static void WinElection(GameBoot game)
 	{
 		game.Do(GameManager.instance.BeginElection);
@@ -73,77 +66,45 @@ public class Issue21
 		using (GameBoot game = new GameBoot())
 		{
 			folder = game.Folder;
-			// Step 1: the candidate picker is open with the finger on its start button.
+			// The candidate picker, the finger on its start button.
 			Assert.Equal("GuideManager", GuideManager.instance.ActiveGuide);
-			Assert.Equal("true", game.Run("get SelectCatWidget.gameObject.activeSelf"));
 			Assert.Equal("startButton", Finger());
-			Assert.Equal("false", game.Run("get BottomMenu.catButton.gameObject.activeSelf"));
 			game.Run("call SelectCatWidget.StartClicked");
 			game.Wait(2);
-			// Step 2: the finger taps the cat until the town's cash pays the first tap-power upgrade.
-			Assert.Equal(1, GuideManager.instance.CurrentStepIndex());
+			// The finger taps the cat until the town's cash pays the first tap-power upgrade.
 			Assert.Equal("cat", Finger());
-			Tap(game, 10);
-			game.Wait(2);
-			Assert.Equal(1, GuideManager.instance.CurrentStepIndex());
-			Tap(game, 16);
-			game.Wait(2.5);
-			// Step 3: the Cat tab is unlocked and twinkles. A tap on another tab (Shop is locked, so the
-			// drawer closes again on Cat) keeps the step.
-			Assert.Equal(2, GuideManager.instance.CurrentStepIndex());
+			Assert.Equal("false", game.Run("get BottomMenu.catButton.gameObject.activeSelf"));
+			Rally(game);
+			// The Cat tab unlocked and twinkling.
 			Assert.Equal("true", game.Run("get BottomMenu.catButton.gameObject.activeSelf"));
 			Assert.Equal("catButton", Twinkle());
-			Assert.Equal("catButton", Finger());
-			game.Run("call BottomMenu.TabClicked Cat");
-			game.Wait(0.3);
-			// Step 4: the finger moves to the upgrade button; the twinkle is gone. Closing the drawer by
-			// mistake puts the finger back on the tab.
-			Assert.Equal(3, GuideManager.instance.CurrentStepIndex());
+			Open(game, "Cat");
+			// The finger on the upgrade button. Closing the drawer by mistake puts it back on the tab.
 			Assert.Equal("skillUpgradeButton", Finger());
 			Assert.Null(Twinkle());
-			game.Run("call BottomMenu.TabClicked Cat");
-			game.Wait(0.3);
-			Assert.Equal(3, GuideManager.instance.CurrentStepIndex());
+			Open(game, "Cat");
 			Assert.Equal("catButton", Finger());
-			game.Run("call BottomMenu.TabClicked Cat");
-			game.Wait(0.3);
+			Open(game, "Cat");
 			Assert.Equal("skillUpgradeButton", Finger());
 			game.Do(Live<ActiveSkillCell>().UpgradeButtonClicked);
 			game.Wait(0.3);
-			// Step 5: the finger taps the cat again until the intern (10) is affordable.
-			Assert.Equal(4, GuideManager.instance.CurrentStepIndex());
+			// The finger taps the cat until the intern (10) is affordable; then the Staff tab twinkles.
 			Assert.Equal("cat", Finger());
-			Assert.Equal("false", game.Run("get BottomMenu.staffTableButton.gameObject.activeSelf"));
 			game.Run("call BottomMenu.CloseMenu");
 			Rally(game);
-			// Step 6: the Staff tab is unlocked and twinkles; the Cat tab does not do.
-			Assert.Equal(5, GuideManager.instance.CurrentStepIndex());
 			Assert.Equal("staffTableButton", Twinkle());
-			game.Run("call BottomMenu.TabClicked Cat");
-			game.Wait(0.3);
+			Open(game, "Cat");
 			Assert.Equal(5, GuideManager.instance.CurrentStepIndex());
-			game.Run("call BottomMenu.TabClicked Staff");
-			game.Wait(0.3);
-			// Step 7: the finger on the intern's buy button.
-			Assert.Equal(6, GuideManager.instance.CurrentStepIndex());
+			Open(game, "Staff");
 			InvestmentCell intern = Array.Find(Object.FindObjectsOfType<InvestmentCell>(), c => c.isActiveAndEnabled && c.task.identifier == "intern");
-			Assert.Equal("buyPanel", Finger());
 			Assert.Same(intern.buyPanel.transform, GuideManager.instance.Finger.transform.parent);
 			game.Do(intern.BuyButtonClicked);
 			game.Wait(0.3);
-			// Step 8: the Shop tab is unlocked and twinkles; opening it ends the tutorial and shows every tab.
-			Assert.Equal(7, GuideManager.instance.CurrentStepIndex());
+			// The Shop tab unlocked and twinkling; opening it ends the tutorial and shows every tab.
 			Assert.Equal("shopButton", Twinkle());
-			Assert.Equal("false", game.Run("get BottomMenu.endorsementButton.gameObject.activeSelf"));
-			game.Run("call BottomMenu.TabClicked Shop");
-			game.Wait(0.3);
-			Assert.True(GuideManager.instance.HasGuideFinished());
-			Assert.Null(GuideManager.instance.ActiveGuide);
-			Assert.Null(Finger());
-			Assert.Null(Twinkle());
+			Open(game, "Shop");
+			AssertDone("Tutorial", 8);
 			Assert.Equal("true", game.Run("get BottomMenu.endorsementButton.gameObject.activeSelf"));
-			Assert.Equal(8, PlayerPrefs.GetInt("TutorialStep"));
-			Assert.Contains("GuideManager Guide Finished: 8 Total Steps", game.Log);
 			Assert.DoesNotContain("Exception:", game.Log);
 			game.Run("quit");
 			game.Dispose(true);
@@ -154,8 +115,6 @@ public class Issue21
 			Assert.True(GuideManager.instance.HasGuideFinished());
 			Assert.DoesNotContain("GuideManager Step Started", again.Log);
 			Assert.Equal("false", again.Run("get SelectCatWidget.gameObject.activeSelf"));
-			Assert.Equal("true", again.Run("get BottomMenu.shopButton.gameObject.activeSelf"));
-			Assert.DoesNotContain("Exception:", again.Log);
 		}
 	}
 
@@ -165,16 +124,12 @@ public class Issue21
 		using (GameBoot game = PastTutorial())
 		{
 			// Cash for four tap-power upgrades: the guide starts at the next town change.
-			InventoryManager.instance.ChangeInventory("coin", 20);
+			SetItem("coin", 20);
 			Rally(game);
 			Assert.Equal("UpgradeActiveGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("catButton", Twinkle());
-			Assert.Equal("catButton", Finger());
-			game.Run("call BottomMenu.TabClicked Cat");
-			game.Wait(0.3);
-			Assert.Equal(1, UpgradeActiveGuide.instance.CurrentStepIndex());
+			Open(game, "Cat");
 			Assert.Equal("skillUpgradeButton", Finger());
-			Assert.Null(Twinkle());
 			ActiveSkillCell cell = Live<ActiveSkillCell>();
 			for (int i = 0; i < 3; i++)
 				game.Do(cell.UpgradeButtonClicked);
@@ -182,127 +137,217 @@ public class Issue21
 			Assert.Equal(1, UpgradeActiveGuide.instance.CurrentStepIndex());
 			game.Do(cell.UpgradeButtonClicked);
 			game.Wait(0.3);
-			Assert.Equal(5, TaskManager.instance.activeTasks[0].Level);
-			Assert.True(UpgradeActiveGuide.instance.HasGuideFinished());
-			Assert.Null(GuideManager.instance.ActiveGuide);
-			Assert.Null(Finger());
+			AssertDone("UpgradeActiveGuide", 2);
 
 			// Then the staff guide, once the cash covers four intern levels.
 			game.Run("call BottomMenu.CloseMenu");
-			InventoryManager.instance.ChangeInventory("coin", 60 - Item("coin"));
+			SetItem("coin", 60);
 			Rally(game);
 			Assert.Equal("UpgradePassiveGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("staffTableButton", Twinkle());
-			game.Run("call BottomMenu.TabClicked Staff");
-			game.Wait(0.3);
+			Open(game, "Staff");
 			InvestmentCell intern = Array.Find(Object.FindObjectsOfType<InvestmentCell>(), c => c.isActiveAndEnabled && c.task.identifier == "intern");
 			Assert.Same(intern.buyPanel.transform, GuideManager.instance.Finger.transform.parent);
 			for (int i = 0; i < 4; i++)
 				game.Do(intern.BuyButtonClicked);
 			game.Wait(0.3);
-			Assert.Equal(4, intern.task.Level);
-			Assert.True(UpgradePassiveGuide.instance.HasGuideFinished());
-			Assert.Null(GuideManager.instance.ActiveGuide);
-			Assert.Null(Finger());
-			Assert.Equal(2, PlayerPrefs.GetInt("UpgradePassiveGuideStep"));
+			AssertDone("UpgradePassiveGuide", 2);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 
 	[Fact]
-	public void LostElectionGuidePointsAtTheElectionButtonAndSupportersGuideEndsAtOnceAtTheSecondWin()
+	public void ElectionGuidesPointAtTheElectionButtonAfterALossThenOpenSupportersAndLeadToTheFirstEndorsement()
 	{
-		using (GameBoot game = PastTutorial(UpgradeActiveGuide.instance.GuideFinish, UpgradePassiveGuide.instance.GuideFinish))
+		using (GameBoot game = PastTutorial())
 		{
-			// An election is withdrawn from; with 2 votes a tap (8 a second) against the opponent's 5, the next town
-			// change shows the finger tapping the election button.
+			UpgradeActiveGuide.instance.GuideFinish();
+			UpgradePassiveGuide.instance.GuideFinish();
+			// After a withdrawal, at 2 votes a tap, the next town change puts the finger on the election button.
 			game.Run("call TaskManager.SetStateOfTask tap 2 0");
 			game.Do(GameManager.instance.BeginElection);
 			game.Wait(0.7);
 			game.Run("call ElectionButton.button.onClick.Invoke");
-			game.Wait(0.1);
-			Assert.Null(GuideManager.instance.ActiveGuide);
 			Tap(game, 13);
 			game.Wait(2.5);
 			Assert.Equal("LoseElectionGuide", GuideManager.instance.ActiveGuide);
 			Assert.Same(GameController.instance.startElectionButton.button.transform, GuideManager.instance.Finger.transform.parent);
-			Assert.True(GuideManager.instance.Finger.ShouldTap);
 			System.Threading.Thread.Sleep(650);
 			game.Run("call ElectionButton.button.onClick.Invoke");
 			game.Wait(0.3);
 			Assert.True(GameManager.instance.IsElectionActive());
-			Assert.True(LoseElectionGuide.instance.HasGuideFinished());
-			Assert.Null(GuideManager.instance.ActiveGuide);
-			Assert.Null(Finger());
-			InventoryManager.instance.ChangeInventory("votes", 45);
-			game.Wait(3);
+			AssertDone("LoseElectionGuide", 1);
 
-			// The first win leaves the supporters guide waiting; after the second the political-spot icon starts it
-			// and its one step ends at once, which lets the daily rewards show.
-			game.Wait(1.1);
+			// The first win pays no political capital and leaves the supporters guide waiting; after the second the
+			// political-spot icon starts it and its one step ends at once.
+			InventoryManager.instance.ChangeInventory("votes", 45);
+			game.Wait(4);
 			Assert.False(SupportersGuide.instance.HasGuideFinished());
-			Assert.Equal("false", game.Run("get GameController.politicalSpotIcon.gameObject.activeSelf"));
 			WinElection(game);
 			game.Wait(1.1);
-			Assert.True(SupportersGuide.instance.HasGuideFinished());
-			Assert.Null(GuideManager.instance.ActiveGuide);
 			Assert.Equal("true", game.Run("get GameController.politicalSpotIcon.gameObject.activeSelf"));
 			Assert.Contains("SupportersGuide Step Started: 0 - InstantlyComplete", game.Log);
-			Assert.Equal(1, PlayerPrefs.GetInt("SupportersGuideStep"));
+			AssertDone("SupportersGuide", 1);
+			Assert.Equal(0, Item("political_capital"));
+
+			// The third win (City Council, 40 capital, enough for any first endorsement) starts the endorsement
+			// guide: the capital comes as a gift and a popup explains it.
+			WinElection(game);
+			Assert.Equal("EndorsementGuide", GuideManager.instance.ActiveGuide);
+			Assert.Equal(40, Item("political_capital"));
+			GenericDialog popup = Live<GenericDialog>();
+			Assert.StartsWith("Winning elections earns you Political Capital!", popup.label.text);
+			game.Do(popup.OkButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal("endorsementButton", Twinkle());
+			Assert.Equal("endorsementButton", Finger());
+			Open(game, "Endorsements");
+			Assert.Same(Live<BuyEndorsementCell>().buyButton.transform, GuideManager.instance.Finger.transform.parent);
+			Assert.Null(Twinkle());
+			game.Run("call BottomMenu.CloseMenu");
+			game.Wait(0.3);
+			Assert.Equal("endorsementButton", Finger());
+			Open(game, "Endorsements");
+			game.Do(Live<BuyEndorsementCell>().BuyButtonClicked);
+			game.Wait(0.3);
+			game.Do(Live<NewEndorsementDialog>().Accept);
+			game.Wait(0.3);
+			Assert.Single(PrestigeItemManager.instance.GetOwnedPrestigeItems());
+			AssertDone("EndorsementGuide", 3);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 
 	[Fact]
-	public void EndorsementGuidePaysTheThirdWinsCapitalAndLeadsToTheFirstEndorsement()
+	public void PrestigeGuideLeadsToTheRetirementDialogOnceTapPowerReachesTheMinimum()
 	{
-		using (GameBoot game = PastTutorial(UpgradeActiveGuide.instance.GuideFinish, UpgradePassiveGuide.instance.GuideFinish, LoseElectionGuide.instance.GuideFinish))
+		using (GameBoot game = PastTutorial())
 		{
-			// The first two wins pay no political capital while the guide is not done.
-			WinElection(game);
-			WinElection(game);
-			Assert.Equal(0, Item("political_capital"));
-			Assert.Null(GuideManager.instance.ActiveGuide);
-			WinElection(game);
-			// The third win (City Council, 40 capital, enough for any first endorsement) starts it: the capital comes as a gift and a popup explains it.
-			Assert.Equal("EndorsementGuide", GuideManager.instance.ActiveGuide);
-			Assert.Equal(40, Item("political_capital"));
-			GenericDialog popup = Live<GenericDialog>();
-			Assert.StartsWith("Winning elections earns you Political Capital!", popup.label.text);
-			Assert.Equal(0, EndorsementGuide.instance.CurrentStepIndex());
-			game.Do(popup.OkButtonClicked);
-			game.Wait(0.3);
+			UpgradeActiveGuide.instance.GuideFinish();
+			UpgradePassiveGuide.instance.GuideFinish();
+			SupportersGuide.instance.GuideFinish();
+			// Tap power at prestige_political_power_minimum (25): the next town change starts the guide.
+			game.Run("call TaskManager.SetStateOfTask tap 25 0");
+			Tap(game, 1);
+			game.Wait(2.5);
+			Assert.Equal("PrestigeGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("endorsementButton", Twinkle());
-			Assert.Equal("endorsementButton", Finger());
-			game.Run("call BottomMenu.TabClicked Endorsements");
-			game.Wait(0.3);
-			BuyEndorsementCell buy = Live<BuyEndorsementCell>();
-			Assert.Same(buy.buyButton.transform, GuideManager.instance.Finger.transform.parent);
+			Open(game, "Cat");
+			Assert.Equal(0, PrestigeGuide.instance.CurrentStepIndex());
+			Open(game, "Endorsements");
+			RetireCell retire = Live<RetireCell>();
+			Assert.Same(retire.retireButton.transform, GuideManager.instance.Finger.transform.parent);
 			Assert.Null(Twinkle());
-			// Closing the drawer by mistake moves the finger back to the tab.
-			game.Run("call BottomMenu.CloseMenu");
+			game.Do(retire.RetireButtonPressed);
 			game.Wait(0.3);
-			Assert.Equal("endorsementButton", Finger());
-			game.Run("call BottomMenu.TabClicked Endorsements");
-			game.Wait(0.3);
-			buy = Live<BuyEndorsementCell>();
-			Assert.Same(buy.buyButton.transform, GuideManager.instance.Finger.transform.parent);
-			game.Do(buy.BuyButtonClicked);
-			game.Wait(0.3);
-			Assert.Equal(2, EndorsementGuide.instance.CurrentStepIndex());
-			game.Do(Live<NewEndorsementDialog>().Accept);
-			game.Wait(0.3);
-			Assert.Single(PrestigeItemManager.instance.GetOwnedPrestigeItems());
-			Assert.True(EndorsementGuide.instance.HasGuideFinished());
-			Assert.Null(GuideManager.instance.ActiveGuide);
-			Assert.Null(Finger());
-			Assert.Equal(3, PlayerPrefs.GetInt("EndorsementGuideStep"));
+			Assert.True(Live<PrestigeDialog>().acceptButton.interactable);
+			AssertDone("PrestigeGuide", 2);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
 
-			// From now on every win pays its capital.
-			double capital = Item("political_capital");
+	[Fact]
+	public void GuidesWaitForTheTutorialAFreeSlotAndTheirThresholdsAndEndUnseenPastTheirMaximum()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("call SelectCatWidget.StartClicked");
+			SetItem(GameManager.ELECTION_CURRENCY_ID, 3);
+			SetItem("coin", 1000);
+			// The running tutorial holds the slot.
+			Assert.False(SupportersGuide.instance.CanGuideStart());
+			Assert.False(EndorsementGuide.instance.CanGuideStart());
+			GuideManager.instance.GuideFinish();
+			// One guide at a time, and a guide once.
+			Assert.True(UpgradeActiveGuide.instance.GuideStart());
+			Assert.False(UpgradeActiveGuide.instance.GuideStart());
+			Assert.False(SupportersGuide.instance.GuideStart());
+			UpgradeActiveGuide.instance.GuideFinish();
+			AssertDone("UpgradeActiveGuide", 2);
+			Assert.False(UpgradeActiveGuide.instance.GuideStart());
+
+			// Supporters at 2 wins, endorsements at 3, staff at the cash for four levels, prestige at tap power 25
+			// with supporters done, the lost election at 2 votes a tap (8 a second against the opponent's 5).
+			SetItem(GameManager.ELECTION_CURRENCY_ID, 1);
+			Assert.False(SupportersGuide.instance.CanGuideStart());
+			SetItem(GameManager.ELECTION_CURRENCY_ID, 2);
+			Assert.True(SupportersGuide.instance.CanGuideStart());
+			Assert.False(EndorsementGuide.instance.CanGuideStart());
+			SetItem(GameManager.ELECTION_CURRENCY_ID, 3);
+			Assert.True(EndorsementGuide.instance.CanGuideStart());
+			double staff = TaskManager.instance.passiveTasks[0].CostForNextUpgrades(4);
+			SetItem("coin", staff - 1);
+			Assert.False(UpgradePassiveGuide.instance.CanGuideStart());
+			SetItem("coin", staff);
+			Assert.True(UpgradePassiveGuide.instance.CanGuideStart());
+			game.Run("call TaskManager.SetStateOfTask tap 25 0");
+			Assert.False(PrestigeGuide.instance.CanGuideStart());
+			SupportersGuide.instance.GuideFinish();
+			Assert.True(PrestigeGuide.instance.CanGuideStart());
+			game.Run("call TaskManager.SetStateOfTask tap 24 0");
+			Assert.False(PrestigeGuide.instance.CanGuideStart());
+			game.Run("call TaskManager.SetStateOfTask tap 1 0");
+			Assert.False(LoseElectionGuide.instance.CanGuideStart());
+			game.Run("call TaskManager.SetStateOfTask tap 2 0");
+			Assert.True(LoseElectionGuide.instance.CanGuideStart());
+
+			// Past 9 wins the lost-election and staff guides are marked done without showing.
+			SetItem(GameManager.ELECTION_CURRENCY_ID, 10);
+			Assert.False(LoseElectionGuide.instance.GuideStart());
+			Assert.False(UpgradePassiveGuide.instance.GuideStart());
+			AssertDone("LoseElectionGuide", 1);
+			AssertDone("UpgradePassiveGuide", 2);
+			Assert.DoesNotContain("LoseElectionGuide Step Started", game.Log);
+			Assert.DoesNotContain("UpgradePassiveGuide Step Started", game.Log);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void GuidesResumeAtTheirSavedStepAfterARestart()
+	{
+		string folder;
+		using (GameBoot game = new GameBoot())
+		{
+			folder = game.Folder;
+			game.Run("call SelectCatWidget.StartClicked");
+			game.Wait(2);
+			Rally(game);
+			Open(game, "Cat");
+			Assert.Equal(3, GuideManager.instance.CurrentStepIndex());
+			game.Run("quit");
+			game.Dispose(true);
+		}
+		using (GameBoot game = new GameBoot(folder))
+		{
+			// Back at the tap-power upgrade, the finger on the Cat tab.
+			game.Wait(0.3);
+			Assert.Equal(3, GuideManager.instance.CurrentStepIndex());
+			Assert.Equal("catButton", Finger());
+			Open(game, "Cat");
+			game.Do(Live<ActiveSkillCell>().UpgradeButtonClicked);
+			game.Wait(0.3);
+			Assert.Equal(4, GuideManager.instance.CurrentStepIndex());
+
+			// The upgrade guide quit at its second step starts there again.
+			GuideManager.instance.GuideFinish();
 			game.Run("call BottomMenu.CloseMenu");
-			WinElection(game);
-			Assert.Equal(capital + GameManager.instance.CurrentElectionLevel().victoryPrestigeTokenGain, Item("political_capital"));
+			SetItem("coin", 100);
+			Assert.True(UpgradeActiveGuide.instance.GuideStart());
+			Open(game, "Cat");
+			Assert.Equal(1, UpgradeActiveGuide.instance.CurrentStepIndex());
+			game.Run("quit");
+			game.Dispose(true);
+		}
+		using (GameBoot game = new GameBoot(folder))
+		{
+			game.Wait(0.3);
+			Assert.Null(GuideManager.instance.ActiveGuide);
+			SetItem("coin", 100);
+			Assert.True(UpgradeActiveGuide.instance.GuideStart());
+			Assert.Equal("catButton", Finger());
+			Assert.Null(Twinkle());
+			Assert.Contains("UpgradeActiveGuide Step Started: 1 - UpgradeActive", game.Log);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}

@@ -1,6 +1,115 @@
-// Issue 22: debug and legacy components placed in the running game with the host's add.
+// Issue 22: debug and legacy components no game scene holds, placed in the running game with the host's add: the early
+// main view with its tap button and staff table, the UUnit runner, shake detection, and the layer masks. (The console,
+// the frame-rate overlay and the TimeWarp self-test are in DebugToolsTests and EconomyTests.)
+using System;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class Issue22
 {
+	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
+
+	[Fact]
+	public void EarlyMainViewShowsTheMoneyUpgradesWhenAffordableHiresRefreshesAndRetires()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("add MainViewController");
+			game.Wait(0.1);
+			MainViewController view = Object.FindObjectOfType<MainViewController>();
+			Task tap = view.activeTaskButton.task;
+			Assert.Same(TaskManager.instance.activeTasks[0], tap);
+			Assert.Equal("0", view.lblAmount.text);
+			Assert.Equal("+0 votes / sec", view.lblVotesPerSec.text);
+			Assert.Equal("Prestige Currency: 0", view.lblPrestigeCurrency.text);
+			string upgrade = "Upgrade to Lvl 1 [" + tap.GetNextCost() + "]";
+			Assert.Equal(upgrade, view.upgradeButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
+
+			// The tap button pays its task's votes; the upgrade is locked and refused without the cash.
+			game.Do(view.activeTaskButton.TaskButtonClicked);
+			game.Do(view.activeTaskButton.TaskButtonClicked);
+			game.Wait(0.1);
+			Assert.Equal("2", view.lblVotes.text);
+			Assert.Equal(tap.displayName + " Lvl 1", view.activeTaskButton.label.text);
+			Assert.False(view.upgradeButton.interactable);
+			view.upgradeButton.onClick.Invoke();
+			Assert.Equal(1, tap.Level);
+
+			double cost = tap.GetNextCost();
+			InventoryManager.instance.ChangeInventory("coin", cost + 10);
+			game.Wait(0.1);
+			Assert.Equal((cost + 10).ToString(), view.lblAmount.text);
+			Assert.True(view.upgradeButton.interactable);
+			view.upgradeButton.onClick.Invoke();
+			Assert.Equal(2, tap.Level);
+			Assert.Equal(10, Item("coin"));
+			Assert.Equal("Upgrade to Lvl 2 [" + tap.GetNextCost() + "]", view.upgradeButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
+
+			// The staff table lists every staff member; hiring from it raises the rate (a task manager listener).
+			Tacticsoft.TableView table = view.passiveTaskTVC.TaskTableView;
+			InvestmentCell intern = (InvestmentCell)table.GetCellAtRow(0);
+			Assert.Equal(TaskManager.instance.passiveTasks.Count, table.GetComponentsInChildren<InvestmentCell>().Length);
+			Assert.Equal("intern", intern.task.identifier);
+			game.Do(intern.BuyButtonClicked);
+			Assert.Equal(1, intern.task.Level);
+			Assert.Equal("+0.5 votes / sec", view.lblVotesPerSec.text);
+
+			// A load (a save state listener) rebuilds the table and the upgrade label from the loaded game.
+			SaveManager.instance.SaveGame();
+			TaskManager.instance.SetStateOfTask("intern", 3, 0);
+			SaveManager.instance.LoadGame(new PoliticatsSaveState(), null);
+			game.Wait(0.2);
+			Assert.Equal(1, ((InvestmentCell)table.GetCellAtRow(0)).task.Level);
+			Assert.Equal("1", ((InvestmentCell)table.GetCellAtRow(0)).levelLabel.text);
+
+			// Retiring pays the session's political capital and starts over.
+			InventoryManager.instance.ChangeInventory("coin", 1000);
+			double capital = GameManager.instance.GainablePrestigeCurrency();
+			Assert.True(capital > 0);
+			view.prestigeButton.onClick.Invoke();
+			Assert.Equal("Prestige Currency: " + capital, view.lblPrestigeCurrency.text);
+			Assert.Equal("0", view.lblAmount.text);
+			Assert.Equal(1, tap.Level);
+			Assert.Equal("+0 votes / sec", view.lblVotesPerSec.text);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void UUnitRunnerReportsAnEmptyRunAndRemovesItself()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("add UnityIncrementalTestRunner");
+			game.Wait(0.1);
+			Assert.Contains("0 tests run, 0 passed, 0 failed", game.Log);
+			Assert.Equal("(none)", game.Run("list UnityIncrementalTestRunner"));
+		}
+	}
+
+	[Fact]
+	public void AShakeRaisesOnShakeAndStillnessDoesNot()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("add ShakeDetection");
+			int shakes = 0;
+			Object.FindObjectOfType<ShakeDetection>().OnShake.AddListener(() => shakes++);
+			game.Wait(0.5);
+			Assert.Equal(0, shakes);
+			game.Run("shake");
+			game.Wait(0.1);
+			Assert.Equal(1, shakes);
+		}
+	}
+
+	[Fact]
+	public void LayerMasksSetTheListedBitsOrAllOthers()
+	{
+		Assert.Equal(0x120, Layers.onlyIncluding(Layers.UI, Layers.BACKGROUND));
+		Assert.Equal(~0x120, Layers.everythingBut(5, 8));
+		Assert.Equal(0, Layers.onlyIncluding());
+		Assert.Equal(1 << 4, Layers.onlyIncluding(Layers.WATER, Layers.WATER));
+	}
 }

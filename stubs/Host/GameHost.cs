@@ -36,8 +36,14 @@ public class GameHost
 		SceneManager.LoadScene("LoadingScene");
 		int cap = Frames(BootSeconds);
 		int frame = 0;
-		for (; frame < cap && !Quitting && !(GameLoaded() && SceneManager.GetSceneByName("CatClicker").isLoaded); frame++)
+		for (; frame < cap && !Quitting && LoadingPrompt() == null && !(GameLoaded() && SceneManager.GetSceneByName("CatClicker").isLoaded); frame++)
 			RunFrame();
+		if (LoadingPrompt() != null)
+		{
+			// The player answers with a command (call LoadingScreen.AcceptButtonPressed, ...), then waits.
+			Print("waiting: the loading screen asks: " + LoadingPrompt());
+			return false;
+		}
 		if (!GameLoaded() || !SceneManager.GetSceneByName("CatClicker").isLoaded)
 		{
 			Print("boot failed: the game did not report loaded with CatClicker up within " + BootSeconds + " s");
@@ -48,6 +54,22 @@ public class GameHost
 			RunFrame();
 		Print("ready");
 		return true;
+	}
+
+	// The text of the question the loading screen shows (its error panel or its dialog), or null.
+	static string LoadingPrompt()
+	{
+		Type type = SceneSetup.GameType("LoadingScreen");
+		if (type == null)
+			return null;
+		foreach (Object o in Player.LiveComponents(type))
+			foreach (string[] panel in new[] { new[] { "errorPanel", "errorText" }, new[] { "dialog", "dialogLabel" } })
+			{
+				GameObject shown = type.GetField(panel[0]).GetValue(o) as GameObject;
+				if (shown != null && shown.activeInHierarchy)
+					return ((UnityEngine.UI.Text)type.GetField(panel[1]).GetValue(o)).text;
+			}
+		return null;
 	}
 
 	// GameManager's own flag, set once every system is loaded.

@@ -144,6 +144,7 @@ public static class SceneSetup
 		{ "SettingsMenu.clearSaveButton", "Text/Text" },
 		{ "SettingsMenu.contactBadge", "Text/Text" },
 		{ "SettingsMenu.syncButton", "Text/Text" },
+		{ "MainViewController.upgradeButton", "Text/Text" },
 	};
 
 	// Objects the code reaches through their parent (shows, hides or turns it, or reads a component up the chain): in
