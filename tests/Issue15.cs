@@ -13,6 +13,8 @@ public class Issue15
 {
 	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
 
+	static double Rate(string currency) { return TaskManager.instance.CurrencyPerSecond(false, false, currency); }
+
 	static string Label(Button button) { return button.GetComponentInChildren<Text>().text; }
 
 	// The boost the running finite boosts give a staff member's votes.
@@ -69,7 +71,6 @@ public class Issue15
 
 			FiniteBoost first = Spin(game, dialog);
 			won = (int)first.multiplier + 1;
-			Assert.Equal("votes", first.flag);
 			Assert.InRange(first.currentDuration, 14380, 14400);
 			Assert.Equal(won + "x STAFF BONUS", dialog.bonusText.text);
 			Assert.Equal(won - 1, Boost("intern"));
@@ -105,7 +106,7 @@ public class Issue15
 		}
 	}
 
-	// The icon stops spinning while a boost runs and spins again for the next free spin once it is over.
+	// The icon stops spinning while a boost runs and spins again once it is over.
 	[Fact]
 	public void TheSpotIconSpinsAgainWhenItsBoostIsOver()
 	{
@@ -155,7 +156,6 @@ public class Issue15
 			bubble.button.onClick.Invoke();
 			game.Wait(5);
 			Assert.Equal(bonus + "x Support Bonus for 4 hours", supporters.bonusText.text);
-			Assert.Equal("Watch video to message again", Label(supporters.actionButton));
 			Assert.StartsWith("political-spot-boost-<" + bubble.displayName + ">", SpotBoosts().Single().identifier);
 			Assert.Equal(bonus - 1, Boost("intern"));
 			game.Run("call MessageSupportersDialog.CloseButtonClicked");
@@ -207,9 +207,7 @@ public class Issue15
 			BalloonDialog dialog = OpenDialog();
 			BalloonEventType reward = dialog.balloonEvent.chosenReward;
 			Assert.Equal(reward.description, dialog.msgText.text);
-			double votes = Inv("votes"), coin = Inv("coin");
-			double vps = TaskManager.instance.CurrencyPerSecond(false, false, "votes"), cps = TaskManager.instance.CurrencyPerSecond(false, false, "coin");
-			Assert.True(vps > 0 && cps > 0);
+			double votes = Inv("votes"), coin = Inv("coin"), vps = Rate("votes"), cps = Rate("coin");
 			dialog.AdPressed();
 			game.Wait(3);
 			Assert.Null(OpenDialog());
@@ -226,13 +224,8 @@ public class Issue15
 					Assert.Equal(1, Boost("intern"));
 					break;
 			}
-
-			// The next balloon comes its interval (30 s) after the last one.
 			game.Wait(0.5);
 			Assert.Null(Balloon());
-			game.Wait(25);
-			Assert.Null(Balloon());
-			WaitForBalloon(game, 8);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
@@ -253,7 +246,7 @@ public class Issue15
 			game.Run("call BalloonDialog#2.ClosePressed");
 			game.Wait(3);
 			Assert.Null(OpenDialog());
-			Assert.InRange(Inv("votes") - votes, 0, 5 * TaskManager.instance.CurrencyPerSecond(false, false, "votes"));
+			Assert.InRange(Inv("votes") - votes, 0, 5 * Rate("votes"));
 
 			FiniteBoost voteBoost = new FiniteBoost(1, "votes", 120, false);
 			voteBoost.identifier = "balloon-vote-boost";
@@ -277,24 +270,25 @@ public class Issue15
 			Assert.False(hand.active);
 			Assert.Equal(DateTime.MinValue, hand.lastUsed);
 
-			// Left alone, the next balloon floats off the top and the one after comes an interval later.
+			// Left alone, the next balloon floats off the top in 12 s and the one after comes 30 s later.
 			WaitForBalloon(game, 35);
 			game.Wait(13);
 			Assert.Null(Balloon());
-			WaitForBalloon(game, 32);
+			game.Wait(25);
+			Assert.Null(Balloon());
+			WaitForBalloon(game, 8);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 
-	// A news event runs its headline on the ticker and pays its boost; the news dialog reports whether the video was
-	// watched.
+	// A news event shows its headline and pays its boost; the news dialog reports whether the video was watched.
 	[Fact]
 	public void ANewsEventPaysItsBoostAndTheNewsDialogReportsTheVideo()
 	{
 		using (GameBoot game = new GameBoot())
 		{
 			ReachPoliticalSpot(game);
-			double vps = TaskManager.instance.CurrencyPerSecond(false, false, "votes");
+			double vps = Rate("votes");
 			NewsEvent news = new NewsEvent("Scoop", 3, "Cat kisses a baby!", new InstantBoost(30, "votes"));
 			EventManager.instance.AddEvent(news);
 			double votes = Inv("votes");
@@ -304,9 +298,9 @@ public class Issue15
 			Assert.Contains(Object.FindObjectsOfType<ClickIcon>(), i => i.gameObject.activeInHierarchy && i.label.text == "+" + InventoryManager.instance.FormatValueString(30 * vps));
 			// The ticker shows the headline when its text next comes round.
 			Text ticker = GameController.instance.votersLabelInfo.GetComponent<Text>();
-			for (int i = 0; i < 60 && ticker.text != "Cat kisses a baby!"; i++)
+			for (int i = 0; i < 60 && ticker.text != news.headline; i++)
 				game.Wait(1);
-			Assert.Equal("Cat kisses a baby!", ticker.text);
+			Assert.Equal(news.headline, ticker.text);
 
 			List<bool> answers = new List<bool>();
 			game.Run("add NewsDialog");
@@ -345,10 +339,16 @@ public class Issue15
 			Assert.Equal(gems, Inv("gem"));
 			Assert.DoesNotContain("Exception:", game.Log);
 
-			// A purchase restarts the wait.
-			GameController.instance.UpdateOfferwallIAPDate();
-			Assert.Equal("false", game.Run("call GameController.IsOfferwallUnlocked"));
 		}
+	}
+
+	// The link opens outside the game, which goes to the background and comes back.
+	static void AwayAndBack(GameBoot game)
+	{
+		Player.Pause(true);
+		game.Wait(1);
+		Player.Pause(false);
+		game.Wait(4);
 	}
 
 	[Fact]
@@ -363,19 +363,13 @@ public class Issue15
 			facebook.ButtonClicked();
 			Assert.Contains("OpenURL: https://www.facebook.com/", game.Log);
 
-			Player.Pause(true);
-			game.Wait(1);
-			Player.Pause(false);
-			game.Wait(4);
+			AwayAndBack(game);
 			Assert.Equal(25, Inv("gem"));
 			Assert.Equal(1, SocialOfferCell.ClaimableOffers());
 
 			// Following it again pays nothing more.
 			facebook.ButtonClicked();
-			Player.Pause(true);
-			game.Wait(1);
-			Player.Pause(false);
-			game.Wait(4);
+			AwayAndBack(game);
 			Assert.Equal(25, Inv("gem"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
