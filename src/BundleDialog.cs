@@ -89,16 +89,7 @@ public class BundleDialog : MonoBehaviour
 	public void BuyPressed()
 	{
 		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
-		if (package.IsIAP()) {
-			Singleton<InventoryManager>.instance.PurchasePackage(package);
-			return;
-		}
-		Package bundle = package;
-		Singleton<InventoryManager>.instance.AttemptBackedPurchase(bundle.CostCurrency, bundle.CostAmount, delegate(bool success) {
-			if (success) {
-				Singleton<InventoryManager>.instance.PurchasePackage(bundle);
-			}
-		});
+		PackageCell.Purchase(package, null);
 	}
 
 	public void ClosePressed()

@@ -93,18 +93,27 @@ public class PackageCell : Tacticsoft.TableViewCell
 		Singleton<InventoryManager>.instance.OnPackagePurchased += PackagePurchased;
 		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed += PackagePurchaseFailed;
 		buyButton.interactable = false;
+		Purchase(package, delegate {
+			StopListening();
+			buyButton.interactable = true;
+		});
+	}
+
+	/// <summary>
+	/// Buys a package: a real-money one through the store; one priced in game currency is topped up
+	/// first if short, then PurchasePackage charges it. notBought runs when the currency is not there.
+	/// </summary>
+	public static void Purchase(Package package, Action notBought)
+	{
 		if (package.IsIAP()) {
 			Singleton<InventoryManager>.instance.PurchasePackage(package);
 			return;
 		}
-		// A package priced in game currency: top up first if short, then PurchasePackage charges it.
-		Package boughtPackage = package;
-		Singleton<InventoryManager>.instance.AttemptBackedPurchase(boughtPackage.CostCurrency, boughtPackage.CostAmount, delegate(bool success) {
+		Singleton<InventoryManager>.instance.AttemptBackedPurchase(package.CostCurrency, package.CostAmount, delegate(bool success) {
 			if (success) {
-				Singleton<InventoryManager>.instance.PurchasePackage(boughtPackage);
-			} else {
-				StopListening();
-				buyButton.interactable = true;
+				Singleton<InventoryManager>.instance.PurchasePackage(package);
+			} else if (notBought != null) {
+				notBought();
 			}
 		});
 	}

@@ -23,7 +23,7 @@ public class EconomyTests
 	[Fact]
 	public void TimeWarpSelfTestSucceedsInItsOwnScene()
 	{
-		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		string folder = GameBoot.NewFolder();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
 		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", System.IO.Path.Combine(folder, "playfab.json"));
 		System.IO.StringWriter log = new System.IO.StringWriter();

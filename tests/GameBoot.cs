@@ -19,7 +19,7 @@ public sealed class GameBoot : IDisposable
 	// device: the data folder's name in it; another name is another device (player) sharing that store.
 	public GameBoot(string folder = null, string device = "data")
 	{
-		Folder = folder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Folder = folder ?? NewFolder();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Folder, device));
 		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", Path.Combine(Folder, "playfab.json"));
 		Console.SetOut(log);
@@ -31,12 +31,74 @@ public sealed class GameBoot : IDisposable
 		}
 	}
 
+	// A new folder name for a boot: its devices' data folders and their shared PlayFab store.
+	public static string NewFolder() { return Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")); }
+
+	// A game over several sessions (see Session); the folder, with the players' devices and their shared store, goes at
+	// the end.
+	public static void Sessions(Action<string> sessions)
+	{
+		string folder = NewFolder();
+		try
+		{
+			sessions(folder);
+		}
+		finally
+		{
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+		}
+	}
+
+	// One session of a player: its device boots on the folder's shared store, acts, shows no exception and quits.
+	public static void Session(string folder, string device, Action<GameBoot> act)
+	{
+		GameBoot game = new GameBoot(folder, device);
+		try
+		{
+			act(game);
+			Assert.DoesNotContain("Exception:", game.Log);
+			game.Run("quit");
+		}
+		finally
+		{
+			game.Dispose(true);
+		}
+	}
+
 	// Everything printed since the boot began.
 	public string Log { get { return log.ToString(); } }
 
 	public string Run(string command) { return Host.Execute(command); }
 
 	public void Wait(double seconds) { Host.Wait(seconds); }
+
+	// Taps on the stage, one a frame or so (taps closer than 0.02 s count once).
+	public void Tap(int times = 1)
+	{
+		for (int i = 0; i < times; i++)
+		{
+			Run("call GameController.ClickDown");
+			Run("call GameController.Click 300,600");
+			Run("call GameController.ClickUp");
+			Wait(0.05);
+		}
+	}
+
+	// Fills a town of the first office (25 votes at a vote a tap); vote icons fly up to 1.6 s, the town change takes
+	// under a second more.
+	public void Rally()
+	{
+		Tap(26);
+		Wait(2.5);
+	}
+
+	// A new player starts: the candidate picker's start button, and the tutorial marked finished.
+	public void StartPastTutorial()
+	{
+		Run("call SelectCatWidget.StartClicked");
+		GuideManager.instance.GuideFinish();
+	}
 
 	// A player's action (a button's handler) run as the engine runs it: an exception is logged and play goes on.
 	public void Do(Action action)

@@ -11,26 +11,6 @@ public class Issue09
 
 	static double Record(string id) { return AchievementManager.instance.GetRecord(id); }
 
-	// Taps on the stage, one a frame or so (taps closer than 0.02 s count once).
-	static void Tap(GameBoot game, int times = 1)
-	{
-		for (int i = 0; i < times; i++)
-		{
-			game.Run("call GameController.ClickDown");
-			game.Run("call GameController.Click 300,600");
-			game.Run("call GameController.ClickUp");
-			game.Wait(0.05);
-		}
-	}
-
-	// Fills a town before the first election (25 votes at 1 vote a tap); vote icons fly up to 1.6 s, the town change
-	// takes under a second more.
-	static void Rally(GameBoot game)
-	{
-		Tap(game, 26);
-		game.Wait(2.5);
-	}
-
 	static T Cell<T>(Func<T, bool> match) where T : Object
 	{
 		return Array.Find(Object.FindObjectsOfType<T>(), c => match(c));
@@ -41,7 +21,7 @@ public class Issue09
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Tap(game, 3);
+			game.Tap(3);
 			game.Wait(2);
 			Assert.Equal(3, Item("votes"));
 			Assert.Equal(3, Record("num_taps"));
@@ -65,7 +45,7 @@ public class Issue09
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Rally(game);
+			game.Rally();
 			Assert.Equal(10, Item("coin"));
 			game.Run("call BottomMenu.TabClicked Staff");
 			InvestmentCell intern = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
@@ -92,10 +72,10 @@ public class Issue09
 			Assert.Equal(votes + 2, Item("votes"));
 
 			// The second town starts the first election; once it is lost the third town pays for the upgrade.
-			Rally(game);
+			game.Rally();
 			game.Wait(31);
 			Assert.False(GameManager.instance.IsElectionActive());
-			Rally(game);
+			game.Rally();
 			Assert.Equal(20, Item("coin"));
 			game.Do(intern.BuyButtonClicked);
 			Assert.Equal(2, intern.task.Level);
@@ -111,7 +91,7 @@ public class Issue09
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Rally(game);
+			game.Rally();
 			game.Run("call BottomMenu.TabClicked Cat");
 			ActiveSkillCell cell = Cell<ActiveSkillCell>(c => c.isActiveAndEnabled);
 			Assert.Equal("Lvl 1", cell.skillLevelLabel.text);
@@ -123,7 +103,7 @@ public class Issue09
 			game.Wait(0.1);
 			Assert.StartsWith("2 ", game.Run("get GameController.votesPerTapLabel"));
 			double votes = Item("votes");
-			Tap(game);
+			game.Tap();
 			game.Wait(2);
 			Assert.Equal(votes + 2, Item("votes"));
 
@@ -135,7 +115,7 @@ public class Issue09
 			// A save at tap power 9: the next level (14) reaches the "Intern" title of politician_levels.csv.
 			game.Run("call TaskManager.SetStateOfTask tap 9 0");
 			Assert.Equal("Volunteer", GameController.instance.GetActiveLevel().name);
-			Tap(game, 3);
+			game.Tap(3);
 			game.Wait(2);
 			Assert.Equal(14, Item("coin"));
 			game.Do(cell.UpgradeButtonClicked);
@@ -154,12 +134,12 @@ public class Issue09
 			Assert.Equal("0/25", game.Run("get LocaleProgressWidget.localeProgressLabel"));
 			Assert.Equal("0/2", game.Run("get LocaleProgressWidget.localeCount"));
 			Assert.Equal("Homeroom", game.Run("get LocaleProgressWidget.localeNameLabel"));
-			Tap(game, 10);
+			game.Tap(10);
 			game.Wait(2);
 			Assert.Equal(0.4f, LocaleBar(), 3);
 			Assert.Equal("10/25", game.Run("get LocaleProgressWidget.localeProgressLabel"));
 
-			Tap(game, 16);
+			game.Tap(16);
 			game.Wait(3);
 			Assert.Equal(1, Item("defeated_locale"));
 			Assert.Equal(10, Item("coin"));
@@ -169,7 +149,7 @@ public class Issue09
 			Assert.Equal("false", game.Run("get GameController.startElectionButton.gameObject.activeSelf"));
 
 			// After the office's two towns the election starts by itself, with half of the 100 voters won.
-			Rally(game);
+			game.Rally();
 			Assert.Equal(2, Item("defeated_locale"));
 			Assert.Equal(20, Item("coin"));
 			Assert.True(GameManager.instance.IsElectionActive());
@@ -189,10 +169,10 @@ public class Issue09
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Rally(game);
-			Rally(game);
+			game.Rally();
+			game.Rally();
 			Assert.True(GameManager.instance.IsElectionActive());
-			Tap(game, 70);
+			game.Tap(70);
 			game.Wait(3);
 			Assert.False(GameManager.instance.IsElectionActive());
 			Assert.Equal(1, Record("num_won_elections"));
@@ -218,8 +198,8 @@ public class Issue09
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Rally(game);
-			Rally(game);
+			game.Rally();
+			game.Rally();
 			game.Run("call ElectionButton.button.onClick.Invoke");
 			game.Wait(0.1);
 			Assert.False(GameManager.instance.IsElectionActive());
@@ -301,11 +281,11 @@ public class Issue09
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Tap(game, 24);
+			game.Tap(24);
 			game.Wait(2);
 			Assert.Equal(24, Item("votes"));
 			// The 25th vote fills the town; the two after it land on the full town, the changing one (cap 0) or the next.
-			Tap(game, 3);
+			game.Tap(3);
 			bool sawChange = false;
 			for (int i = 0; i < 60; i++)
 			{

@@ -17,12 +17,6 @@ public class Issue10
 
 	static Tacticsoft.TableViewCell Row(int row) { return GameController.instance.bottomMenu.tableController.tableView.GetCellAtRow(row); }
 
-	static void Start(GameBoot game)
-	{
-		game.Run("call SelectCatWidget.StartClicked");
-		GuideManager.instance.GuideFinish();
-	}
-
 	static void OpenEndorsements(GameBoot game)
 	{
 		game.Run("call BottomMenu.TabClicked Endorsements");
@@ -52,7 +46,7 @@ public class Issue10
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			string firstOffice = GameManager.instance.CurrentElectionLevel().name;
 			GameManager.instance.WinElection();
 			GameManager.instance.WinElection();
@@ -107,7 +101,7 @@ public class Issue10
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			InventoryManager.instance.ChangeInventory("coin", 5000);
 			OpenEndorsements(game);
 			RetireCell retire = (RetireCell)Row(0);
@@ -142,7 +136,7 @@ public class Issue10
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			InventoryManager.instance.ChangeInventory(GameManager.PRESTIGE_CURRENCY_ID, 500);
 			InventoryManager.instance.ChangeInventory(GameManager.PREMIUM_CURRENCY_ID, 100);
 			OpenEndorsements(game);
@@ -207,7 +201,7 @@ public class Issue10
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			OpenEndorsements(game);
 			BuyEndorsementCell buy = (BuyEndorsementCell)Row(1);
 			Assert.False(buy.buyButton.interactable);

@@ -30,8 +30,7 @@ public class Issue13
 	// Tutorial done and two elections won: the political-spot icon starts the supporters guide, which unlocks daily rewards.
 	static void ReachDailyRewards(GameBoot game)
 	{
-		game.Run("call SelectCatWidget.StartClicked");
-		GuideManager.instance.GuideFinish();
+		game.StartPastTutorial();
 		InventoryManager.instance.ChangeInventory(GameManager.ELECTION_CURRENCY_ID, 2);
 		game.Wait(2.5);
 		Assert.True(SupportersGuide.instance.HasGuideFinished());

@@ -94,6 +94,18 @@ public class Issue14
 
 	static IdleCurrencyPopup Shown() { string name; return Shown(out name); }
 
+	// Back after half an hour away, Double is pressed on the popup: the popup, its name and the cash it showed before.
+	static IdleCurrencyPopup Doubled(GameBoot game, out string name, out double gained)
+	{
+		Resume(1800);
+		game.Wait(0.5);
+		IdleCurrencyPopup popup = Shown(out name);
+		gained = popup.gainedCash;
+		game.Run("call " + name + ".DoubleEarningsClicked");
+		game.Wait(0.1);
+		return popup;
+	}
+
 	static string ButtonText(IdleCurrencyPopup popup) { return popup.doubleButton.GetComponentInChildren<Text>().text; }
 
 	// The idle votes of the last warp, as TaskManager reports them.
@@ -162,13 +174,9 @@ public class Issue14
 	{
 		using (GameBoot game = Staffed())
 		{
-			Resume(1800);
-			game.Wait(0.5);
 			string name;
-			IdleCurrencyPopup popup = Shown(out name);
-			double gained = popup.gainedCash;
-			game.Run("call " + name + ".DoubleEarningsClicked");
-			game.Wait(0.1);
+			double gained;
+			IdleCurrencyPopup popup = Doubled(game, out name, out gained);
 			Assert.Contains("[Supersonic] rewarded video shown", game.Log);
 			Assert.Equal(2 * gained, popup.gainedCash);
 			game.Wait(1);
@@ -272,13 +280,9 @@ public class Issue14
 	{
 		using (GameBoot game = Staffed())
 		{
-			Resume(1800);
-			game.Wait(0.5);
 			string name;
-			IdleCurrencyPopup popup = Shown(out name);
-			double gained = popup.gainedCash;
-			game.Run("call " + name + ".DoubleEarningsClicked");
-			game.Wait(0.1);
+			double gained;
+			IdleCurrencyPopup popup = Doubled(game, out name, out gained);
 			game.Run("call AdManager.SimulateAdAvailablitity true");
 			Assert.Equal("COLLECT", ButtonText(popup));
 			game.Run("call " + name + ".DoubleEarningsClicked");

@@ -21,12 +21,6 @@ public class Issue17
 
 	static Tacticsoft.TableViewCell Row(int row) { return GameController.instance.bottomMenu.tableController.tableView.GetCellAtRow(row); }
 
-	static void Start(GameBoot game)
-	{
-		game.Run("call SelectCatWidget.StartClicked");
-		GuideManager.instance.GuideFinish();
-	}
-
 	// Promotions as the code hands them out (a live event's reward), spent on the members named, boosts rebuilt.
 	static void Promote(params string[] members)
 	{
@@ -47,7 +41,7 @@ public class Issue17
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			InventoryManager.instance.ChangeInventory("coin", 1e9);
 			foreach (PassiveTask task in Staff())
 				TaskManager.instance.PurchaseMultiplePassiveUpgrades(task, 1);
@@ -83,7 +77,7 @@ public class Issue17
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			Promote("intern", "intern", "intern", "phone_banker", "phone_banker");
 			OpenStaff(game);
 			PromotionMainCell main = (PromotionMainCell)Row(Staff().Count);
@@ -120,7 +114,7 @@ public class Issue17
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			InventoryManager.instance.ChangeInventory("coin", 1e9);
 			PassiveTask intern = Member("intern");
 			TaskManager.instance.PurchaseMultiplePassiveUpgrades(intern, 30);
@@ -154,7 +148,7 @@ public class Issue17
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			PassiveTask intern = Member("intern");
 			int[] levels = { 0, 1, 2, 998, 999, 1500 };
 			int[] tiers = { 0, 0, 1, 9, 10, 10 };
@@ -194,7 +188,7 @@ public class Issue17
 	{
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			Promote("intern", "intern", "phone_banker", "canvasser", "treasurer", "speechwriter");
 			Assert.Equal(0, GildManager.instance.completedSets);
 			Assert.Equal(1.5, Boost("intern"));
@@ -228,7 +222,7 @@ public class Issue17
 		string folder;
 		using (GameBoot game = new GameBoot())
 		{
-			Start(game);
+			game.StartPastTutorial();
 			Promote("intern", "intern", "canvasser");
 			InventoryManager.instance.ChangeInventory(GildManager.GildCurrencyName, 1);
 			GameManager.instance.Prestige();

@@ -2,7 +2,6 @@
 // support and its collection, chat, removal, the friends badge and Facebook; then the rules they rest on.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Tacticsoft;
@@ -14,27 +13,6 @@ public class Issue18
 {
 	static FriendManager Friends { get { return FriendManager.instance; } }
 
-	// A game over several sessions; the folder (the players' devices and their shared store) goes at the end.
-	static void Play(Action<string> sessions)
-	{
-		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		try { sessions(folder); }
-		finally { Directory.Delete(folder, true); }
-	}
-
-	// One session of a player: its device boots on the shared store, acts and quits.
-	static void As(string folder, string device, Action<GameBoot> act)
-	{
-		GameBoot game = new GameBoot(folder, device);
-		try
-		{
-			act(game);
-			Assert.DoesNotContain("Exception:", game.Log);
-			game.Run("quit");
-		}
-		finally { game.Dispose(true); }
-	}
-
 	// A new player names its cat, gives it a slogan and another coat, and starts; returns its friend code.
 	static string NewCat(GameBoot game, string name)
 	{
@@ -43,8 +21,7 @@ public class Issue18
 		game.Run("set SelectCatWidget.sloganInput.text Vote " + name);
 		game.Run("call SelectCatWidget.SloganEditingFinished");
 		game.Run("call SelectCatWidget.RightButtonClicked");
-		game.Run("call SelectCatWidget.StartClicked");
-		GuideManager.instance.GuideFinish();
+		game.StartPastTutorial();
 		game.Wait(1);
 		return Friends.friendCode;
 	}
@@ -116,10 +93,10 @@ public class Issue18
 	static void Befriend(string folder, params string[] names)
 	{
 		string code = null;
-		As(folder, "Ada", game => code = NewCat(game, "Ada"));
+		GameBoot.Session(folder, "Ada", game => code = NewCat(game, "Ada"));
 		foreach (string name in names)
-			As(folder, name, game => { NewCat(game, name); Invite(game, Open(game), code); });
-		As(folder, "Ada", game =>
+			GameBoot.Session(folder, name, game => { NewCat(game, name); Invite(game, Open(game), code); });
+		GameBoot.Session(folder, "Ada", game =>
 		{
 			Open(game);
 			foreach (string name in names)
@@ -131,17 +108,17 @@ public class Issue18
 	[Fact]
 	public void AFriendCodeRequestIsRejectedOrAcceptedAndThenBothSeeEachOther()
 	{
-		Play(folder =>
+		GameBoot.Sessions(folder =>
 		{
 			string code = null, adaSkin = null, boSkin = null;
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				code = NewCat(game, "Ada");
 				adaSkin = MySkin();
 				Assert.Equal(7, code.Length);
 				Assert.Equal("<color=#777777>My Friend Code:</color> " + code, Open(game).friendCodeText.text);
 			});
-			As(folder, "Bo", game =>
+			GameBoot.Session(folder, "Bo", game =>
 			{
 				NewCat(game, "Bo");
 				boSkin = MySkin();
@@ -158,7 +135,7 @@ public class Issue18
 				FriendListCell ada = Row("Ada");
 				Assert.True(ada.rejectButton.gameObject.activeSelf && !ada.acceptButton.gameObject.activeSelf && !ada.chatButton.interactable);
 			});
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				Assert.Equal("1", Badge());
 				FriendList list = Open(game);
@@ -169,13 +146,13 @@ public class Issue18
 				Assert.Empty(Shown(list));
 				Assert.Equal("", Badge());
 			});
-			As(folder, "Bo", game =>
+			GameBoot.Session(folder, "Bo", game =>
 			{
 				FriendList list = Open(game);
 				Assert.Empty(Shown(list));
 				Invite(game, list, code);
 			});
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				Open(game);
 				Row("Bo").AcceptClicked();
@@ -188,7 +165,7 @@ public class Issue18
 				Assert.Equal(new[] { "<color=#67DDDDFF>Concerned Citizen</color>", "Vote Bo", boSkin }, new[] { bo.officeText.text, bo.sloganText.text, Skin(bo.cat) });
 				Assert.True(bo.chatButton.interactable);
 			});
-			As(folder, "Bo", game =>
+			GameBoot.Session(folder, "Bo", game =>
 			{
 				Assert.Equal(new[] { "# Friends", "[Support All]", "Ada" }, Shown(Open(game)));
 				Assert.Equal(new[] { "Vote Ada", adaSkin }, new[] { Row("Ada").sloganText.text, Skin(Row("Ada").cat) });
@@ -200,10 +177,10 @@ public class Issue18
 	[Fact]
 	public void SupportIsSentCollectedAsAVoteBoostAndSupportAllAndCollectAllDoEveryFriend()
 	{
-		Play(folder =>
+		GameBoot.Sessions(folder =>
 		{
 			Befriend(folder, "Bo", "Cy");
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				FriendList list = Open(game);
 				Assert.Equal(new[] { "# Friends", "[Support All]", "Bo", "Cy" }, Shown(list).Take(2).Concat(Shown(list).Skip(2).OrderBy(n => n)));
@@ -212,7 +189,7 @@ public class Issue18
 				LetBatchesGo(game);
 				Assert.Contains("Sending boosts; queueing 0 friends and sending to 2 friends", game.Log);
 			});
-			As(folder, "Bo", game =>
+			GameBoot.Session(folder, "Bo", game =>
 			{
 				Assert.Equal("1", Badge());
 				FriendList list = Open(game);
@@ -229,7 +206,7 @@ public class Issue18
 				Assert.Equal(new[] { "Support-", "" }, new[] { Button("Ada"), Badge() });
 				LetBatchesGo(game);
 			});
-			As(folder, "Cy", game =>
+			GameBoot.Session(folder, "Cy", game =>
 			{
 				FriendList list = Open(game);
 				PressAll();
@@ -238,7 +215,7 @@ public class Issue18
 				Assert.Equal("Support-", Button("Ada"));
 				LetBatchesGo(game);
 			});
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				Assert.Equal("2", Badge());
 				FriendList list = Open(game);
@@ -252,10 +229,10 @@ public class Issue18
 	[Fact]
 	public void AChatMessageReachesTheFriendAndRemovingAFriendRemovesItOnBothSides()
 	{
-		Play(folder =>
+		GameBoot.Sessions(folder =>
 		{
 			Befriend(folder, "Bo");
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				Open(game);
 				FriendDialog chat = Chat(game, "Bo");
@@ -268,7 +245,7 @@ public class Issue18
 				Assert.Equal(new[] { "Me", "Vote for me!" }, Bubble(chat));
 				Assert.Equal("", chat.chatText.text);
 			});
-			As(folder, "Bo", game =>
+			GameBoot.Session(folder, "Bo", game =>
 			{
 				Assert.Equal("1", Badge());
 				FriendList list = Open(game);
@@ -286,7 +263,7 @@ public class Issue18
 				Assert.False(list.friendDialog.gameObject.activeSelf);
 				Assert.Empty(Shown(list));
 			});
-			As(folder, "Ada", game =>
+			GameBoot.Session(folder, "Ada", game =>
 			{
 				Assert.Empty(Shown(Open(game)));
 				// Bo is gone from Ada's inbox; the game drops the orphan from Ada's PlayFab friends too.

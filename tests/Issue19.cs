@@ -2,7 +2,6 @@
 // a first retirement, the join dialog and joining through a retirement, the score from rallies and elections reported
 // to the group, the event screen, and collecting the tier's reward once; then the rules they rest on.
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine.UI;
 using Xunit;
@@ -22,8 +21,7 @@ public class Issue19
 	{
 		game.Run("set SelectCatWidget.nameInput.text " + name);
 		game.Run("call SelectCatWidget.NameEditingFinished");
-		game.Run("call SelectCatWidget.StartClicked");
-		GuideManager.instance.GuideFinish();
+		game.StartPastTutorial();
 		game.Wait(1);
 	}
 
@@ -61,13 +59,7 @@ public class Issue19
 	// Fills the town (25 votes at a vote a tap) and waits for the next one.
 	static void Rally(GameBoot game)
 	{
-		for (int i = 0; i < 26; i++)
-		{
-			game.Run("call GameController.ClickDown");
-			game.Run("call GameController.Click 300,600");
-			game.Run("call GameController.ClickUp");
-			game.Wait(0.05);
-		}
+		game.Tap(26);
 		game.Wait(2);
 	}
 
@@ -132,30 +124,13 @@ public class Issue19
 		}
 	}
 
-	// One session of a player (a device) on the folder's shared store.
-	static void As(string folder, string device, Action<GameBoot> act)
-	{
-		GameBoot game = new GameBoot(folder, device);
-		try
-		{
-			act(game);
-			Assert.DoesNotContain("Exception:", game.Log);
-			game.Run("quit");
-		}
-		finally
-		{
-			game.Dispose(true);
-		}
-	}
-
 	[Fact]
 	public void RalliesAndElectionsScoreAndTheGroupSeesTheReportedScores()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		try
+		GameBoot.Sessions(folder =>
 		{
 			string ada = null;
-			As(folder, "ada", game =>
+			GameBoot.Session(folder, "ada", game =>
 			{
 				NewCat(game, "Ada");
 				Retire(game);
@@ -169,13 +144,13 @@ public class Issue19
 				ada = BackendManager.instance.playfabID;
 			});
 			// Next launch: the score goes to the group at once.
-			As(folder, "ada", game =>
+			GameBoot.Session(folder, "ada", game =>
 			{
 				Assert.Contains("Reporting scores: {\"tournament_2026\":{\"groupId\":\"tournament_2026-production2-1\",\"score\":21}}", game.Log);
 				Assert.Equal(21, Running.playerEntry.score);
 			});
 			// Another player joins the group and finds Ada there with her score, and climbs past her.
-			As(folder, "bo", game =>
+			GameBoot.Session(folder, "bo", game =>
 			{
 				NewCat(game, "Bo");
 				Retire(game);
@@ -192,12 +167,7 @@ public class Issue19
 				Object.FindObjectOfType<LiveEventsButton>().OpenLiveEventList();
 				Assert.Contains(Running.playerRank + ". Bo", screen.players.Select(p => p.nameText.text));
 			});
-		}
-		finally
-		{
-			if (Directory.Exists(folder))
-				Directory.Delete(folder, true);
-		}
+		});
 	}
 
 	[Fact]

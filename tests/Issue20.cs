@@ -16,7 +16,7 @@ public class Issue20
 	sealed class Start : IDisposable
 	{
 		public readonly GameHost Host = new GameHost();
-		public readonly string Folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		public readonly string Folder = GameBoot.NewFolder();
 		readonly StringWriter log = new StringWriter();
 		readonly TextWriter stdout = Console.Out;
 		public readonly bool Ready;

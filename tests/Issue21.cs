@@ -15,20 +15,6 @@ public class Issue21
 	static string Twinkle() { return Parent(GuideManager.instance.Twinkle); }
 	static string Parent(GameObject hint) { return hint != null && hint.activeSelf ? hint.transform.parent.name : null; }
 
-	static void Tap(GameBoot game, int times)
-	{
-		for (int i = 0; i < times; i++)
-		{
-			game.Run("call GameController.ClickDown");
-			game.Run("call GameController.Click 300,600");
-			game.Run("call GameController.ClickUp");
-			game.Wait(0.05);
-		}
-	}
-
-	// Fills a town of the first office (25 votes at a vote a tap) and waits out the town change.
-	static void Rally(GameBoot game) { Tap(game, 26); game.Wait(2.5); }
-
 	static T Live<T>() where T : Behaviour { return Array.Find(Object.FindObjectsOfType<T>(), c => c.isActiveAndEnabled); }
 
 	static void Open(GameBoot game, string tab) { game.Run("call BottomMenu.TabClicked " + tab); game.Wait(0.3); }
@@ -74,7 +60,7 @@ public class Issue21
 			// The finger taps the cat until the town's cash pays the first tap-power upgrade.
 			Assert.Equal("cat", Finger());
 			Assert.Equal("false", game.Run("get BottomMenu.catButton.gameObject.activeSelf"));
-			Rally(game);
+			game.Rally();
 			// The Cat tab unlocked and twinkling.
 			Assert.Equal("true", game.Run("get BottomMenu.catButton.gameObject.activeSelf"));
 			Assert.Equal("catButton", Twinkle());
@@ -91,7 +77,7 @@ public class Issue21
 			// The finger taps the cat until the intern (10) is affordable; then the Staff tab twinkles.
 			Assert.Equal("cat", Finger());
 			game.Run("call BottomMenu.CloseMenu");
-			Rally(game);
+			game.Rally();
 			Assert.Equal("staffTableButton", Twinkle());
 			Open(game, "Cat");
 			Assert.Equal(5, GuideManager.instance.CurrentStepIndex());
@@ -125,7 +111,7 @@ public class Issue21
 		{
 			// Cash for four tap-power upgrades: the guide starts at the next town change.
 			SetItem("coin", 20);
-			Rally(game);
+			game.Rally();
 			Assert.Equal("UpgradeActiveGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("catButton", Twinkle());
 			Open(game, "Cat");
@@ -142,7 +128,7 @@ public class Issue21
 			// Then the staff guide, once the cash covers four intern levels.
 			game.Run("call BottomMenu.CloseMenu");
 			SetItem("coin", 60);
-			Rally(game);
+			game.Rally();
 			Assert.Equal("UpgradePassiveGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("staffTableButton", Twinkle());
 			Open(game, "Staff");
@@ -168,7 +154,7 @@ public class Issue21
 			game.Do(GameManager.instance.BeginElection);
 			game.Wait(0.7);
 			game.Run("call ElectionButton.button.onClick.Invoke");
-			Tap(game, 13);
+			game.Tap(13);
 			game.Wait(2.5);
 			Assert.Equal("LoseElectionGuide", GuideManager.instance.ActiveGuide);
 			Assert.Same(GameController.instance.startElectionButton.button.transform, GuideManager.instance.Finger.transform.parent);
@@ -228,7 +214,7 @@ public class Issue21
 			SupportersGuide.instance.GuideFinish();
 			// Tap power at prestige_political_power_minimum (25): the next town change starts the guide.
 			game.Run("call TaskManager.SetStateOfTask tap 25 0");
-			Tap(game, 1);
+			game.Tap(1);
 			game.Wait(2.5);
 			Assert.Equal("PrestigeGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("endorsementButton", Twinkle());
@@ -312,7 +298,7 @@ public class Issue21
 			folder = game.Folder;
 			game.Run("call SelectCatWidget.StartClicked");
 			game.Wait(2);
-			Rally(game);
+			game.Rally();
 			Open(game, "Cat");
 			Assert.Equal(3, GuideManager.instance.CurrentStepIndex());
 			game.Run("quit");

@@ -9,7 +9,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-	public class PlayGamesPlatform : ISocialPlatform
+	public class PlayGamesPlatform : StandInSocialPlatform
 	{
 		static PlayGamesPlatform instance;
 
@@ -38,44 +38,13 @@ namespace GooglePlayGames
 			return Instance;
 		}
 
-		readonly StandInLocalUser user = new StandInLocalUser("GooglePlayGames", "g");
-
-		PlayGamesPlatform(PlayGamesClientConfiguration configuration)
+		PlayGamesPlatform(PlayGamesClientConfiguration configuration) : base("GooglePlayGames", "g")
 		{
-		}
-
-		public ILocalUser localUser
-		{
-			get { return user; }
 		}
 
 		public string GetAccessToken()
 		{
 			return user.authenticated ? "gpg-token-" + user.id : null;
-		}
-
-		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
-		{
-			Debug.Log("[GooglePlayGames] achievement " + achievementID + " progress " + progress);
-			if (callback != null)
-				callback(true);
-		}
-
-		public void ReportScore(long score, string board, Action<bool> callback)
-		{
-			Debug.Log("[GooglePlayGames] score " + score + " on " + board);
-			if (callback != null)
-				callback(true);
-		}
-
-		public void ShowAchievementsUI()
-		{
-			Debug.Log("[GooglePlayGames] achievements screen");
-		}
-
-		public void ShowLeaderboardUI()
-		{
-			Debug.Log("[GooglePlayGames] leaderboard screen");
 		}
 	}
 }

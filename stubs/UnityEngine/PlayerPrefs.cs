@@ -41,42 +41,36 @@ namespace UnityEngine
 
 		public static int GetInt(string key, int defaultValue)
 		{
-			int value;
-			return Prefs.ints.TryGetValue(key, out value) ? value : defaultValue;
+			return Get(Prefs.ints, key, defaultValue);
 		}
 
 		public static void SetInt(string key, int value)
 		{
-			Remove(key);
-			Prefs.ints[key] = value;
+			Set(Prefs.ints, key, value);
 		}
 
 		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 
 		public static float GetFloat(string key, float defaultValue)
 		{
-			float value;
-			return Prefs.floats.TryGetValue(key, out value) ? value : defaultValue;
+			return Get(Prefs.floats, key, defaultValue);
 		}
 
 		public static void SetFloat(string key, float value)
 		{
-			Remove(key);
-			Prefs.floats[key] = value;
+			Set(Prefs.floats, key, value);
 		}
 
 		public static string GetString(string key) { return GetString(key, ""); }
 
 		public static string GetString(string key, string defaultValue)
 		{
-			string value;
-			return Prefs.strings.TryGetValue(key, out value) ? value : defaultValue;
+			return Get(Prefs.strings, key, defaultValue);
 		}
 
 		public static void SetString(string key, string value)
 		{
-			Remove(key);
-			Prefs.strings[key] = value ?? "";
+			Set(Prefs.strings, key, value ?? "");
 		}
 
 		public static bool HasKey(string key)
@@ -96,6 +90,19 @@ namespace UnityEngine
 		public static void Save()
 		{
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs, new JsonSerializerOptions { WriteIndented = true }));
+		}
+
+		static T Get<T>(Dictionary<string, T> values, string key, T defaultValue)
+		{
+			T value;
+			return values.TryGetValue(key, out value) ? value : defaultValue;
+		}
+
+		// A key is kept under one type only: setting it drops what it held under the others.
+		static void Set<T>(Dictionary<string, T> values, string key, T value)
+		{
+			Remove(key);
+			values[key] = value;
 		}
 
 		static void Remove(string key)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using IdleEngine.Guides;
 
 namespace GuideSteps.Prestige
 {
@@ -7,59 +6,32 @@ namespace GuideSteps.Prestige
 	/// The finger points at the retire button at the top of the Endorsements tab (or at the tab
 	/// button while the tab is not showing). Done once the retirement dialog is open.
 	/// </summary>
-	public class OpenPrestige : GuideStep
+	public class OpenPrestige : TabCellStep<PrestigeGuide>
 	{
-		private GameObject target;
-
-		public override bool Construct()
+		public OpenPrestige() : base(InvestmentTab.Endorsements, false)
 		{
-			target = null;
-			PointAtTarget();
-			PrestigeGuide.instance.Invoke("ValidateCurrentStep", 0.1f);
-			return true;
 		}
 
-		public override bool Validate()
+		protected override void Begin()
+		{
+		}
+
+		protected override bool IsDone()
 		{
 			// The dialog registers itself while it is shown; a destroyed one compares equal to null.
 			PrestigeDialog dialog = GuideManager.instance.ComponentForKey("PrestigeDialog") as PrestigeDialog;
-			if (dialog == null) {
-				PointAtTarget();
-				return false;
-			}
-			PrestigeGuide.instance.ShowNextStep();
-			return true;
+			return dialog != null;
 		}
 
-		public override bool Teardown()
+		protected override GameObject FindCellButton()
 		{
-			GuideManager.instance.RemoveFinger();
-			target = null;
-			return true;
-		}
-
-		private void PointAtTarget()
-		{
-			GameObject newTarget = FindTarget();
-			if (newTarget == target) {
-				return;
-			}
-			target = newTarget;
-			GuideManager.instance.AddFinger(target, new Vector3(0, -30, 0), Vector3.zero).ShouldPoint = true;
-		}
-
-		private GameObject FindTarget()
-		{
-			BottomMenu menu = GameController.instance.bottomMenu;
-			if (menu.IsMenuOpen() && menu.tableController.currentTab == InvestmentTab.Endorsements) {
-				RetireCell[] cells = Object.FindObjectsOfType<RetireCell>();
-				for (int i = 0; i < cells.Length; i++) {
-					if (cells[i].gameObject.activeInHierarchy) {
-						return cells[i].retireButton.gameObject;
-					}
+			RetireCell[] cells = Object.FindObjectsOfType<RetireCell>();
+			for (int i = 0; i < cells.Length; i++) {
+				if (cells[i].gameObject.activeInHierarchy) {
+					return cells[i].retireButton.gameObject;
 				}
 			}
-			return menu.endorsementButton.gameObject;
+			return null;
 		}
 	}
 }

@@ -1,37 +1,12 @@
-using UnityEngine;
-using IdleEngine.Guides;
-
 namespace GuideSteps.Tutorial
 {
 	/// <summary>
 	/// The Staff tab button twinkles with the finger on it. Done once the menu is open on that tab.
 	/// </summary>
-	public class OpenStaff : GuideStep
+	public class OpenStaff : OpenTabStep<GuideManager>
 	{
-		public override bool Construct()
+		public OpenStaff() : base(InvestmentTab.Staff)
 		{
-			BottomMenu menu = GameController.instance.bottomMenu;
-			GuideManager.instance.AddTwinkle(menu.staffTableButton.gameObject, Vector4.zero);
-			GuideManager.instance.AddFinger(menu.staffTableButton.gameObject, new Vector3(0, -30, 0), Vector3.zero).ShouldPoint = true;
-			GuideManager.instance.Invoke("ValidateCurrentStep", 0.1f);
-			return true;
-		}
-
-		public override bool Validate()
-		{
-			BottomMenu menu = GameController.instance.bottomMenu;
-			if (!menu.IsMenuOpen() || menu.tableController.currentTab != InvestmentTab.Staff) {
-				return false;
-			}
-			GuideManager.instance.ShowNextStep();
-			return true;
-		}
-
-		public override bool Teardown()
-		{
-			GuideManager.instance.RemoveTwinkle();
-			GuideManager.instance.RemoveFinger();
-			return true;
 		}
 	}
 }

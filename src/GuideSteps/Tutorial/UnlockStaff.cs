@@ -1,36 +1,18 @@
-using UnityEngine;
-using IdleEngine.Guides;
-
 namespace GuideSteps.Tutorial
 {
 	/// <summary>
 	/// The finger taps the cat until the player can pay for the first staff member; then the Staff
 	/// tab, where staff are hired, is unlocked.
 	/// </summary>
-	public class UnlockStaff : GuideStep
+	public class UnlockStaff : UnlockTabStep
 	{
-		public override bool Construct()
+		public UnlockStaff() : base(InvestmentTab.Staff)
 		{
-			GuideManager.instance.AddFinger(GameController.instance.cat.gameObject, new Vector3(0, 40, 0), Vector3.zero).ShouldTap = true;
-			GuideManager.instance.Invoke("ValidateCurrentStep", 0.1f);
-			return true;
 		}
 
-		public override bool Validate()
+		protected override Task FirstTask()
 		{
-			PassiveTask task = TaskManager.instance.passiveTasks[0];
-			if (InventoryManager.instance.InventoryOfItem(task.baseCostCurrency) < task.CostForNextUpgrades(1)) {
-				return false;
-			}
-			GameController.instance.bottomMenu.UnlockTab(InvestmentTab.Staff);
-			GuideManager.instance.ShowNextStep();
-			return true;
-		}
-
-		public override bool Teardown()
-		{
-			GuideManager.instance.RemoveFinger();
-			return true;
+			return TaskManager.instance.passiveTasks[0];
 		}
 	}
 }

@@ -1,37 +1,12 @@
-using UnityEngine;
-using IdleEngine.Guides;
-
 namespace GuideSteps.UpgradeActive
 {
 	/// <summary>
 	/// The Cat tab button twinkles with the finger on it. Done once the menu is open on that tab.
 	/// </summary>
-	public class OpenActive : GuideStep
+	public class OpenActive : OpenTabStep<UpgradeActiveGuide>
 	{
-		public override bool Construct()
+		public OpenActive() : base(InvestmentTab.Cat)
 		{
-			BottomMenu menu = GameController.instance.bottomMenu;
-			GuideManager.instance.AddTwinkle(menu.catButton.gameObject, Vector4.zero);
-			GuideManager.instance.AddFinger(menu.catButton.gameObject, new Vector3(0, -30, 0), Vector3.zero).ShouldPoint = true;
-			UpgradeActiveGuide.instance.Invoke("ValidateCurrentStep", 0.1f);
-			return true;
-		}
-
-		public override bool Validate()
-		{
-			BottomMenu menu = GameController.instance.bottomMenu;
-			if (!menu.IsMenuOpen() || menu.tableController.currentTab != InvestmentTab.Cat) {
-				return false;
-			}
-			UpgradeActiveGuide.instance.ShowNextStep();
-			return true;
-		}
-
-		public override bool Teardown()
-		{
-			GuideManager.instance.RemoveTwinkle();
-			GuideManager.instance.RemoveFinger();
-			return true;
 		}
 	}
 }
