@@ -18,8 +18,6 @@ namespace UnityEngine
 			set { _name = value; }
 		}
 
-		public int GetInstanceID() { return instanceId; }
-
 		// False once the object is destroyed; assets are never destroyed here.
 		internal virtual bool IsAlive { get { return true; } }
 

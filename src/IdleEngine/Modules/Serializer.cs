@@ -78,8 +78,6 @@ namespace IdleEngine.Modules {
 				writer.WriteStringValue ((string)value);
 			} else if (type == typeof(bool)) {
 				writer.WriteBooleanValue ((bool)value);
-			} else if (type == typeof(char)) {
-				writer.WriteStringValue (value.ToString ());
 			} else if (type.IsEnum) {
 				writer.WriteStringValue (value.ToString ());
 			} else if (type == typeof(double) || type == typeof(float)) {
@@ -92,18 +90,10 @@ namespace IdleEngine.Modules {
 				} else {
 					writer.WriteNumberValue (number);
 				}
-			} else if (type == typeof(decimal)) {
-				writer.WriteNumberValue ((decimal)value);
-			} else if (type == typeof(ulong)) {
-				writer.WriteNumberValue ((ulong)value);
 			} else if (type.IsPrimitive) {
 				writer.WriteNumberValue (Convert.ToInt64 (value, CultureInfo.InvariantCulture));
 			} else if (type == typeof(DateTime)) {
 				writer.WriteStringValue (((DateTime)value).ToString ("o", CultureInfo.InvariantCulture));
-			} else if (type == typeof(TimeSpan)) {
-				writer.WriteStringValue (((TimeSpan)value).ToString ("c", CultureInfo.InvariantCulture));
-			} else if (type == typeof(Guid)) {
-				writer.WriteStringValue (value.ToString ());
 			} else {
 				// A graph that loops back on itself cannot be written as a tree
 				if (!type.IsValueType && !path.Add (value)) {
@@ -224,8 +214,6 @@ namespace IdleEngine.Modules {
 				return element.GetString ();
 			} else if (type == typeof(bool)) {
 				return element.GetBoolean ();
-			} else if (type == typeof(char)) {
-				return element.GetString ()[0];
 			} else if (type.IsEnum) {
 				return Enum.Parse (type, element.GetString ());
 			} else if (type == typeof(double) || type == typeof(float)) {
@@ -234,18 +222,10 @@ namespace IdleEngine.Modules {
 					return (float)number;
 				}
 				return number;
-			} else if (type == typeof(decimal)) {
-				return element.GetDecimal ();
-			} else if (type == typeof(ulong)) {
-				return element.GetUInt64 ();
 			} else if (type.IsPrimitive) {
 				return Convert.ChangeType (element.GetInt64 (), type, CultureInfo.InvariantCulture);
 			} else if (type == typeof(DateTime)) {
 				return DateTime.Parse (element.GetString (), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-			} else if (type == typeof(TimeSpan)) {
-				return TimeSpan.ParseExact (element.GetString (), "c", CultureInfo.InvariantCulture);
-			} else if (type == typeof(Guid)) {
-				return Guid.Parse (element.GetString ());
 			} else if (type.IsArray) {
 				Type elementType = type.GetElementType ();
 				Array array = Array.CreateInstance (elementType, element.GetArrayLength ());

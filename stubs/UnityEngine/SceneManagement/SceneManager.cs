@@ -19,8 +19,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get { return data == null ? null : data.name; } }
 
 		public bool isLoaded { get { return data != null && data.isLoaded; } }
-
-		public bool IsValid() { return data != null; }
 	}
 
 	public static class SceneManager
