@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,18 +36,20 @@ public class CatCustomizationCell : Tacticsoft.TableViewCell
 
 	public void SkinsClicked()
 	{
-		OpenCustomization(true);
+		StartCoroutine(OpenCustomization(true));
 	}
 
 	public void AccessoriesClicked()
 	{
-		OpenCustomization(false);
+		StartCoroutine(OpenCustomization(false));
 	}
 
-	private void OpenCustomization(bool skins)
+	private IEnumerator OpenCustomization(bool skins)
 	{
 		CatCustomizationWidget widget = Singleton<GameController>.instance.catCustomizationWidget;
 		widget.gameObject.SetActive(true);
+		// On the first opening the widget's Start selects tab 0 before the next frame, so the tabs are set after it
+		yield return null;
 		widget.SetSkinEditing(skins);
 		Singleton<AnalyticsManager>.instance.TagScreen(skins ? "cat_skins" : "cat_accessories");
 	}

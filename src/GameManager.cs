@@ -219,6 +219,8 @@ public class GameManager : Singleton<GameManager> {
 
 		// Setup notifications if possible
 		NotificationManager.instance.RegisterForNotifications();
+		// The player is back, so the reminders scheduled on leaving are dropped
+		NotificationManager.CancelAllAndroidNotifications();
 	}
 
 	void Update () {
@@ -251,6 +253,7 @@ public class GameManager : Singleton<GameManager> {
 			Debug.Log ("App suspend");
 		} else {
 			AdManager.instance.OnResume ();
+			NotificationManager.CancelAllAndroidNotifications ();
 
 			// After more than an hour in the background the whole scene reloads instead of only
 			// crediting idle income. A resume with no recorded suspend time never resets.
@@ -1196,6 +1199,7 @@ public class GameManager : Singleton<GameManager> {
 
 	public ElectionLocale currentLocale;
 	private double lastLocaleProgress = 0;
+	private double pendingLocaleVoteReward = 0;
 
 	/// <summary>
 	/// Updates the locale status with the most recent information. This is
@@ -1264,6 +1268,10 @@ public class GameManager : Singleton<GameManager> {
 			if (OnLocaleCompleted != null) {
 				OnLocaleCompleted (currentLocale);
 			}
+			// Outside an election the vote max is 0 here, so the town's vote reward is paid when the new locale begins
+			if (!electionActive) {
+				pendingLocaleVoteReward = _nextElectionLevel.GetLocaleVoteReward ();
+			}
 
 			AnalyticsManager.instance.TagEvent ("rally_complete", new Dictionary<string, object> ());
 		}
@@ -1284,6 +1292,8 @@ public class GameManager : Singleton<GameManager> {
 			// The vote cap is restored only outside an election. During an election, BeginElection
 			// has already set the election cap.
 			InventoryManager.instance.SetMaximumForItem (SECONDARY_CURRENCY_ID, nonElectionVoteCap);
+			InventoryManager.instance.ChangeInventory (SECONDARY_CURRENCY_ID, pendingLocaleVoteReward);
+			pendingLocaleVoteReward = 0;
 		}
 
 		// Determine if the prestige guide should begin

@@ -49,10 +49,10 @@ public class LoseElectionGuide : GuidedGameplay<LoseElectionGuide>
         double votesPerTap = task.GetValue() * task.Multiplier() * (1 + BoostManager.instance.GetConstantValue("voters_per_tap_percent", 0f));
         // Each tap also earns a share of per-second income, so that share is added to the per-tap
         // value.
-        double votesPerSecond = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0f) * TaskManager.instance.CurrencyPerSecond(false, false);
+        double votesPerSecond = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0f) * TaskManager.instance.CurrencyPerSecond(false, false, "votes");
         votesPerTap += votesPerSecond;
 
-        double passiveVotes = TaskManager.instance.CurrencyPerSecond(true, true);
+        double passiveVotes = TaskManager.instance.CurrencyPerSecond(true, true, "votes");
 
         UnityEngine.Debug.Log("LoseElection: " + votesPerTap + "x4 + " + passiveVotes + " > " + nextElectionSeconds);
 

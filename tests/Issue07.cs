@@ -57,7 +57,7 @@ public class Issue07
 		game.Do(Find<ActiveSkillCell>(c => c.isActiveAndEnabled).UpgradeButtonClicked);
 
 		InventoryManager.instance.ChangeInventory("gem", 40);
-		game.Run("call CatCustomizationCell.AccessoriesClicked");
+		game.Run("call CatCustomizationCell#2.AccessoriesClicked");
 		game.Wait(0.1);
 		game.Run("call CatCustomizationWidget.TabClicked 1");
 		game.Do(() => Find<CatCustomCell>(c => c.accessory != null && c.accessory.identifier == "top-hat").purchaseButton.onClick.Invoke());

@@ -143,6 +143,9 @@ public class Issue09
 			game.Wait(3);
 			Assert.Equal(1, Item("defeated_locale"));
 			Assert.Equal(10, Item("coin"));
+			// The town's vote reward starts the next town once its cap is back.
+			Assert.Equal(5, Item("votes"));
+			Assert.Equal("5/25", game.Run("get LocaleProgressWidget.localeProgressLabel"));
 			Assert.Equal("1/2", game.Run("get LocaleProgressWidget.localeCount"));
 			Assert.Equal("Cafeteria", game.Run("get LocaleProgressWidget.localeNameLabel"));
 			Assert.False(GameManager.instance.IsElectionActive());
@@ -209,6 +212,9 @@ public class Issue09
 			Assert.Equal("Withdrew!", game.Run("get LocaleProgressWidget.localeNameLabel"));
 			Assert.Equal("HOLD", game.Run("get ElectionButton.buttonText"));
 			Assert.Equal("NonElection", game.Run("get PollWidget.Mode"));
+			// The stage's way back from the election pays no town reward.
+			game.Wait(2);
+			Assert.Equal(0, Item("votes"));
 
 			// A second tap on the button within 0.6 s is ignored; a later one runs again.
 			game.Run("call ElectionButton.button.onClick.Invoke");
@@ -284,7 +290,7 @@ public class Issue09
 			game.Tap(24);
 			game.Wait(2);
 			Assert.Equal(24, Item("votes"));
-			// The 25th vote fills the town; the two after it land on the full town, the changing one (cap 0) or the next.
+			// The 25th vote fills the town; the two after it land on the full town, the changing one (cap 0) or the next, which starts with the town's 5 reward.
 			game.Tap(3);
 			bool sawChange = false;
 			for (int i = 0; i < 60; i++)
@@ -299,7 +305,7 @@ public class Issue09
 			}
 			Assert.True(sawChange);
 			Assert.Equal(27, Record("num_taps"));
-			Assert.InRange(Item("votes"), 0, 2);
+			Assert.InRange(Item("votes"), 5, 7);
 			Assert.Equal(25, InventoryManager.instance.MaximumForItem("votes"));
 		}
 	}

@@ -165,7 +165,11 @@ public class Issue16
 			game.Run("call SelectCatWidget.StartClicked");
 			InventoryManager.instance.ChangeInventory("coin", 10);
 			game.Do(() => TaskManager.instance.PurchaseMultiplePassiveUpgrades(TaskManager.instance.GetPassiveTaskByName("intern"), 1));
-			OpenCatScreen(game, 1);
+			OpenCatScreen(game);
+			// The first opening shows the first accessory tab, with the skin tab hidden.
+			Assert.False(Widget().contentPanes[0].gameObject.activeSelf);
+			Assert.True(Widget().contentPanes[1].gameObject.activeSelf);
+			Assert.False(Widget().tabButtons[0].gameObject.activeSelf);
 			CatCustomCell cap = Cell("campaign-cap"), topHat = Cell("top-hat"), crown = Cell("crown"), party = Cell("party-hat");
 			Assert.False(cap.purchaseButton.gameObject.activeSelf);
 			Assert.Equal("25", topHat.costLabel.text);

@@ -294,6 +294,12 @@ public class Issue20
 			Open(game);
 			game.Run("call SettingsMenu.GrantPressed coin");
 			game.Run("call InvestmentCell#2.BuyButtonClicked");
+			// What was scheduled on leaving is cancelled when the game starts and when it comes back.
+			const string cancel = "UnityNotificationManager CallStatic CancelAll";
+			Assert.Contains(cancel, game.Log);
+			Player.Pause(true);
+			Player.Pause(false);
+			Assert.Contains(cancel, game.Log.Substring(game.Log.LastIndexOf("Total Notifs Scheduled")));
 			game.Run("quit");
 			string log = game.Log;
 			foreach (string kind in new[] { "idle_1", "idle_3", "idle_7", "bundle" })

@@ -276,6 +276,12 @@ public class Issue21
 			Assert.False(LoseElectionGuide.instance.CanGuideStart());
 			game.Run("call TaskManager.SetStateOfTask tap 2 0");
 			Assert.True(LoseElectionGuide.instance.CanGuideStart());
+			// Staff count by the votes they bring, not the cash.
+			game.Run("call TaskManager.SetStateOfTask tap 1 0");
+			game.Run("call TaskManager.SetStateOfTask phone_banker 20 0");
+			Assert.False(LoseElectionGuide.instance.CanGuideStart());
+			game.Run("call TaskManager.SetStateOfTask intern 20 0");
+			Assert.True(LoseElectionGuide.instance.CanGuideStart());
 
 			// Past 9 wins the lost-election and staff guides are marked done without showing.
 			SetItem(GameManager.ELECTION_CURRENCY_ID, 10);

@@ -221,6 +221,13 @@ public static class SceneSetup
 			object value = Lists[i, 2];
 			Player.RegisterContent(typeAndField[0], go => FillList(go.GetComponent(GameType(typeAndField[0])), typeAndField[1], count, value));
 		}
+		// The customization screen shows one category's grid at a time; in the scene, the first.
+		Player.RegisterContent("CatCustomizationWidget", go =>
+		{
+			List<GridLayoutGroup> panes = go.GetComponent<CatCustomizationWidget>().contentPanes;
+			for (int i = 1; i < panes.Count; i++)
+				panes[i].gameObject.SetActive(false);
+		});
 		// A political spot bubble or TV carries the name of the campaign it runs: here its object's name.
 		foreach (string spot in new[] { "MessageSupporterBubble", "PoliticalSpotCell" })
 			Player.RegisterContent(spot, go => go.GetComponent(GameType(spot)).GetType().GetField("displayName").SetValue(go.GetComponent(GameType(spot)), go.name));
