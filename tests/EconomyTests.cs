@@ -19,32 +19,17 @@ public class EconomyTests
 		return Array.Find(log.Replace("\r", "").Split('\n'), l => l.StartsWith(start));
 	}
 
-	// TestManager belongs to a test scene of its own: with no game loaded, no town caps the votes it warps in.
+	// TestManager belongs to a test scene of its own, as the host starts it given the component: with no game loaded,
+	// no town caps the votes it warps in.
 	[Fact]
 	public void TimeWarpSelfTestSucceedsInItsOwnScene()
 	{
-		string folder = GameBoot.NewFolder();
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
-		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", System.IO.Path.Combine(folder, "playfab.json"));
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.IO.TextWriter stdout = Console.Out;
-		Console.SetOut(log);
-		try
+		using (GameBoot game = new GameBoot(null, "data", "TestManager"))
 		{
-			UnityEngine.StandIn.Player.Reset();
-			UnityEngine.StandIn.Player.RegisterScene("TestScene", () => new UnityEngine.GameObject("TestManager").AddComponent<TestManager>());
-			UnityEngine.SceneManagement.SceneManager.LoadScene("TestScene");
-			for (int i = 0; i < 3; i++)
-				UnityEngine.StandIn.Player.Frame();
+			game.Wait(1);
+			Assert.Equal("TestTimeWarp() - coin - SUCCESS!", Line(game.Log, "TestTimeWarp() - coin"));
+			Assert.Equal("TestTimeWarp() - votes - SUCCESS!", Line(game.Log, "TestTimeWarp() - votes"));
 		}
-		finally
-		{
-			Console.SetOut(stdout);
-			UnityEngine.StandIn.Player.Reset();
-			System.IO.Directory.Delete(folder, true);
-		}
-		Assert.Equal("TestTimeWarp() - coin - SUCCESS!", Line(log.ToString(), "TestTimeWarp() - coin"));
-		Assert.Equal("TestTimeWarp() - votes - SUCCESS!", Line(log.ToString(), "TestTimeWarp() - votes"));
 	}
 
 	[Fact]

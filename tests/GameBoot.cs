@@ -17,14 +17,15 @@ public sealed class GameBoot : IDisposable
 
 	// folder: a folder of an earlier boot to start again on (same device, same PlayFab store).
 	// device: the data folder's name in it; another name is another device (player) sharing that store.
-	public GameBoot(string folder = null, string device = "data")
+	// components: the host starts a scene holding only these instead of the game.
+	public GameBoot(string folder = null, string device = "data", params string[] components)
 	{
 		Folder = folder ?? NewFolder();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Folder, device));
 		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_FILE", Path.Combine(Folder, "playfab.json"));
 		Console.SetOut(log);
 		UnityEngine.Random.InitState(1);
-		if (!Host.Boot())
+		if (!Host.Boot(components))
 		{
 			Dispose();
 			Assert.Fail("boot failed:\n" + Log);

@@ -159,6 +159,48 @@ public class Issue20
 		}
 	}
 
+	// One Google Play account on two devices: the second signs in from Settings and loads the first one's game.
+	[Fact]
+	public void ASecondDeviceSignedInWithTheSameAccountLoadsItsGame()
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVICE_ACCOUNT", "cat@example");
+		try
+		{
+			GameBoot.Sessions(folder =>
+			{
+				string player = null;
+				double cash = 0;
+				GameBoot.Session(folder, "p1", game =>
+				{
+					game.Run("set SelectCatWidget.nameInput.text Whiskers");
+					game.Run("call SelectCatWidget.NameEditingFinished");
+					game.StartPastTutorial();
+					game.Rally();
+					Open(game);
+					Assert.Equal("Your account is currently linked to Google Play", Sync(game, 1));
+					player = BackendManager.instance.playfabID;
+					cash = Coins();
+				});
+				GameBoot.Session(folder, "p2", game =>
+				{
+					game.StartPastTutorial();
+					game.Wait(1.5);
+					Open(game);
+					Assert.StartsWith("Click to load game from your Google Play account", Sync(game, 1));
+					Sync(game, 10);
+					Assert.Equal(player, BackendManager.instance.playfabID);
+					Assert.Equal("Whiskers", GameManager.instance.catName);
+					Assert.Equal(cash, Coins());
+					Assert.Equal(1, InventoryManager.instance.InventoryOfItem("defeated_locale"));
+				});
+			});
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVICE_ACCOUNT", null);
+		}
+	}
+
 	[Fact]
 	public void ClearSaveCountsDownCancelsAndThenResetsToANewPlayer()
 	{

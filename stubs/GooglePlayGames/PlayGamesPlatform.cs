@@ -1,6 +1,7 @@
 // Stand-in for Google Play Games' GooglePlayGames.PlayGamesPlatform: the Android game service. Once
 // activated it is Social.Active; its user signs in at once as this device's player (a fixed id made
-// from the device id), and while signed in GetAccessToken gives that player's token (else null).
+// from the device id, or from the account GAME_SERVICE_ACCOUNT names), and while signed in
+// GetAccessToken gives that player's token (else null).
 // Achievement progress and scores are printed and succeed; the service's screens are printed.
 using System;
 using GooglePlayGames.BasicApi;

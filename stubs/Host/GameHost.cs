@@ -1,6 +1,6 @@
 // The stand-in host: does the Unity player's part. It registers the scenes, prefab templates and start-inactive fields,
-// boots the game from LoadingScene, then runs the commands a player or test gives (wait, call, get, set, list, add,
-// key, shake, console, quit).
+// boots the game from LoadingScene (or a scene of its own holding only the components named), then runs the commands
+// a player or test gives (wait, call, get, set, list, add, key, shake, console, quit).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,12 +27,31 @@ public class GameHost
 	public bool Quitting { get; private set; }
 
 	// Registers scenes, prefabs and start-inactive fields, loads LoadingScene and runs frames until the game reports
-	// loaded and CatClicker is up. Prints "ready" and returns true then.
-	public bool Boot()
+	// loaded and CatClicker is up. Prints "ready" and returns true then. Given component type names, it loads a scene
+	// holding only those instead (a self-test, as a developer runs it in the editor) and runs its first frames.
+	public bool Boot(params string[] components)
 	{
 		Player.Reset();
 		Quitting = false;
 		SceneSetup.Register();
+		if (components.Length > 0)
+		{
+			List<Type> types;
+			try
+			{
+				types = new List<string>(components).ConvertAll(ComponentType);
+			}
+			catch (CommandError e)
+			{
+				Print("boot failed: " + e.Message);
+				return false;
+			}
+			Player.RegisterScene("TestScene", () => types.ForEach(t => new GameObject(t.Name).AddComponent(t)));
+			SceneManager.LoadScene("TestScene");
+			Wait(0.1);
+			Print("ready");
+			return true;
+		}
 		SceneManager.LoadScene("LoadingScene");
 		int cap = Frames(BootSeconds);
 		int frame = 0;
@@ -240,7 +259,7 @@ public class GameHost
 	}
 
 	// TYPE[#N] followed by members: the longest leading part that names a type is the type.
-	void Resolve(string path, out object target, out List<string> members)
+	static void Resolve(string path, out object target, out List<string> members)
 	{
 		string[] parts = path.Split('.');
 		for (int i = parts.Length; i >= 1; i--)
@@ -387,6 +406,13 @@ public class GameHost
 				return false;
 			value = t == typeof(Vector2) ? (object)new Vector2(xyz[0], xyz[1]) : new Vector3(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0f);
 			return true;
+		}
+		// TYPE[#N]: that live object's component.
+		if (typeof(Component).IsAssignableFrom(t))
+		{
+			List<string> members;
+			Resolve(text, out value, out members);
+			return members.Count == 0 && t.IsInstanceOfType(value);
 		}
 		Type pointer = typeof(Object).Assembly.GetType("UnityEngine.EventSystems.PointerEventData");
 		if (pointer != null && t.IsAssignableFrom(pointer) && t != typeof(object))
@@ -577,11 +603,17 @@ public class GameHost
 	// A new object with that component in the running scene, as placed in a scene.
 	string Add(string typeName)
 	{
+		Type type = ComponentType(typeName);
+		Component c = new GameObject(type.Name).AddComponent(type);
+		return typeName + "#" + (Player.LiveComponents(type).IndexOf(c) + 1);
+	}
+
+	static Type ComponentType(string typeName)
+	{
 		Type type = SceneSetup.FindType(typeName);
 		if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
 			throw new CommandError("no component type " + typeName);
-		Component c = new GameObject(type.Name).AddComponent(type);
-		return typeName + "#" + (Player.LiveComponents(type).IndexOf(c) + 1);
+		return type;
 	}
 
 	// Runs a command registered with the Opencoding console.

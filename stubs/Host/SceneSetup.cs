@@ -145,6 +145,8 @@ public static class SceneSetup
 		{ "SettingsMenu.contactBadge", "Text/Text" },
 		{ "SettingsMenu.syncButton", "Text/Text" },
 		{ "MainViewController.upgradeButton", "Text/Text" },
+		// The debug menu's time field, which its Warp button hands to SettingsMenu.WarpPressed.
+		{ "SettingsMenu.debugMenu", "InputField/InputField" },
 	};
 
 	// Objects the code reaches through their parent (shows, hides or turns it, or reads a component up the chain): in

@@ -1,5 +1,6 @@
 // Part of the game-service stand-ins: the local user of a service. Asked to sign in, it signs in at
-// once as this device's user, whose id is made from the device id and stays the same on this device.
+// once as this device's user, whose id is made from the device id and stays the same on this device; where the
+// setting GAME_SERVICE_ACCOUNT names an account, as that account's user, the same on every device.
 using System;
 
 namespace UnityEngine.SocialPlatforms
@@ -26,7 +27,8 @@ namespace UnityEngine.SocialPlatforms
 
 		public void Authenticate(Action<bool> callback)
 		{
-			userId = idPrefix + StableId(service + ":" + SystemInfo.deviceUniqueIdentifier);
+			string account = Environment.GetEnvironmentVariable("GAME_SERVICE_ACCOUNT");
+			userId = idPrefix + StableId(service + ":" + (string.IsNullOrEmpty(account) ? SystemInfo.deviceUniqueIdentifier : "account:" + account));
 			authenticated = true;
 			Debug.Log("[" + service + "] signed in as " + userId);
 			if (callback != null)
