@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -24,12 +23,7 @@ public class BundleDialog : MonoBehaviour
 
 	void Update()
 	{
-		if (package == null || !package.HasExpiration()) {
-			return;
-		}
-		elapsed += Time.deltaTime;
-		if (elapsed >= 1f) {
-			elapsed = 0;
+		if (PackageCell.ExpirationTick(package, ref elapsed)) {
 			UpdateExpiration();
 		}
 	}
@@ -75,13 +69,7 @@ public class BundleDialog : MonoBehaviour
 
 	private void UpdateExpiration()
 	{
-		if (!package.HasExpiration()) {
-			return;
-		}
-		TimeSpan remaining = package.Expiration().Subtract(DateTime.Now);
-		if (remaining.TotalSeconds > 0) {
-			expirationLabel.text = GameManager.TimeStringForSeconds((int)remaining.TotalSeconds) + " left";
-		} else {
+		if (!PackageCell.ShowTimeLeft(package, expirationLabel)) {
 			Close();
 		}
 	}
@@ -108,7 +96,7 @@ public class BundleDialog : MonoBehaviour
 	private void PackagePurchaseFailed(Package failed)
 	{
 		if (failed == package) {
-			Singleton<GameController>.instance.GetGenericDialog().ShowDialog("There was an error with your purchase. Please try again or contact customer support.", false, null);
+			PackageCell.ShowPurchaseError();
 		}
 	}
 

@@ -23,14 +23,25 @@ public class PackageCell : Tacticsoft.TableViewCell
 
 	void Update()
 	{
-		if (package == null || !package.HasExpiration()) {
-			return;
-		}
-		elapsed += Time.deltaTime;
-		if (elapsed >= 1f) {
-			elapsed = 0;
+		if (ExpirationTick(package, ref elapsed)) {
 			UpdateExpiration();
 		}
+	}
+
+	/// <summary>
+	/// Counts a shown package's offer down: true once a second while the package has an expiration.
+	/// </summary>
+	public static bool ExpirationTick(Package package, ref float elapsed)
+	{
+		if (package == null || !package.HasExpiration()) {
+			return false;
+		}
+		elapsed += Time.deltaTime;
+		if (elapsed < 1f) {
+			return false;
+		}
+		elapsed = 0;
+		return true;
 	}
 
 	public void SetPackage(Package package)
@@ -69,16 +80,31 @@ public class PackageCell : Tacticsoft.TableViewCell
 
 	void UpdateExpiration()
 	{
-		if (!package.HasExpiration()) {
-			return;
-		}
-		TimeSpan remaining = package.Expiration().Subtract(DateTime.Now);
-		if (remaining.TotalSeconds > 0) {
-			expirationLabel.text = GameManager.TimeStringForSeconds((int)remaining.TotalSeconds) + " left";
-		} else {
+		if (!ShowTimeLeft(package, expirationLabel)) {
 			expirationLabel.text = "Expired";
 			buyButton.interactable = false;
 		}
+	}
+
+	/// <summary>
+	/// Writes the time left to buy the package on the label; false once its offer has run out.
+	/// </summary>
+	public static bool ShowTimeLeft(Package package, Text label)
+	{
+		if (!package.HasExpiration()) {
+			return true;
+		}
+		TimeSpan remaining = package.Expiration().Subtract(DateTime.Now);
+		if (remaining.TotalSeconds <= 0) {
+			return false;
+		}
+		label.text = GameManager.TimeStringForSeconds((int)remaining.TotalSeconds) + " left";
+		return true;
+	}
+
+	public static void ShowPurchaseError()
+	{
+		Singleton<GameController>.instance.GetGenericDialog().ShowDialog("There was an error with your purchase. Please try again or contact customer support.", false, null);
 	}
 
 	public void BuyButtonClicked()
@@ -134,7 +160,7 @@ public class PackageCell : Tacticsoft.TableViewCell
 		}
 		StopListening();
 		buyButton.interactable = true;
-		Singleton<GameController>.instance.GetGenericDialog().ShowDialog("There was an error with your purchase. Please try again or contact customer support.", false, null);
+		ShowPurchaseError();
 	}
 
 	private void StopListening()

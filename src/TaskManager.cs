@@ -613,7 +613,7 @@ public class TaskManager : Singleton<TaskManager>
     /// Returns base earnings plus, optionally, the extra amounts from boosts. A currency with no
     /// owned producers returns 0.
     /// </summary>
-    public double CurrencyPerSecond(bool includeFiniteBoost, bool includeIndefiniteBoost = false, string currencyID = "coin")
+    public double CurrencyPerSecond(bool includeFiniteBoost, bool includeIndefiniteBoost, string currencyID = "coin")
     {
         double rate = 0;
         _baseCurrencyPerSecond.TryGetValue(currencyID, out rate);

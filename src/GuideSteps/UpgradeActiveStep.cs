@@ -7,30 +7,15 @@ namespace GuideSteps
 	/// The finger taps the tap-power upgrade button in the Cat tab (or the Cat tab button while the
 	/// tab is not showing) until tap power has gone up by Upgrades() levels.
 	/// </summary>
-	public class UpgradeActiveStep<TGuide> : TabCellStep<TGuide> where TGuide : GuidedGameplay<TGuide>
+	public class UpgradeActiveStep<TGuide> : UpgradeTaskStep<TGuide> where TGuide : GuidedGameplay<TGuide>
 	{
-		private int targetLevel;
-
-		public UpgradeActiveStep() : base(InvestmentTab.Cat, true)
+		public UpgradeActiveStep() : base(InvestmentTab.Cat)
 		{
 		}
 
-		/// <summary>
-		/// How many upgrades the step waits for.
-		/// </summary>
-		protected virtual int Upgrades()
+		protected override Task UpgradedTask()
 		{
-			return 1;
-		}
-
-		protected override void Begin()
-		{
-			targetLevel = TaskManager.instance.activeTasks[0].Level + Upgrades();
-		}
-
-		protected override bool IsDone()
-		{
-			return TaskManager.instance.activeTasks[0].Level >= targetLevel;
+			return TaskManager.instance.activeTasks[0];
 		}
 
 		protected override GameObject FindCellButton()
