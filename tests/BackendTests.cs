@@ -1,4 +1,4 @@
-// Issue 4: the game's BackendManager against the PlayFab stand-in: login, title data, and a cloud save read back
+// The game's BackendManager against the PlayFab stand-in: login, title data, and a cloud save read back
 // by a later run of the same device.
 using Xunit;
 

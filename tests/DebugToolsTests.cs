@@ -1,5 +1,8 @@
-// Issue 2: the debug console's commands and the frame-rate overlay, placed in the running game as a developer would.
+// Debug and legacy components no game scene holds, placed in the running game with the host's add as a developer
+// would: the debug console's commands, the frame-rate overlay, the early main view with its tap button and staff table,
+// the UUnit runner and shake detection; and the layer masks.
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class DebugToolsTests
 {
@@ -31,5 +34,110 @@ public class DebugToolsTests
 			Assert.InRange(ms, 31.5f, 32.5f);
 			Assert.DoesNotContain("at FPSDisplay.", game.Log);
 		}
+	}
+
+	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
+
+	[Fact]
+	public void EarlyMainViewShowsTheMoneyUpgradesWhenAffordableHiresRefreshesAndRetires()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("add MainViewController");
+			game.Wait(0.1);
+			MainViewController view = Object.FindObjectOfType<MainViewController>();
+			Task tap = view.activeTaskButton.task;
+			Assert.Same(TaskManager.instance.activeTasks[0], tap);
+			Assert.Equal("0", view.lblAmount.text);
+			Assert.Equal("+0 votes / sec", view.lblVotesPerSec.text);
+			Assert.Equal("Prestige Currency: 0", view.lblPrestigeCurrency.text);
+			string upgrade = "Upgrade to Lvl 1 [" + tap.GetNextCost() + "]";
+			Assert.Equal(upgrade, view.upgradeButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
+
+			// The tap button pays its task's votes; the upgrade is locked and refused without the cash.
+			game.Do(view.activeTaskButton.TaskButtonClicked);
+			game.Do(view.activeTaskButton.TaskButtonClicked);
+			game.Wait(0.1);
+			Assert.Equal("2", view.lblVotes.text);
+			Assert.Equal(tap.displayName + " Lvl 1", view.activeTaskButton.label.text);
+			Assert.False(view.upgradeButton.interactable);
+			view.upgradeButton.onClick.Invoke();
+			Assert.Equal(1, tap.Level);
+
+			double cost = tap.GetNextCost();
+			InventoryManager.instance.ChangeInventory("coin", cost + 10);
+			game.Wait(0.1);
+			Assert.Equal((cost + 10).ToString(), view.lblAmount.text);
+			Assert.True(view.upgradeButton.interactable);
+			view.upgradeButton.onClick.Invoke();
+			Assert.Equal(2, tap.Level);
+			Assert.Equal(10, Item("coin"));
+			Assert.Equal("Upgrade to Lvl 2 [" + tap.GetNextCost() + "]", view.upgradeButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
+
+			// The staff table lists every staff member; hiring from it raises the rate (a task manager listener).
+			Tacticsoft.TableView table = view.passiveTaskTVC.TaskTableView;
+			InvestmentCell intern = (InvestmentCell)table.GetCellAtRow(0);
+			Assert.Equal(TaskManager.instance.passiveTasks.Count, table.GetComponentsInChildren<InvestmentCell>().Length);
+			Assert.Equal("intern", intern.task.identifier);
+			game.Do(intern.BuyButtonClicked);
+			Assert.Equal(1, intern.task.Level);
+			Assert.Equal("+0.5 votes / sec", view.lblVotesPerSec.text);
+
+			// A load (a save state listener) rebuilds the table from the loaded game.
+			SaveManager.instance.SaveGame();
+			InventoryManager.instance.ChangeInventory("coin", intern.task.GetCost());
+			game.Do(intern.BuyButtonClicked);
+			game.Wait(0.1);
+			Assert.Equal("2", intern.levelLabel.text);
+			SaveManager.instance.LoadGame(new PoliticatsSaveState(), null);
+			game.Wait(0.2);
+			Assert.Equal("1", ((InvestmentCell)table.GetCellAtRow(0)).levelLabel.text);
+
+			// Retiring pays the session's political capital and starts over.
+			InventoryManager.instance.ChangeInventory("coin", 1000);
+			double capital = GameManager.instance.GainablePrestigeCurrency();
+			Assert.True(capital > 0);
+			view.prestigeButton.onClick.Invoke();
+			Assert.Equal("Prestige Currency: " + capital, view.lblPrestigeCurrency.text);
+			Assert.Equal("0", view.lblAmount.text);
+			Assert.Equal(1, tap.Level);
+			Assert.Equal("+0 votes / sec", view.lblVotesPerSec.text);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void UUnitRunnerReportsAnEmptyRunAndRemovesItself()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("add UnityIncrementalTestRunner");
+			game.Wait(0.1);
+			Assert.Contains("0 tests run, 0 passed, 0 failed", game.Log);
+			Assert.Equal("(none)", game.Run("list UnityIncrementalTestRunner"));
+		}
+	}
+
+	[Fact]
+	public void AShakeRaisesOnShakeAndStillnessDoesNot()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.Run("add ShakeDetection");
+			int shakes = 0;
+			Object.FindObjectOfType<ShakeDetection>().OnShake.AddListener(() => shakes++);
+			game.Wait(0.5);
+			Assert.Equal(0, shakes);
+			game.Run("shake");
+			game.Wait(0.1);
+			Assert.Equal(1, shakes);
+		}
+	}
+
+	[Fact]
+	public void LayerMasksSetTheListedBitsOrAllOthers()
+	{
+		Assert.Equal(0x120, Layers.onlyIncluding(Layers.UI, Layers.BACKGROUND));
+		Assert.Equal(~0x120, Layers.everythingBut(5, 8));
 	}
 }

@@ -1,4 +1,4 @@
-// Issue 5: the game's economy as it plays: the TimeWarp self-test, staff from the task table, boosts and achievements.
+// The game's economy as it plays: the TimeWarp self-test, staff from the task table, boosts and achievements.
 using System;
 using Xunit;
 

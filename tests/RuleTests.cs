@@ -1,4 +1,4 @@
-// Issue 5: the rules the economy rests on: cost growth, staff thresholds, boost durations, time warp with timed boosts.
+// The rules the economy rests on: cost growth, staff thresholds, boost durations, time warp with timed boosts.
 using System.Collections.Generic;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Issue 3: the SDK stand-ins as the game's own widgets use them (GoKit tweens, Tacticsoft tables).
+// The SDK stand-ins as the game's own widgets use them (GoKit tweens, Tacticsoft tables).
 using System.Collections.Generic;
 using Tacticsoft;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Issue 20: settings (volumes, account sync, support, clear save, debug actions), the back button, the rating prompt,
+// Settings (volumes, account sync, support, clear save, debug actions), the back button, the rating prompt,
 // notifications, the version gate and platform-account prompt, and remote configuration, played through the host.
 using System;
 using System.IO;
@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-public class Issue20
+public class SettingsAndSystemTests
 {
 	// A start that may stop at a loading prompt, booted as GameBoot does without asking for ready. prepare writes into
 	// the start's folder: title.json there is the title data served, www/ the folder downloads are answered from.

@@ -1,4 +1,4 @@
-// Issue 14: idle earnings. The time away from the save's timestamp is warped through TaskManager with the IdleManager
+// Idle earnings. The time away from the save's timestamp is warped through TaskManager with the IdleManager
 // limits, and the staff's votes come in as cash donations: icons under the popup threshold, IdleCurrencyPopup over it
 // (COLLECT once, DOUBLE through a rewarded video), on a new start and on a return from the background.
 using System;
@@ -13,7 +13,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-public class Issue14
+public class IdleEarningsTests
 {
 	// Idle cash a second away with one intern: a vote every 2 s, times the idle multiplier 0.1.
 	const double Rate = 0.05;

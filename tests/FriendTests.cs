@@ -1,4 +1,4 @@
-// Issue 18: friends between players of this machine (devices sharing one PlayFab store): friend codes, requests,
+// Friends between players of this machine (devices sharing one PlayFab store): friend codes, requests,
 // support and its collection, chat, removal, the friends badge and Facebook; then the rules they rest on.
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue18
+public class FriendTests
 {
 	static FriendManager Friends { get { return FriendManager.instance; } }
 

@@ -1,11 +1,11 @@
-// Issue 9: the main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
+// The main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
 // and thresholds they rest on.
 using System;
 using System.Threading;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue09
+public class MainLoopTests
 {
 	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
 

@@ -1,9 +1,9 @@
-// Issue 8: the game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
+// The game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
 // for a new player and for the same player again, restarts from ClearScene, and a tap on the stage raises the votes.
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class Issue08
+public class StartTests
 {
 	static void Tap(GameBoot game, double holdSeconds = 0)
 	{

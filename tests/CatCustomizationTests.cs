@@ -1,4 +1,4 @@
-// Issue 16: the cat - picked, named and given a slogan on a first start (SelectCatWidget), renamed on the Cat screen
+// The cat - picked, named and given a slogan on a first start (SelectCatWidget), renamed on the Cat screen
 // (CatCustomizationWidget), and dressed from Data/customizations.csv (CustomizationManager): prices, locks, unlocks by
 // achievement, purchases with gems, event points or real money (refused unpaid), one accessory a category, the stage
 // cat wearing it, accessory boosts, new-item badges and the public profile the backend keeps.
@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue16
+public class CatCustomizationTests
 {
 	const CatAccessory.AccessoryCategory Skin = CatAccessory.AccessoryCategory.Skin, Head = CatAccessory.AccessoryCategory.Head;
 

@@ -1,4 +1,4 @@
-// Issue 7: saving and loading through SaveManager as the game uses it: a game played, quit and started again on the
+// Saving and loading through SaveManager as the game uses it: a game played, quit and started again on the
 // same device (the local save), on the same device after a reinstall (the cloud save), and after Clear Save; then the
 // rules that choose between the local and the cloud save.
 using System;
@@ -7,7 +7,7 @@ using System.Linq;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue07
+public class SaveTests
 {
 	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
 

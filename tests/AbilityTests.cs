@@ -1,4 +1,4 @@
-// Issue 12: the abilities - bought and upgraded in their cells on the Cat tab, used from the ability buttons, each
+// The abilities - bought and upgraded in their cells on the Cat tab, used from the ability buttons, each
 // effect running for its duration and the button showing the cooldown after, the cooldown skipped with gems, and
 // Hold To Tap tapping at the rate its perk names.
 // The abilities time themselves by the real clock (DateTime.UtcNow) while the host's game time runs faster, so moving an
@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue12
+public class AbilityTests
 {
 	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
 

@@ -1,11 +1,11 @@
-// Issue 21: the guides (tutorial, upgrades, lost election, supporters, endorsement, prestige), each showing its finger or
+// The guides (tutorial, upgrades, lost election, supporters, endorsement, prestige), each showing its finger or
 // twinkle, waiting for the player and moving on; then their start conditions, the shared slot, resuming a saved step.
 using System;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue21
+public class GuideTests
 {
 	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
 	static void SetItem(string id, double amount) { InventoryManager.instance.ChangeInventory(id, amount - Item(id)); }

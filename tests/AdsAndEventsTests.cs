@@ -1,4 +1,4 @@
-// Issue 15: ad-driven and timed events - the political spot wheel, supporter bubbles and spot TVs, balloons, news
+// Ad-driven and timed events - the political spot wheel, supporter bubbles and spot TVs, balloons, news
 // events, the offerwall and social offers. The ad stand-in always has a video; its events come on the next frame.
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue15
+public class AdsAndEventsTests
 {
 	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
 

@@ -1,4 +1,4 @@
-// Issue 13: achievements (records from play, tiers claimed once from the list, the badge, Google Play reports) and
+// Achievements (records from play, tiers claimed once from the list, the badge, Google Play reports) and
 // daily rewards (the button, the seven-day calendar, one check-in a day kept by the backend stand-in, the next day).
 using System;
 using System.IO;
@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class Issue13
+public class AchievementAndDailyRewardTests
 {
 	static double Gems() { return InventoryManager.instance.InventoryOfItem("gem"); }
 

@@ -1,11 +1,11 @@
-// Issue 10: retiring (the retire cell, the prompt and its breakdown, the retirement animation, the new campaign) and
+// Retiring (the retire cell, the prompt and its breakdown, the retirement animation, the new campaign) and
 // endorsements (buy the offer, re-roll it, upgrade, dismiss; their boosts, which survive a retirement and a relaunch).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class Issue10
+public class RetirementAndEndorsementTests
 {
 	static double Capital() { return InventoryManager.instance.InventoryOfItem(GameManager.PRESTIGE_CURRENCY_ID); }
 

@@ -1,4 +1,4 @@
-// Issue 19: live events (the stand-in's title data runs tournament_2026, with tournament_2050 to come): the button after
+// Live events (the stand-in's title data runs tournament_2026, with tournament_2050 to come): the button after
 // a first retirement, the join dialog and joining through a retirement, the score from rallies and elections reported
 // to the group, the event screen, and collecting the tier's reward once; then the rules they rest on.
 using System;
@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue19
+public class LiveEventTests
 {
 	static LiveEvent Running { get { return LiveEventsManager.instance.liveEvents["tournament_2026"]; } }
 

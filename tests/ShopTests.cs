@@ -1,4 +1,4 @@
-// Issue 11: the Shop tab - the five perks bought with gems, the backed-purchase prompt when gems are short, real-money
+// The Shop tab - the five perks bought with gems, the backed-purchase prompt when gems are short, real-money
 // packages, the featured bundle and the starter pack through the billing stand-in (unpaid unless the test marks the
 // purchase paid), and restore purchases.
 using System;
@@ -10,7 +10,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class Issue11
+public class ShopTests
 {
 	const string PurchaseError = "There was an error with your purchase. Please try again or contact customer support.";
 

@@ -1,4 +1,4 @@
-// Issue 17: staff promotions (the gild currency spent on a random staff member from the new-promotion cell, the
+// Staff promotions (the gild currency spent on a random staff member from the new-promotion cell, the
 // promotion dialog's levels and tiers, the per-task, tier and full-set boosts, kept through a retirement and a
 // relaunch) and the staff detail dialog opened from a staff row.
 using System.Collections.Generic;
@@ -7,7 +7,7 @@ using IdleEngine;
 using UnityEngine;
 using Xunit;
 
-public class Issue17
+public class StaffPromotionTests
 {
 	static List<PassiveTask> Staff() { return TaskManager.instance.passiveTasks; }
 
