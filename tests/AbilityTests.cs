@@ -180,8 +180,10 @@ public class AbilityTests
 		{
 			Ready(game, 5);
 			Row("invisible_hand").BuyButtonClicked();
-			// An endorsement such as Napawleon makes boosts last 10% longer.
-			BoostManager.instance.RunBoost(new ConstantBoost(0.1, "longer_boosts", "boost_duration_bonus"));
+			// The Napawleon endorsement makes boosts last 10% longer.
+			PrestigeItem napawleon = PrestigeItemManager.instance.prestigeItems.Find(i => i.identifier == "Napawleon");
+			InventoryManager.instance.ChangeInventory(napawleon.costCurrency, napawleon.cost);
+			game.Do(() => PrestigeItemManager.instance.PurchaseOrUpgradePrestigeItem(napawleon));
 			Press(game, "invisible_hand");
 			Assert.Equal("00:33", Button("invisible_hand").rechargeTimer.text);
 			game.Wait(32);

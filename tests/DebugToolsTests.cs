@@ -1,6 +1,7 @@
 // Debug and legacy components no game scene holds, placed in the running game with the host's add as a developer
-// would: the debug console's commands, the frame-rate overlay, the early main view with its tap button and staff table,
-// the UUnit runner and shake detection; and the layer masks.
+// would: the debug console's commands, the frame-rate overlay, the TimeWarp self-test, the early main view with its tap
+// button and staff table, the UUnit runner and shake detection; and the layer masks.
+using System;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -33,6 +34,24 @@ public class DebugToolsTests
 			float ms = float.Parse(game.Run("get FPSDisplay.deltaTime"), System.Globalization.CultureInfo.InvariantCulture) * 1000f;
 			Assert.InRange(ms, 31.5f, 32.5f);
 			Assert.DoesNotContain("at FPSDisplay.", game.Log);
+		}
+	}
+
+	static string Line(string log, string start)
+	{
+		return Array.Find(log.Replace("\r", "").Split('\n'), l => l.StartsWith(start));
+	}
+
+	// TestManager belongs to a test scene of its own, as the host starts it given the component: with no game loaded,
+	// no town caps the votes it warps in.
+	[Fact]
+	public void TimeWarpSelfTestSucceedsInItsOwnScene()
+	{
+		using (GameBoot game = new GameBoot(null, "data", "TestManager"))
+		{
+			game.Wait(1);
+			Assert.Equal("TestTimeWarp() - coin - SUCCESS!", Line(game.Log, "TestTimeWarp() - coin"));
+			Assert.Equal("TestTimeWarp() - votes - SUCCESS!", Line(game.Log, "TestTimeWarp() - votes"));
 		}
 	}
 

@@ -101,6 +101,15 @@ public sealed class GameBoot : IDisposable
 		GuideManager.instance.GuideFinish();
 	}
 
+	// What the player does: pay for the ability's first level, then use it.
+	public void UseAbility(string identifier)
+	{
+		Ability ability = AbilityManager.instance.GetAbility(identifier);
+		InventoryManager.instance.ChangeInventory(ability.upgradeCurrency, ability.GetCost());
+		Do(() => AbilityManager.instance.UpgradeAbility(ability));
+		Do(() => AbilityManager.instance.UseAbility(ability));
+	}
+
 	// A player's action (a button's handler) run as the engine runs it: an exception is logged and play goes on.
 	public void Do(Action action)
 	{

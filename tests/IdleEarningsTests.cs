@@ -170,27 +170,6 @@ public class IdleEarningsTests
 	}
 
 	[Fact]
-	public void DoubleWatchesARewardedVideoAndCollectPaysTwice()
-	{
-		using (GameBoot game = Staffed())
-		{
-			string name;
-			double gained;
-			IdleCurrencyPopup popup = Doubled(game, out name, out gained);
-			Assert.Contains("[Supersonic] rewarded video shown", game.Log);
-			Assert.Equal(2 * gained, popup.gainedCash);
-			game.Wait(1);
-			Assert.Equal("COLLECT", ButtonText(popup));
-			Assert.Equal("+" + InventoryManager.instance.FormatValueString(2 * gained), game.Run("get " + name + ".cashText"));
-
-			game.Run("call " + name + ".DoubleEarningsClicked");
-			game.Wait(2);
-			Assert.Null(Shown());
-			Assert.Equal(2 * gained, Coin());
-		}
-	}
-
-	[Fact]
 	public void AnHourInTheBackgroundReloadsTheGameAndStillPaysTheTimeAway()
 	{
 		using (GameBoot game = Staffed())
@@ -283,6 +262,9 @@ public class IdleEarningsTests
 			string name;
 			double gained;
 			IdleCurrencyPopup popup = Doubled(game, out name, out gained);
+			// The popup counts its cash up to the doubled amount.
+			game.Wait(1);
+			Assert.Equal("+" + InventoryManager.instance.FormatValueString(2 * gained), game.Run("get " + name + ".cashText"));
 			game.Run("call AdManager.SimulateAdAvailablitity true");
 			Assert.Equal("COLLECT", ButtonText(popup));
 			game.Run("call " + name + ".DoubleEarningsClicked");

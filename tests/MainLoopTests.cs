@@ -1,7 +1,9 @@
 // The main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
 // and thresholds they rest on.
 using System;
+using System.Collections.Generic;
 using System.Threading;
+using Tacticsoft;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -48,6 +50,12 @@ public class MainLoopTests
 			game.Rally();
 			Assert.Equal(10, Item("coin"));
 			game.Run("call BottomMenu.TabClicked Staff");
+			// The tab lists the staff of the task table, a row each, in its order.
+			TableView table = GameController.instance.bottomMenu.tableController.tableView;
+			List<string> names = new List<string>();
+			for (int row = 0; table.GetCellAtRow(row) != null; row++)
+				names.Add(((InvestmentCell)table.GetCellAtRow(row)).investmentNameLabel.text);
+			Assert.Equal(new[] { "INTERN", "PHONE BANKER", "CANVASSER", "TREASURER", "SPEECHWRITER", "POLLSTER" }, names);
 			InvestmentCell intern = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
 			InvestmentCell banker = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "phone_banker");
 

@@ -1,4 +1,4 @@
-// The rules the economy rests on: cost growth, staff thresholds, boost durations, time warp with timed boosts.
+// The rules the economy rests on: cost growth, staff thresholds, time warp with timed boosts.
 using System.Collections.Generic;
 using Xunit;
 
@@ -53,25 +53,6 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void BoostDurationBonusLengthensAnAbilityBoost()
-	{
-		using (GameBoot game = new GameBoot())
-		{
-			// The Napawleon endorsement: +10% boost duration.
-			PrestigeItem napawleon = PrestigeItemManager.instance.prestigeItems.Find(i => i.identifier == "Napawleon");
-			InventoryManager.instance.ChangeInventory(napawleon.costCurrency, napawleon.cost);
-			game.Do(() => PrestigeItemManager.instance.PurchaseOrUpgradePrestigeItem(napawleon));
-
-			Ability campaign = EconomyTests.UseAbility(game, "campaign_manager");
-			Assert.Equal(33, campaign.GetDuration(), 3);
-			game.Wait(32);
-			Assert.Equal(2, BoostManager.instance.MultiplierForTask("intern"));
-			game.Wait(2);
-			Assert.Equal(1, BoostManager.instance.MultiplierForTask("intern"));
-		}
-	}
-
-	[Fact]
 	public void TimeWarpAppliesACashBoostToCashStaffOnlyAndOnlyUntilItEnds()
 	{
 		using (GameBoot game = new GameBoot())
@@ -81,7 +62,7 @@ public class RuleTests
 			tasks.SetStateOfTask("phone_banker", 1, 3);
 			Dictionary<string, double> plain = tasks.TimeWarp(40, true, false, false);
 
-			EconomyTests.UseAbility(game, "fundraiser");
+			game.UseAbility("fundraiser");
 			Dictionary<string, double> boosted = tasks.TimeWarp(40, true, false, false);
 			// +50% cash on the 6 phone banker payouts within the fundraiser's 20 s; votes untouched.
 			Assert.Equal(plain["coin"] + 3, boosted["coin"]);

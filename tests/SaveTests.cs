@@ -62,7 +62,7 @@ public class SaveTests
 		game.Run("call CatCustomizationWidget.TabClicked 1");
 		game.Do(() => Find<CatCustomCell>(c => c.accessory != null && c.accessory.identifier == "top-hat").purchaseButton.onClick.Invoke());
 		game.Run("call CatCustomizationWidget.CloseClicked");
-		EconomyTests.UseAbility(game, "campaign_manager");
+		game.UseAbility("campaign_manager");
 		game.Wait(1);
 		Assert.DoesNotContain("Exception:", game.Log);
 	}

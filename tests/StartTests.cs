@@ -1,5 +1,7 @@
 // The game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
-// for a new player and for the same player again, restarts from ClearScene, and a tap on the stage raises the votes.
+// for a new player and for the same player again, restarts from ClearScene, a tap on the stage that raises the votes,
+// and the start button that tweens the candidate picker's curtain away.
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -57,6 +59,28 @@ public class StartTests
 			Assert.Contains("Loading local save", again.Log);
 			Assert.Equal(1, Votes());
 			Assert.Equal("1", again.Run("get GameController.votersLabel"));
+		}
+	}
+
+	[Fact]
+	public void StartButtonTweensTheCandidatePickerCurtainAway()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			SelectCatWidget picker = GameController.instance.selectCatWidget;
+			Assert.True(picker.gameObject.activeSelf, "a new game opens the candidate picker");
+			RectTransform curtain = picker.background.rectTransform;
+			float height = curtain.rect.height;
+
+			game.Run("call SelectCatWidget.StartClicked");
+			game.Wait(0.6);
+			Assert.InRange(curtain.localPosition.y, 0.4f * height, 0.6f * height);
+			Assert.True(picker.blocker.enabled);
+
+			game.Wait(0.7);
+			Assert.False(picker.gameObject.activeSelf);
+			Assert.False(picker.blocker.enabled);
+			Assert.Equal(0f, curtain.localPosition.y);
 		}
 	}
 
