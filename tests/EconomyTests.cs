@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-public class RuleTests
+public class EconomyTests
 {
 	[Fact]
 	public void StaffCostsGrowByTheirExponentAndUpgradeDiscountsSpareHiring()
