@@ -7,14 +7,11 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class AbilityTests
 {
-	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
-
-	static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
-
 	static Ability Get(string identifier) { return AbilityManager.instance.GetAbility(identifier); }
 
 	static AbilityCell Row(string identifier)
@@ -26,9 +23,6 @@ public class AbilityTests
 	{
 		return Object.FindObjectsOfType<AbilityButton>().First(b => b.abilityIdentifier == identifier);
 	}
-
-	// The boost the running finite boosts give a task (tap, or a staff member).
-	static double Boost(string task) { return BoostManager.instance.MultiplierForTask(task, true, false) - 1; }
 
 	static void Press(GameBoot game, string identifier)
 	{
@@ -67,23 +61,23 @@ public class AbilityTests
 			// Invisible Hand: +100% votes per tap, on the tap only.
 			Press(game, "invisible_hand");
 			AbilityButton hand = Button("invisible_hand");
-			Assert.Equal(1, Boost("tap"));
-			Assert.Equal(0, Boost("intern"));
+			Assert.Equal(1, BoostOf("tap"));
+			Assert.Equal(0, BoostOf("intern"));
 			Assert.Equal("00:30", hand.rechargeTimer.text);
 			Assert.True(hand.inUseBar.gameObject.activeSelf);
 			Assert.False(hand.useButton.interactable);
 
 			// Campaign Manager: +100% for every staff member, the tap left as it was; the stage speeds up.
 			Press(game, "campaign_manager");
-			Assert.Equal(1, Boost("intern"));
-			Assert.Equal(1, Boost("phone_banker"));
-			Assert.Equal(1, Boost("tap"));
+			Assert.Equal(1, BoostOf("intern"));
+			Assert.Equal(1, BoostOf("phone_banker"));
+			Assert.Equal(1, BoostOf("tap"));
 			Assert.Equal("true", game.Run("get ActiveScene.speedupActive"));
 
 			// Fundraiser: +50% for the staff who bring in cash only.
 			Press(game, "fundraiser");
-			Assert.Equal(1.5, Boost("phone_banker"));
-			Assert.Equal(1, Boost("intern"));
+			Assert.Equal(1.5, BoostOf("phone_banker"));
+			Assert.Equal(1, BoostOf("intern"));
 
 			// Volunteer Tappers: five taps a second with nobody touching the stage.
 			double taps = 0;
@@ -98,7 +92,7 @@ public class AbilityTests
 				Elapse(Get(id), Get(id).GetDuration());
 			game.Wait(31);
 			foreach (string task in new[] { "tap", "intern", "phone_banker" })
-				Assert.Equal(0, Boost(task), 6);
+				Assert.Equal(0, BoostOf(task), 6);
 			Assert.Equal("false", game.Run("get ActiveScene.speedupActive"));
 			Assert.Empty(AbilityManager.instance.activeAbilities);
 			taps = 0;
@@ -116,7 +110,7 @@ public class AbilityTests
 			game.Wait(0.3);
 			Assert.Null(Live<PremiumSpeedupDialog>());
 			Assert.Equal(used, Get("invisible_hand").lastUsed);
-			Assert.Equal(0, Boost("tap"));
+			Assert.Equal(0, BoostOf("tap"));
 		}
 	}
 
@@ -147,7 +141,7 @@ public class AbilityTests
 			game.Wait(0.3);
 			Assert.Null(Live<PremiumSpeedupDialog>());
 			Assert.Null(Live<BackedPurchaseDialog>());
-			Assert.Equal(0, Inv("gem"));
+			Assert.Equal(0, Item("gem"));
 			Assert.True(ability.CoolDownRemaining() > 140);
 			Assert.False(ability.active);
 
@@ -158,10 +152,10 @@ public class AbilityTests
 			double price = prompt.CostAmount;
 			prompt.PurchasePressed();
 			game.Wait(0.3);
-			Assert.Equal(50 - price, Inv("gem"), 6);
+			Assert.Equal(50 - price, Item("gem"), 6);
 			Assert.True(ability.active);
 			Assert.True(ability.DurationRemaining() > 29);
-			Assert.Equal(1, Boost("tap"));
+			Assert.Equal(1, BoostOf("tap"));
 
 			// Red Tape Remover bought during the effect ends the cooldown once the effect is over.
 			Perk redTape = PerkManager.instance.Perks().Find(p => p.Identifier == "ability_cooldown");
@@ -187,9 +181,9 @@ public class AbilityTests
 			Press(game, "invisible_hand");
 			Assert.Equal("00:33", Button("invisible_hand").rechargeTimer.text);
 			game.Wait(32);
-			Assert.Equal(1, Boost("tap"));
+			Assert.Equal(1, BoostOf("tap"));
 			game.Wait(2);
-			Assert.Equal(0, Boost("tap"));
+			Assert.Equal(0, BoostOf("tap"));
 		}
 	}
 
@@ -213,27 +207,27 @@ public class AbilityTests
 			game.Wait(0.1);
 			Assert.Equal("BUY", cell.actionLabel.text);
 			Assert.Equal("500", cell.costLabel.text);
-			double coin = Inv("coin");
+			double coin = Item("coin");
 			cell.BuyButtonClicked();
-			Assert.Equal(coin - 500, Inv("coin"));
+			Assert.Equal(coin - 500, Item("coin"));
 			Assert.Equal("Lvl <color=#fb8f36FF>1</color>", cell.levelLabel.text);
 			Assert.Equal("1.41K", cell.costLabel.text);
 			Assert.StartsWith("<color=#222222FF>+100%</color> votes per tap", cell.descriptionLabel.text);
 			cell.BuyButtonClicked();
-			Assert.Equal(coin - 500 - 1414, Inv("coin"));
+			Assert.Equal(coin - 500 - 1414, Item("coin"));
 			Assert.Equal("2.59K", cell.costLabel.text);
 			Assert.StartsWith("<color=#222222FF>+150%</color>", cell.descriptionLabel.text);
 			Assert.StartsWith("<color=#FFFFFFFF>+200%</color>", cell.nextDescriptionLabel.text);
 			Press(game, "invisible_hand");
-			Assert.Equal(1.5, Boost("tap"));
+			Assert.Equal(1.5, BoostOf("tap"));
 
 			// Short of cash the upgrade is disabled, and pressed anyway it charges nothing.
-			InventoryManager.instance.ChangeInventory("coin", 100 - Inv("coin"));
+			InventoryManager.instance.ChangeInventory("coin", 100 - Item("coin"));
 			game.Wait(0.1);
 			Assert.False(cell.buyButton.interactable);
 			cell.BuyButtonClicked();
 			Assert.Equal(2, Get("invisible_hand").level);
-			Assert.Equal(100, Inv("coin"));
+			Assert.Equal(100, Item("coin"));
 			game.Run("quit");
 			folder = game.Folder;
 			game.Dispose(true);
@@ -269,7 +263,7 @@ public class AbilityTests
 			// A second one adds its two minutes to the one running.
 			PerkManager.instance.PurchasePerk(hold);
 			Assert.InRange(PerkManager.instance.AutoTapTimeRemaining(), 236, 238);
-			Assert.Equal(0, Inv("gem"));
+			Assert.Equal(0, Item("gem"));
 		}
 	}
 }

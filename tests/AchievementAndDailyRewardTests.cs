@@ -7,24 +7,16 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 
 public class AchievementAndDailyRewardTests
 {
-	static double Gems() { return InventoryManager.instance.InventoryOfItem("gem"); }
-
 	static Achievement Cheev(string identifier) { return AchievementManager.instance.achievements.Find(a => a.identifier == identifier); }
 
 	// The list's row for that achievement (rows follow the achievements table).
 	static AchievementCell Row(Achievement achievement)
 	{
 		return (AchievementCell)GameController.instance.achievementList.tableView.GetCellAtRow(AchievementManager.instance.achievements.IndexOf(achievement));
-	}
-
-	// A player's tap on a button: only an active, interactable button calls its listeners.
-	static void Press(Button button)
-	{
-		if (button.isActiveAndEnabled && button.interactable)
-			button.onClick.Invoke();
 	}
 
 	// Tutorial done and two elections won: the political-spot icon starts the supporters guide, which unlocks daily rewards.
@@ -119,21 +111,21 @@ public class AchievementAndDailyRewardTests
 			Assert.Equal("Tap 100 times", taps.nameLabel.text);
 			Assert.Equal("COLLECT", taps.actionText.text);
 			Assert.Equal("REWARD", Row(Cheev("num_prestige")).actionText.text);
-			double gems = Gems();
+			double gems = Item("gem");
 			Collect(taps);
-			Assert.Equal(gems + 5, Gems());
+			Assert.Equal(gems + 5, Item("gem"));
 			Assert.Equal(1, taps.achievement.level);
 			Assert.Equal("Tap 1K times", taps.nameLabel.text);
 			Assert.Equal("REWARD", taps.actionText.text);
 			// The handler run again (the button is off by now) finds the tier claimed: nothing more.
 			taps.RewardClick();
-			Assert.Equal(gems + 5, Gems());
+			Assert.Equal(gems + 5, Item("gem"));
 			Assert.Equal(1, taps.achievement.level);
 			game.Wait(0.6);
 			Assert.Equal(1, badge.unlockedAchievements);
 
 			Collect(elections);
-			Assert.Equal(gems + 15, Gems());
+			Assert.Equal(gems + 15, Item("gem"));
 			game.Wait(0.6);
 			Assert.False(badge.badge.gameObject.activeSelf);
 			game.Run("key Escape");
@@ -197,11 +189,11 @@ public class AchievementAndDailyRewardTests
 			Assert.Equal(new[] { "Day 1", "Day 7" }, new[] { Days(dialog)[0].dayLabel.text, Days(dialog)[6].dayLabel.text });
 			AssertStates(dialog, "Unlocked Locked Locked Locked Locked Locked Locked");
 
-			double gems = Gems();
+			double gems = Item("gem");
 			Press(Days(dialog)[0].invisibutton);
 			Press(Days(dialog)[0].invisibutton);
 			first.Wait(3);
-			Assert.Equal(gems + 5, Gems());
+			Assert.Equal(gems + 5, Item("gem"));
 			Assert.False(dialog.gameObject.activeSelf);
 			Assert.False(DailyButtonShown());
 			Assert.Equal(1, (int)Currency(folder)["rg"]);
@@ -212,7 +204,7 @@ public class AchievementAndDailyRewardTests
 			AssertStates(dialog, "Acquired Locked Locked Locked Locked Locked Locked");
 			Press(Days(dialog)[1].invisibutton);
 			first.Wait(3);
-			Assert.Equal(gems + 5, Gems());
+			Assert.Equal(gems + 5, Item("gem"));
 			Assert.Equal(1, (int)Currency(folder)["rg"]);
 			first.Run("key Escape");
 			first.Wait(0.1);
@@ -268,11 +260,11 @@ public class AchievementAndDailyRewardTests
 			game.Wait(1.1);
 			DailyRewardsDialog dialog = OpenCalendar(game);
 			AssertStates(dialog, "Acquired Acquired Acquired Acquired Acquired Acquired Unlocked");
-			double gems = Gems(), capital = InventoryManager.instance.InventoryOfItem("political_capital");
+			double gems = Item("gem"), capital = Item("political_capital");
 			Press(Days(dialog)[6].invisibutton);
 			game.Wait(3);
 			Assert.Contains("DailyRewardAccepted {days_checked_in=7", game.Log);
-			Assert.True(Gems() == gems + 25 || InventoryManager.instance.InventoryOfItem("political_capital") == capital + 15
+			Assert.True(Item("gem") == gems + 25 || Item("political_capital") == capital + 15
 				|| game.Log.Contains("Got reward: InstantBoost"));
 			Assert.Equal(7, (int)Currency(folder)["rg"]);
 			game.Run("quit");
@@ -290,10 +282,10 @@ public class AchievementAndDailyRewardTests
 			Assert.True(DailyButtonShown());
 			DailyRewardsDialog dialog = OpenCalendar(again);
 			AssertStates(dialog, "Unlocked Locked Locked Locked Locked Locked Locked");
-			double gems = Gems();
+			double gems = Item("gem");
 			Press(Days(dialog)[0].invisibutton);
 			again.Wait(3);
-			Assert.Equal(gems + 5, Gems());
+			Assert.Equal(gems + 5, Item("gem"));
 			JsonObject currency = Currency(folder);
 			Assert.Equal(new[] { 1, 1, 0 }, new[] { (int)currency["rg"], (int)currency["rw"], (int)currency["rd"] });
 		}

@@ -7,18 +7,12 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class AdsAndEventsTests
 {
-	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
-
 	static double Rate(string currency) { return TaskManager.instance.CurrencyPerSecond(false, false, currency); }
-
-	static string Label(Button button) { return button.GetComponentInChildren<Text>().text; }
-
-	// The boost the running finite boosts give a staff member's votes.
-	static double Boost(string task) { return BoostManager.instance.MultiplierForTask(task, true, false) - 1; }
 
 	static List<FiniteBoost> SpotBoosts()
 	{
@@ -73,7 +67,7 @@ public class AdsAndEventsTests
 			won = (int)first.multiplier + 1;
 			Assert.InRange(first.currentDuration, 14380, 14400);
 			Assert.Equal(won + "x STAFF BONUS", dialog.bonusText.text);
-			Assert.Equal(won - 1, Boost("intern"));
+			Assert.Equal(won - 1, BoostOf("intern"));
 			game.Wait(1.5);
 			Assert.Equal(won + "x", icon.bonusText.text);
 			Assert.StartsWith("03:59:", icon.timerText.text);
@@ -89,7 +83,7 @@ public class AdsAndEventsTests
 			FiniteBoost second = Spin(game, dialog);
 			Assert.Equal(new[] { second }, SpotBoosts());
 			won = (int)second.multiplier + 1;
-			Assert.Equal(won - 1, Boost("intern"));
+			Assert.Equal(won - 1, BoostOf("intern"));
 			game.Run("quit");
 		}
 		finally
@@ -157,7 +151,7 @@ public class AdsAndEventsTests
 			game.Wait(5);
 			Assert.Equal(bonus + "x Support Bonus for 4 hours", supporters.bonusText.text);
 			Assert.StartsWith("political-spot-boost-<" + bubble.displayName + ">", SpotBoosts().Single().identifier);
-			Assert.Equal(bonus - 1, Boost("intern"));
+			Assert.Equal(bonus - 1, BoostOf("intern"));
 			game.Run("call MessageSupportersDialog.CloseButtonClicked");
 
 			game.Run("add PoliticalSpotDialog");
@@ -207,21 +201,21 @@ public class AdsAndEventsTests
 			BalloonDialog dialog = OpenDialog();
 			BalloonEventType reward = dialog.balloonEvent.chosenReward;
 			Assert.Equal(reward.description, dialog.msgText.text);
-			double votes = Inv("votes"), coin = Inv("coin"), vps = Rate("votes"), cps = Rate("coin");
+			double votes = Item("votes"), coin = Item("coin"), vps = Rate("votes"), cps = Rate("coin");
 			dialog.AdPressed();
 			game.Wait(3);
 			Assert.Null(OpenDialog());
 			switch (reward.identifier)
 			{
 				case "vote_burst":
-					Assert.InRange(Inv("votes") - votes, 60 * vps, 70 * vps);
+					Assert.InRange(Item("votes") - votes, 60 * vps, 70 * vps);
 					break;
 				case "cash_burst":
-					Assert.InRange(Inv("coin") - coin, 60 * cps, 70 * cps);
+					Assert.InRange(Item("coin") - coin, 60 * cps, 70 * cps);
 					break;
 				default:
 					Assert.Equal("vote_boost", reward.identifier);
-					Assert.Equal(1, Boost("intern"));
+					Assert.Equal(1, BoostOf("intern"));
 					break;
 			}
 			game.Wait(0.5);
@@ -242,11 +236,11 @@ public class AdsAndEventsTests
 			TapBalloon(game);
 			BalloonEvent balloon = OpenDialog().balloonEvent;
 			balloon.chosenReward = new BalloonEventType("vote_burst", "votes", new InstantBoost(60, "votes"));
-			double votes = Inv("votes");
+			double votes = Item("votes");
 			game.Run("call BalloonDialog#2.ClosePressed");
 			game.Wait(3);
 			Assert.Null(OpenDialog());
-			Assert.InRange(Inv("votes") - votes, 0, 5 * Rate("votes"));
+			Assert.InRange(Item("votes") - votes, 0, 5 * Rate("votes"));
 
 			FiniteBoost voteBoost = new FiniteBoost(1, "votes", 120, false);
 			voteBoost.identifier = "balloon-vote-boost";
@@ -254,7 +248,7 @@ public class AdsAndEventsTests
 			GameController.instance.PresentBalloonDialog(balloon);
 			OpenDialog().AdPressed();
 			game.Wait(0.5);
-			Assert.Equal(1, Boost("intern"));
+			Assert.Equal(1, BoostOf("intern"));
 			Assert.InRange(BoostManager.instance.runningFiniteBoosts.Single(b => b.identifier == "balloon-vote-boost").currentDuration, 119, 120);
 
 			Ability hand = AbilityManager.instance.GetAbility("invisible_hand");
@@ -291,10 +285,10 @@ public class AdsAndEventsTests
 			double vps = Rate("votes");
 			NewsEvent news = new NewsEvent("Scoop", 3, "Cat kisses a baby!", new InstantBoost(30, "votes"));
 			EventManager.instance.AddEvent(news);
-			double votes = Inv("votes");
+			double votes = Item("votes");
 			for (int i = 0; i < 20 && !game.Log.Contains("Running event: Scoop"); i++)
 				game.Wait(0.5);
-			Assert.InRange(Inv("votes") - votes, 30 * vps, 40 * vps);
+			Assert.InRange(Item("votes") - votes, 30 * vps, 40 * vps);
 			Assert.Contains(Object.FindObjectsOfType<ClickIcon>(), i => i.gameObject.activeInHierarchy && i.label.text == "+" + InventoryManager.instance.FormatValueString(30 * vps));
 			// The ticker shows the headline when its text next comes round.
 			Text ticker = GameController.instance.votersLabelInfo.GetComponent<Text>();
@@ -332,11 +326,11 @@ public class AdsAndEventsTests
 			game.Run("call BottomMenu.TabClicked Shop");
 			game.Wait(0.5);
 			Assert.True(cell.gameObject.activeSelf);
-			double gems = Inv("gem");
+			double gems = Item("gem");
 			cell.openButton.onClick.Invoke();
 			Assert.Contains("[Supersonic] offerwall shown", game.Log);
 			game.Wait(301);
-			Assert.Equal(gems, Inv("gem"));
+			Assert.Equal(gems, Item("gem"));
 			Assert.DoesNotContain("Exception:", game.Log);
 
 		}
@@ -364,13 +358,13 @@ public class AdsAndEventsTests
 			Assert.Contains("OpenURL: https://www.facebook.com/", game.Log);
 
 			AwayAndBack(game);
-			Assert.Equal(25, Inv("gem"));
+			Assert.Equal(25, Item("gem"));
 			Assert.Equal(1, SocialOfferCell.ClaimableOffers());
 
 			// Following it again pays nothing more.
 			facebook.ButtonClicked();
 			AwayAndBack(game);
-			Assert.Equal(25, Inv("gem"));
+			Assert.Equal(25, Item("gem"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}

@@ -7,15 +7,13 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class CatCustomizationTests
 {
 	const CatAccessory.AccessoryCategory Skin = CatAccessory.AccessoryCategory.Skin, Head = CatAccessory.AccessoryCategory.Head;
-
-	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
 
 	static CatAccessory Accessory(string identifier) { return CustomizationManager.instance.accessories[identifier]; }
 
@@ -49,12 +47,6 @@ public class CatCustomizationTests
 	static CatCustomCell Cell(string identifier)
 	{
 		return Widget().cells.Values.SelectMany(c => c).Single(c => c.accessory != null && c.accessory.identifier == identifier);
-	}
-
-	static void Tap(Button button)
-	{
-		if (button.isActiveAndEnabled && button.interactable)
-			button.onClick.Invoke();
 	}
 
 	// The Cat tab's first row opens the customization screen on the accessories (or the skins); a tab is then tapped.
@@ -181,24 +173,24 @@ public class CatCustomizationTests
 			Assert.Equal("Win your first election", party.costLabel.text);
 
 			// Short of gems, the gem packs are offered and nothing is bought; with them, the hat is bought and worn.
-			Tap(topHat.purchaseButton);
+			Press(topHat.purchaseButton);
 			game.Wait(0.5);
 			Assert.Single(Object.FindObjectsOfType<BackedPurchaseDialog>());
 			Assert.False(Accessory("top-hat").owned);
 			InventoryManager.instance.ChangeInventory("gem", 30);
-			Tap(topHat.purchaseButton);
-			Assert.Equal(5, Inv("gem"));
+			Press(topHat.purchaseButton);
+			Assert.Equal(5, Item("gem"));
 			Assert.Equal(Accessory("top-hat"), Worn(Head));
 			Assert.Equal("top-hat", Stage("hat"));
 
 			// Event points buy the crown, whose +10% votes from all staff starts.
 			InventoryManager.instance.ChangeInventory("event_point", 60);
-			Tap(crown.purchaseButton);
+			Press(crown.purchaseButton);
 			Assert.False(Accessory("crown").owned);
 			double vps = TaskManager.instance.CurrencyPerSecond(true, true, "votes");
 			InventoryManager.instance.ChangeInventory("event_point", 40);
-			Tap(crown.purchaseButton);
-			Assert.Equal(0, Inv("event_point"));
+			Press(crown.purchaseButton);
+			Assert.Equal(0, Item("event_point"));
 			Assert.Equal("crown", Stage("hat"));
 			Assert.Single(BoostManager.instance.runningIndefiniteBoosts, b => b.identifier == "accessory-crown");
 			Assert.True(TaskManager.instance.CurrencyPerSecond(true, true, "votes") > vps * 1.05);
@@ -206,15 +198,15 @@ public class CatCustomizationTests
 			// One item a category: a face goes on with the hat, another hat replaces it, "None" takes it off.
 			game.Run("call CatCustomizationWidget.TabClicked 2");
 			InventoryManager.instance.ChangeInventory("gem", 25);
-			Tap(Cell("monocle").purchaseButton);
+			Press(Cell("monocle").purchaseButton);
 			Assert.Equal("monocle", Stage("face"));
 			Assert.Equal("crown", Stage("hat"));
 			game.Run("call CatCustomizationWidget.TabClicked 1");
-			Tap(cap.equipButton);
+			Press(cap.equipButton);
 			Assert.Equal("campaign-cap", Stage("hat"));
-			Tap(party.equipButton);
+			Press(party.equipButton);
 			Assert.Equal("campaign-cap", Stage("hat"));
-			Tap(Widget().cells[Head][0].equipButton);
+			Press(Widget().cells[Head][0].equipButton);
 			Assert.Null(Worn(Head));
 			Assert.Equal("", Stage("hat"));
 			Assert.Equal("monocle", Stage("face"));
@@ -222,7 +214,7 @@ public class CatCustomizationTests
 			// The real-money skin goes to the store, which refuses it unpaid.
 			game.Run("call CatCustomizationWidget.TabClicked 0");
 			CatCustomCell king = Cell("celebrity-king");
-			Tap(king.purchaseButton);
+			Press(king.purchaseButton);
 			game.Wait(0.5);
 			Assert.Contains("[Store] purchase of customization.celebrity-king: not paid", game.Log);
 			Assert.Equal("There was an error with your purchase. Please try again or contact customer support.", Dialog());
@@ -272,7 +264,7 @@ public class CatCustomizationTests
 			Assert.Equal(new[] { false, true, false, false, false }, TabBadges());
 			Assert.True(Cell("party-hat").badge.gameObject.activeSelf);
 			Assert.False(Cell("party-hat").lockIcon.enabled);
-			Tap(Cell("party-hat").equipButton);
+			Press(Cell("party-hat").equipButton);
 			Assert.Equal("party-hat", Stage("hat"));
 		}
 	}
@@ -289,10 +281,10 @@ public class CatCustomizationTests
 			game.Run("call SelectCatWidget.StartClicked");
 			OpenCatScreen(game, 1);
 			InventoryManager.instance.ChangeInventory("gem", 25);
-			Tap(Cell("top-hat").purchaseButton);
+			Press(Cell("top-hat").purchaseButton);
 			game.Run("call CatCustomizationWidget.TabClicked 0");
 			StandInStore.SetNextPurchasePaid("customization.celebrity-king");
-			Tap(Cell("celebrity-king").purchaseButton);
+			Press(Cell("celebrity-king").purchaseButton);
 			game.Wait(0.5);
 			Assert.True(Accessory("celebrity-king").owned);
 			Assert.Equal(new[] { Skin }, CustomizationManager.instance.equippedAccessories.Keys);
@@ -301,7 +293,7 @@ public class CatCustomizationTests
 			Assert.Single(BoostManager.instance.runningIndefiniteBoosts, b => b.identifier == "accessory-celebrity-king");
 
 			game.Run("call CatCustomizationWidget.TabClicked 1");
-			Tap(Cell("top-hat").equipButton);
+			Press(Cell("top-hat").equipButton);
 			Assert.Equal("Sorry! Celebrity cats cannot have accessories equipped.", Dialog());
 			Assert.Null(Worn(Head));
 			game.Run("call CatCustomizationWidget.CloseClicked");

@@ -3,6 +3,7 @@
 // button and staff table, the UUnit runner and shake detection; and the layer masks.
 using System;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class DebugToolsTests
@@ -55,8 +56,6 @@ public class DebugToolsTests
 		}
 	}
 
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
-
 	[Fact]
 	public void EarlyMainViewShowsTheMoneyUpgradesWhenAffordableHiresRefreshesAndRetires()
 	{
@@ -71,7 +70,7 @@ public class DebugToolsTests
 			Assert.Equal("+0 votes / sec", view.lblVotesPerSec.text);
 			Assert.Equal("Prestige Currency: 0", view.lblPrestigeCurrency.text);
 			string upgrade = "Upgrade to Lvl 1 [" + tap.GetNextCost() + "]";
-			Assert.Equal(upgrade, view.upgradeButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
+			Assert.Equal(upgrade, Label(view.upgradeButton));
 
 			// The tap button pays its task's votes; the upgrade is locked and refused without the cash.
 			game.Do(view.activeTaskButton.TaskButtonClicked);
@@ -91,7 +90,7 @@ public class DebugToolsTests
 			view.upgradeButton.onClick.Invoke();
 			Assert.Equal(2, tap.Level);
 			Assert.Equal(10, Item("coin"));
-			Assert.Equal("Upgrade to Lvl 2 [" + tap.GetNextCost() + "]", view.upgradeButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
+			Assert.Equal("Upgrade to Lvl 2 [" + tap.GetNextCost() + "]", Label(view.upgradeButton));
 
 			// The staff table lists every staff member; hiring from it raises the rate (a task manager listener).
 			Tacticsoft.TableView table = view.passiveTaskTVC.TaskTableView;
@@ -108,7 +107,7 @@ public class DebugToolsTests
 			game.Do(intern.BuyButtonClicked);
 			game.Wait(0.1);
 			Assert.Equal("2", intern.levelLabel.text);
-			SaveManager.instance.LoadGame(new PoliticatsSaveState(), null);
+			SaveManager.instance.LoadGame(NewSave(), null);
 			game.Wait(0.2);
 			Assert.Equal("1", ((InvestmentCell)table.GetCellAtRow(0)).levelLabel.text);
 

@@ -7,6 +7,7 @@ using System.Threading;
 using Tacticsoft;
 using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class FriendTests
@@ -51,12 +52,8 @@ public class FriendTests
 	// The Support All / Collect All row, pressed.
 	static void PressAll() { Object.FindObjectsOfType<FriendButtonCell>().Single(c => c.gameObject.activeInHierarchy).GetComponent<Button>().onClick.Invoke(); }
 
-	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
-
 	// A row's Support/Collect button as shown ("-" when off).
 	static string Button(string name) { return Label(Row(name).boostButton) + (Row(name).boostButton.interactable ? "" : "-"); }
-
-	static GenericDialog Dialog() { return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy); }
 
 	// The friend-code dialog: the code typed, then Invite; the answer has arrived after the wait.
 	static void Invite(GameBoot game, FriendList list, string code)

@@ -2,8 +2,11 @@
 // the same random draws each run, the game's log captured, the engine reset when the test ends.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -109,6 +112,40 @@ public sealed class GameBoot : IDisposable
 		Do(() => AbilityManager.instance.UpgradeAbility(ability));
 		Do(() => AbilityManager.instance.UseAbility(ability));
 	}
+
+	// How much of an item (a currency, votes, towns won) the player holds.
+	public static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
+
+	// The boost the running finite boosts give a task (tap, or a staff member).
+	public static double BoostOf(string task) { return BoostManager.instance.MultiplierForTask(task, true, false) - 1; }
+
+	// The active object of that type (a dialog, a widget), or null.
+	public static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
+
+	// The first active object of that type that matches, or null.
+	public static T Find<T>(Func<T, bool> match) where T : Object
+	{
+		return Array.Find(Object.FindObjectsOfType<T>(), c => match(c));
+	}
+
+	// A row of the open tab's table in the bottom menu.
+	public static Tacticsoft.TableViewCell Row(int row) { return GameController.instance.bottomMenu.tableController.tableView.GetCellAtRow(row); }
+
+	// The dialog shown last, or null.
+	public static GenericDialog Dialog() { return Object.FindObjectsOfType<GenericDialog>().LastOrDefault(d => d.gameObject.activeInHierarchy); }
+
+	// A button's text (its Text child, shown or not).
+	public static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
+
+	// A player's tap on a button: only an active, interactable button calls its listeners.
+	public static void Press(Button button)
+	{
+		if (button.isActiveAndEnabled && button.interactable)
+			button.onClick.Invoke();
+	}
+
+	// A new save state of the game's own type (the type of the save it loaded).
+	public static SaveState NewSave() { return (SaveState)Activator.CreateInstance(SaveManager.instance.lastSave.GetType()); }
 
 	// A player's action (a button's handler) run as the engine runs it: an exception is logged and play goes on.
 	public void Do(Action action)

@@ -1,21 +1,17 @@
 // The guides (tutorial, upgrades, lost election, supporters, endorsement, prestige), each showing its finger or
 // twinkle, waiting for the player and moving on; then their start conditions, the shared slot, resuming a saved step.
-using System;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameBoot;
 
 public class GuideTests
 {
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
 	static void SetItem(string id, double amount) { InventoryManager.instance.ChangeInventory(id, amount - Item(id)); }
 
 	// What the finger or the twinkle is on (its parent's name), or null while hidden.
 	static string Finger() { return GuideManager.instance.Finger == null ? null : Parent(GuideManager.instance.Finger.gameObject); }
 	static string Twinkle() { return Parent(GuideManager.instance.Twinkle); }
 	static string Parent(GameObject hint) { return hint != null && hint.activeSelf ? hint.transform.parent.name : null; }
-
-	static T Live<T>() where T : Behaviour { return Array.Find(Object.FindObjectsOfType<T>(), c => c.isActiveAndEnabled); }
 
 	static void Open(GameBoot game, string tab) { game.Run("call BottomMenu.TabClicked " + tab); game.Wait(0.3); }
 
@@ -82,7 +78,7 @@ public class GuideTests
 			Open(game, "Cat");
 			Assert.Equal(5, GuideManager.instance.CurrentStepIndex());
 			Open(game, "Staff");
-			InvestmentCell intern = Array.Find(Object.FindObjectsOfType<InvestmentCell>(), c => c.isActiveAndEnabled && c.task.identifier == "intern");
+			InvestmentCell intern = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
 			Assert.Same(intern.buyPanel.transform, GuideManager.instance.Finger.transform.parent);
 			game.Do(intern.BuyButtonClicked);
 			game.Wait(0.3);
@@ -132,7 +128,7 @@ public class GuideTests
 			Assert.Equal("UpgradePassiveGuide", GuideManager.instance.ActiveGuide);
 			Assert.Equal("staffTableButton", Twinkle());
 			Open(game, "Staff");
-			InvestmentCell intern = Array.Find(Object.FindObjectsOfType<InvestmentCell>(), c => c.isActiveAndEnabled && c.task.identifier == "intern");
+			InvestmentCell intern = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
 			Assert.Same(intern.buyPanel.transform, GuideManager.instance.Finger.transform.parent);
 			for (int i = 0; i < 4; i++)
 				game.Do(intern.BuyButtonClicked);

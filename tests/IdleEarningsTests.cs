@@ -10,15 +10,13 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 
 public class IdleEarningsTests
 {
 	// Idle cash a second away with one intern: a vote every 2 s, times the idle multiplier 0.1.
 	const double Rate = 0.05;
-
-	static double Coin() { return InventoryManager.instance.InventoryOfItem("coin"); }
 
 	static double Cash(double secondsAway) { return Math.Round(Rate * secondsAway); }
 
@@ -28,7 +26,7 @@ public class IdleEarningsTests
 		GameBoot game = new GameBoot();
 		InventoryManager.instance.ChangeInventory("coin", 10);
 		game.Do(() => TaskManager.instance.PurchasePassive(TaskManager.instance.GetPassiveTaskByName("intern")));
-		Assert.Equal(0, Coin());
+		Assert.Equal(0, Item("coin"));
 		return game;
 	}
 
@@ -106,8 +104,6 @@ public class IdleEarningsTests
 		return popup;
 	}
 
-	static string ButtonText(IdleCurrencyPopup popup) { return popup.doubleButton.GetComponentInChildren<Text>().text; }
-
 	// The idle votes of the last warp, as TaskManager reports them.
 	static double IdleVotes(string log)
 	{
@@ -127,16 +123,16 @@ public class IdleEarningsTests
 			Assert.InRange(gained, Cash(3 * 3600), Cash(3 * 3600 + 20));
 			Assert.Equal("+" + InventoryManager.instance.FormatValueString(gained), game.Run("get " + name + ".cashText"));
 			Assert.Equal("Medium", game.Run("get " + name + ".stackSize"));
-			Assert.Equal("DOUBLE EARNINGS", ButtonText(popup));
+			Assert.Equal("DOUBLE EARNINGS", Label(popup.doubleButton));
 
 			game.Run("call " + name + ".AcceptClicked");
 			game.Wait(2);
 			Assert.Null(Shown());
-			Assert.Equal(gained, Coin());
+			Assert.Equal(gained, Item("coin"));
 			game.Run("key Escape");
 			game.Run("call AdManager.SimulateAdAvailablitity true");
 			game.Wait(1);
-			Assert.Equal(gained, Coin());
+			Assert.Equal(gained, Item("coin"));
 			Assert.DoesNotContain("at IdleCurrencyPopup", game.Log);
 		}
 	}
@@ -150,7 +146,7 @@ public class IdleEarningsTests
 			game.Wait(2);
 			double paid = Math.Round(IdleVotes(game.Log));
 			Assert.InRange(paid, Cash(60), Cash(80));
-			Assert.Equal(paid, Coin());
+			Assert.Equal(paid, Item("coin"));
 		}
 	}
 
@@ -194,7 +190,7 @@ public class IdleEarningsTests
 			Resume(5 * 3600);
 			game.Wait(2);
 			Assert.Null(Shown());
-			Assert.Equal(0, Coin());
+			Assert.Equal(0, Item("coin"));
 		}
 	}
 
@@ -209,7 +205,7 @@ public class IdleEarningsTests
 			Assert.Null(Shown());
 			game.Wait(2);
 			double paid = Math.Round(IdleVotes(game.Log));
-			Assert.Equal(paid, Coin());
+			Assert.Equal(paid, Item("coin"));
 
 			Resume(130);
 			string name;
@@ -223,7 +219,7 @@ public class IdleEarningsTests
 			game.Run("key Escape");
 			game.Wait(2);
 			Assert.Null(Shown());
-			Assert.Equal(paid + both, Coin());
+			Assert.Equal(paid + both, Item("coin"));
 
 			Resume(7 * 3600);
 			Assert.Equal(IdleCurrencyPopup.CashStack.Large, Shown().stackSize);
@@ -266,16 +262,16 @@ public class IdleEarningsTests
 			game.Wait(1);
 			Assert.Equal("+" + InventoryManager.instance.FormatValueString(2 * gained), game.Run("get " + name + ".cashText"));
 			game.Run("call AdManager.SimulateAdAvailablitity true");
-			Assert.Equal("COLLECT", ButtonText(popup));
+			Assert.Equal("COLLECT", Label(popup.doubleButton));
 			game.Run("call " + name + ".DoubleEarningsClicked");
 			Assert.Single(Regex.Matches(game.Log, "rewarded video shown"));
 			game.Wait(2);
-			Assert.Equal(2 * gained, Coin());
+			Assert.Equal(2 * gained, Item("coin"));
 
 			game.Run("key Escape");
 			game.Run("call AdManager.SimulateAdAvailablitity true");
 			game.Wait(1);
-			Assert.Equal(2 * gained, Coin());
+			Assert.Equal(2 * gained, Item("coin"));
 			Assert.DoesNotContain("at IdleCurrencyPopup", game.Log);
 		}
 	}

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class LiveEventTests
@@ -15,19 +16,12 @@ public class LiveEventTests
 
 	static double Run { get { return AchievementManager.instance.GetRecord("_le_temp_tournament_points"); } }
 
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
-
 	static void NewCat(GameBoot game, string name)
 	{
 		game.Run("set SelectCatWidget.nameInput.text " + name);
 		game.Run("call SelectCatWidget.NameEditingFinished");
 		game.StartPastTutorial();
 		game.Wait(1);
-	}
-
-	static GenericDialog Dialog()
-	{
-		return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy);
 	}
 
 	// The retire prompt (opened by the caller) is accepted and the retirement plays out.
@@ -56,21 +50,12 @@ public class LiveEventTests
 		AcceptRetirement(game);
 	}
 
-	// Fills the town (25 votes at a vote a tap) and waits for the next one.
-	static void Rally(GameBoot game)
-	{
-		game.Tap(26);
-		game.Wait(2);
-	}
-
 	static void WinElections(GameBoot game, int count)
 	{
 		for (int i = 0; i < count; i++)
 			GameManager.instance.WinElection();
 		game.Wait(1);
 	}
-
-	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
 
 	static string[] Tiers(ScrollRect view)
 	{
@@ -135,7 +120,7 @@ public class LiveEventTests
 				NewCat(game, "Ada");
 				Retire(game);
 				Join(game);
-				Rally(game);
+				game.Rally();
 				Assert.Equal(1, Best);
 				WinElections(game, 2);
 				Assert.Equal(new[] { 21.0, 21.0 }, new[] { Run, Best });

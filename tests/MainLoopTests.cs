@@ -1,22 +1,13 @@
 // The main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
 // and thresholds they rest on.
-using System;
 using System.Collections.Generic;
 using System.Threading;
-using Tacticsoft;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameBoot;
 
 public class MainLoopTests
 {
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
-
 	static double Record(string id) { return AchievementManager.instance.GetRecord(id); }
-
-	static T Cell<T>(Func<T, bool> match) where T : Object
-	{
-		return Array.Find(Object.FindObjectsOfType<T>(), c => match(c));
-	}
 
 	[Fact]
 	public void TapsAddVotesWhenTheirIconsLandAndALongHoldGivesNothing()
@@ -51,13 +42,12 @@ public class MainLoopTests
 			Assert.Equal(10, Item("coin"));
 			game.Run("call BottomMenu.TabClicked Staff");
 			// The tab lists the staff of the task table, a row each, in its order.
-			TableView table = GameController.instance.bottomMenu.tableController.tableView;
 			List<string> names = new List<string>();
-			for (int row = 0; table.GetCellAtRow(row) != null; row++)
-				names.Add(((InvestmentCell)table.GetCellAtRow(row)).investmentNameLabel.text);
+			for (int row = 0; Row(row) != null; row++)
+				names.Add(((InvestmentCell)Row(row)).investmentNameLabel.text);
 			Assert.Equal(new[] { "INTERN", "PHONE BANKER", "CANVASSER", "TREASURER", "SPEECHWRITER", "POLLSTER" }, names);
-			InvestmentCell intern = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
-			InvestmentCell banker = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "phone_banker");
+			InvestmentCell intern = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
+			InvestmentCell banker = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "phone_banker");
 
 			// The phone banker costs 25: the buy button is locked and a tap on it changes nothing.
 			Assert.False(banker.buyPanel.interactable);
@@ -101,7 +91,7 @@ public class MainLoopTests
 		{
 			game.Rally();
 			game.Run("call BottomMenu.TabClicked Cat");
-			ActiveSkillCell cell = Cell<ActiveSkillCell>(c => c.isActiveAndEnabled);
+			ActiveSkillCell cell = Find<ActiveSkillCell>(c => c.isActiveAndEnabled);
 			Assert.Equal("Lvl 1", cell.skillLevelLabel.text);
 			Assert.Equal("6", cell.upgradeCostLabel.text);
 			game.Do(cell.UpgradeButtonClicked);

@@ -2,20 +2,12 @@
 // endorsements (buy the offer, re-roll it, upgrade, dismiss; their boosts, which survive a retirement and a relaunch).
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
 using Xunit;
+using static GameBoot;
 
 public class RetirementAndEndorsementTests
 {
-	static double Capital() { return InventoryManager.instance.InventoryOfItem(GameManager.PRESTIGE_CURRENCY_ID); }
-
-	static double Gems() { return InventoryManager.instance.InventoryOfItem(GameManager.PREMIUM_CURRENCY_ID); }
-
 	static string Money(double value) { return InventoryManager.instance.FormatValueString(value); }
-
-	static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
-
-	static Tacticsoft.TableViewCell Row(int row) { return GameController.instance.bottomMenu.tableController.tableView.GetCellAtRow(row); }
 
 	static void OpenEndorsements(GameBoot game)
 	{
@@ -56,7 +48,7 @@ public class RetirementAndEndorsementTests
 			InventoryManager.instance.ChangeInventory(GameManager.PRESTIGE_CURRENCY_ID, 100);
 			PrestigeItem owned = PrestigeItemManager.instance.nextItem;
 			PrestigeItemManager.instance.PurchaseOrUpgradePrestigeItem(owned);
-			double capital = Capital();
+			double capital = Item(GameManager.PRESTIGE_CURRENCY_ID);
 			TaskManager.instance.PurchaseMultipleActiveUpgrades(TaskManager.instance.activeTasks[0], 24);
 
 			OpenEndorsements(game);
@@ -78,11 +70,11 @@ public class RetirementAndEndorsementTests
 			game.Wait(6);
 			Assert.False(GameController.instance.retirementAnimationDialog.gameObject.activeSelf);
 
-			Assert.Equal(capital + gain, Capital());
-			Assert.Equal(30, Gems());
+			Assert.Equal(capital + gain, Item(GameManager.PRESTIGE_CURRENCY_ID));
+			Assert.Equal(30, Item(GameManager.PREMIUM_CURRENCY_ID));
 			Assert.Equal(1, IdleEngine.GildManager.instance.UnusedGildCurrency());
-			Assert.Equal(0, InventoryManager.instance.InventoryOfItem("coin"));
-			Assert.Equal(0, InventoryManager.instance.InventoryOfItem(GameManager.ELECTION_CURRENCY_ID));
+			Assert.Equal(0, Item("coin"));
+			Assert.Equal(0, Item(GameManager.ELECTION_CURRENCY_ID));
 			Assert.Equal(firstOffice, GameManager.instance.CurrentElectionLevel().name);
 			Assert.Equal(GameManager.instance.GetNonElectionVoteCap(), InventoryManager.instance.MaximumForItem("votes"));
 			Assert.True(TaskManager.instance.activeTasks[0].Level < 25);
@@ -124,8 +116,8 @@ public class RetirementAndEndorsementTests
 			Assert.True(prompt.acceptButton.interactable);
 			prompt.DeclinePressed();
 			game.Wait(3);
-			Assert.Equal(0, Capital());
-			Assert.Equal(5000, InventoryManager.instance.InventoryOfItem("coin"));
+			Assert.Equal(0, Item(GameManager.PRESTIGE_CURRENCY_ID));
+			Assert.Equal(5000, Item("coin"));
 			Assert.Equal(0, AchievementManager.instance.GetRecord("num_prestige"));
 			Assert.False(GameController.instance.retirementAnimationDialog.gameObject.activeSelf);
 		}
@@ -152,13 +144,13 @@ public class RetirementAndEndorsementTests
 			PrestigeItem item = PrestigeItemManager.instance.nextItem;
 			Assert.NotSame(first, item);
 			Assert.Equal(item.name, offer.nameLabel.text);
-			Assert.Equal(90, Gems());
+			Assert.Equal(90, Item(GameManager.PREMIUM_CURRENCY_ID));
 
 			double[] before = Effects(item);
 			offer.Accept();
 			game.Wait(0.1);
 			Assert.Null(Live<NewEndorsementDialog>());
-			Assert.Equal(500 - item.cost, Capital());
+			Assert.Equal(500 - item.cost, Item(GameManager.PRESTIGE_CURRENCY_ID));
 			Assert.Equal(1, item.level);
 			Assert.NotSame(item, PrestigeItemManager.instance.nextItem);
 			AssertNear(before.Select((b, i) => b + item.basePerks[i].multiplier), Effects(item));
@@ -172,10 +164,10 @@ public class RetirementAndEndorsementTests
 			Assert.Equal(new[] { item, second }, PrestigeItemManager.instance.GetOwnedPrestigeItems());
 			EndorsementCell cell = (EndorsementCell)Row(3);
 			Assert.Same(item, cell.item);
-			double capital = Capital();
+			double capital = Item(GameManager.PRESTIGE_CURRENCY_ID);
 			cell.BuyButtonClicked();
 			Assert.Equal(2, item.level);
-			Assert.Equal(capital - item.CostForLevel(2), Capital());
+			Assert.Equal(capital - item.CostForLevel(2), Item(GameManager.PRESTIGE_CURRENCY_ID));
 			Assert.Equal("Lvl <color=#fb8f36ff>2</color>", cell.levelLabel.text);
 			AssertNear(before.Select((b, i) => b + item.CurrentPerkMultiplier(i)), Effects(item));
 
@@ -183,12 +175,12 @@ public class RetirementAndEndorsementTests
 			game.Wait(0.1);
 			EndorsementInfoDialog info = Live<EndorsementInfoDialog>();
 			Assert.Equal(Money(item.cost + item.CostForLevel(2)), info.dismissReward.text);
-			capital = Capital();
+			capital = Item(GameManager.PRESTIGE_CURRENCY_ID);
 			info.DismissClicked();
 			game.Wait(0.1);
 			Assert.Null(Live<EndorsementInfoDialog>());
-			Assert.Equal(40, Gems());
-			Assert.Equal(capital + item.cost + item.CostForLevel(2), Capital());
+			Assert.Equal(40, Item(GameManager.PREMIUM_CURRENCY_ID));
+			Assert.Equal(capital + item.cost + item.CostForLevel(2), Item(GameManager.PRESTIGE_CURRENCY_ID));
 			Assert.Equal(0, item.level);
 			Assert.False(BoostsRunning(item));
 			AssertNear(before, Effects(item));
@@ -223,12 +215,12 @@ public class RetirementAndEndorsementTests
 			dialog.Accept();
 			game.Wait(0.1);
 			Assert.Equal(1, offered.level);
-			Assert.Equal(0, Capital());
+			Assert.Equal(0, Item(GameManager.PRESTIGE_CURRENCY_ID));
 			GameController.instance.ViewEndorsementClicked(offered);
 			game.Wait(0.1);
 			Live<EndorsementInfoDialog>().DismissClicked();
 			Assert.Equal(1, offered.level);
-			Assert.Equal(0, Gems());
+			Assert.Equal(0, Item(GameManager.PREMIUM_CURRENCY_ID));
 
 			// An upgrade past the capital held, and one past the item's last level.
 			PrestigeItemManager.instance.PurchaseOrUpgradePrestigeItem(offered);
@@ -238,7 +230,7 @@ public class RetirementAndEndorsementTests
 			InventoryManager.instance.ChangeInventory(GameManager.PRESTIGE_CURRENCY_ID, 1e6);
 			PrestigeItemManager.instance.PurchaseOrUpgradePrestigeItem(capped);
 			Assert.Equal(capped.maxLevel, capped.level);
-			Assert.Equal(1e6, Capital());
+			Assert.Equal(1e6, Item(GameManager.PRESTIGE_CURRENCY_ID));
 		}
 	}
 
@@ -285,7 +277,7 @@ public class RetirementAndEndorsementTests
 		{
 			PrestigeItem item = PrestigeItemManager.instance.prestigeItems.First(i => i.identifier == bought.identifier);
 			Assert.Equal(2, item.level);
-			Assert.Equal(200 - item.cost - item.CostForLevel(2), Capital());
+			Assert.Equal(200 - item.cost - item.CostForLevel(2), Item(GameManager.PRESTIGE_CURRENCY_ID));
 			Assert.True(BoostsRunning(item));
 			Assert.Equal(1, BoostManager.instance.runningIndefiniteBoosts.Count(b => b.identifier == "endorsement-" + item.identifier + "-0") + BoostManager.instance.activeConstantBoosts.Count(b => b.identifier == "endorsement-" + item.identifier + "-0"));
 			Assert.NotSame(item, PrestigeItemManager.instance.nextItem);

@@ -5,35 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameBoot;
 
 public class SaveTests
 {
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
-
-	static void Tap(GameBoot game, int times)
-	{
-		for (int i = 0; i < times; i++)
-		{
-			game.Run("call GameController.ClickDown");
-			game.Run("call GameController.Click 300,600");
-			game.Run("call GameController.ClickUp");
-			game.Wait(0.05);
-		}
-	}
-
-	// Fills a town (25 votes); the town change ends within 2.5 s.
-	static void Rally(GameBoot game)
-	{
-		Tap(game, 26);
-		game.Wait(2.5);
-	}
-
-	static T Find<T>(Func<T, bool> match) where T : Object
-	{
-		return Array.Find(Object.FindObjectsOfType<T>(), c => match(c));
-	}
-
 	// A new player's first minutes: names the cat and picks a coat, wins a town, hires the intern, raises tap power,
 	// wins the second town (the election starts) and withdraws, buys and wears a hat with gems, runs an ability.
 	static void Play(GameBoot game)
@@ -46,10 +21,10 @@ public class SaveTests
 		game.Run("call SelectCatWidget.StartClicked");
 		game.Wait(1.5);
 
-		Rally(game);
+		game.Rally();
 		game.Run("call BottomMenu.TabClicked Staff");
 		game.Do(Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern").BuyButtonClicked);
-		Rally(game);
+		game.Rally();
 		Assert.True(GameManager.instance.IsElectionActive());
 		game.Run("call ElectionButton.button.onClick.Invoke");
 		game.Wait(0.5);
@@ -145,7 +120,7 @@ public class SaveTests
 		string folder = first.Folder;
 		try
 		{
-			Rally(first);
+			first.Rally();
 			first.Run("call BottomMenu.TabClicked Staff");
 			first.Do(Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern").BuyButtonClicked);
 			first.Run("call GameController.SaveGame");
@@ -174,7 +149,7 @@ public class SaveTests
 	// A cloud save of the game as it is but for its gems and age, written to the account as another install would.
 	static void PushCloud(GameBoot game, double gems, double hoursNewer, Dictionary<string, string> more = null)
 	{
-		PoliticatsSaveState save = new PoliticatsSaveState();
+		SaveState save = NewSave();
 		save.SetToCurrentGameState();
 		save.inventoryDictionary["gem"] = gems;
 		save.timestamp = DateTime.UtcNow.AddHours(hoursNewer);
@@ -190,7 +165,7 @@ public class SaveTests
 	static string Load(GameBoot game)
 	{
 		int from = game.Log.Length;
-		SaveManager.instance.LoadGame(new PoliticatsSaveState(), null);
+		SaveManager.instance.LoadGame(NewSave(), null);
 		game.Wait(0.2);
 		string log = game.Log.Substring(from);
 		int at = log.IndexOf("Loading ");
@@ -247,8 +222,6 @@ public class SaveTests
 		return game.Log.Substring(from);
 	}
 
-	static GenericDialog Dialog() { return Find<GenericDialog>(d => d.isActiveAndEnabled); }
-
 	static Dictionary<string, PlayFab.ClientModels.UserDataRecord> Cloud(GameBoot game)
 	{
 		Dictionary<string, PlayFab.ClientModels.UserDataRecord> data = null;
@@ -281,7 +254,7 @@ public class SaveTests
 
 			// The old one-record cloud save of an earlier version, three elections further on, is offered once: yes
 			// loads it.
-			PoliticatsSaveState old = new PoliticatsSaveState();
+			SaveState old = NewSave();
 			old.SetToCurrentGameState();
 			old.inventoryDictionary["gem"] = 80;
 			old.recordsDictionary["num_won_elections"] = 3;

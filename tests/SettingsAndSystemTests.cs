@@ -8,6 +8,7 @@ using IdleEngine;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameBoot;
 
 public class SettingsAndSystemTests
 {
@@ -75,8 +76,6 @@ public class SettingsAndSystemTests
 
 	const string Up = "GameController#1 GameController active";
 
-	static double Coins() { return InventoryManager.instance.InventoryOfItem("coin"); }
-
 	// The settings button; the sync button, given the time its answer takes, and the sync text then.
 	static void Open(GameBoot game)
 	{
@@ -92,8 +91,6 @@ public class SettingsAndSystemTests
 	}
 
 	static SettingsMenu Settings() { return UnityEngine.Object.FindObjectOfType<SettingsMenu>(); }
-
-	static string Label(UnityEngine.UI.Button button) { return button.GetComponentInChildren<UnityEngine.UI.Text>().text; }
 
 	[Fact]
 	public void SliderVolumesAreKeptForTheNextRun()
@@ -148,14 +145,14 @@ public class SettingsAndSystemTests
 			game.Run("call SettingsMenu.ClearSavePressed");
 			game.Wait(15);
 			Assert.NotEqual(googlePlayer, BackendManager.instance.playfabID);
-			Assert.Equal(0, Coins());
+			Assert.Equal(0, Item("coin"));
 			Open(game);
 			Assert.StartsWith("Click to load game", Sync(game, 1));
 			Assert.Contains("Platform account already linked to another playfab account", game.Log);
 			Sync(game, 10);
 			Assert.Equal(googlePlayer, BackendManager.instance.playfabID);
 			Assert.Contains("Loading cloud (remoteOverride) save", game.Log);
-			Assert.Equal(1000000, Coins());
+			Assert.Equal(1000000, Item("coin"));
 		}
 	}
 
@@ -179,7 +176,7 @@ public class SettingsAndSystemTests
 					Open(game);
 					Assert.Equal("Your account is currently linked to Google Play", Sync(game, 1));
 					player = BackendManager.instance.playfabID;
-					cash = Coins();
+					cash = Item("coin");
 				});
 				GameBoot.Session(folder, "p2", game =>
 				{
@@ -190,8 +187,8 @@ public class SettingsAndSystemTests
 					Sync(game, 10);
 					Assert.Equal(player, BackendManager.instance.playfabID);
 					Assert.Equal("Whiskers", GameManager.instance.catName);
-					Assert.Equal(cash, Coins());
-					Assert.Equal(1, InventoryManager.instance.InventoryOfItem("defeated_locale"));
+					Assert.Equal(cash, Item("coin"));
+					Assert.Equal(1, Item("defeated_locale"));
 				});
 			});
 		}
@@ -215,12 +212,12 @@ public class SettingsAndSystemTests
 			game.Run("call SettingsMenu.ClearSavePressed");
 			game.Wait(6);
 			Assert.Equal("Thanks for playing! More coming soon.", game.Run("get SettingsMenu.label"));
-			Assert.Equal(1000000, InventoryManager.instance.InventoryOfItem("gem"));
+			Assert.Equal(1000000, Item("gem"));
 
 			game.Run("call SettingsMenu.ClearSavePressed");
 			game.Wait(15);
 			Assert.Contains("No save found", game.Log.Substring(game.Log.IndexOf("Deleted local savegame")));
-			Assert.Equal(0, InventoryManager.instance.InventoryOfItem("gem"));
+			Assert.Equal(0, Item("gem"));
 		}
 	}
 
@@ -231,7 +228,7 @@ public class SettingsAndSystemTests
 		{
 			Open(game);
 			game.Run("call SettingsMenu.GrantPressed gem");
-			Assert.Equal(1000000, InventoryManager.instance.InventoryOfItem("gem"));
+			Assert.Equal(1000000, Item("gem"));
 			game.Run("call SettingsMenu.ShowVideoAdPressed");
 			Assert.Contains("[Supersonic] rewarded video shown", game.Log);
 			game.Run("call SettingsMenu.ShowFAQPressed");
@@ -244,13 +241,13 @@ public class SettingsAndSystemTests
 			// Warp: the staff's votes for two hours are paid as coins, raised by the idle income percent.
 			game.Run("call SettingsMenu.GrantPressed coin");
 			game.Run("call InvestmentCell#2.BuyButtonClicked");
-			double before = Coins();
+			double before = Item("coin");
 			double votes;
 			TaskManager.instance.TimeWarp(7200, true, true, false).TryGetValue("votes", out votes);
 			UnityEngine.UI.InputField hours = new GameObject("hours").AddComponent<UnityEngine.UI.InputField>();
 			hours.text = "2";
 			Settings().WarpPressed(hours);
-			Assert.Equal(before + votes * (1 + BoostManager.instance.GetConstantValue("idle_income_percent", 0)), Coins(), 6);
+			Assert.Equal(before + votes * (1 + BoostManager.instance.GetConstantValue("idle_income_percent", 0)), Item("coin"), 6);
 		}
 	}
 

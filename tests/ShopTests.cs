@@ -8,15 +8,12 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
 public class ShopTests
 {
 	const string PurchaseError = "There was an error with your purchase. Please try again or contact customer support.";
-
-	static double Inv(string item) { return InventoryManager.instance.InventoryOfItem(item); }
-
-	static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
 
 	static void OpenShop(GameBoot game)
 	{
@@ -62,20 +59,20 @@ public class ShopTests
 			Assert.Equal("50", PerkRow("cash_warp_24hr").costLabel.text);
 
 			// Major Fundraiser: 24 hours of the intern's vote every 2 s, paid as cash.
-			double coin = Inv("coin");
+			double coin = Item("coin");
 			PerkRow("cash_warp_24hr").BuyButtonClicked();
-			Assert.InRange(Inv("coin") - coin, 43200, 43201);
-			Assert.Equal(1950, Inv("gem"));
+			Assert.InRange(Item("coin") - coin, 43200, 43201);
+			Assert.Equal(1950, Item("gem"));
 
 			// Political Catnip: the retirement's capital, and nothing is reset.
 			double capital = GameManager.instance.GainablePrestigeCurrency();
 			Assert.True(capital > 0);
-			coin = Inv("coin");
+			coin = Item("coin");
 			PerkRow("insta_prestige").BuyButtonClicked();
-			Assert.Equal(capital, Inv("political_capital"));
-			Assert.Equal(coin, Inv("coin"));
+			Assert.Equal(capital, Item("political_capital"));
+			Assert.Equal(coin, Item("coin"));
 			Assert.Equal(1, intern.Level);
-			Assert.Equal(1800, Inv("gem"));
+			Assert.Equal(1800, Item("gem"));
 
 			// Permanent Supporter Boost: each one adds the staff's base income again, up to two, then it leaves the shop.
 			double vps = TaskManager.instance.CurrencyPerSecond(true, true, "votes");
@@ -83,7 +80,7 @@ public class ShopTests
 			Assert.Equal(2 * vps, TaskManager.instance.CurrencyPerSecond(true, true, "votes"), 6);
 			PerkRow("triple_staff").BuyButtonClicked();
 			Assert.Equal(3 * vps, TaskManager.instance.CurrencyPerSecond(true, true, "votes"), 6);
-			Assert.Equal(800, Inv("gem"));
+			Assert.Equal(800, Item("gem"));
 			Assert.Null(PerkRow("triple_staff"));
 			Assert.NotNull(PerkRow("auto_tapper"));
 
@@ -98,7 +95,7 @@ public class ShopTests
 			game.Wait(1);
 			game.Run("call GameController.ClickUp");
 			Assert.True(taps > 0);
-			Assert.Equal(750, Inv("gem"));
+			Assert.Equal(750, Item("gem"));
 
 			// Red Tape Remover: priced by the cooldown left (20 gems for a whole one), and ends it.
 			Ability hand = AbilityManager.instance.GetAbility("invisible_hand");
@@ -107,7 +104,7 @@ public class ShopTests
 			game.Wait(0.6);
 			Assert.InRange(double.Parse(PerkRow("ability_cooldown").costLabel.text, CultureInfo.InvariantCulture), 15.9, 16.1);
 			PerkRow("ability_cooldown").BuyButtonClicked();
-			Assert.InRange(750 - Inv("gem"), 15.9, 16.1);
+			Assert.InRange(750 - Item("gem"), 15.9, 16.1);
 			Assert.Equal(0, hand.CoolDownRemaining());
 		}
 	}
@@ -131,7 +128,7 @@ public class ShopTests
 			game.Wait(0.5);
 			Assert.Null(Live<BackedPurchaseDialog>());
 			Assert.Equal(1, ErrorsShown());
-			Assert.Equal(30, Inv("gem"));
+			Assert.Equal(30, Item("gem"));
 			Assert.Empty(PermanentBoosts());
 
 			// Paid, the pack's gems arrive and the perk is bought with them.
@@ -140,7 +137,7 @@ public class ShopTests
 			game.Wait(0.5);
 			Live<BackedPurchaseDialog>().BuyClosestPressed();
 			game.Wait(0.5);
-			Assert.Equal(80, Inv("gem"));
+			Assert.Equal(80, Item("gem"));
 			Assert.Single(PermanentBoosts());
 
 			// 70 short: the small pack, with the recommended one beside it; closing the prompt buys nothing.
@@ -152,8 +149,8 @@ public class ShopTests
 			prompt.ClosePressed();
 			game.Wait(0.5);
 			Assert.Null(Live<BackedPurchaseDialog>());
-			Assert.Equal(80, Inv("gem"));
-			Assert.Equal(0, Inv("political_capital"));
+			Assert.Equal(80, Item("gem"));
+			Assert.Equal(0, Item("political_capital"));
 
 			// More than any pack gives: the largest is offered. Enough gems: no prompt, the caller goes on at once.
 			bool? answer = null;
@@ -198,7 +195,7 @@ public class ShopTests
 			featured.BuyPressed();
 			game.Wait(0.5);
 			Assert.Equal(1, ErrorsShown());
-			Assert.Equal(0, Inv("gem"));
+			Assert.Equal(0, Item("gem"));
 			Assert.Equal(0, pack.GetTimesPurchased());
 			featured.ClosePressed();
 			game.Wait(0.5);
@@ -211,9 +208,9 @@ public class ShopTests
 			Live<BundleDialog>().BuyPressed();
 			game.Wait(0.5);
 			Assert.Null(Live<BundleDialog>());
-			Assert.Equal(500, Inv("gem"));
+			Assert.Equal(500, Item("gem"));
 			Assert.Single(PermanentBoosts());
-			Assert.Equal(0, Inv("perk-triple_staff"));
+			Assert.Equal(0, Item("perk-triple_staff"));
 			Assert.Equal(1, pack.GetTimesPurchased());
 			Assert.False(button.gameObject.activeSelf);
 			OpenShop(game);
@@ -233,22 +230,22 @@ public class ShopTests
 			gems.BuyButtonClicked();
 			game.Wait(0.5);
 			Assert.Equal(1, ErrorsShown());
-			Assert.Equal(0, Inv("gem"));
+			Assert.Equal(0, Item("gem"));
 			Assert.True(gems.buyButton.interactable);
 
 			StandInStore.SetNextPurchasePaid("gem.small");
 			PackageRow("gem.small").BuyButtonClicked();
 			game.Wait(0.5);
-			Assert.Equal(100, Inv("gem"));
+			Assert.Equal(100, Item("gem"));
 			Assert.Equal(1, ErrorsShown());
 
 			// Cash is sold for gems, with no store.
 			PackageCell cash = PackageRow("coin.small");
 			Assert.Equal("20", cash.priceLabel.text);
-			double coin = Inv("coin");
+			double coin = Item("coin");
 			cash.BuyButtonClicked();
-			Assert.Equal(80, Inv("gem"));
-			Assert.Equal(coin + 5000, Inv("coin"));
+			Assert.Equal(80, Item("gem"));
+			Assert.Equal(coin + 5000, Item("coin"));
 
 			// A real-money accessory, paid: the accessory is unlocked, its package item taken away, and a second paid
 			// purchase of this non-consumable grants nothing more.
@@ -256,7 +253,7 @@ public class ShopTests
 			StandInStore.SetNextPurchasePaid(king.Identifier);
 			InventoryManager.instance.PurchasePackage(king);
 			Assert.True(CustomizationManager.instance.accessories["celebrity-king"].owned);
-			Assert.Equal(0, Inv("customization-celebrity-king"));
+			Assert.Equal(0, Item("customization-celebrity-king"));
 			StandInStore.SetNextPurchasePaid(king.Identifier);
 			InventoryManager.instance.PurchasePackage(king);
 			Assert.Equal(1, king.GetTimesPurchased());

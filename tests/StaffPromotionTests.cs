@@ -6,6 +6,7 @@ using System.Linq;
 using IdleEngine;
 using UnityEngine;
 using Xunit;
+using static GameBoot;
 
 public class StaffPromotionTests
 {
@@ -16,10 +17,6 @@ public class StaffPromotionTests
 	static int Level(PassiveTask task) { return GildManager.instance.GildLevelOfPassiveTask(task); }
 
 	static double Boost(string identifier) { return System.Math.Round(BoostManager.instance.MultiplierForTask(identifier), 6); }
-
-	static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
-
-	static Tacticsoft.TableViewCell Row(int row) { return GameController.instance.bottomMenu.tableController.tableView.GetCellAtRow(row); }
 
 	// Promotions as the code hands them out (a live event's reward), spent on the members named, boosts rebuilt.
 	static void Promote(params string[] members)

@@ -4,6 +4,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static GameBoot;
 
 public class StartTests
 {
@@ -15,8 +16,6 @@ public class StartTests
 		game.Run("call GameController.Click 300,600");
 		game.Run("call GameController.ClickUp");
 	}
-
-	static double Votes() { return InventoryManager.instance.InventoryOfItem("votes"); }
 
 	static void AssertInMainScene(GameBoot game)
 	{
@@ -39,11 +38,11 @@ public class StartTests
 			playerId = BackendManager.instance.playfabID;
 			// A new player is greeted by the candidate picker, the first tutorial step.
 			Assert.Contains("GuideManager Step Started: 0 - CreateCat", first.Log);
-			Assert.Equal(0, Votes());
+			Assert.Equal(0, Item("votes"));
 
 			Tap(first);
 			first.Wait(2);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			Assert.Equal("1", first.Run("get GameController.votersLabel"));
 			Assert.DoesNotContain("Exception:", first.Log);
 			first.Run("quit");
@@ -57,7 +56,7 @@ public class StartTests
 			AssertInMainScene(again);
 			Assert.Equal(playerId, BackendManager.instance.playfabID);
 			Assert.Contains("Loading local save", again.Log);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			Assert.Equal("1", again.Run("get GameController.votersLabel"));
 		}
 	}
@@ -97,11 +96,11 @@ public class StartTests
 			Assert.NotSame(oldController, GameController.instance);
 			AssertInMainScene(game);
 			Assert.Contains("Loading local save", game.Log);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			// The restarted scene takes taps as the first one did.
 			Tap(game);
 			game.Wait(2);
-			Assert.Equal(2, Votes());
+			Assert.Equal(2, Item("votes"));
 		}
 	}
 
@@ -117,11 +116,11 @@ public class StartTests
 			game.Wait(0.5);
 			Tap(game, 2);
 			game.Wait(2);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			double taps = AchievementManager.instance.GetRecord("num_taps");
 			Tap(game);
 			game.Wait(2);
-			Assert.Equal(2, Votes());
+			Assert.Equal(2, Item("votes"));
 			Assert.Equal(taps + 1, AchievementManager.instance.GetRecord("num_taps"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
