@@ -1,94 +1,77 @@
-// Issue 5: the game's economy as it plays: the TimeWarp self-test, staff from the task table, boosts and achievements.
-using System;
+// The rules the economy rests on: cost growth, staff thresholds, time warp with timed boosts.
+using System.Collections.Generic;
 using Xunit;
 
 public class EconomyTests
 {
-	// What the player does: pay for the ability's first level, then use it.
-	public static Ability UseAbility(GameBoot game, string identifier)
-	{
-		Ability ability = AbilityManager.instance.GetAbility(identifier);
-		InventoryManager.instance.ChangeInventory(ability.upgradeCurrency, ability.GetCost());
-		game.Do(() => AbilityManager.instance.UpgradeAbility(ability));
-		game.Do(() => AbilityManager.instance.UseAbility(ability));
-		return ability;
-	}
-
-	static string Line(string log, string start)
-	{
-		return Array.Find(log.Replace("\r", "").Split('\n'), l => l.StartsWith(start));
-	}
-
-	// TestManager belongs to a test scene of its own, as the host starts it given the component: with no game loaded,
-	// no town caps the votes it warps in.
 	[Fact]
-	public void TimeWarpSelfTestSucceedsInItsOwnScene()
-	{
-		using (GameBoot game = new GameBoot(null, "data", "TestManager"))
-		{
-			game.Wait(1);
-			Assert.Equal("TestTimeWarp() - coin - SUCCESS!", Line(game.Log, "TestTimeWarp() - coin"));
-			Assert.Equal("TestTimeWarp() - votes - SUCCESS!", Line(game.Log, "TestTimeWarp() - votes"));
-		}
-	}
-
-	[Fact]
-	public void StaffFromTheTaskTableIsHiredAndPaysAtItsRate()
+	public void StaffCostsGrowByTheirExponentAndUpgradeDiscountsSpareHiring()
 	{
 		using (GameBoot game = new GameBoot())
 		{
 			TaskManager tasks = TaskManager.instance;
-			Assert.Equal("tap", tasks.activeTasks[0].identifier);
-			Assert.Equal(new[] { "intern", "phone_banker", "canvasser", "treasurer", "speechwriter", "pollster" },
-				tasks.passiveTasks.ConvertAll(t => t.identifier));
-			PassiveTask intern = tasks.GetPassiveTaskByName("intern");
-			Assert.Equal(10, intern.GetCost());
+			PassiveTask banker = tasks.GetPassiveTaskByName("phone_banker");
+			Assert.Equal(25 + 29 + 33 + 38, banker.CostForNextUpgrades(4));
 
-			InventoryManager.instance.ChangeInventory("coin", 10);
-			double votes = InventoryManager.instance.InventoryOfItem("votes");
-			game.Do(() => tasks.PurchasePassive(intern));
-			Assert.True(intern.Owned());
+			// The treasurer's tier reward from the task table: -10% on cash staff upgrades.
+			BoostThresholdMultiplier tier = (BoostThresholdMultiplier)tasks.GetPassiveTaskByName("treasurer").thresholds.Find(t => t.type == "boost");
+			BoostManager.instance.RunBoost(tier.boost);
+			Assert.Equal(25 + 26 + 30 + 34, banker.CostForNextUpgrades(4));
+
+			InventoryManager.instance.ChangeInventory("coin", 25 + 26);
+			game.Do(() => tasks.PurchasePassive(banker));
+			game.Do(() => tasks.UpgradePassive(banker));
+			Assert.Equal(2, banker.Level);
 			Assert.Equal(0, InventoryManager.instance.CurrentCoins());
-			Assert.Equal(12, intern.GetCost());
-			Assert.Equal(0.5, tasks.CurrencyPerSecond(false, false, "votes"));
-			game.Wait(5);
-			Assert.Equal(votes + 2, InventoryManager.instance.InventoryOfItem("votes"));
 		}
 	}
 
 	[Fact]
-	public void CampaignManagerDoublesStaffRateUntilItsBoostEnds()
+	public void StaffThresholdsCutCooldownRaisePowerAndGrantTierBoosts()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			TaskManager tasks = TaskManager.instance;
+			PassiveTask intern = tasks.GetPassiveTaskByName("intern");
+			// Level: votes a second (level x power / cooldown) with cooldown halved at 25 and 50, power doubled at 100.
+			Dictionary<int, double> rates = new Dictionary<int, double> { { 24, 12 }, { 25, 25 }, { 50, 100 }, { 100, 400 } };
+			foreach (KeyValuePair<int, double> rate in rates)
+			{
+				tasks.SetStateOfTask("intern", rate.Key, 1);
+				Assert.Equal(rate.Value, tasks.CurrencyPerSecond(false, false, "votes"));
+			}
+			tasks.SetStateOfTask("intern", 30, 1);
+			Assert.Equal(0.2f, intern.ProgressToNextCooldownThreshold(), 3);
+
+			// Reaching level 10 while the staff table shows the intern starts its tier boost (+10% votes).
+			tasks.SetStateOfTask("intern", 9, 1);
+			game.Run("call BottomMenu.TabClicked Staff");
+			InventoryManager.instance.ChangeInventory("coin", intern.GetCost());
+			game.Do(() => tasks.UpgradePassive(intern));
+			Assert.Equal(1.1, BoostManager.instance.MultiplierForTask("intern", false, true), 6);
+		}
+	}
+
+	[Fact]
+	public void TimeWarpAppliesACashBoostToCashStaffOnlyAndOnlyUntilItEnds()
 	{
 		using (GameBoot game = new GameBoot())
 		{
 			TaskManager tasks = TaskManager.instance;
 			tasks.SetStateOfTask("intern", 1, 2);
-			UseAbility(game, "campaign_manager");
-			Assert.Equal(1.0, tasks.CurrencyPerSecond(true, false, "votes"));
-			game.Wait(31);
-			Assert.Equal(0.5, tasks.CurrencyPerSecond(true, false, "votes"));
-			Assert.Empty(BoostManager.instance.runningFiniteBoosts);
-		}
-	}
+			tasks.SetStateOfTask("phone_banker", 1, 3);
+			Dictionary<string, double> plain = tasks.TimeWarp(40, true, false, false);
 
-	[Fact]
-	public void HundredTapsEarnTheTapAchievementAndItsGems()
-	{
-		using (GameBoot game = new GameBoot())
-		{
-			for (int i = 0; i < 100; i++)
-			{
-				game.Run("call GameController.ClickDown");
-				game.Run("call GameController.Click 10,10");
-				game.Wait(0.05);
-			}
-			Achievement taps = AchievementManager.instance.achievements.Find(a => a.identifier == "num_taps");
-			Assert.True(taps.IsAchieved());
-			double gems = InventoryManager.instance.InventoryOfItem("gem");
-			game.Do(() => AchievementManager.instance.ClaimAchievement(taps));
-			Assert.Equal(gems + 5, InventoryManager.instance.InventoryOfItem("gem"));
-			Assert.Equal(1000, taps.NextThreshold());
-			Assert.False(taps.IsAchieved());
+			game.UseAbility("fundraiser");
+			Dictionary<string, double> boosted = tasks.TimeWarp(40, true, false, false);
+			// +50% cash on the 6 phone banker payouts within the fundraiser's 20 s; votes untouched.
+			Assert.Equal(plain["coin"] + 3, boosted["coin"]);
+
+			// A real warp past its end leaves it nothing to run; it is gone within a second.
+			tasks.TimeWarp(40);
+			game.Wait(1.1);
+			Assert.Equal(1, BoostManager.instance.MultiplierForTask("phone_banker"));
+			Assert.Equal(plain["votes"], boosted["votes"]);
 		}
 	}
 }

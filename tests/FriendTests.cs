@@ -1,4 +1,4 @@
-// Issue 18: friends between players of this machine (devices sharing one PlayFab store): friend codes, requests,
+// Friends between players of this machine (devices sharing one PlayFab store): friend codes, requests,
 // support and its collection, chat, removal, the friends badge and Facebook; then the rules they rest on.
 using System;
 using System.Collections.Generic;
@@ -7,9 +7,10 @@ using System.Threading;
 using Tacticsoft;
 using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
-public class Issue18
+public class FriendTests
 {
 	static FriendManager Friends { get { return FriendManager.instance; } }
 
@@ -51,12 +52,8 @@ public class Issue18
 	// The Support All / Collect All row, pressed.
 	static void PressAll() { Object.FindObjectsOfType<FriendButtonCell>().Single(c => c.gameObject.activeInHierarchy).GetComponent<Button>().onClick.Invoke(); }
 
-	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
-
 	// A row's Support/Collect button as shown ("-" when off).
 	static string Button(string name) { return Label(Row(name).boostButton) + (Row(name).boostButton.interactable ? "" : "-"); }
-
-	static GenericDialog Dialog() { return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy); }
 
 	// The friend-code dialog: the code typed, then Invite; the answer has arrived after the wait.
 	static void Invite(GameBoot game, FriendList list, string code)

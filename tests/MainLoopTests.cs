@@ -1,20 +1,13 @@
-// Issue 9: the main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
+// The main loop in the running game - taps, the Staff tab, tap power, rallies and elections - then the caps
 // and thresholds they rest on.
-using System;
+using System.Collections.Generic;
 using System.Threading;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameBoot;
 
-public class Issue09
+public class MainLoopTests
 {
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
-
 	static double Record(string id) { return AchievementManager.instance.GetRecord(id); }
-
-	static T Cell<T>(Func<T, bool> match) where T : Object
-	{
-		return Array.Find(Object.FindObjectsOfType<T>(), c => match(c));
-	}
 
 	[Fact]
 	public void TapsAddVotesWhenTheirIconsLandAndALongHoldGivesNothing()
@@ -48,8 +41,13 @@ public class Issue09
 			game.Rally();
 			Assert.Equal(10, Item("coin"));
 			game.Run("call BottomMenu.TabClicked Staff");
-			InvestmentCell intern = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
-			InvestmentCell banker = Cell<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "phone_banker");
+			// The tab lists the staff of the task table, a row each, in its order.
+			List<string> names = new List<string>();
+			for (int row = 0; Row(row) != null; row++)
+				names.Add(((InvestmentCell)Row(row)).investmentNameLabel.text);
+			Assert.Equal(new[] { "INTERN", "PHONE BANKER", "CANVASSER", "TREASURER", "SPEECHWRITER", "POLLSTER" }, names);
+			InvestmentCell intern = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "intern");
+			InvestmentCell banker = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task.identifier == "phone_banker");
 
 			// The phone banker costs 25: the buy button is locked and a tap on it changes nothing.
 			Assert.False(banker.buyPanel.interactable);
@@ -93,7 +91,7 @@ public class Issue09
 		{
 			game.Rally();
 			game.Run("call BottomMenu.TabClicked Cat");
-			ActiveSkillCell cell = Cell<ActiveSkillCell>(c => c.isActiveAndEnabled);
+			ActiveSkillCell cell = Find<ActiveSkillCell>(c => c.isActiveAndEnabled);
 			Assert.Equal("Lvl 1", cell.skillLevelLabel.text);
 			Assert.Equal("6", cell.upgradeCostLabel.text);
 			game.Do(cell.UpgradeButtonClicked);

@@ -1,9 +1,12 @@
-// Issue 8: the game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
-// for a new player and for the same player again, restarts from ClearScene, and a tap on the stage raises the votes.
+// The game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
+// for a new player and for the same player again, restarts from ClearScene, a tap on the stage that raises the votes,
+// and the start button that tweens the candidate picker's curtain away.
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static GameBoot;
 
-public class Issue08
+public class StartTests
 {
 	static void Tap(GameBoot game, double holdSeconds = 0)
 	{
@@ -13,8 +16,6 @@ public class Issue08
 		game.Run("call GameController.Click 300,600");
 		game.Run("call GameController.ClickUp");
 	}
-
-	static double Votes() { return InventoryManager.instance.InventoryOfItem("votes"); }
 
 	static void AssertInMainScene(GameBoot game)
 	{
@@ -37,11 +38,11 @@ public class Issue08
 			playerId = BackendManager.instance.playfabID;
 			// A new player is greeted by the candidate picker, the first tutorial step.
 			Assert.Contains("GuideManager Step Started: 0 - CreateCat", first.Log);
-			Assert.Equal(0, Votes());
+			Assert.Equal(0, Item("votes"));
 
 			Tap(first);
 			first.Wait(2);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			Assert.Equal("1", first.Run("get GameController.votersLabel"));
 			Assert.DoesNotContain("Exception:", first.Log);
 			first.Run("quit");
@@ -55,8 +56,30 @@ public class Issue08
 			AssertInMainScene(again);
 			Assert.Equal(playerId, BackendManager.instance.playfabID);
 			Assert.Contains("Loading local save", again.Log);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			Assert.Equal("1", again.Run("get GameController.votersLabel"));
+		}
+	}
+
+	[Fact]
+	public void StartButtonTweensTheCandidatePickerCurtainAway()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			SelectCatWidget picker = GameController.instance.selectCatWidget;
+			Assert.True(picker.gameObject.activeSelf, "a new game opens the candidate picker");
+			RectTransform curtain = picker.background.rectTransform;
+			float height = curtain.rect.height;
+
+			game.Run("call SelectCatWidget.StartClicked");
+			game.Wait(0.6);
+			Assert.InRange(curtain.localPosition.y, 0.4f * height, 0.6f * height);
+			Assert.True(picker.blocker.enabled);
+
+			game.Wait(0.7);
+			Assert.False(picker.gameObject.activeSelf);
+			Assert.False(picker.blocker.enabled);
+			Assert.Equal(0f, curtain.localPosition.y);
 		}
 	}
 
@@ -73,11 +96,11 @@ public class Issue08
 			Assert.NotSame(oldController, GameController.instance);
 			AssertInMainScene(game);
 			Assert.Contains("Loading local save", game.Log);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			// The restarted scene takes taps as the first one did.
 			Tap(game);
 			game.Wait(2);
-			Assert.Equal(2, Votes());
+			Assert.Equal(2, Item("votes"));
 		}
 	}
 
@@ -93,11 +116,11 @@ public class Issue08
 			game.Wait(0.5);
 			Tap(game, 2);
 			game.Wait(2);
-			Assert.Equal(1, Votes());
+			Assert.Equal(1, Item("votes"));
 			double taps = AchievementManager.instance.GetRecord("num_taps");
 			Tap(game);
 			game.Wait(2);
-			Assert.Equal(2, Votes());
+			Assert.Equal(2, Item("votes"));
 			Assert.Equal(taps + 1, AchievementManager.instance.GetRecord("num_taps"));
 			Assert.DoesNotContain("Exception:", game.Log);
 		}

@@ -1,4 +1,4 @@
-// Issue 17: staff promotions (the gild currency spent on a random staff member from the new-promotion cell, the
+// Staff promotions (the gild currency spent on a random staff member from the new-promotion cell, the
 // promotion dialog's levels and tiers, the per-task, tier and full-set boosts, kept through a retirement and a
 // relaunch) and the staff detail dialog opened from a staff row.
 using System.Collections.Generic;
@@ -6,8 +6,9 @@ using System.Linq;
 using IdleEngine;
 using UnityEngine;
 using Xunit;
+using static GameBoot;
 
-public class Issue17
+public class StaffPromotionTests
 {
 	static List<PassiveTask> Staff() { return TaskManager.instance.passiveTasks; }
 
@@ -16,10 +17,6 @@ public class Issue17
 	static int Level(PassiveTask task) { return GildManager.instance.GildLevelOfPassiveTask(task); }
 
 	static double Boost(string identifier) { return System.Math.Round(BoostManager.instance.MultiplierForTask(identifier), 6); }
-
-	static T Live<T>() where T : Object { return Object.FindObjectOfType<T>(); }
-
-	static Tacticsoft.TableViewCell Row(int row) { return GameController.instance.bottomMenu.tableController.tableView.GetCellAtRow(row); }
 
 	// Promotions as the code hands them out (a live event's reward), spent on the members named, boosts rebuilt.
 	static void Promote(params string[] members)

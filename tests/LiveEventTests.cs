@@ -1,13 +1,14 @@
-// Issue 19: live events (the stand-in's title data runs tournament_2026, with tournament_2050 to come): the button after
+// Live events (the stand-in's title data runs tournament_2026, with tournament_2050 to come): the button after
 // a first retirement, the join dialog and joining through a retirement, the score from rallies and elections reported
 // to the group, the event screen, and collecting the tier's reward once; then the rules they rest on.
 using System;
 using System.Linq;
 using UnityEngine.UI;
 using Xunit;
+using static GameBoot;
 using Object = UnityEngine.Object;
 
-public class Issue19
+public class LiveEventTests
 {
 	static LiveEvent Running { get { return LiveEventsManager.instance.liveEvents["tournament_2026"]; } }
 
@@ -15,19 +16,12 @@ public class Issue19
 
 	static double Run { get { return AchievementManager.instance.GetRecord("_le_temp_tournament_points"); } }
 
-	static double Item(string id) { return InventoryManager.instance.InventoryOfItem(id); }
-
 	static void NewCat(GameBoot game, string name)
 	{
 		game.Run("set SelectCatWidget.nameInput.text " + name);
 		game.Run("call SelectCatWidget.NameEditingFinished");
 		game.StartPastTutorial();
 		game.Wait(1);
-	}
-
-	static GenericDialog Dialog()
-	{
-		return Object.FindObjectsOfType<GenericDialog>().Last(d => d.gameObject.activeInHierarchy);
 	}
 
 	// The retire prompt (opened by the caller) is accepted and the retirement plays out.
@@ -56,21 +50,12 @@ public class Issue19
 		AcceptRetirement(game);
 	}
 
-	// Fills the town (25 votes at a vote a tap) and waits for the next one.
-	static void Rally(GameBoot game)
-	{
-		game.Tap(26);
-		game.Wait(2);
-	}
-
 	static void WinElections(GameBoot game, int count)
 	{
 		for (int i = 0; i < count; i++)
 			GameManager.instance.WinElection();
 		game.Wait(1);
 	}
-
-	static string Label(Button button) { return button.GetComponentInChildren<Text>(true).text; }
 
 	static string[] Tiers(ScrollRect view)
 	{
@@ -135,7 +120,7 @@ public class Issue19
 				NewCat(game, "Ada");
 				Retire(game);
 				Join(game);
-				Rally(game);
+				game.Rally();
 				Assert.Equal(1, Best);
 				WinElections(game, 2);
 				Assert.Equal(new[] { 21.0, 21.0 }, new[] { Run, Best });
