@@ -3,7 +3,6 @@ namespace PlayFab
 {
 	public enum PlayFabErrorCode
 	{
-		Unknown,
 		NotAuthenticated,
 		AccountNotFound,
 		AccountAlreadyLinked,

@@ -24,11 +24,6 @@ namespace Spine
 			Skin = new Skin(skinName);
 		}
 
-		public void SetSkin(Skin newSkin)
-		{
-			Skin = newSkin;
-		}
-
 		public Slot FindSlot(string slotName)
 		{
 			if (slotName == null)

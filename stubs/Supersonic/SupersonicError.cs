@@ -4,12 +4,6 @@ public class SupersonicError
 	readonly int code;
 	readonly string description;
 
-	public SupersonicError(int code, string description)
-	{
-		this.code = code;
-		this.description = description;
-	}
-
 	public int getErrorCode()
 	{
 		return code;

@@ -10,8 +10,6 @@ namespace UnityEngine
 
 		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
 
-		public void Call(string methodName, params object[] args) { Print("Call", methodName, args); }
-
 		public T Call<T>(string methodName, params object[] args)
 		{
 			Print("Call", methodName, args);
@@ -19,12 +17,6 @@ namespace UnityEngine
 		}
 
 		public void CallStatic(string methodName, params object[] args) { Print("CallStatic", methodName, args); }
-
-		public T CallStatic<T>(string methodName, params object[] args)
-		{
-			Print("CallStatic", methodName, args);
-			return default(T);
-		}
 
 		public T GetStatic<T>(string fieldName)
 		{

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		public AudioClip() { }
-
 		public float length { get; set; }
 
 		public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }

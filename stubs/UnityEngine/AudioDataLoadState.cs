@@ -3,9 +3,6 @@ namespace UnityEngine
 {
 	public enum AudioDataLoadState
 	{
-		Unloaded = 0,
-		Loading = 1,
-		Loaded = 2,
-		Failed = 3
+		Loaded = 2
 	}
 }

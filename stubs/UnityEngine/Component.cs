@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.Component: something attached to a GameObject; reaches its object, transform and siblings.
-using System;
-
 namespace UnityEngine
 {
 	public class Component : Object
@@ -34,17 +32,7 @@ namespace UnityEngine
 			set { if (gameObject_ != null) gameObject_.name = value; else base.name = value; }
 		}
 
-		public string tag
-		{
-			get { return gameObject_.tag; }
-			set { gameObject_.tag = value; }
-		}
-
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-
-		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
 

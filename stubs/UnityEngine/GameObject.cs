@@ -15,8 +15,6 @@ namespace UnityEngine
 		bool _activeSelf = true;
 		internal readonly RectTransform transform_;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;

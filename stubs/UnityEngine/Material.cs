@@ -5,8 +5,6 @@ namespace UnityEngine
 	{
 		public Shader shader;
 
-		public Material() { }
-
 		public Material(Shader shader)
 		{
 			this.shader = shader;

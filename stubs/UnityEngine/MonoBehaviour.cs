@@ -26,22 +26,12 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, methodName);
 		}
 
-		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
-
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
 
 		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
 
-		public void StopAllCoroutines() { Coroutines.StopAll(this); }
-
-		public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Invokes.Add(this, methodName, time, repeatRate); }
-
-		public void CancelInvoke() { Invokes.Cancel(this, null); }
+		public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time); }
 
 		public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
-
-		public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }
 	}
 }

@@ -72,10 +72,5 @@ namespace UnityEngine
 				list.Add((T)o);
 			return list.ToArray();
 		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(Player.FindLive(type, false)).ToArray();
-		}
 	}
 }

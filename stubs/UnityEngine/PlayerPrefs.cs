@@ -49,8 +49,6 @@ namespace UnityEngine
 			Set(Prefs.ints, key, value);
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
 		public static float GetFloat(string key, float defaultValue)
 		{
 			return Get(Prefs.floats, key, defaultValue);

@@ -3,6 +3,5 @@ namespace UnityEngine
 {
 	public class Shader : Object
 	{
-		public Shader() { }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.TextAsset: a text file loaded through Resources, as text and as bytes.
+// Stand-in for Unity's UnityEngine.TextAsset: a text file loaded through Resources.
 using System.Text;
 
 namespace UnityEngine
@@ -6,10 +6,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		readonly byte[] _bytes;
-
-		public TextAsset() : this("") { }
-
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
 
 		internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
@@ -22,8 +18,6 @@ namespace UnityEngine
 				return bom ? Encoding.UTF8.GetString(_bytes, 3, _bytes.Length - 3) : Encoding.UTF8.GetString(_bytes);
 			}
 		}
-
-		public byte[] bytes { get { return _bytes; } }
 
 		public override string ToString() { return text; }
 	}

@@ -20,9 +20,6 @@ namespace UnityEngine
 
 		public static int frameCount { get { return _frameCount; } }
 
-		// Unscaled time on the same frame clock.
-		public static float realtimeSinceStartup { get { return _frameCount * FrameSeconds; } }
-
 		internal static void Advance()
 		{
 			timeExact += FrameSeconds * _timeScale;

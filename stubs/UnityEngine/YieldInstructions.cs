@@ -1,6 +1,5 @@
-// Stand-in for Unity's yield instructions (YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame,
-// CustomYieldInstruction, WaitUntil, WaitWhile): what a coroutine may yield to wait.
-using System;
+// Stand-in for Unity's yield instructions (YieldInstruction, Coroutine, WaitForSeconds, CustomYieldInstruction):
+// what a coroutine may yield to wait.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -14,7 +13,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
@@ -33,11 +31,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-		public WaitForEndOfFrame() { }
-	}
-
 	// Waits while keepWaiting is true, checked once a frame.
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -48,23 +41,5 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 
 		public virtual void Reset() { }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-
-		public override bool keepWaiting { get { return predicate(); } }
 	}
 }

@@ -6,7 +6,7 @@ namespace PlayFab.ClientModels
 	public class LoginWithCustomIDRequest { public string TitleId; public bool? CreateAccount; public string CustomId; }
 	public class LoginWithGameCenterRequest { public string TitleId; public bool? CreateAccount; public string PlayerId; }
 	public class LoginWithGoogleAccountRequest { public string TitleId; public bool? CreateAccount; public string AccessToken; }
-	public class LoginWithFacebookRequest { public string TitleId; public bool? CreateAccount; public string AccessToken; }
+	public class LoginWithFacebookRequest { public bool? CreateAccount; public string AccessToken; }
 	public class LoginResult { public string PlayFabId; }
 
 	public class LinkGameCenterAccountRequest { public string GameCenterId; }

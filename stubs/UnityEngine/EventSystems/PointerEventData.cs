@@ -4,7 +4,5 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public Vector2 position { get; set; }
-
-		public PointerEventData() { }
 	}
 }

@@ -7,11 +7,7 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> listeners = new List<UnityAction>();
 
-		public UnityEvent() { }
-
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 
 		public void RemoveAllListeners() { listeners.Clear(); }
 

@@ -1,12 +1,8 @@
-// Stand-in for Unity's UnityEngine.SocialPlatforms.GameCenter.GameCenterPlatform: Apple's Game Center
-// (active only on iOS; this device is Android). Its user signs in on this device; reports are
-// printed and succeed.
+// Stand-in for Unity's UnityEngine.SocialPlatforms.GameCenter.GameCenterPlatform: Apple's Game Center, active only
+// on iOS. This device is Android, so it is never the active platform; the game only asks whether it is.
 namespace UnityEngine.SocialPlatforms.GameCenter
 {
-	public class GameCenterPlatform : StandInSocialPlatform
+	public class GameCenterPlatform
 	{
-		public GameCenterPlatform() : base("GameCenter", "G:")
-		{
-		}
 	}
 }

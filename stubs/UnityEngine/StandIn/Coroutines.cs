@@ -1,6 +1,6 @@
 // Part of the engine stand-in: runs coroutines. A routine runs to its first yield when started, then resumes on the
-// frame loop according to what it yielded (null, WaitForSeconds, WaitForEndOfFrame, a nested routine or Coroutine,
-// a CustomYieldInstruction such as WWW).
+// frame loop according to what it yielded (null, WaitForSeconds, a nested routine or Coroutine, a CustomYieldInstruction
+// such as WWW).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ namespace UnityEngine.StandIn
 	internal static class Coroutines
 	{
 		static readonly List<Coroutine> running = new List<Coroutine>();
-		static readonly object EndOfFrame = new object();
 		static readonly object NextFrame = new object();
 
 		internal static void Reset() { running.Clear(); }
@@ -29,7 +28,6 @@ namespace UnityEngine.StandIn
 			}
 			Coroutine c = new Coroutine();
 			c.owner = owner;
-			c.root = routine;
 			c.methodName = methodName;
 			c.stack.Push(routine);
 			running.Add(c);
@@ -76,11 +74,6 @@ namespace UnityEngine.StandIn
 					c.resumeTime = Time.timeExact + seconds.seconds;
 					return;
 				}
-				if (current is WaitForEndOfFrame)
-				{
-					c.waitingFor = EndOfFrame;
-					return;
-				}
 				if (current is Coroutine || current is CustomYieldInstruction)
 				{
 					c.waitingFor = current;
@@ -112,11 +105,9 @@ namespace UnityEngine.StandIn
 					Step(c);
 		}
 
-		static bool Ready(Coroutine c, bool endOfFrame)
+		static bool Ready(Coroutine c)
 		{
-			if (endOfFrame)
-				return c.waitingFor == EndOfFrame;
-			if (c.waitingFor == EndOfFrame || c.yieldFrame >= Time.frameCount)
+			if (c.yieldFrame >= Time.frameCount)
 				return false;
 			if (c.waitingFor == NextFrame)
 				return true;
@@ -143,7 +134,7 @@ namespace UnityEngine.StandIn
 		}
 
 		// Resumes every routine whose wait is over; those started during this pass wait for the next one.
-		internal static void Resume(bool endOfFrame)
+		internal static void Resume()
 		{
 			foreach (Coroutine c in running.ToArray())
 			{
@@ -154,16 +145,9 @@ namespace UnityEngine.StandIn
 					Finish(c);
 					continue;
 				}
-				if (Ready(c, endOfFrame))
+				if (Ready(c))
 					Step(c);
 			}
-		}
-
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (Coroutine c in running.ToArray())
-				if (c.owner == owner && c.root == routine)
-					Finish(c);
 		}
 
 		internal static void Stop(MonoBehaviour owner, Coroutine routine)

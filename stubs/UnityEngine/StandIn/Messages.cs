@@ -36,8 +36,6 @@ namespace UnityEngine.StandIn
 			return found;
 		}
 
-		internal static bool Has(Component c, string name) { return Find(c.GetType(), name, 0) != null; }
-
 		// Calls the message if the component has it; an exception is printed and swallowed.
 		internal static object Send(Component c, string name, params object[] args)
 		{

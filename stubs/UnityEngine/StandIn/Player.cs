@@ -1,6 +1,6 @@
 // Part of the engine stand-in: the player loop and the API the host and other stand-ins drive it with.
-// A frame: queued answers, Start, Update, Invoke, coroutines, LateUpdate, OnGUI, end-of-frame coroutines,
-// destroys and scene loads, then game time moves on 1/30 s (scaled by Time.timeScale).
+// A frame: queued answers, Start, Update, Invoke, coroutines, LateUpdate, OnGUI, destroys and scene loads,
+// then game time moves on 1/30 s (scaled by Time.timeScale).
 using System;
 using System.Collections.Generic;
 
@@ -117,14 +117,13 @@ namespace UnityEngine.StandIn
 				if (b.started && b.isActiveAndEnabled)
 					Messages.Send(b, "Update");
 			Invokes.Run();
-			Coroutines.Resume(false);
+			Coroutines.Resume();
 			foreach (Behaviour b in behaviours.ToArray())
 				if (b.started && b.isActiveAndEnabled)
 					Messages.Send(b, "LateUpdate");
 			foreach (Behaviour b in behaviours.ToArray())
 				if (b.started && b.isActiveAndEnabled && b is MonoBehaviour)
 					Messages.Send(b, "OnGUI");
-			Coroutines.Resume(true);
 			EndOfFrame();
 			Input.EndFrame();
 			Time.Advance();

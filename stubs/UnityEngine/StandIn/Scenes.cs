@@ -7,9 +7,6 @@ namespace UnityEngine.StandIn
 {
 	internal sealed class SceneData
 	{
-		static int nextHandle = 1;
-
-		internal readonly int handle = nextHandle++;
 		internal readonly string name;
 		internal bool isLoaded;
 
@@ -97,8 +94,6 @@ namespace UnityEngine.StandIn
 				}
 			return false;
 		}
-
-		internal static void SetActive(SceneData scene) { active = scene; }
 
 		// End of frame: unloads, then loads, in the order asked.
 		internal static void Process()
