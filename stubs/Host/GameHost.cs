@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Object = UnityEngine.Object;
@@ -78,29 +79,21 @@ public class GameHost
 	// The text of the question the loading screen shows (its error panel or its dialog), or null.
 	static string LoadingPrompt()
 	{
-		Type type = SceneSetup.GameType("LoadingScreen");
-		if (type == null)
-			return null;
-		foreach (Object o in Player.LiveComponents(type))
-			foreach (string[] panel in new[] { new[] { "errorPanel", "errorText" }, new[] { "dialog", "dialogLabel" } })
-			{
-				GameObject shown = type.GetField(panel[0]).GetValue(o) as GameObject;
-				if (shown != null && shown.activeInHierarchy)
-					return ((UnityEngine.UI.Text)type.GetField(panel[1]).GetValue(o)).text;
-			}
+		foreach (LoadingScreen screen in Player.LiveComponents(typeof(LoadingScreen)))
+		{
+			if (screen.errorPanel != null && screen.errorPanel.activeInHierarchy)
+				return screen.errorText.text;
+			if (screen.dialog != null && screen.dialog.activeInHierarchy)
+				return screen.dialogLabel.text;
+		}
 		return null;
 	}
 
-	// GameManager's own flag, set once every system is loaded.
+	// GameManager's own (private) flag, set once every system is loaded.
 	static bool GameLoaded()
 	{
-		Type type = SceneSetup.GameType("GameManager");
-		if (type == null)
-			return false;
-		FieldInfo started = type.GetField("started", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-		if (started == null)
-			return false;
-		foreach (Object o in Player.LiveComponents(type))
+		FieldInfo started = typeof(GameManager).GetField("started", BindingFlags.Instance | BindingFlags.NonPublic);
+		foreach (Object o in Player.LiveComponents(typeof(GameManager)))
 			if ((bool)started.GetValue(o))
 				return true;
 		return false;
@@ -203,7 +196,7 @@ public class GameHost
 				return "";
 			case "console":
 				Need(args, 1, "console COMMAND");
-				return RunConsole(AfterFirstWord(line));
+				return Opencoding.CommandHandlerSystem.CommandHandlers.Execute(AfterFirstWord(line));
 			case "quit":
 				Quit();
 				return "";
@@ -350,10 +343,9 @@ public class GameHost
 		return true;
 	}
 
-	static bool TryConvert(string text, Type type, out object value)
+	static bool TryConvert(string text, Type t, out object value)
 	{
 		value = null;
-		Type t = Nullable.GetUnderlyingType(type) ?? type;
 		if (text == "null" && !t.IsValueType)
 			return true;
 		if (t == typeof(string) || t == typeof(object))
@@ -377,21 +369,14 @@ public class GameHost
 			value = e;
 			return true;
 		}
-		if (t == typeof(char))
-		{
-			if (text.Length != 1)
-				return false;
-			value = text[0];
-			return true;
-		}
-		if (t.IsPrimitive || t == typeof(decimal))
+		if (t.IsPrimitive)
 		{
 			double d;
 			if (!double.TryParse(text, NumberStyles.Float, Invariant, out d))
 				return false;
 			try
 			{
-				value = System.Convert.ChangeType(t == typeof(float) || t == typeof(double) || t == typeof(decimal) ? (object)d : (object)(long)Math.Round(d), t, Invariant);
+				value = System.Convert.ChangeType(t == typeof(float) || t == typeof(double) ? (object)d : (object)(long)Math.Round(d), t, Invariant);
 			}
 			catch (OverflowException)
 			{
@@ -414,18 +399,11 @@ public class GameHost
 			Resolve(text, out value, out members);
 			return members.Count == 0 && t.IsInstanceOfType(value);
 		}
-		Type pointer = typeof(Object).Assembly.GetType("UnityEngine.EventSystems.PointerEventData");
-		if (pointer != null && t.IsAssignableFrom(pointer) && t != typeof(object))
+		if (t.IsAssignableFrom(typeof(PointerEventData)))
 		{
 			if (!Numbers(text, out xyz))
 				return false;
-			object data = Activator.CreateInstance(pointer);
-			PropertyInfo position = pointer.GetProperty("position");
-			if (position != null)
-				position.SetValue(data, new Vector2(xyz[0], xyz[1]));
-			else
-				pointer.GetField("position").SetValue(data, new Vector2(xyz[0], xyz[1]));
-			value = data;
+			value = new PointerEventData { position = new Vector2(xyz[0], xyz[1]) };
 			return true;
 		}
 		return false;
@@ -614,24 +592,5 @@ public class GameHost
 		if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
 			throw new CommandError("no component type " + typeName);
 		return type;
-	}
-
-	// Runs a command registered with the Opencoding console.
-	string RunConsole(string commandText)
-	{
-		Type handlers = SceneSetup.FindType("Opencoding.CommandHandlerSystem.CommandHandlers");
-		MethodInfo execute = handlers == null ? null : handlers.GetMethod("Execute", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(string) }, null);
-		if (execute == null)
-			throw new CommandError("no console here (Opencoding.CommandHandlerSystem.CommandHandlers.Execute(string))");
-		try
-		{
-			object result = execute.Invoke(null, new object[] { commandText });
-			return execute.ReturnType == typeof(void) || result == null ? "" : Format(result);
-		}
-		catch (TargetInvocationException e)
-		{
-			Debug.LogException(e.InnerException ?? e);
-			return "";
-		}
 	}
 }

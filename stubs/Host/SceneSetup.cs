@@ -1,8 +1,7 @@
 // The stand-in host's scene set-up: the builders of the game's scenes, the prefab templates Resources.Load gives,
 // the fields whose blank objects start inactive (what the code shows with SetActive(true), and prefabs it
 // instantiates) or stay empty, and what the real scene's objects hold beyond blanks (components the code gets from
-// them, containers, lists it reads by index). Game types are found by name, so the host builds whatever part of the
-// game compiles.
+// them, containers, lists it reads by index).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -231,13 +230,13 @@ public static class SceneSetup
 				panes[i].gameObject.SetActive(false);
 		});
 		// A political spot bubble or TV carries the name of the campaign it runs: here its object's name.
-		foreach (string spot in new[] { "MessageSupporterBubble", "PoliticalSpotCell" })
-			Player.RegisterContent(spot, go => go.GetComponent(GameType(spot)).GetType().GetField("displayName").SetValue(go.GetComponent(GameType(spot)), go.name));
+		Player.RegisterContent("MessageSupporterBubble", go => go.GetComponent<MessageSupporterBubble>().displayName = go.name);
+		Player.RegisterContent("PoliticalSpotCell", go => go.GetComponent<PoliticalSpotCell>().displayName = go.name);
 		// Each supporter bubble's button picks that bubble.
 		Player.RegisterContent("MessageSupportersDialog", WireBubbles);
 		// The staff dialog's cells sit in a scroll view's viewport.
 		Player.RegisterContent("StaffPromotionDialog.cellContainer", InScrollView);
-		Player.RegisterContent("InvestmentScene", go => go.GetComponent(GameType("InvestmentScene")).GetType().GetField("rectTransform").SetValue(go.GetComponent(GameType("InvestmentScene")), go.transform));
+		Player.RegisterContent("InvestmentScene", go => go.GetComponent<InvestmentScene>().rectTransform = (RectTransform)go.transform);
 		// The stage fills the canvas (the audience grid is laid out across it).
 		Player.RegisterContent("GameController.activeScene", go => Stretch((RectTransform)go.transform));
 		for (int i = 0; i < Prefabs.GetLength(0); i++)
@@ -263,9 +262,7 @@ public static class SceneSetup
 	{
 		GameObject root = new GameObject("LoadingScreen");
 		Canvas canvas = root.AddComponent<Canvas>();
-		Component screen = Add(root, "LoadingScreen");
-		if (screen != null)
-			FillList(screen, "splashImages", 9, null);
+		FillList(root.AddComponent<LoadingScreen>(), "splashImages", 9, null);
 		if (canvas.worldCamera != null && canvas.worldCamera.GetComponent<AudioListener>() == null)
 			canvas.worldCamera.gameObject.AddComponent<AudioListener>();
 	}
@@ -275,47 +272,31 @@ public static class SceneSetup
 	{
 		GameObject root = new GameObject("GameController");
 		((RectTransform)root.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
-		Component controller = Add(root, "GameController");
-		FieldInfo canvas = controller == null ? null : controller.GetType().GetField("canvas");
-		if (canvas != null && canvas.GetValue(controller) != null)
-			Stretch(((Component)canvas.GetValue(controller)).transform as RectTransform);
+		GameController controller = root.AddComponent<GameController>();
+		Stretch(controller.canvas.transform as RectTransform);
 		// One locale bar in the scene: the poll widget switches the bar the controller updates.
-		Component poll = controller == null ? null : controller.GetType().GetField("pollWidget").GetValue(controller) as Component;
-		if (poll != null)
-			poll.GetType().GetField("localeWidget").SetValue(poll, controller.GetType().GetField("localeProgressWidget").GetValue(controller));
-		Add(new GameObject("SettingsButton"), "SettingsButton");
-		Add(new GameObject("AchievementButton"), "AchievementButton");
-		// The ability bar: a button for each ability of Data/abilities.csv, bound by its identifier.
-		foreach (string ability in new[] { "invisible_hand", "auto_tap", "campaign_manager", "fundraiser" })
-		{
-			Component button = Add(new GameObject("AbilityButton-" + ability), "AbilityButton");
-			if (button != null)
-				button.GetType().GetField("abilityIdentifier").SetValue(button, ability);
-		}
+		controller.pollWidget.localeWidget = controller.localeProgressWidget;
+		new GameObject("SettingsButton").AddComponent<SettingsButton>();
+		new GameObject("AchievementButton").AddComponent<AchievementButton>();
+		// The ability bar: a button for each ability the game loaded from Data/abilities.csv, bound by its identifier.
+		foreach (Ability ability in AbilityManager.instance.abilities)
+			new GameObject("AbilityButton-" + ability.identifier).AddComponent<AbilityButton>().abilityIdentifier = ability.identifier;
 		// The starter pack offer sits on the controller's starterPackButton and hides while the live events button
 		// (hidden until an event shows it) is up.
-		Component starter = controller == null ? null : Add(((Component)controller.GetType().GetField("starterPackButton").GetValue(controller)).gameObject, "StarterPackButton");
-		if (starter != null)
-			starter.GetType().GetField("liveEventsButton").SetValue(starter, ((Component)controller.GetType().GetField("liveEventsButton").GetValue(controller)).gameObject);
+		controller.starterPackButton.gameObject.AddComponent<StarterPackButton>().liveEventsButton = controller.liveEventsButton.gameObject;
 		// The live events button sits in a panel that carries its LiveEventsButton (which shows and hides it).
-		Component events = controller == null ? null : (Component)controller.GetType().GetField("liveEventsButton").GetValue(controller);
-		if (events != null)
-		{
-			GameObject panel = new GameObject("liveEventsPanel");
-			panel.transform.SetParent(events.transform.parent, false);
-			events.transform.SetParent(panel.transform, false);
-			Component shower = Add(panel, "LiveEventsButton");
-			if (shower != null)
-				shower.GetType().GetField("button").SetValue(shower, events);
-		}
+		Button events = controller.liveEventsButton;
+		GameObject panel = new GameObject("liveEventsPanel");
+		panel.transform.SetParent(events.transform.parent, false);
+		events.transform.SetParent(panel.transform, false);
+		panel.AddComponent<LiveEventsButton>().button = events;
 	}
 
 	static void WireBubbles(GameObject go)
 	{
-		Component dialog = go.GetComponent(GameType("MessageSupportersDialog"));
-		MethodInfo pick = dialog.GetType().GetMethod("SpotClicked");
-		foreach (Component bubble in (IList)dialog.GetType().GetField("bubbles").GetValue(dialog))
-			((Button)bubble.GetType().GetField("button").GetValue(bubble)).onClick.AddListener(() => pick.Invoke(dialog, new object[] { bubble }));
+		MessageSupportersDialog dialog = go.GetComponent<MessageSupportersDialog>();
+		foreach (MessageSupporterBubble bubble in dialog.bubbles)
+			bubble.button.onClick.AddListener(() => dialog.SpotClicked(bubble));
 	}
 
 	static void Stretch(RectTransform rect)
@@ -327,18 +308,7 @@ public static class SceneSetup
 
 	static void BuildClearScene()
 	{
-		Add(new GameObject("ClearScene"), "ClearScene");
-	}
-
-	static Component Add(GameObject go, string typeName)
-	{
-		Type type = GameType(typeName);
-		if (type == null)
-		{
-			Debug.LogWarning("Host: the game has no component " + typeName + "; its scene object stays empty.");
-			return null;
-		}
-		return go.AddComponent(type);
+		new GameObject("ClearScene").AddComponent<ClearScene>();
 	}
 
 	// Fills an empty list or array field with that many copies of the value, or else blank children carrying its
@@ -414,17 +384,13 @@ public static class SceneSetup
 		scroll.content = (RectTransform)content.transform;
 	}
 
-	static Assembly game;
+	static readonly Assembly[] assemblies = { typeof(GameController).Assembly, typeof(Object).Assembly };
 	static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
-	// A type of the game (global namespace or full name), or null when it does not compile yet.
+	// A type of the game (global namespace or full name).
 	public static Type GameType(string name)
 	{
-		if (string.IsNullOrEmpty(name))
-			return null;
-		if (game == null)
-			game = Assembly.Load("Game");
-		return game.GetType(name);
+		return string.IsNullOrEmpty(name) ? null : assemblies[0].GetType(name);
 	}
 
 	// A type of the game or of the stand-ins by full name, else by its own name (components first).
@@ -433,16 +399,6 @@ public static class SceneSetup
 		Type found;
 		if (types.TryGetValue(name, out found))
 			return found;
-		if (game == null)
-			game = Assembly.Load("Game");
-		// The game and the stand-ins first, then whatever else is loaded (a test's own components).
-		List<Assembly> assemblies = new List<Assembly> { game, typeof(Object).Assembly };
-		foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-		{
-			string assemblyName = a.GetName().Name;
-			if (!assemblies.Contains(a) && !a.IsDynamic && !assemblyName.StartsWith("System") && !assemblyName.StartsWith("Microsoft") && assemblyName != "mscorlib" && assemblyName != "netstandard")
-				assemblies.Add(a);
-		}
 		foreach (Assembly a in assemblies)
 		{
 			found = a.GetType(name);
@@ -452,7 +408,7 @@ public static class SceneSetup
 		for (int pass = 0; pass < 2 && found == null; pass++)
 			foreach (Assembly a in assemblies)
 			{
-				foreach (Type t in Types(a))
+				foreach (Type t in a.GetTypes())
 					if (t.Name == name && (pass == 1 || typeof(Component).IsAssignableFrom(t)))
 					{
 						found = t;
@@ -463,17 +419,5 @@ public static class SceneSetup
 			}
 		types[name] = found;
 		return found;
-	}
-
-	static Type[] Types(Assembly a)
-	{
-		try
-		{
-			return a.GetTypes();
-		}
-		catch (ReflectionTypeLoadException e)
-		{
-			return Array.FindAll(e.Types, t => t != null);
-		}
 	}
 }
