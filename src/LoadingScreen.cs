@@ -195,6 +195,13 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 			eventSystemMgr.SetActive(false);
 			CurtainFall();
 		}
+		// The additive load completes at the end of the frame it is asked for in, so the curtain
+		// rises only once the game scene is there to move this canvas into.
+		if (sceneSwapped && SceneManager.GetSceneByName("CatClicker").isLoaded)
+		{
+			sceneSwapped = false;
+			CurtainRise();
+		}
 	}
 
 	private void LoadGameScene()
@@ -219,10 +226,9 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 		goTweenConfig.setEaseType(GoEaseType.SineInOut);
 		goTweenConfig.onComplete(delegate
 		{
-			// The game scene loads additively while the curtain hides it, then the curtain lifts
-			// to reveal it.
+			// The game scene loads additively while the curtain hides it, then Update lifts the
+			// curtain to reveal it.
 			LoadGameScene();
-			CurtainRise();
 		});
 		Go.to(curtainTransform.transform, 0.6f, goTweenConfig);
 	}

@@ -43,6 +43,8 @@ namespace UnityEngine.SceneManagement
 				Debug.LogError("MoveGameObjectToScene: needs a root object and a valid scene.");
 				return;
 			}
+			if (!scene.isLoaded)
+				throw new System.ArgumentException("MoveGameObjectToScene: the scene to move to is not loaded.");
 			go.rootScene = scene.data;
 		}
 	}
