@@ -413,8 +413,7 @@ public class ActiveScene : MonoBehaviour
 		}
 		if (showElection)
 		{
-			// The curtain drop is meant to take 0.37 of the timing factor, but SetCurtain ignores
-			// the duration it is given.
+			// The curtain drop takes 0.37 of the timing factor.
 			this.SetCurtain(true, num * 0.37f);
 		}
 		else if (hidingUnderStage)
@@ -445,9 +444,8 @@ public class ActiveScene : MonoBehaviour
 			image.transform.localScale = new Vector3(x, 0.2f * x, x);
 			image.transform.localPosition += new Vector3(0f, -62f, 0f);
 			GoTweenChain goTweenChain = new GoTweenChain();
-			// The += inside this call moves the item back up by 62 at once, and the tween then
-			// targets that same spot. Only the scale animates.
-			goTweenChain.append(new GoTween(image.transform, 0.2f, new GoTweenConfig().scale(new Vector3(1f * x, 1.1f * x, 1f * x), false).localPosition(image.transform.localPosition += new Vector3(0f, 62f, 0f), false).setEaseType(GoEaseType.SineOut), null));
+			// The item rises the 62 units back to its spot while it scales up.
+			goTweenChain.append(new GoTween(image.transform, 0.2f, new GoTweenConfig().scale(new Vector3(1f * x, 1.1f * x, 1f * x), false).localPosition(image.transform.localPosition + new Vector3(0f, 62f, 0f), false).setEaseType(GoEaseType.SineOut), null));
 			goTweenChain.append(new GoTween(image.transform, 0.17f, new GoTweenConfig().scale(new Vector3(1f * x, 0.98f * x, 1f * x), false).setEaseType(GoEaseType.SineInOut), null));
 			goTweenChain.append(new GoTween(image.transform, 0.17f, new GoTweenConfig().scale(new Vector3(1f * x, 1.03f * x, 1f * x), false).setEaseType(GoEaseType.SineInOut), null));
 			goTweenChain.append(new GoTween(image.transform, 0.11f, new GoTweenConfig().scale(new Vector3(1f * x, 1f * x, 1f * x), false).setEaseType(GoEaseType.SineInOut), null));
@@ -773,9 +771,9 @@ public class ActiveScene : MonoBehaviour
 		{
 			this.curtain.enabled = true;
 		}
-		// The tween always takes 0.25 s, whatever duration is passed. The curtain rises by its own
-		// height when enabled and goes back to its origin when disabled.
-		this.curtainTween = Go.to(this.curtain.transform, 0.25f, new GoTweenConfig().localPosition(new Vector2(this.curtainOrigin.x, this.curtainOrigin.y - ((!enabled) ? 0f : this.curtain.rectTransform.rect.height)), false).setEaseType(GoEaseType.SineOut).onComplete(delegate(AbstractGoTween g)
+		// The curtain rises by its own height when enabled and goes back to its origin when
+		// disabled.
+		this.curtainTween = Go.to(this.curtain.transform, duration, new GoTweenConfig().localPosition(new Vector2(this.curtainOrigin.x, this.curtainOrigin.y - ((!enabled) ? 0f : this.curtain.rectTransform.rect.height)), false).setEaseType(GoEaseType.SineOut).onComplete(delegate(AbstractGoTween g)
 		{
 			// Hiding the curtain waits until it has slid back, so it never vanishes halfway
 			// through the move.
@@ -1266,8 +1264,7 @@ public class ActiveScene : MonoBehaviour
 		this.StopAnimation(this.onFirePyroFront);
 		this.onFirePyroBack.gameObject.SetActive(false);
 		this.onFirePyroFront.gameObject.SetActive(false);
-		// StopAllFireworks can stop this routine before it gets here, in which case the field is
-		// never cleared.
+		// StopAllFireworks clears the field itself when it stops this routine before it gets here.
 		this.fireCoroutine = null;
 		yield break;
 	}
@@ -1367,11 +1364,14 @@ public class ActiveScene : MonoBehaviour
 	private void StopAllFireworks()
 	{
 		this.StopAnimation(this.abilityActivePyro);
+		this.StopAnimation(this.onFirePyroBack);
 		this.StopAnimation(this.onFirePyroFront);
+		this.onFirePyroBack.gameObject.SetActive(false);
 		this.onFirePyroFront.gameObject.SetActive(false);
 		if (this.fireCoroutine != null)
 		{
 			base.StopCoroutine(this.fireCoroutine);
+			this.fireCoroutine = null;
 		}
 		base.StopCoroutine("FireworksOutForCatrambe");
 	}
@@ -1482,7 +1482,7 @@ public class ActiveScene : MonoBehaviour
 					primaryClouds.color = this.primaryCloudColors[index2];
 					secondaryClouds.color = this.secondaryCloudColors[index2];
 				}
-				else if (num2 > list[k + 1] - num)
+				else if (num2 > list[k + 1] - list[k] - num)
 				{
 					num3 = 0f;
 					alpha = 1f;

@@ -231,9 +231,8 @@ public class AudienceMember : MonoBehaviour {
         this.state = AudienceMemberState.Standing;
         this.currentCoroutine = null;
 
-        // Drops the walk cycle so standing starts from the setup pose.
-        this.animationState.ClearTrack(0);
-        skeleton.Skeleton.SetBonesToSetupPose();
+        // Drops the walk cycle and starts idling from the setup pose.
+        this.ResetAndStartAnimation("Idle");
 
         if (whenFinished != null)
         {
@@ -459,6 +458,7 @@ public class AudienceMember : MonoBehaviour {
 
     public void ShowBloop(bool grantCashOnHide = false)
     {
+        if (activeBloopCoroutine != null) StopCoroutine(activeBloopCoroutine);
         activeBloopCoroutine = StartCoroutine(ShowBloopCrt(grantCashOnHide));
     }
 
@@ -530,6 +530,11 @@ public class AudienceMember : MonoBehaviour {
 
         // Hidden means y scale 0, so the bubble collapses vertically.
         Vector3 zeroScale = new Vector3(1, 0, 1);
+
+        if (_activeTween != null)
+        {
+            _activeTween.destroy();
+        }
 
         if (animated)
         {

@@ -132,6 +132,8 @@ public class ClickIcon : MonoBehaviour
         icon.transform.localScale = Vector2.one;
         icon.icon.transform.localScale = Vector2.one;
         icon.label.transform.localScale = Vector2.one;
+        icon.icon.canvasRenderer.SetAlpha(1f);
+        icon.label.canvasRenderer.SetAlpha(1f);
 
         Sprite useIcon = null;
         if (type == LootType.kLootCash)

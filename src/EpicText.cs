@@ -31,7 +31,7 @@ public class EpicText : MonoBehaviour
         if (delay > 0)
             yield return new WaitForSeconds(delay);
 
-        Vector3 startScale = transform.localScale;
+        Vector3 startScale = epicText.transform.localScale;
         Vector3 zoomScale = epicText.transform.localScale * scale;
 
         float elapsed = 0f;
@@ -49,6 +49,6 @@ public class EpicText : MonoBehaviour
         }
 
         // The last frame rarely lands on t=1, so the scale is snapped back to where it started.
-        transform.localScale = startScale;
+        epicText.transform.localScale = startScale;
     }
 }

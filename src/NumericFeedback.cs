@@ -82,7 +82,8 @@ public class NumericFeedback : MonoBehaviour
         numericFeedback.transform.SetParent(parentTrans, false);
         numericFeedback.gameObject.SetActive(true);
         numericFeedback.transform.localPosition = (Vector3)position;
-        // The alpha set by a fade lives on the canvas renderer and is not reset here.
+        // The alpha set by a fade lives on the canvas renderer, so it is reset here.
+        numericFeedback.label.canvasRenderer.SetAlpha(1f);
         numericFeedback.label.color = color;
         numericFeedback.label.text = text;
         numericFeedback.AnimateFeedback(ttl, rise, fade);

@@ -433,8 +433,8 @@ public class SpinnerDialog : MonoBehaviour
 	{
 		float elapsed = 0;
 
-		// The scale eases with smoothstep, t*t*(3-2t), so it starts and ends slowly. The last
-		// frame can end just short of scaleEnd.
+		// The scale eases with smoothstep, t*t*(3-2t), so it starts and ends slowly. t is clamped
+		// to 1, so the last frame lands on scaleEnd.
 		Vector3 vStart = scaleStart * Vector3.one;
 		Vector3 vEnd = scaleEnd * Vector3.one;
 		
@@ -442,7 +442,7 @@ public class SpinnerDialog : MonoBehaviour
 		{
 			elapsed += Time.deltaTime;
 			
-			float t = elapsed / duration;
+			float t = Mathf.Clamp01(elapsed / duration);
 			
 			// https://en.wikipedia.org/wiki/Smoothstep#Variations
 			t = t * t * (3 - 2 * t);
@@ -710,7 +710,7 @@ public class SpinnerDialog : MonoBehaviour
                         motionBlurWheels[i].GetComponent<CanvasGroup>().alpha = Mathf.Lerp(blurAlphas[i], 0, blurT);
                     }
                 }
-                else if (motionBlurActive && !motionBlurEnded && t < .4f)
+                else if (motionBlurActive && !motionBlurEnded)
                 {
                     for (int i = 0; i < motionBlurWheels.Count; i++)
                     {

@@ -2,6 +2,8 @@
 // and thresholds they rest on.
 using System.Collections.Generic;
 using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static GameBoot;
 
@@ -29,6 +31,47 @@ public class MainLoopTests
 			game.Wait(2);
 			Assert.Equal(3, Item("votes"));
 			Assert.Equal(3, Record("num_taps"));
+
+			// A pooled icon that faded out on its last flight flies again at full alpha.
+			game.Tap();
+			ClickIcon icon = Find<ClickIcon>(i => i.gameObject.activeInHierarchy);
+			Assert.Equal(1f, icon.icon.canvasRenderer.GetAlpha());
+			Assert.Equal(1f, icon.label.canvasRenderer.GetAlpha());
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
+	public void TheCrowdIdlesOnStageAndFeedbackTextsShowAndZoomBackInFull()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.StartPastTutorial();
+			game.Wait(3);
+			// Members that walked on while nobody taps play their idle animation.
+			List<AudienceMember> crowd = GameController.instance.activeScene.GetStandingAudienceMembers();
+			Assert.NotEmpty(crowd);
+			foreach (AudienceMember member in crowd)
+				Assert.Equal("Idle", member.spineContainer.GetComponentInChildren<Spine.Unity.SkeletonGraphic>().AnimationState.GetCurrent(0).Animation.Name);
+
+			// A floating number reused after a fading one shows at full alpha.
+			Transform layer = GameController.instance.iconLayer;
+			NumericFeedback first = NumericFeedback.CreateAtPosition(Vector2.zero, "+1", Color.white, 1, 20, true, layer);
+			game.Wait(1.2);
+			NumericFeedback second = NumericFeedback.CreateAtPosition(Vector2.zero, "+2", Color.white, 1, 20, true, layer);
+			Assert.Same(first, second);
+			Assert.Equal(1f, second.label.canvasRenderer.GetAlpha());
+
+			// An epic text zooms the Text it is given, on a child here, and sets it back to its scale.
+			EpicText epic = new GameObject("epic").AddComponent<EpicText>();
+			epic.epicText = new GameObject("label").AddComponent<Text>();
+			epic.epicText.transform.SetParent(epic.transform, false);
+			epic.BeEpic(2f);
+			game.Wait(0.1);
+			Assert.True(epic.epicText.transform.localScale.x > 1.5f);
+			game.Wait(0.3);
+			Assert.Equal(Vector3.one, epic.epicText.transform.localScale);
+			Assert.Equal(Vector3.one, epic.transform.localScale);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}

@@ -89,6 +89,28 @@ public class RetirementAndEndorsementTests
 	}
 
 	[Fact]
+	public void TheOnFireDisplayEndsWithTheRetirementCelebrationAndStartsAgainLater()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.StartPastTutorial();
+			ActiveScene scene = GameController.instance.activeScene;
+			// Tapping for over on_fire_threshold (5) seconds sets the stage on fire.
+			game.Tap(140);
+			Assert.True(scene.onFirePyroBack.gameObject.activeSelf);
+			// The retirement sequence's celebration, started and ended while on fire.
+			scene.RetirementCelebrationStart();
+			game.Wait(1);
+			scene.RetirementCelebrationEnd();
+			Assert.False(scene.onFirePyroBack.gameObject.activeSelf);
+			game.Wait(2);
+			game.Tap(140);
+			Assert.True(scene.onFirePyroBack.gameObject.activeSelf);
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
+	[Fact]
 	public void TheRetirePromptIsLockedBelowTheTapPowerMinimumAndDecliningChangesNothing()
 	{
 		using (GameBoot game = new GameBoot())
