@@ -41,6 +41,12 @@ public class AbilityButton : MonoBehaviour
         }
     }
 
+    private void OnDestroy() {
+        if (ability != null) {
+            ability.OnAbilityComplete -= AbilityComplete;
+        }
+    }
+
     private void Update() {
         if (ability != null) {
             

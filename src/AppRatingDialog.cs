@@ -76,7 +76,13 @@ public class AppRatingDialog : MonoBehaviour {
 
 	public void RejectPressed()
 	{
-		// Every mode's reject path records a decline and closes the dialog.
+		// "Not Really" on the first screen asks for feedback instead; in the other modes a reject
+		// records a decline and closes the dialog.
+		if (DialogMode == AppRatingDialogMode.AppRatingDialogModeInitial) {
+			DialogMode = AppRatingDialogMode.AppRatingDialogModeFeedback;
+			this.UpdateMessaging();
+			return;
+		}
 		Singleton<AppRatingManager>.instance.MarkRatingDeclined ();
 		Destroy (this.gameObject);
 	}

@@ -223,8 +223,11 @@ public class CustomizationManager : Singleton<CustomizationManager> {
 
       for (int i = 0; i < categories.Count; ++i) {
         CatAccessory.AccessoryCategory category = categories[i];
-        // An id that isn't in the catalogue throws KeyNotFoundException here.
-        equippedAccessories[category] = accessories[equipped[category]];
+        // An id that isn't in the catalogue any more is skipped.
+        CatAccessory accessory;
+        if (accessories.TryGetValue(equipped[category], out accessory)) {
+          equippedAccessories[category] = accessory;
+        }
       }
     }
 

@@ -50,6 +50,7 @@ public class EndorsementCell : TableViewCell {
 			costLabel.text = string.Empty;
 			costIcon.enabled = false;
 		} else {
+			costIcon.enabled = true;
 			if (affordable) {
 				actionLabel.text = item.level > 0 ? "UPGRADE" : "BUY";
 				buyButton.interactable = true;

@@ -417,7 +417,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		destination = this.iconLayer.InverseTransformPoint (destination);
 		ClickIcon.capitalDestination = destination;
 
-		originPrestigeTokenPosition = originalGemPosition;
+		originPrestigeTokenPosition = destinationTrans.anchoredPosition;
 		//Move offscreen for now
 		destinationTrans.anchoredPosition = destinationTrans.anchoredPosition + Vector2.left * destinationTrans.rect.width;
 		prestigeTokenWidget.transform.parent.gameObject.SetActive (false);
@@ -2402,10 +2402,11 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public IEnumerator DelayedOfferwallCheck() {
-		// Offerwall credits are checked 5 minutes after it closes. Only one check is scheduled,
-		// because the handle is never cleared.
+		// Offerwall credits are checked 5 minutes after it closes. Only one check is scheduled at a
+		// time; the handle is cleared once it has run, so a later close schedules another.
 		yield return new WaitForSeconds(5 * 60.0f);
 		Singleton<AdManager>.instance.checkForOfferwallCredits();
+		delayedOfferwallCheck = null;
 	}
 
 	public void OfferRedeemed(int amount) {

@@ -55,6 +55,7 @@ public class IdleCurrencyPopup : MonoBehaviour {
     public GameObject sparkleEmitter;
 
     private bool adAvailable;
+    private AdManager.AvailabilityCallback availabilityChanged;
 
     private enum State {
         None,
@@ -77,17 +78,18 @@ public class IdleCurrencyPopup : MonoBehaviour {
         state = adAvailable ? State.AdAvailable : State.Inactive;
         SetActionButtonStatus();
 
-        // The handler is an anonymous delegate that is never removed; once the popup is destroyed
-        // or doubled it does nothing, so the earnings double only once.
-        AdManager.instance.availabilityChangedCallback += delegate (bool available) {
+        // The handler is kept so AcceptClicked can remove it; once the popup is destroyed or
+        // doubled it does nothing, so the earnings double only once.
+        availabilityChanged = delegate (bool available) {
             if (this == null || doubled) return;
             adAvailable = available;
             state = adAvailable ? State.AdAvailable : State.Inactive;
             SetActionButtonStatus();
         };
+        AdManager.instance.availabilityChangedCallback += availabilityChanged;
 
-        // Removed in AcceptClicked before Destroy, so a later back press cannot reach a destroyed
-        // popup.
+        // Both handlers are removed in AcceptClicked before Destroy, so a later back press or
+        // availability change cannot reach a destroyed popup.
         GameController.instance.OnBackButtonPressed += AcceptClicked;
     }
 
@@ -235,6 +237,7 @@ public class IdleCurrencyPopup : MonoBehaviour {
         AudioManager.instance.PlaySound(AudioManager.instance.menuTap);
 
         GameController.instance.OnBackButtonPressed -= AcceptClicked;
+        AdManager.instance.availabilityChangedCallback -= availabilityChanged;
         Destroy(gameObject);
 	}
 

@@ -240,12 +240,15 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
         Singleton<TaskManager>.instance.RemoveListener(this);
         HybridTableviewController.OnIncrementChanged -= SetIncrement;
 
-        // A cell disabled mid animation would be left half faded, so both groups go back to rest
-        // alpha here.
+        // A cell disabled mid animation would be left half faded and locked, since disabling
+        // stops the banner coroutine, so both groups go back to rest alpha and the lock and queue
+        // are cleared here.
         var canvasGroupBanner = payoutContainer.GetComponent<CanvasGroup>();
         var canvasGroupThreshold = thresholdHitContainer.GetComponent<CanvasGroup>();
         canvasGroupBanner.alpha = 1f;
         canvasGroupThreshold.alpha = 0f;
+        thresholdHitLock = false;
+        queuedThresholds.Clear();
 		// The scene stays in sceneCache; it is only hidden and paused so a recycled cell can reuse
 		// it.
 		UnhookInvestmentScene();

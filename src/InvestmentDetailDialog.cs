@@ -66,8 +66,8 @@ public class InvestmentDetailDialog : MonoBehaviour, ITableViewDataSource {
 		nextTierThreshold = null; 
 		
 		int i = 0; 
-		// A task with fewer than 24 thresholds yields fewer than four tiers, while the table
-		// always asks for four rows.
+		// A task with fewer than 24 thresholds yields fewer than four tiers, and the table asks for
+		// only the tiers found.
 		for (int iterating = specialInterval - 1; iterating < task.thresholds.Count; iterating += specialInterval) {
 			ThresholdMultiplier special = task.thresholds[iterating];
 			specialTierThresholds.Add(special);
@@ -152,8 +152,8 @@ public class InvestmentDetailDialog : MonoBehaviour, ITableViewDataSource {
 
 	#region ITableViewDataSource
 	public int GetNumberOfRowsForTableView(TableView tableView) {
-		// Always four rows, one per tier, whatever the number of tiers found.
-		return 4;
+		// One row per tier found, at most four.
+		return Mathf.Min(specialTierThresholds.Count, (int) InvestmentTier.Total);
 	}
 
 	public float GetHeightForRowInTableView(TableView tableView, int row) {
@@ -171,9 +171,8 @@ public class InvestmentDetailDialog : MonoBehaviour, ITableViewDataSource {
 		}
 
 		ThresholdMultiplier threshold = specialTierThresholds[row]; 
-		// The next tier counts as reached too, as do all tiers below it; with Total, all four are
-		// reached.
-		bool reached = row <= (int) nextTier; 
+		// Only the tiers below the next tier are reached; with Total, all four are reached.
+		bool reached = row < (int) nextTier; 
 
 		tierCell.SetTier((InvestmentTier) row);
 		tierCell.SetReached(reached);

@@ -102,6 +102,10 @@ public class NextActiveSkillCell : TableViewCell, ITaskManagerListener
             // 20 gives 0.5.
             this.progressBar.fillAmount = ((float)(_task.Level - level.level)) / ((float)(nextLevel.level - level.level));
             this.nextSkillImage.sprite = Resources.Load<Sprite>(nextLevel.image);
+            // Shown again, as a recycled cell may have hidden them for a maxed task.
+            this.nextSkillImage.enabled = true;
+            this.nextSkillBonusLabel.enabled = true;
+            this.nextCashBonusLabel.enabled = true;
 
             //payout parts
             UpdatePayoutLabels();
@@ -111,7 +115,7 @@ public class NextActiveSkillCell : TableViewCell, ITaskManagerListener
             string str = "";
             this.nextSkillLevelLabel.text = this.nextSkillLevelHeaderLabel.text = str;
             this.nextSkillNameLabel.text = string.Empty;
-            // These are disabled here and never re-enabled in this class.
+            // These are hidden here and shown again once a task has a next level.
             this.nextSkillImage.enabled = false;
             this.nextSkillBonusLabel.enabled = false;
             this.nextCashBonusLabel.enabled = false;

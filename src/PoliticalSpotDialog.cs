@@ -41,6 +41,7 @@ public class PoliticalSpotDialog : MonoBehaviour
     private List<double> bonusValues;
 
     private bool adAvailable;
+    private AdManager.AvailabilityCallback availabilityChanged;
     private int adsWatched;
     private State state;
 
@@ -62,12 +63,18 @@ public class PoliticalSpotDialog : MonoBehaviour
             Reset();
         }
         SetActionButtonStatus();
-        // This handler is added on every Start and never removed.
-        Singleton<AdManager>.instance.availabilityChangedCallback += (bool available) =>
+        // This handler is kept so OnDestroy can remove it.
+        availabilityChanged = (bool available) =>
         {
             adAvailable = available;
             SetActionButtonStatus();
         };
+        Singleton<AdManager>.instance.availabilityChangedCallback += availabilityChanged;
+    }
+
+    void OnDestroy()
+    {
+        Singleton<AdManager>.instance.availabilityChangedCallback -= availabilityChanged;
     }
 
     public void Reset()

@@ -323,8 +323,8 @@ public class StaffPromotionDialog : MonoBehaviour
             // Tiers are shown 1-based: index 0 reads "Tier 1" to "Tier 2".
             detailTierLowLabel.text = string.Format("Tier {0}", (tier + 1));
             detailTierHighLabel.text = string.Format("Tier {0}", (tier + 2));
-            // Progress text and bar update only while a higher tier exists, e.g. 6 of 10 gives
-            // "6/10" and a fill of 0.6.
+            // Progress text and bar show the way to a higher tier while one exists, e.g. 6 of 10
+            // gives "6/10" and a fill of 0.6; maxed out, the bar is full.
             if (tier < GildManager.instance.GildTierThresholds.Count)
             {
                 // Set progress for tier label
@@ -336,6 +336,7 @@ public class StaffPromotionDialog : MonoBehaviour
             else
             {
                 detailTierProgressLabel.text = "Maxed Out!";
+                detailTierBar.fillAmount = 1f;
             }
 
             // Staff bonus label

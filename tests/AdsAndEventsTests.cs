@@ -331,6 +331,12 @@ public class AdsAndEventsTests
 			Assert.Contains("[Supersonic] offerwall shown", game.Log);
 			game.Wait(301);
 			Assert.Equal(gems, Item("gem"));
+			// The credit check ran five minutes after the close; a second close schedules another.
+			Assert.Equal("null", game.Run("get GameController.delayedOfferwallCheck"));
+			cell.openButton.onClick.Invoke();
+			Assert.NotEqual("null", game.Run("get GameController.delayedOfferwallCheck"));
+			game.Wait(301);
+			Assert.Equal("null", game.Run("get GameController.delayedOfferwallCheck"));
 			Assert.DoesNotContain("Exception:", game.Log);
 
 		}

@@ -315,6 +315,11 @@ public class CatCustomizationTests
 			Assert.Equal(1, CustomizationManager.instance.NumberOfUnlockedAccessoriesInCategory(Head));
 			OpenCatScreen(game, -1, true);
 			Assert.Equal(new[] { false, true, false, false, false }, TabBadges());
+
+			// An outfit naming a hat gone from the catalogue goes on without it, the default skin on the stage cat.
+			CustomizationManager.instance.SetEquippedAccessories(new System.Collections.Generic.Dictionary<CatAccessory.AccessoryCategory, string> { { Head, "retired-hat" } });
+			Assert.Null(Worn(Head));
+			Assert.Equal("short-white", Stage());
 		}
 	}
 }

@@ -129,6 +129,7 @@ public class IdleEarningsTests
 			game.Wait(2);
 			Assert.Null(Shown());
 			Assert.Equal(gained, Item("coin"));
+			Assert.DoesNotContain(AdManager.instance.availabilityChangedCallback.GetInvocationList(), d => d.Target == (object)popup);
 			game.Run("key Escape");
 			game.Run("call AdManager.SimulateAdAvailablitity true");
 			game.Wait(1);

@@ -84,6 +84,32 @@ public class MainLoopTests
 		}
 	}
 
+	// A staff row shows a threshold's banner as the level reaches it, also after the tab was left mid banner.
+	[Fact]
+	public void StaffThresholdBannersShowAgainAfterTheTabIsLeftMidBanner()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			game.StartPastTutorial();
+			InventoryManager.instance.ChangeInventory("coin", 1e9);
+			PassiveTask intern = TaskManager.instance.GetPassiveTaskByName("intern");
+			UnityEngine.CanvasGroup banner = null;
+			foreach (int level in new[] { 25, 50 })
+			{
+				game.Run("call BottomMenu.TabClicked Staff");
+				game.Wait(0.3);
+				InvestmentCell cell = Find<InvestmentCell>(c => c.isActiveAndEnabled && c.task == intern);
+				banner = cell.thresholdHitContainer.GetComponent<UnityEngine.CanvasGroup>();
+				TaskManager.instance.PurchaseMultiplePassiveUpgrades(intern, level - intern.Level);
+				game.Wait(0.5);
+				Assert.Equal(1f, banner.alpha);
+				game.Run("call BottomMenu.TabClicked Shop");
+				game.Wait(0.3);
+			}
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
 	[Fact]
 	public void TapPowerUpgradeRaisesVotesPerTapAndTheTitleChangesAtItsLevel()
 	{

@@ -307,6 +307,9 @@ public class SettingsAndSystemTests
 			Assert.True(rating.CanShowPrompt());
 			game.Run("call GameController.PresentAppRatingPrompt");
 			Assert.False(rating.CanShowPrompt());
+			// "Not Really" asks for feedback; "No" there declines.
+			game.Run("call AppRatingDialog.RejectPressed");
+			Assert.Equal("FEEDBACK", game.Run("get AppRatingDialog.HeadlineLabel"));
 			game.Run("call AppRatingDialog.RejectPressed");
 			game.Wait(0.1);
 			Assert.Equal("(none)", game.Run("list AppRatingDialog"));

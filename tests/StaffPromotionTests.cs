@@ -137,6 +137,17 @@ public class StaffPromotionTests
 			Assert.False(dialog.gameObject.activeSelf);
 			game.Wait(0.1);
 			Assert.Null(dialog.sceneContainer.GetComponentInChildren<InvestmentScene>(true));
+
+			// A task with 12 thresholds has two tiers, and the table lists just those.
+			PassiveTask small = new PassiveTask("small", "Small", 1, 10);
+			for (int level = 10; level <= 120; level += 10)
+				small.AddCooldownThreshold(level, 0.5);
+			small.SortThresholds();
+			GameController.instance.PresentInvestmentDetail(small);
+			game.Wait(0.1);
+			Assert.Equal("Silver", ((TierThresholdCell)dialog.tierTableView.GetCellAtRow(1)).tierNameLabel.text);
+			Assert.Null(dialog.tierTableView.GetCellAtRow(2));
+			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 

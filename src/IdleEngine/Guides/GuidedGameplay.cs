@@ -47,7 +47,7 @@ namespace IdleEngine.Guides {
                 return false;
             }
 
-            // Loads with no saved value return 0 from PlayerPrefs.GetInt, not -1.
+            // -1 (nothing saved yet, or after Reset) starts at the first step.
             if ( _currentStepIndex == -1 ) {
                 _currentStepIndex = 0;
             }
@@ -95,7 +95,7 @@ namespace IdleEngine.Guides {
 
         public virtual void LoadCurrentStep () {
             // The key must stay equal to the one in SaveCurrentStep, or saved progress is lost.
-            _currentStepIndex = PlayerPrefs.GetInt( this.GetType().Name + "Step" );
+            _currentStepIndex = PlayerPrefs.GetInt( this.GetType().Name + "Step", -1 );
         }
 
         public virtual void SaveCurrentStep () {
@@ -162,6 +162,7 @@ namespace IdleEngine.Guides {
                 if ( lastStep.Teardown() ) {
                     _lastPerform = PerformStepMode.Teardown;
                 }
+                _lastStepIndex = -1;
             }
 
             if ( _currentStepIndex >= _steps.Count ) {
