@@ -766,10 +766,14 @@ public class BackendManager : Singleton<BackendManager>
 		for (int i=0, icount=csvKeyList.Count; i<icount;i++) {
 			string csv = csvKeyList[i];
 			string exp = csvToExpMap[csv];
-			// A stored group keeps the player in the same test group across launches; only the
-			// first manifest seen for an experiment assigns one.
+			// A stored group keeps the player in the same test group across launches; one is
+			// assigned by the first manifest seen for an experiment, or again when the manifest no
+			// longer lists the stored group for this csv.
 			string group = PlayerPrefs.GetString("experiment-" + exp + "-group", null);
-			if (group == null || group.Length == 0)
+			// This mapping and "experiment_csvs" below let LoadExpDataFromPrefs rebuild the
+			// maps when the manifest cannot be downloaded.
+			PlayerPrefs.SetString("csv-" + csv + "-experiment", exp);
+			if (group == null || group.Length == 0 || !csvAndGroupToLinkMap.ContainsKey(csv + "_" + group))
 			{
 				List<string> groupBag = expToGroupBagMap[exp];
 				// The bag holds each group once per unit of weight, so after a shuffle the first
@@ -778,9 +782,6 @@ public class BackendManager : Singleton<BackendManager>
 				groupBag.Shuffle();
 				group = groupBag[0];
 				PlayerPrefs.SetString("experiment-" + exp + "-group", group);
-				// This mapping and "experiment_csvs" below let LoadExpDataFromPrefs rebuild the
-				// maps when the manifest cannot be downloaded.
-				PlayerPrefs.SetString("csv-" + csv + "-experiment", exp);
 				PlayerPrefs.Save();
 				Debug.Log("Experiment " + exp + " not found in Prefs, randomly assigning to " + group);
 			}
@@ -789,7 +790,6 @@ public class BackendManager : Singleton<BackendManager>
 				Debug.Log("Experiment " + exp + " found in Prefs, assigned to " + group);
 			}
 
-			// Throws if the stored group no longer appears in the manifest for this csv.
 			string link  = csvAndGroupToLinkMap[csv + "_" + group];
 
 			urlList.Add(link); 
@@ -937,11 +937,10 @@ public class BackendManager : Singleton<BackendManager>
 			
 			if (deletePreviousVersions && files.Length > 0)
 			{
-				string[] allFiles = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, filename + "*");
+				string[] allFiles = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, partialFilename + "*");
 				
-				// Loops over the count of the versioned matches but indexes the broader prefix
-				// listing, so these must line up; every file sharing the bare name prefix other
-				// than the newest versioned one is a candidate for deletion.
+				// The same listing as files (this scope, schema and group), so every version but
+				// the newest is deleted and other configs and groups are left alone.
 				for (int i=0, icount=files.Length; i<icount; ++i)
 				{
 					if (allFiles[i] != filenameToUse)
@@ -973,7 +972,7 @@ public class BackendManager : Singleton<BackendManager>
 			
 			if (deletePreviousVersions && files.Length > 0)
 			{
-				string[] allFiles = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, bundle + "*");
+				string[] allFiles = Directory.GetFiles(Application.persistentDataPath + Path.DirectorySeparatorChar, partialBundle + "*");
 				
 				for (int i=0, icount=files.Length; i<icount; ++i)
 				{

@@ -457,9 +457,10 @@ public class SaveState
 		if(jsonDict.TryGetValue("live_events", out userDataRecord))
 		{
 			Object leDataObj;
-			if(PlayFab.SimpleJson.TryDeserializeObject(userDataRecord.Value, out leDataObj))
+			if(PlayFab.SimpleJson.TryDeserializeObject(userDataRecord.Value, out leDataObj) && leDataObj != null)
 			{
-				// Copied into a new Dictionary so the field has the declared concrete type.
+				// Copied into a new Dictionary so the field has the declared concrete type. A save
+				// made while logged out holds null here and leaves the field as it is.
 				this.liveEventData = new Dictionary<string, object>(leDataObj as IDictionary<string, object>);
 			}
 		}

@@ -186,7 +186,8 @@ public class SaveTests
 			InventoryManager.instance.ChangeInventory("gem", 5);
 			SaveManager.instance.SaveGame();
 			game.Wait(0.2);
-			PushCloud(game, 9, 1);
+			// A newer cloud save made while logged out, so without live events.
+			PushCloud(game, 9, 1, new Dictionary<string, string> { { "live_events", "null" } });
 			Assert.Equal("cloud", Load(game));
 			Assert.Equal(9, Item("gem"));
 

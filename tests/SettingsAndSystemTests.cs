@@ -2,6 +2,7 @@
 // notifications, the version gate and platform-account prompt, and remote configuration, played through the host.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using IdleEngine;
@@ -423,13 +424,26 @@ public class SettingsAndSystemTests
 	[Fact]
 	public void RemoteConfigAssignsGroupsDownloadsTablesAndBundles()
 	{
-		using (Start game = new Start(null, folder => Www(folder, 1, 0)))
+		string data = null;
+		using (Start game = new Start(null, folder =>
+		{
+			Www(folder, 1, 0);
+			// On the device from before: older downloads of the table and the bundle, the other group's table, another bundle.
+			data = Path.Combine(folder, "data");
+			foreach (string old in new[] { "tasks-production-11-staff-a-0.csv", "stages-production-10-Android-0.unity3d", "stagesnight-production-10-Android.unity3d" })
+				File.WriteAllText(Path.Combine(data, old), "old");
+			File.Copy(Path.Combine(folder, "www", "tasks-production-11-staff-b.csv"), Path.Combine(data, "tasks-production-11-staff-b.csv"));
+		}))
 		{
 			Assert.True(game.Ready);
 			Assert.Equal("a", PlayerPrefs.GetString("experiment-staff-group"));
 			Assert.Equal("Intern a", Intern());
 			Assert.Equal("stages-production-10-Android.unity3d/stage-school", game.Run("get GameController.activeScene.stage.sprite.name"));
-			Assert.False(File.Exists(Path.Combine(game.Folder, "data", "tasks-production-11-staff-b.csv")));
+			Assert.DoesNotContain("Downloading tasks-production-11-staff-b.csv", game.Log);
+			// Only the older versions of what was downloaded are gone.
+			Assert.Equal(new[] { "assets-production-11-2.csv", "stages-production-10-Android.unity3d", "stagesnight-production-10-Android.unity3d",
+				"tasks-production-11-staff-a.csv", "tasks-production-11-staff-b.csv" },
+				Directory.GetFiles(data, "*-production-*").Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
 
 			// The next start keeps the group though the weights changed, and needs no download.
 			game.Run("quit");
@@ -438,6 +452,15 @@ public class SettingsAndSystemTests
 			Assert.True(game.Host.Boot());
 			Assert.Contains("Experiment staff found in Prefs, assigned to a", game.Log);
 			Assert.Equal("Intern a", Intern());
+
+			// A manifest without the stored group: the next start assigns the player another.
+			game.Run("quit");
+			Player.Reset();
+			string manifest = Path.Combine(game.Folder, "www", "manifest-production-11.csv");
+			File.WriteAllLines(manifest, File.ReadAllLines(manifest).Where(line => !line.Contains(",staff,a,")));
+			Assert.True(game.Host.Boot());
+			Assert.Equal("b", PlayerPrefs.GetString("experiment-staff-group"));
+			Assert.Equal("Intern b", Intern());
 		}
 	}
 
