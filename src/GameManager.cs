@@ -1560,7 +1560,7 @@ public class GameManager : Singleton<GameManager> {
 
 		// Give the cat a random name and slogan
 		info["name"] =  GenerateRandomName();
-		info["slogan"] = CatCustomizationWidget.randomSlogans[UnityEngine.Random.Range (0, CatCustomizationWidget.randomSlogans.Count - 1)];
+		info["slogan"] = CatCustomizationWidget.randomSlogans[UnityEngine.Random.Range (0, CatCustomizationWidget.randomSlogans.Count)];
 
 		// Give the cat a random office
 		info["office"] = _electionLevels[UnityEngine.Random.Range (0, _electionLevels.Count - 1)].name;

@@ -78,7 +78,8 @@ public class JoinLiveEventDialog : MonoBehaviour {
                        // PlayerPrestiged continues the join.
                        isJoining = true;
                        // The dialog hides during the prestige flow and is shown again in
-                       // PlayerPrestiged.
+                       // PlayerPrestiged, which subscribes the back button again.
+                       GameController.instance.OnBackButtonPressed -= CloseButtonPressed;
                        gameObject.SetActive(false);
                        GameController.instance.ShowPrestigePrompt(false);
                    }
@@ -108,6 +109,7 @@ public class JoinLiveEventDialog : MonoBehaviour {
                 } else {
                     GameController.instance.liveEventsDialog.gameObject.SetActive(true);
                     GameController.instance.liveEventsDialog.SetLiveEvent(liveEvent);
+                    GameController.instance.OnBackButtonPressed -= CloseButtonPressed;
                     gameObject.SetActive(false);
                 }
 

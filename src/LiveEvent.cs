@@ -139,8 +139,8 @@ public class LiveEvent
 				++j;
 			}
 
-			// Without a RandomPlayerCreator a null entry is still added, so the board can hold
-			// null rows.
+			// Without a RandomPlayerCreator no new bot is made, so the board may hold fewer than
+			// 100 rows.
 			if(entry == null && Singleton<LiveEventsManager>.instance.RandomPlayerCreator != null)
 			{
 				entry = new LiveEventEntry();
@@ -150,7 +150,8 @@ public class LiveEvent
 				entry.score = UnityEngine.Random.Range(0, this.maxBotScore);
 			}
 
-            entryList.Add(entry);
+			if(entry != null)
+			{ entryList.Add(entry); }
 		}
 
 		this.leaderboard = entryList;

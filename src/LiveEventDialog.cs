@@ -118,6 +118,9 @@ public class LiveEventDialog : MonoBehaviour {
         for (int i = liveEvent.rewardTiers.Count - 1, j = 0; i >= 0 || j < tierCells.Length; i--, j++) {
             if (j >= liveEvent.rewardTiers.Count) {
                 // Index j is compared with the tier count because cells past that count are extra.
+                // Hidden at once, since Destroy waits for the frame's end and UpdateRewardView
+                // below counts the shown cells.
+                tierCells[j].gameObject.SetActive(false);
                 Destroy(tierCells[j].gameObject);
             } else if (j >= tierCells.Length) {
                 LiveEventTierCell tierCell = Instantiate(tierCellPrefab);

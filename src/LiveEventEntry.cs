@@ -60,9 +60,9 @@ public class LiveEventEntry
 		var dict = new Dictionary<string, object>();
 
 		dict[kScore] = score;
-		// Saved as a map rather than the incoming array form. tags must not be null, because the
-		// copy constructor throws on null.
-		dict[kTags] = new Dictionary<string, string>(tags);
+		// Saved as a map rather than the incoming array form; an entry that never got tags saves
+		// an empty map.
+		dict[kTags] = tags == null ? new Dictionary<string, string>() : new Dictionary<string, string>(tags);
 		dict["playerId"] = playerId;
 
 		return dict;

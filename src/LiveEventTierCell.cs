@@ -34,7 +34,8 @@ public class LiveEventTierCell : MonoBehaviour {
         }
 
         // Rewards beyond the number of labels are not shown; extra labels are hidden.
-        List<string> rewardKeys = new List<string>(rewardTier.rewards.Keys);
+        // A tier without rewards shows no labels.
+        List<string> rewardKeys = rewardTier.rewards == null ? new List<string>() : new List<string>(rewardTier.rewards.Keys);
         for (int i = 0; i < rewardLabels.Count; i++) {
             IconLabel label = rewardLabels[i];
             if (i < rewardKeys.Count) {

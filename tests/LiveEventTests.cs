@@ -2,6 +2,7 @@
 // a first retirement, the join dialog and joining through a retirement, the score from rallies and elections reported
 // to the group, the event screen, and collecting the tier's reward once; then the rules they rest on.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine.UI;
 using Xunit;
@@ -62,10 +63,27 @@ public class LiveEventTests
 		return view.content.GetComponentsInChildren<LiveEventTierCell>().Select(c => c.nameText.text + " " + c.thresholdText.text + " " + string.Join("+", c.rewardLabels.Where(l => l.gameObject.activeSelf).Select(l => l.text.text))).ToArray();
 	}
 
+	// A boot on the stand-in's title data with the last tiers' rewards left out, as a tier may have none.
+	static GameBoot BootWithoutLastTierRewards()
+	{
+		string folder = NewFolder(), title = Path.Combine(folder, "title.json");
+		Directory.CreateDirectory(folder);
+		File.WriteAllText(title, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PlayFab", "TitleData.json")).Replace(", \"r\": { \"event_point\": 5 }", ""));
+		Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_TITLEDATA", title);
+		try
+		{
+			return new GameBoot(folder);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("PLAYFAB_STANDIN_TITLEDATA", null);
+		}
+	}
+
 	[Fact]
 	public void AfterAFirstRetirementTheButtonOffersTheEventAndJoiningTakesARetirement()
 	{
-		using (GameBoot game = new GameBoot())
+		using (GameBoot game = BootWithoutLastTierRewards())
 		{
 			NewCat(game, "Ada");
 			game.Wait(1.5);
@@ -81,7 +99,7 @@ public class LiveEventTests
 			Assert.Equal("Elections = <color=#F7B003FF>10pts</color>", join.electionText.text);
 			int hours = (int)Math.Floor((new DateTime(2080, 12, 31, 23, 59, 59, DateTimeKind.Utc) - DateTime.UtcNow).TotalHours);
 			Assert.Matches("^" + hours + ":[0-5][0-9]:[0-5][0-9] Left to Join$", join.dateText.text);
-			Assert.Equal(new[] { "Gold 1 - 3 50+10", "Silver 4 - 10 25+5", "Bronze 11 - 50 10", "Participant 51 - 100 5" }, Tiers(join.tableview));
+			Assert.Equal(new[] { "Gold 1 - 3 50+10", "Silver 4 - 10 25+5", "Bronze 11 - 50 10", "Participant 51 - 100 " }, Tiers(join.tableview));
 
 			join.JoinButtonPressed();
 			game.Wait(0.2);
