@@ -69,9 +69,9 @@ public class FriendDialog : MonoBehaviour, ITableViewDataSource
             cell.senderText.text = nameText.text;
         }
 
-        // Throws if the stored date cannot be parsed. "g" gives a short date and time in the
-        // current culture.
-        cell.dateText.text = DateTime.Parse(message.date).ToString("g");
+        // The date parsed when the message was read (MinValue when missing or unparsable), in
+        // local time. "g" gives a short date and time in the current culture.
+        cell.dateText.text = message.dateTime.ToLocalTime().ToString("g");
         cell.chatText.text = message.message;
 
         return cell;

@@ -474,6 +474,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         inviteButton.interactable = false;
         friendCodeInput.interactable = false;
         friendCodeDialog.SetActive(false);
+        Singleton<GameController>.instance.OnBackButtonPressed -= CloseFriendCodeDialogClicked;
         ShowToaster("Friend request sent");
         Singleton<FriendManager>.instance.AddFriendByFriendCode(friendCode, (string errString) => {
             inviting = false;
@@ -500,6 +501,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
         UniClipboard.SetText(Singleton<FriendManager>.instance.friendCode);
         shareFriendCodeDialog.SetActive(false);
+        Singleton<GameController>.instance.OnBackButtonPressed -= CloseShareFriendCodeDialogClicked;
         ShowToaster("Friend code copied");
     }
 
@@ -520,6 +522,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
                 {
                     ShowToaster("Friend code shared");
                     shareFriendCodeDialog.SetActive(false);
+                    Singleton<GameController>.instance.OnBackButtonPressed -= CloseShareFriendCodeDialogClicked;
                 }
             });
     }

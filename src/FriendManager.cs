@@ -768,13 +768,13 @@ public class FriendManager : Singleton<FriendManager> {
                 Debug.Log("findFacebookFriends returned from server: " + PlayFab.SimpleJson.SerializeObject(csResult.FunctionResult));
             }
 
-            // If FunctionResult is null, the cast gives null and TryGetValue below throws.
+            // If FunctionResult is null, the cast gives null and the friends are added without tags.
             var suggestedFriendData = (PlayFab.JsonObject)csResult.FunctionResult;
             for (var i = 0; i < suggestedFriends.Count; i++) {
                 var friend = suggestedFriends[i];
                 // Process all the tags we got back from this API
                 object json;
-                if (suggestedFriendData.TryGetValue(friend.friendId, out json)) {
+                if (suggestedFriendData != null && suggestedFriendData.TryGetValue(friend.friendId, out json)) {
                     var taglist = (json as PlayFab.JsonObject)["t"] as PlayFab.JsonArray;
                     for (var j = 0; j < taglist.Count; j++) {
                         friend.SetTag(taglist[j] as string);
@@ -1799,13 +1799,16 @@ public class FriendManager : Singleton<FriendManager> {
                 // The cache file is written before the sprite is set, so later runs load it from
                 // disk.
                 System.IO.File.WriteAllBytes(Application.persistentDataPath + "/" + "facebook_photos/" + friend.friendId, www.bytes);
-                friend.profilePhoto = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+                // Each read of www.texture makes a new texture, so it is read once.
+                var texture = www.texture;
+                friend.profilePhoto = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 // The event fires only for friends still in allFriends, since suggestions or
                 // removed friends may not be present.
                 if (OnFriendInfoUpdated != null && allFriends.ContainsKey(friend.friendId)) {
                     OnFriendInfoUpdated(friend.friendId);
                 }
             }
+            www.Dispose();
 
             filesRemaining--;
             Debug.Log("Finished downloading " + url + ". " + filesRemaining + " files left");

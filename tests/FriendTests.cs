@@ -241,6 +241,10 @@ public class FriendTests
 				game.Wait(0.5);
 				Assert.Equal(new[] { "Me", "Vote for me!" }, Bubble(chat));
 				Assert.Equal("", chat.chatText.text);
+				// A stored message without a date is shown too.
+				chat.friendData.chats.Insert(0, new FriendChatMessage(new PlayFab.JsonObject { { "s", "i" }, { "m", "Hi" }, { "d", null } }));
+				chat.tableview.ReloadData();
+				Assert.Equal(new[] { "Bo", "Hi" }, Bubble(chat));
 			});
 			GameBoot.Session(folder, "Bo", game =>
 			{

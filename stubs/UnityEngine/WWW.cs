@@ -64,5 +64,8 @@ namespace UnityEngine
 				return t;
 			}
 		}
+
+		// Nothing native is held here.
+		public void Dispose() { }
 	}
 }
