@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using System;
 
 /// <summary>
@@ -60,9 +61,9 @@ public class Ability
 									  lineDict["name"],
 									  lineDict["upgrade_currency"],
 									  int.Parse(lineDict["unlock_level"]),
-									  double.Parse(lineDict["cooldown"]),
-									  double.Parse(lineDict["base_upgrade_cost"]),
-									  double.Parse(lineDict["upgrade_exponent"]),
+									  double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),
+									  double.Parse(lineDict["base_upgrade_cost"], CultureInfo.InvariantCulture),
+									  double.Parse(lineDict["upgrade_exponent"], CultureInfo.InvariantCulture),
 									  int.Parse(lineDict["max_level"]));
 		return ability;
 	}

@@ -27,7 +27,7 @@ public class ActiveTask : Task
     public ActiveTask(ActiveTask oldTask)
         : base(oldTask.identifier, oldTask.displayName, oldTask.baseValue, oldTask.baseCost, oldTask.baseCooldown, oldTask.baseValueExponent, oldTask.baseCostExponent, oldTask.baseValueCurrency, oldTask.baseCostCurrency, oldTask.image, oldTask.description)
     {
-
+        SetIndex(1);
     }
 
     public override double ValueForLevel(int level)

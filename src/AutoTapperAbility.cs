@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 
 /// <summary>
@@ -80,16 +81,16 @@ public class AutoTapperAbility : Ability
 
 	public new static Ability AbilityFromDictionary(Dictionary<string, string> lineDict)
 	{
-		AutoTapperAbility ability = new AutoTapperAbility(double.Parse(lineDict["duration"]),
-														  double.Parse(lineDict["base_rate"]),
-														  double.Parse(lineDict["rate_increment"]),
+		AutoTapperAbility ability = new AutoTapperAbility(double.Parse(lineDict["duration"], CultureInfo.InvariantCulture),
+														  double.Parse(lineDict["base_rate"], CultureInfo.InvariantCulture),
+														  double.Parse(lineDict["rate_increment"], CultureInfo.InvariantCulture),
 														  lineDict["identifier"],
 														  lineDict["name"],
 														  lineDict["upgrade_currency"],
 														  int.Parse(lineDict["unlock_level"]),
-														  double.Parse(lineDict["cooldown"]),
-														  double.Parse(lineDict["base_upgrade_cost"]),
-														  double.Parse(lineDict["upgrade_exponent"]),
+														  double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),
+														  double.Parse(lineDict["base_upgrade_cost"], CultureInfo.InvariantCulture),
+														  double.Parse(lineDict["upgrade_exponent"], CultureInfo.InvariantCulture),
 														  int.Parse(lineDict["max_level"]));
 		return ability;
 	}

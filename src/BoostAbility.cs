@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -42,7 +43,7 @@ public class BoostAbility : Ability
 		string[] multipliersUnparsed = lineDict["multiplier_increments"].Split(',');
 		for (int i = 0; i < multipliersUnparsed.Length; i++)
 		{
-			multipliers.Add(Double.Parse(multipliersUnparsed[i]));
+			multipliers.Add(Double.Parse(multipliersUnparsed[i], CultureInfo.InvariantCulture));
 		}
 
 		// Reads boost0., boost1., and so on. Scanning stops at the first missing or empty type, so
@@ -58,9 +59,9 @@ public class BoostAbility : Ability
 													 lineDict["name"],
 													 lineDict["upgrade_currency"],
 													 int.Parse(lineDict["unlock_level"]),
-													 double.Parse(lineDict["cooldown"]),
-													 double.Parse(lineDict["base_upgrade_cost"]),
-													 double.Parse(lineDict["upgrade_exponent"]),
+													 double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),
+													 double.Parse(lineDict["base_upgrade_cost"], CultureInfo.InvariantCulture),
+													 double.Parse(lineDict["upgrade_exponent"], CultureInfo.InvariantCulture),
 													 int.Parse(lineDict["max_level"]),
 													 lineDict["description"],
 													 lineDict["next_description"]);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,9 +64,9 @@ public class BoostManager : Singleton<BoostManager>
             baseConstants[lineDict["identifier"]] = new Constant(
                 lineDict["identifier"],
                 lineDict["description"],
-                double.Parse(lineDict["default_value"]),
-                double.Parse(lineDict["min_value"]),
-                double.Parse(lineDict["max_value"]),
+                double.Parse(lineDict["default_value"], CultureInfo.InvariantCulture),
+                double.Parse(lineDict["min_value"], CultureInfo.InvariantCulture),
+                double.Parse(lineDict["max_value"], CultureInfo.InvariantCulture),
                 lineDict["display_description"]);
         });
     }
@@ -178,37 +179,37 @@ public class BoostManager : Singleton<BoostManager>
         string type = dict[prefix + "type"];
         if (type == "FiniteBoost") {
             return new FiniteBoost(
-                double.Parse(dict[prefix + "multiplier"]),
+                double.Parse(dict[prefix + "multiplier"], CultureInfo.InvariantCulture),
                 dict[prefix + "currency"],
-                float.Parse(dict[prefix + "duration"]),
+                float.Parse(dict[prefix + "duration"], CultureInfo.InvariantCulture),
                 bool.Parse(dict[prefix + "global"])
             );
         } else if (type == "InstantBoost") {
             return new InstantBoost(
-                double.Parse(dict[prefix + "multiplier"]),
+                double.Parse(dict[prefix + "multiplier"], CultureInfo.InvariantCulture),
                 dict[prefix + "currency"]
             );
         } else if (type == "DiscreteBoost") {
             return new DiscreteBoost(
-                double.Parse(dict[prefix + "multiplier"]),
+                double.Parse(dict[prefix + "multiplier"], CultureInfo.InvariantCulture),
                 dict[prefix + "currency"]
             );
         } else if (type == "IndefiniteBoost") {
             return new IndefiniteBoost(
-                double.Parse(dict[prefix + "multiplier"]),
+                double.Parse(dict[prefix + "multiplier"], CultureInfo.InvariantCulture),
                 dict[prefix + "identifier"],
                 dict[prefix + "currency"]
             );
         } else if (type == "ConstantBoost") {
             return new ConstantBoost(
-                double.Parse(dict[prefix + "multiplier"]),
+                double.Parse(dict[prefix + "multiplier"], CultureInfo.InvariantCulture),
                 dict[prefix + "identifier"],
                 dict[prefix + "constant"],
-                float.Parse(dict[prefix + "duration"])
+                float.Parse(dict[prefix + "duration"], CultureInfo.InvariantCulture)
             );
         } else {
             Debug.Log("WARNING: Unknown Boost type for prefix " + prefix + ": " + type);
-            Debug.Log("Keys: " + dict.Keys);
+            Debug.Log("Keys: " + string.Join(", ", dict.Keys));
             return null;
         }
     }
@@ -371,8 +372,10 @@ public class BoostManager : Singleton<BoostManager>
             yield return new WaitForSeconds(updateInterval);
         }
 
-        // Unpack
-        DeactivateBoost(boost.multiplier, applicableTasks, multiplierDict);
+        // Unpack, unless a load of saved boosts has dropped it and rebuilt the sums without it
+        if (runningFiniteBoosts.Contains(boost)) {
+            DeactivateBoost(boost.multiplier, applicableTasks, multiplierDict);
+        }
 
         runningFiniteBoosts.Remove(boost);
         // Restores the full duration so the same object can be run again.
@@ -500,7 +503,13 @@ public class BoostManager : Singleton<BoostManager>
         List<ConstantBoost> constantBoosts = new List<ConstantBoost>(activeConstantBoosts);
         foreach (ConstantBoost boost in constantBoosts) {
             if (boost.clearOnPrestige || includePersistentBoosts) {
-                RemoveConstantBoost(boost.identifier);
+                // An unnamed boost goes alone; removal by a null name would take every unnamed one.
+                if (boost.identifier != null) {
+                    RemoveConstantBoost(boost.identifier);
+                } else {
+                    activeConstantBoosts.Remove(boost);
+                    RefreshConstants();
+                }
             }
         }
 
@@ -536,7 +545,7 @@ public class BoostManager : Singleton<BoostManager>
     }
 
     /// <summary>
-    /// Clears all boost lists and sums, then re-runs each saved boost.
+    /// Clears all boost lists, names and sums, then re-runs each saved boost.
     /// </summary>
     public void LoadSavedBoosts(List<Boost> boosts) {
         runningIndefiniteBoosts.Clear();
@@ -547,6 +556,7 @@ public class BoostManager : Singleton<BoostManager>
 
         multiplierPerTaskID.Clear();
         activeConstantBoosts.Clear();
+        runningBoostNames.Clear();
 
         for (int i=0; i < boosts.Count; ++i) {
             Boost boost = boosts[i];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CampaignManagerAbility : BoostAbility
@@ -39,7 +40,7 @@ public class CampaignManagerAbility : BoostAbility
         string[] incrementsData = lineDict["multiplier_increments"].Split(',');
         for (int i = 0; i < incrementsData.Length; i++)
         {
-            multiplierIncrements.Add(double.Parse(incrementsData[i]));
+            multiplierIncrements.Add(double.Parse(incrementsData[i], CultureInfo.InvariantCulture));
         }
         
         // boosts
@@ -50,7 +51,7 @@ public class CampaignManagerAbility : BoostAbility
             boostID++;
         }
         
-        CampaignManagerAbility campaignManagerAbility = new CampaignManagerAbility(boosts, multiplierIncrements, lineDict["identifier"], lineDict["name"], lineDict["upgrade_currency"], int.Parse(lineDict["unlock_level"]), double.Parse(lineDict["cooldown"]), double.Parse(lineDict["base_upgrade_cost"]), double.Parse(lineDict["upgrade_exponent"]), int.Parse(lineDict["max_level"]), lineDict["description"], lineDict["next_description"]);
+        CampaignManagerAbility campaignManagerAbility = new CampaignManagerAbility(boosts, multiplierIncrements, lineDict["identifier"], lineDict["name"], lineDict["upgrade_currency"], int.Parse(lineDict["unlock_level"]), double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture), double.Parse(lineDict["base_upgrade_cost"], CultureInfo.InvariantCulture), double.Parse(lineDict["upgrade_exponent"], CultureInfo.InvariantCulture), int.Parse(lineDict["max_level"]), lineDict["description"], lineDict["next_description"]);
         return campaignManagerAbility;
     }
 }

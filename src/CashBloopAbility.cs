@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CashBloopAbility : BoostAbility
@@ -40,7 +41,7 @@ public class CashBloopAbility : BoostAbility
         string[] incrementsData = lineDict["multiplier_increments"].Split(',');
         for (int i = 0; i < incrementsData.Length; i++)
         {
-            multiplierIncrements.Add(double.Parse(incrementsData[i]));
+            multiplierIncrements.Add(double.Parse(incrementsData[i], CultureInfo.InvariantCulture));
         }
         
         // boosts
@@ -51,7 +52,7 @@ public class CashBloopAbility : BoostAbility
             boostID++;
         }
         
-        CashBloopAbility cashBloopAbility = new CashBloopAbility(boosts, multiplierIncrements, lineDict["identifier"], lineDict["name"], lineDict["upgrade_currency"], int.Parse(lineDict["unlock_level"]), double.Parse(lineDict["cooldown"]), double.Parse(lineDict["base_upgrade_cost"]), double.Parse(lineDict["upgrade_exponent"]), int.Parse(lineDict["max_level"]), lineDict["description"], lineDict["next_description"]);
+        CashBloopAbility cashBloopAbility = new CashBloopAbility(boosts, multiplierIncrements, lineDict["identifier"], lineDict["name"], lineDict["upgrade_currency"], int.Parse(lineDict["unlock_level"]), double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture), double.Parse(lineDict["base_upgrade_cost"], CultureInfo.InvariantCulture), double.Parse(lineDict["upgrade_exponent"], CultureInfo.InvariantCulture), int.Parse(lineDict["max_level"]), lineDict["description"], lineDict["next_description"]);
         return cashBloopAbility;
     }
 
@@ -79,7 +80,7 @@ public class CashBloopAbility : BoostAbility
         {
            // Multipliers are shown as percentages with an explicit sign. For example, 0.25 becomes
            // "+25%" and -0.1 becomes "-10%".
-           string temp = ((next ? NextMultiplier(boostID) : CurrentMultiplier(boostID)) * 100).ToString("+#;-#") + "%" ;
+           string temp = ((next ? NextMultiplier(boostID) : CurrentMultiplier(boostID)) * 100).ToString("+#;-#;0") + "%" ;
             
             if (color != null)
             {

@@ -23,6 +23,7 @@ public class ConstantBoost : Boost, IFiniteBoost
 	public ConstantBoost(ConstantBoost boost) : base(boost)
 	{
 		this.constant = boost.constant;
+		this.clearOnPrestige = boost.clearOnPrestige;
 		// A copy starts with its full duration remaining.
 		this.duration = this.currentDuration = boost.duration;
 	}

@@ -19,7 +19,10 @@ public class IndefiniteBoost : Boost
 	{ }
 
 	public IndefiniteBoost(IndefiniteBoost boost) : base(boost)
-	{ }
+	{
+		this.active = boost.active;
+		this.clearOnPrestige = boost.clearOnPrestige;
+	}
 
 	public override Boost Clone()
 	{

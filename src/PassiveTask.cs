@@ -127,9 +127,10 @@ public class PassiveTask : Task
 		if(passivePowerMultiplier != 1)
 		{
 			_currentLevelInfo.Value *= passivePowerMultiplier;
-			// Next-level value uses the current power multiplier, not the next-level one.
-			_nextLevelInfo.Value *= passivePowerMultiplier;
 		}
+
+		if(passiveNextLevelPowerMultiplier != 1)
+		{ _nextLevelInfo.Value *= passiveNextLevelPowerMultiplier; }
 
 		currentThresholdMultiplier = cooldownMultiplier;
     }

@@ -307,7 +307,7 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 			string identifier = BoostIdentifier(item, i);
 			BoostManager.instance.RemoveIndefiniteBoost(identifier);
 			BoostManager.instance.RemoveConstantBoost(identifier);
-			// A boost reload clears the running lists but not the names.
+			// Also drops a name left without a running boost.
 			BoostManager.instance.runningBoostNames.Remove(identifier);
 		}
 	}

@@ -116,8 +116,8 @@ public class Task
 
     public double GetNextCost()
     {
-		double cost = this._nextLevelInfo.Cost;
-		if(this._nextLevelInfo.Level > 1)
+		double cost = this.baseCost * Math.Pow(this.baseCostExponent, this._nextLevelInfo.Level);
+		if(this._nextLevelInfo.Level >= 1)
 		{
 			cost *= 1 + Singleton<BoostManager>.instance.GetConstantValue("task_upgrade_cost_reduction_" + this.baseValueCurrency, 0);
 		}

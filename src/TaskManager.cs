@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -127,7 +128,15 @@ public class TaskManager : Singleton<TaskManager>
         WWW www = new WWW("https://www.dropbox.com/s/placeholder/tasks.csv?raw=1");
         yield return www;
 
-        CSVLoader.ReadCSVFromString(www.text, LoadTaskFromDictionary);
+        // A failed or empty download keeps the built-in table.
+        if (string.IsNullOrEmpty(www.error) && !string.IsNullOrEmpty(www.text))
+        {
+            CSVLoader.ReadCSVFromString(www.text, LoadTaskFromDictionary);
+        }
+        else
+        {
+            CSVLoader.ReadCSVFromFile("tasks", LoadTaskFromDictionary);
+        }
 
         // build mappings
         BuildTaskMappings();
@@ -149,13 +158,13 @@ public class TaskManager : Singleton<TaskManager>
             activeTasks.Add(new ActiveTask(
                                     lineDict["identifier"], 
                                     lineDict["name"],
-                                    double.Parse(lineDict["value"]),
-                                    double.Parse(lineDict["cost"]), 
-                                    double.Parse(lineDict["cooldown"]),
+                                    double.Parse(lineDict["value"], CultureInfo.InvariantCulture),
+                                    double.Parse(lineDict["cost"], CultureInfo.InvariantCulture), 
+                                    double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),
                                     lineDict["valueCurrency"],
                                     lineDict["costCurrency"],
-                                    double.Parse(lineDict["valueExpBase"]),
-                                    double.Parse(lineDict["costExpBase"])));
+                                    double.Parse(lineDict["valueExpBase"], CultureInfo.InvariantCulture),
+                                    double.Parse(lineDict["costExpBase"], CultureInfo.InvariantCulture)));
         }
         else
         {
@@ -166,11 +175,11 @@ public class TaskManager : Singleton<TaskManager>
             PassiveTask passiveTask = new PassiveTask(
                                         lineDict["identifier"], 
                                         lineDict["name"],
-                                        double.Parse(lineDict["value"]),
-                                        double.Parse(lineDict["cost"]), 
-                                        double.Parse(lineDict["cooldown"]),
-                                        double.Parse(lineDict["valueExpBase"]),
-                                        double.Parse(lineDict["costExpBase"]),
+                                        double.Parse(lineDict["value"], CultureInfo.InvariantCulture),
+                                        double.Parse(lineDict["cost"], CultureInfo.InvariantCulture), 
+                                        double.Parse(lineDict["cooldown"], CultureInfo.InvariantCulture),
+                                        double.Parse(lineDict["valueExpBase"], CultureInfo.InvariantCulture),
+                                        double.Parse(lineDict["costExpBase"], CultureInfo.InvariantCulture),
                                         lineDict["valueCurrency"],
                                         lineDict["costCurrency"],
                                         lineDict["image"],
@@ -249,7 +258,7 @@ public class TaskManager : Singleton<TaskManager>
                 {
                     for (int t = 0; t < thresholds.Length; t++)
                     {
-                        passiveTask.AddCooldownThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t]), "cooldown");
+                        passiveTask.AddCooldownThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t], CultureInfo.InvariantCulture), "cooldown");
                     }
                 }
             }
@@ -262,7 +271,7 @@ public class TaskManager : Singleton<TaskManager>
                 {
                     for (int t = 0; t < thresholds.Length; t++)
                     {
-                        passiveTask.AddCooldownThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t]), "power");
+                        passiveTask.AddCooldownThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t], CultureInfo.InvariantCulture), "power");
                     }
                 }
             }
@@ -342,12 +351,14 @@ public class TaskManager : Singleton<TaskManager>
             return;
         }
 
-        // activate new task
-        passive.autoRun = true;
-        StartCoroutine(PassiveCoroutine(passive));
+        // activate new task; one already running keeps its coroutine
+        if (!passive.autoRun)
+        {
+            passive.autoRun = true;
+            StartCoroutine(PassiveCoroutine(passive));
+        }
 
-        // AddExclusive keeps ownedPassives free of duplicates. The coroutine, however, is started
-        // again on every call.
+        // AddExclusive keeps ownedPassives free of duplicates.
         ownedPassives.AddExclusive(passive);
     }
 

@@ -44,9 +44,10 @@ public class TimeWarpPerk : Perk
 
                     Singleton<InventoryManager>.instance.ChangeInventory(rewardKey, amount);
 
-                    // Two source currencies converted to the same key overwrite each other here,
-                    // though both were added to inventory.
-                    whitelistedRewards[rewardKey] = amount;
+                    // Two source currencies converted to the same key add up, as in the inventory.
+                    double converted;
+                    whitelistedRewards.TryGetValue(rewardKey, out converted);
+                    whitelistedRewards[rewardKey] = converted + amount;
                 }
             }
 

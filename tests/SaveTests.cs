@@ -173,6 +173,38 @@ public class SaveTests
 		return log.Substring(at + 8, log.IndexOf(" save from", at) - at - 8);
 	}
 
+	// A staff member's tier boost from the task table, as reaching its level runs it.
+	static Boost Tier(string staff)
+	{
+		return ((BoostThresholdMultiplier)TaskManager.instance.GetPassiveTaskByName(staff).thresholds.Find(t => t.type == "boost")).boost;
+	}
+
+	[Fact]
+	public void LoadingTheSaveDuringPlayRunsEachBoostAndStaffTimerOnce()
+	{
+		using (GameBoot game = new GameBoot())
+		{
+			// The intern's and the treasurer's named tier boosts, the fundraiser's 20 s cash boost, a hired intern.
+			BoostManager.instance.RunBoost(Tier("intern"));
+			BoostManager.instance.RunBoost(Tier("treasurer"));
+			game.UseAbility("fundraiser");
+			TaskManager.instance.SetStateOfTask("intern", 1, 2);
+			SaveManager.instance.SaveGame();
+			game.Wait(0.2);
+			Load(game);
+
+			Assert.Equal(1.1, BoostManager.instance.MultiplierForTask("intern", false, true), 6);
+			Assert.Equal(-0.1, BoostManager.instance.GetConstantValue("task_upgrade_cost_reduction_coin"), 6);
+			Assert.Equal(0.5, BoostOf("phone_banker"));
+			// One timer: the intern pays 1.1 votes every 2 s.
+			double votes = Item("votes");
+			game.Wait(21);
+			Assert.Equal(votes + 10 * 1.1, Item("votes"), 6);
+			Assert.Equal(0, BoostOf("phone_banker"));
+			Assert.DoesNotContain("Exception:", game.Log);
+		}
+	}
+
 	static void Flag(string name)
 	{
 		UnityEngine.PlayerPrefs.SetInt(name, 1);
