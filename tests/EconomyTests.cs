@@ -17,12 +17,16 @@ public class EconomyTests
 			BoostThresholdMultiplier tier = (BoostThresholdMultiplier)tasks.GetPassiveTaskByName("treasurer").thresholds.Find(t => t.type == "boost");
 			BoostManager.instance.RunBoost(tier.boost);
 			Assert.Equal(25 + 26 + 30 + 34, banker.CostForNextUpgrades(4));
+			// A tier boost ends at retirement, and so does a copy of it.
+			Assert.True(((ConstantBoost)tier.boost.Clone()).clearOnPrestige);
 
 			InventoryManager.instance.ChangeInventory("coin", 25 + 26);
 			game.Do(() => tasks.PurchasePassive(banker));
 			game.Do(() => tasks.UpgradePassive(banker));
 			Assert.Equal(2, banker.Level);
 			Assert.Equal(0, InventoryManager.instance.CurrentCoins());
+			// The price after the next upgrade, as the early main view shows it.
+			Assert.Equal(34, banker.GetNextCost());
 		}
 	}
 
@@ -49,6 +53,11 @@ public class EconomyTests
 			InventoryManager.instance.ChangeInventory("coin", intern.GetCost());
 			game.Do(() => tasks.UpgradePassive(intern));
 			Assert.Equal(1.1, BoostManager.instance.MultiplierForTask("intern", false, true), 6);
+			IndefiniteBoost tier = BoostManager.instance.runningIndefiniteBoosts.Find(b => b.identifier == "intern_tier1");
+			tier.active = false;
+			IndefiniteBoost copy = (IndefiniteBoost)tier.Clone();
+			Assert.True(copy.clearOnPrestige);
+			Assert.False(copy.active);
 		}
 	}
 

@@ -449,6 +449,13 @@ public class SettingsAndSystemTests
 			Assert.True(game.Ready);
 			Assert.Contains("Error downloading tasks-production-11-staff-a.csv", game.Log);
 			Assert.Equal("Intern", Intern());
+
+			// The staff table's own download (no such file either) keeps the built-in table too.
+			GameController.instance.StartCoroutine(TaskManager.instance.NetworkLoadCoRoutine());
+			game.Wait(0.1);
+			Assert.Equal(6, TaskManager.instance.passiveTasks.Count);
+			Assert.Equal("Intern", TaskManager.instance.passiveTasks[0].displayName);
+			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
 }

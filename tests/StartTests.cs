@@ -1,5 +1,5 @@
 // The game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
-// for a new player and for the same player again, restarts from ClearScene, a tap on the stage that raises the votes,
+// for a new player and for the same player again, on a device that writes decimals with a comma, restarts from ClearScene, a tap on the stage that raises the votes,
 // and the start button that tweens the candidate picker's curtain away.
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -58,6 +58,28 @@ public class StartTests
 			Assert.Contains("Loading local save", again.Log);
 			Assert.Equal(1, Item("votes"));
 			Assert.Equal("1", again.Run("get GameController.votersLabel"));
+		}
+	}
+
+	[Fact]
+	public void ADeviceWithCommaDecimalsReadsTheTablesAsWritten()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			using (GameBoot game = new GameBoot())
+			{
+				Assert.Equal(0.07, BoostManager.instance.GetConstantValue("prestige_election_formula_boost"));
+				Assert.Equal(10 + 12, TaskManager.instance.GetPassiveTaskByName("intern").CostForNextUpgrades(2));
+				BoostAbility ability = (BoostAbility)AbilityManager.instance.GetAbility("campaign_manager");
+				Assert.Equal(1.5, ability.upgradeExponent);
+				Assert.Equal(0.25, ability.multiplierIncrements[0]);
+			}
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
 		}
 	}
 
