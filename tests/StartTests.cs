@@ -1,6 +1,7 @@
 // The game starts as the player would start it - LoadingScene, login, configs, save, the curtain, CatClicker -
-// for a new player and for the same player again, on a device that writes decimals with a comma, restarts from ClearScene, a tap on the stage that raises the votes,
-// and the start button that tweens the candidate picker's curtain away.
+// for a new player and for the same player again, on a device that writes decimals with a comma, restarts from
+// ClearScene, a tap on the stage that raises the votes, and the start button that tweens the candidate picker's
+// curtain away.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
