@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using System;
+using System.Globalization;
 
 public class AchievementManager : Singleton<AchievementManager> {
 	public List<Achievement> achievements = new List<Achievement>();
@@ -42,8 +43,8 @@ public class AchievementManager : Singleton<AchievementManager> {
 			List<double> parsedThresholds = new List<double>();
 			List<double> parsedMultipliers = new List<double>();
 			for(int i = 0; i < thresholds.Length; i++) {
-				parsedThresholds.Add(double.Parse(thresholds[i]));
-				parsedMultipliers.Add(double.Parse(multipliers[i]));
+				parsedThresholds.Add(double.Parse(thresholds[i], CultureInfo.InvariantCulture));
+				parsedMultipliers.Add(double.Parse(multipliers[i], CultureInfo.InvariantCulture));
 			}
 
 			if(type == "CurrencyAmountAchievement") {
@@ -76,8 +77,8 @@ public class AchievementManager : Singleton<AchievementManager> {
 		List<double> parsedThresholds = new List<double>();
 		List<double> parsedMultipliers = new List<double>();
 		for(int i = 0; i < thresholds.Length; i++) {
-			parsedThresholds.Add(double.Parse(thresholds[i]));
-			parsedMultipliers.Add(double.Parse(multipliers[i]));
+			parsedThresholds.Add(double.Parse(thresholds[i], CultureInfo.InvariantCulture));
+			parsedMultipliers.Add(double.Parse(multipliers[i], CultureInfo.InvariantCulture));
 		}
 		
 		if(type == "CurrencyAmountAchievement") {

@@ -102,7 +102,7 @@ public class BoostAbility : Ability
 		{
 			// The absolute value is formatted, so a multiplier of -0.25 still reads "+25%". The
 			// template text has to carry the direction.
-			string D = (((next ? Math.Abs(NextMultiplier(i)) : Math.Abs(CurrentMultiplier(i))) * 100)).ToString("+#;-#") + "%";
+			string D = (((next ? Math.Abs(NextMultiplier(i)) : Math.Abs(CurrentMultiplier(i))) * 100)).ToString("+#;-#;0") + "%";
 			if (color != null)
 			{
 				D = "<color=" + color + ">" + D + "</color>";

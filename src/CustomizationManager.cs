@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CustomizationManager : Singleton<CustomizationManager> {
@@ -79,7 +80,7 @@ public class CustomizationManager : Singleton<CustomizationManager> {
               lineDict["identifier"],                       // identifier
               lineDict["name"],                             // name
               category,                                     // AccessoryCategory category
-              double.Parse(lineDict["cost_amount"]),        // double costAmount
+              double.Parse(lineDict["cost_amount"], CultureInfo.InvariantCulture),        // double costAmount
               lineDict["currency_id"],                      // string currencyId
               lineDict["package"],                          // string package
               bool.Parse(lineDict["exclusive"]),            // bool exclusive

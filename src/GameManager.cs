@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -1018,28 +1019,28 @@ public class GameManager : Singleton<GameManager> {
 			// The victory_prestige_token_gain column is optional and defaults to 0. Every other
 			// column is required, and a parse failure throws.
 			if (lineDict.TryGetValue("victory_prestige_token_gain", out victoryTokenGainString)) {
-				victoryPrestigeTokenGain = double.Parse(victoryTokenGainString);
+				victoryPrestigeTokenGain = double.Parse(victoryTokenGainString, CultureInfo.InvariantCulture);
 			}
 
 			_electionLevels.Add(new ElectionLevel(int.Parse(lineDict["level"]),
 				int.Parse(lineDict["stage"]),
 				int.Parse(lineDict["num_stages"]),
-				double.Parse(lineDict["voter_count"]),
+				double.Parse(lineDict["voter_count"], CultureInfo.InvariantCulture),
 				lineDict["name"],
 				lineDict["background_img"],
 				lineDict["stage_img"],
 				lineDict["banner_img"],
 				lineDict["podium_img"],
 				lineDict["locale"],
-				double.Parse(lineDict["locale_threshold"]),
+				double.Parse(lineDict["locale_threshold"], CultureInfo.InvariantCulture),
 				lineDict["stage_item"],
-				float.Parse(lineDict["stage_item_location"]),
-				double.Parse(lineDict["locale_cash_reward"]),
-				double.Parse(lineDict["locale_vote_reward"]),
+				float.Parse(lineDict["stage_item_location"], CultureInfo.InvariantCulture),
+				double.Parse(lineDict["locale_cash_reward"], CultureInfo.InvariantCulture),
+				double.Parse(lineDict["locale_vote_reward"], CultureInfo.InvariantCulture),
 				lineDict["opponent"],
 				victoryPrestigeTokenGain,
 				int.Parse(lineDict["locale_count"]),
-				double.Parse(lineDict["victory_multiplier_gain"])
+				double.Parse(lineDict["victory_multiplier_gain"], CultureInfo.InvariantCulture)
 			));
 		});
 
@@ -1053,7 +1054,7 @@ public class GameManager : Singleton<GameManager> {
 			string[] sunPositionStrings = lineDict["sun_positions"].Split(',');
 			List<float> sunPositions = new List<float>();
 			for (int i = 0; i < sunPositionStrings.Length; i++) {
-				sunPositions.Add(float.Parse(sunPositionStrings[i]));
+				sunPositions.Add(float.Parse(sunPositionStrings[i], CultureInfo.InvariantCulture));
 			}
 
 			string identifier = lineDict["identifier"];

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 /// <summary>
@@ -45,7 +46,7 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 			List<double> exponents = new List<double>();
 			string[] exponentStrings = lineDict["upgrade_exponents"].Split(',');
 			for (int i = 0; i < perks.Count; i++) {
-				exponents.Add(i < exponentStrings.Length && exponentStrings[i].Length > 0 ? double.Parse(exponentStrings[i]) : 0);
+				exponents.Add(i < exponentStrings.Length && exponentStrings[i].Length > 0 ? double.Parse(exponentStrings[i], CultureInfo.InvariantCulture) : 0);
 			}
 
 			PrestigeItem item = new PrestigeItem(
@@ -53,9 +54,9 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 				lineDict["name"],
 				lineDict["description"],
 				lineDict["cost_currency"],
-				double.Parse(lineDict["cost"]),
-				double.Parse(lineDict["upgrade_cost"]),
-				double.Parse(lineDict["upgrade_cost_exponent"]),
+				double.Parse(lineDict["cost"], CultureInfo.InvariantCulture),
+				double.Parse(lineDict["upgrade_cost"], CultureInfo.InvariantCulture),
+				double.Parse(lineDict["upgrade_cost_exponent"], CultureInfo.InvariantCulture),
 				perks,
 				exponents,
 				lineDict["bio"],
@@ -290,7 +291,7 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 				continue;
 			}
 
-			// Clone drops the flag, so it is copied back.
+			// The clone carries the perk's flag as well.
 			Boost boost = perk.Clone();
 			boost.identifier = BoostIdentifier(item, i);
 			boost.flag = perk.flag;

@@ -76,6 +76,9 @@ public class StartTests
 				BoostAbility ability = (BoostAbility)AbilityManager.instance.GetAbility("campaign_manager");
 				Assert.Equal(1.5, ability.upgradeExponent);
 				Assert.Equal(0.25, ability.multiplierIncrements[0]);
+				Assert.Equal(0.1, GameManager.instance.GetElectionLevel(0).victoryMultiplierGain);
+				Assert.Equal(1.5, PrestigeItemManager.instance.prestigeItems[0].upgradeCostExponent);
+				Assert.Equal(0.1, AchievementManager.instance.achievements.Find(a => a.identifier == "defeated_locale").multipliers[0]);
 			}
 		}
 		finally
