@@ -137,6 +137,7 @@ public class TaskManager : Singleton<TaskManager>
         {
             CSVLoader.ReadCSVFromFile("tasks", LoadTaskFromDictionary);
         }
+        www.Dispose();
 
         // build mappings
         BuildTaskMappings();
