@@ -167,6 +167,11 @@ public class AdsAndEventsTests
 			Assert.StartsWith("political-spot-boost-<" + picked.displayName + ">", boost.identifier);
 			Assert.Equal((boost.multiplier + 1) + "x Support Bonus for 4 hours", spots.bonusText.text);
 			Assert.Equal("Ad running for " + picked.displayName, spots.displayText.text);
+
+			// A destroyed spot screen no longer hears of the video's availability.
+			Object.Destroy(spots.gameObject);
+			game.Wait(0.1);
+			Assert.DoesNotContain(AdManager.instance.availabilityChangedCallback.GetInvocationList(), d => d.Target == spots);
 			Assert.DoesNotContain("Exception:", game.Log);
 		}
 	}
