@@ -116,16 +116,8 @@ public class Task
 
     public double GetNextCost()
     {
-		double cost = this.baseCost * Math.Pow(this.baseCostExponent, this._nextLevelInfo.Level);
-		if(this._nextLevelInfo.Level >= 1)
-		{
-			cost *= 1 + Singleton<BoostManager>.instance.GetConstantValue("task_upgrade_cost_reduction_" + this.baseValueCurrency, 0);
-		}
-		else
-		{
-			cost *= 1 + Singleton<BoostManager>.instance.GetConstantValue("task_purchase_cost_reduction_" + this.baseValueCurrency, 0);
-		}
-		return Math.Round(cost);
+		// Computed afresh, as the cost-reduction constants may have changed since the level was set.
+		return this.CostForLevel(this._nextLevelInfo.Level);
     }
 
     public double GetNextCoolDown()
