@@ -108,10 +108,10 @@ public class BackendManager : Singleton<BackendManager>
 	private void SaveAccountInfo(string identifier) {
 		string accountInfoRaw = PlayerPrefs.GetString("accountInfo");
 		IDictionary<string, object> accountInfo;
-		object temp;
+		object parsed;
 
-		if (!String.IsNullOrEmpty(accountInfoRaw) && SimpleJson.TryDeserializeObject(accountInfoRaw, out temp)) {
-			accountInfo = temp as IDictionary<string, object>;
+		if (!String.IsNullOrEmpty(accountInfoRaw) && SimpleJson.TryDeserializeObject(accountInfoRaw, out parsed)) {
+			accountInfo = parsed as IDictionary<string, object>;
 		} else {
 			accountInfo = new Dictionary<string, object>();
 		}
@@ -349,7 +349,7 @@ public class BackendManager : Singleton<BackendManager>
 			Debug.Log("Successfully logged in. PlayFab ID: " + playfabID);
 			
 			// Check for game platform
-			CheckForGamePlatform(delegate(bool result2) {
+			CheckForGamePlatform(delegate(bool linkResult) {
 				loggedIn = true;
 				loggingIn = false;
 				if (callback != null)
@@ -627,8 +627,8 @@ public class BackendManager : Singleton<BackendManager>
 			LoadExpDataFromPrefs();
 		}
 		
-		List<string> requiredUrls = new List<string>();
-		List<string> backgroundUrls = new List<string>();
+		List<string> requiredUrls;
+		List<string> backgroundUrls;
 
 		ProcessAssets(out requiredUrls, out backgroundUrls);
 
@@ -1065,7 +1065,7 @@ public class BackendManager : Singleton<BackendManager>
 		if (clearAdminEdits) {
 			// The "admin_edits" key is removed with the next save; the flag is cleared only after
 			// a successful save, so a failed save removes it again next time.
-			request.KeysToRemove = new List<string>() {"admin_edits"};
+			request.KeysToRemove = new List<string>() {SaveManager.ADMIN_EDITS_KEY};
 		}
 
 		PlayFabClientAPI.UpdateUserData(request, 

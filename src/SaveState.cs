@@ -278,19 +278,19 @@ public class SaveState
 		jsonDict["save.pres"] = PlayFab.SimpleJson.SerializeObject(prestigeDict);
 
 
-		List<object> boostListStrs = new List<object>();
-		List<object> boostStrArrays = new List<object>();
-		boostStrArrays.Add(boostListStrs);
+		List<object> boostChunk = new List<object>();
+		List<object> boostChunks = new List<object>();
+		boostChunks.Add(boostChunk);
 		for(int i = 0; i < this.boosts.Count; i++)
 		{
 			// A new chunk starts once the current one holds more than 100 boosts, so a chunk holds
 			// up to 101. For example, 250 boosts become chunks of 101, 101 and 48.
-			if(boostListStrs.Count > 100)
+			if(boostChunk.Count > 100)
 			{
-				boostListStrs = new List<object>();
-				boostStrArrays.Add(boostListStrs);
+				boostChunk = new List<object>();
+				boostChunks.Add(boostChunk);
 			}
-			boostListStrs.Add(this.boosts[i].ToJsonDict());
+			boostChunk.Add(this.boosts[i].ToJsonDict());
 		}
 
 		// All four keys "boosts", "boosts1", "boosts2" and "boosts3" are always written. Unused
@@ -298,10 +298,9 @@ public class SaveState
 		for(int i = 0; i < 4; i++)
 		{
 			string key = "boosts" + (i == 0 ? string.Empty : i.ToString());
-			if(i < boostStrArrays.Count)
+			if(i < boostChunks.Count)
 			{
-				IList<object> boostList = boostStrArrays[i] as IList<object>;
-				jsonDict[key] = PlayFab.SimpleJson.SerializeObject(boostList);
+				jsonDict[key] = PlayFab.SimpleJson.SerializeObject(boostChunks[i]);
 			}
 			else
 			{
@@ -428,16 +427,16 @@ public class SaveState
 					}
 					for(int i = 0; i < boostList.Count; i++)
 					{
-						IDictionary<string, object> boostListObj = boostList[i] as IDictionary<string, object>;
+						IDictionary<string, object> boostDict = boostList[i] as IDictionary<string, object>;
 						// The concrete type is named in "t" and must derive from Boost. Any other
 						// name aborts the whole load with InvalidCastException.
-						Type t = Type.GetType(boostListObj["t"] as string);
+						Type t = Type.GetType(boostDict["t"] as string);
 						if(t == null || !typeof(Boost).IsAssignableFrom(t))
 						{
-							throw new InvalidCastException("Saved boost type is not a Boost: " + (boostListObj["t"] as string));
+							throw new InvalidCastException("Saved boost type is not a Boost: " + (boostDict["t"] as string));
 						}
 						Boost boost = (Boost)Activator.CreateInstance(t);
-						boost.FromJsonDict(boostListObj);
+						boost.FromJsonDict(boostDict);
 						boosts.Add(boost);
 					}
 
@@ -524,9 +523,7 @@ public class SaveState
 
 	public string Serialize()
 	{
-		string serializedData = string.Empty;
-		serializedData = IdleEngine.Modules.Serializer.SerializeObject(this);
-		return serializedData;
+		return IdleEngine.Modules.Serializer.SerializeObject(this);
 	}
 
 	public virtual void Deserialize(string serializedData)
