@@ -50,7 +50,7 @@ public class FriendDialog : MonoBehaviour, ITableViewDataSource
         FriendChatBubble cell;
 
         // Status "o" marks messages the player sent; any other value is shown as from the friend.
-        if (message.status == "o")
+        if (message.status == FriendChatMessage.vOutgoing)
         {
             cell = tableView.GetReusableCell(friendChatBubbleYouPrefab.reuseIdentifier) as FriendChatBubble;
             // A pooled cell is reused when one exists; a new one is made from the prefab only

@@ -176,7 +176,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         var friendGiftBoostPct = Singleton<FriendManager>.instance.friendGiftBoost.multiplier * 100;
         // The daily maximum text assumes ten gifting friends. Example: a 0.05 multiplier shows +5%
         // each and +50% in all.
-        var maxFriendPct = friendGiftBoostPct * 10f;
+        var maxFriendPct = friendGiftBoostPct * FriendManager.BOOSTS_MAX;
         // The cooldown is in seconds and is shown rounded to hours. Example: 86400 shows as 24
         // hrs.
         var friendGiftHours = Math.Round(Singleton<FriendManager>.instance.friendGiftCooldown / 3600f);
@@ -221,8 +221,8 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     private void UpdateUI() {
         // The limit of 100 counts every entry in allFriends, including sent requests and
         // suggestions, not just accepted friends.
-        if (Singleton<FriendManager>.instance.allFriends.Count >= 100) {
-            friendCodeText.text = "<color=#FF0000>Max friends/requests limit (" + 100 + ") reached!</color>";
+        if (Singleton<FriendManager>.instance.allFriends.Count >= FriendManager.FRIENDS_MAX) {
+            friendCodeText.text = "<color=#FF0000>Max friends/requests limit (" + FriendManager.FRIENDS_MAX + ") reached!</color>";
             inviteButton.interactable = false;
             friendCodeInput.text = String.Empty;
             friendCodeInput.interactable = false;
@@ -250,7 +250,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     }
 
     /// <summary>
-    /// Rebuilds the sections and their order from scratch. A status of "t" means a sent request and
+    /// Rebuilds the sections and their order from scratch. A status of "t" means a received request and
     /// "s" a suggestion. Only "f" entries with new messages go to the inbox. Everything else,
     /// including other statuses, falls into Friends.
     /// </summary>
@@ -263,15 +263,15 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         var values = new List<FriendData>(Singleton<FriendManager>.instance.allFriends.Values);
         for (int i = 0; i < values.Count; i++) {
             FriendData friend = values[i];
-            if (friend.status == "t") {
-                // If this is a friend request you sent.
+            if (friend.status == FriendManager.vTheyRequested) {
+                // If this is a friend request you received.
                 requestFriends.Add(friend);
             }
-            else if (friend.status == "s") {
+            else if (friend.status == FriendManager.vSuggested) {
                 // If this is a friend that was suggested to you, but you didn't add.
                 suggestedFriends.Add(friend);
             }
-            else if (friend.status == "f" && friend.HasNewMessages(lastCheckedMessages)) {
+            else if (friend.status == FriendManager.vFriends && friend.HasNewMessages(lastCheckedMessages)) {
                 // If this is a friend with new messages, add it to the inbox.
                 inboxFriends.Add(friend);
             }
@@ -291,14 +291,14 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
             bool xBoostAvailable;
             if (!boostAvailableCache.TryGetValue(x.friendId, out xBoostAvailable))
             {
-                xBoostAvailable = (x.status == "f" && Singleton<FriendManager>.instance.BoostAvailable(x.friendId));
+                xBoostAvailable = (x.status == FriendManager.vFriends && Singleton<FriendManager>.instance.BoostAvailable(x.friendId));
                 boostAvailableCache[x.friendId] = xBoostAvailable;
             }
 
             bool yBoostAvailable;
             if (!boostAvailableCache.TryGetValue(y.friendId, out yBoostAvailable))
             {
-                yBoostAvailable = (y.status == "f" && Singleton<FriendManager>.instance.BoostAvailable(y.friendId));
+                yBoostAvailable = (y.status == FriendManager.vFriends && Singleton<FriendManager>.instance.BoostAvailable(y.friendId));
                 boostAvailableCache[y.friendId] = yBoostAvailable;
             }
 
@@ -316,8 +316,8 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
             }
 
             // See how many friends you haven't boosted yet.
-            bool xYouNeedToBoost = (x.status == "f" && x.YouBoostedRemaining() <= 0);
-            bool yYouNeedToBoost = (y.status == "f" && y.YouBoostedRemaining() <= 0);
+            bool xYouNeedToBoost = (x.status == FriendManager.vFriends && x.YouBoostedRemaining() <= 0);
+            bool yYouNeedToBoost = (y.status == FriendManager.vFriends && y.YouBoostedRemaining() <= 0);
 
             // If these two friends change state, go by how many support their friends is giving them.
             if (xYouNeedToBoost && yYouNeedToBoost)
@@ -337,15 +337,15 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
             {
                 // Sort by state, if they are accepted.
                 // These friends are fully boosted.
-                if (x.status == "f" && y.status == "f")
+                if (x.status == FriendManager.vFriends && y.status == FriendManager.vFriends)
                 {
                     return y.TheyBoostedRemaining().CompareTo(x.TheyBoostedRemaining());
                 }
-                else if (x.status == "f")
+                else if (x.status == FriendManager.vFriends)
                 {
                     return -1;
                 }
-                else if (y.status == "f")
+                else if (y.status == FriendManager.vFriends)
                 {
                     return 1;
                 }
@@ -532,7 +532,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         List<FriendData> friends = new List<FriendData>(Singleton<FriendManager>.instance.allFriends.Values);
         for (int i = 0; i < friends.Count; i++) {
             // Sends only to accepted friends whose support cooldown has run out.
-            if (friends[i].status == "f" && friends[i].YouBoostedRemaining() <= 0d) {
+            if (friends[i].status == FriendManager.vFriends && friends[i].YouBoostedRemaining() <= 0d) {
                 Singleton<FriendManager>.instance.SendBoostToFriend(friends[i].friendId);
             }
         }
@@ -620,8 +620,8 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
             return;
         }
 
-        bool genBoostNeeded = false;
-        bool giftBoostNeeded = false;
+        bool collectAvailable = false;
+        bool supportAvailable = false;
         for (int i = 0; i < tableSections.Count; i++) {
             for (int j = 0; j < tableSections[i].friends.Count; j++) {
                 FriendData friend = tableSections[i].friends[j];
@@ -629,12 +629,12 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
                 // leaves the inner loop, but the result is already decided.
                 if (Singleton<FriendManager>.instance.BoostAvailable(friend.friendId))
                 {
-                    genBoostNeeded = true;
+                    collectAvailable = true;
                     break;
                 }
-                else if (friend.status == "f" && friend.YouBoostedRemaining() <= 0)
+                else if (friend.status == FriendManager.vFriends && friend.YouBoostedRemaining() <= 0)
                 {
-                    giftBoostNeeded = true;
+                    supportAvailable = true;
                 }
             }
         }
@@ -642,7 +642,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         var button = friendButtonCell.GetComponent<Button>();
         // Old listeners are cleared so a click never fires both Collect All and Support All.
         button.onClick.RemoveAllListeners();
-        if (genBoostNeeded) {
+        if (collectAvailable) {
             button.image.overrideSprite = friendListCellPrefab.goldButtonSprite;
             button.GetComponentInChildren<Text>().text = "Collect All";
             button.onClick.AddListener(AcceptAllClicked);
@@ -650,8 +650,8 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         } else {
             button.image.overrideSprite = null;
             button.GetComponentInChildren<Text>().text = "Support All";
-            button.interactable = giftBoostNeeded;
-            if (giftBoostNeeded)
+            button.interactable = supportAvailable;
+            if (supportAvailable)
             {
                 button.onClick.AddListener(SupportAllClicked);
             }

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Badge on the friends button. It counts sent requests plus accepted friends with a boost to
+/// Badge on the friends button. It counts received requests plus accepted friends with a boost to
 /// collect or new messages.
 /// </summary>
 public class FriendListButton : MonoBehaviour {
@@ -39,11 +39,11 @@ public class FriendListButton : MonoBehaviour {
         List<FriendData> friends = new List<FriendData>(Singleton<FriendManager>.instance.allFriends.Values);
         for (int i = 0; i < friends.Count; i++) {
             FriendData friend = friends[i];
-            if (friend.status == "t") {
-                // If this is a friend request you sent.
+            if (friend.status == FriendManager.vTheyRequested) {
+                // If this is a friend request you received.
                 friendMessagesCount++;
             }
-            else if (friend.status == "f") {
+            else if (friend.status == FriendManager.vFriends) {
                 // If this is a friend with a boost to collect or new messages, count it.
                 if (Singleton<FriendManager>.instance.BoostAvailable(friend.friendId) || friend.HasNewMessages(lastCheckedMessages)) {
                     friendMessagesCount++;

@@ -76,7 +76,7 @@ public class FriendListCell : TableViewCell
 
         // Any status other than "s", "t", "y" or "f" leaves every button exactly as the previous
         // friend in this reused cell left it.
-        if (friendData.status == "s")
+        if (friendData.status == FriendManager.vSuggested)
         {
             // Can send a friend request
             acceptButton.gameObject.SetActive(true);
@@ -86,7 +86,7 @@ public class FriendListCell : TableViewCell
             rejectButton.interactable = true;
             boostButton.gameObject.SetActive(false);
         }
-        else if (friendData.status == "t")
+        else if (friendData.status == FriendManager.vTheyRequested)
         {
             // Friend request received, can accept it
             acceptButton.gameObject.SetActive(true);
@@ -96,7 +96,7 @@ public class FriendListCell : TableViewCell
             rejectButton.interactable = true;
             boostButton.gameObject.SetActive(false);
         }
-        else if (friendData.status == "y")
+        else if (friendData.status == FriendManager.vYouRequested)
         {
             // Awaiting friend response, can delete friend from list if needed
             rejectButton.gameObject.SetActive(true);
@@ -105,7 +105,7 @@ public class FriendListCell : TableViewCell
             acceptButton.gameObject.SetActive(false);
             boostButton.gameObject.SetActive(false);
         }
-        else if (friendData.status == "f") {
+        else if (friendData.status == FriendManager.vFriends) {
             // Actual friends
             acceptButton.gameObject.SetActive(false);
             rejectButton.gameObject.SetActive(false);
@@ -182,13 +182,13 @@ public class FriendListCell : TableViewCell
         acceptButton.interactable = false;
         rejectButton.interactable = false;
 
-        if (friendData.status == "s")
+        if (friendData.status == FriendManager.vSuggested)
         {
             // Send a friend request
             Singleton<GameController>.instance.friendsList.ShowToaster("Friend request sent");
             Singleton<FriendManager>.instance.QueueAddFriend(friendData);
         }
-        else if (friendData.status == "t")
+        else if (friendData.status == FriendManager.vTheyRequested)
         {
             // We've got friend request
             Singleton<FriendManager>.instance.AcceptFriend(friendData.friendId);

@@ -201,7 +201,7 @@ public class FriendManager : Singleton<FriendManager> {
                 for (var i = 0; i < allFriendKeys.Count; i++) {
                     // Only confirmed friends are refreshed. Pending, requested and suggested
                     // entries are skipped.
-                    if (allFriends[allFriendKeys[i]].status != "f") {
+                    if (allFriends[allFriendKeys[i]].status != vFriends) {
                         continue;
                     }
                     // get refresh time
@@ -309,19 +309,19 @@ public class FriendManager : Singleton<FriendManager> {
     /// Counts friends with time left on a boost they sent, not the boosts running in BoostManager.
     /// </summary>
     public int NumActiveBoosts() {
-        var num = 0;
+        var activeBoosts = 0;
         var currentFriends = new List<FriendData>(allFriends.Values);
         for (var i = 0; i < currentFriends.Count; i++) {
             if (currentFriends[i].TheyBoostedRemaining() > 0) {
-                num += 1;
+                activeBoosts += 1;
             }
         }
 
         if (debugLog) {
-            Debug.Log("Total of " + num + " active boosts");
+            Debug.Log("Total of " + activeBoosts + " active boosts");
         }
 
-        return num;
+        return activeBoosts;
     }
 
     /// <summary>
@@ -400,13 +400,13 @@ public class FriendManager : Singleton<FriendManager> {
     public void QueueAddFriend(FriendData friend) {
         // A suggested friend is tagged for analytics before the status change below overwrites
         // "s".
-        if (friend.status == "s") {
+        if (friend.status == vSuggested) {
             Singleton<AnalyticsManager>.instance.TagEvent("friend_request", new Dictionary<string, object>() {
                 { "type", "fb_suggested" }
             });
         }
 
-        friend.status = "y";
+        friend.status = vYouRequested;
         // Queued friends are sent by the coroutine one every FRIEND_REQUEST_DELAY seconds. A
         // HashSet avoids queuing the same FriendData object twice.
         friendQueue.Add(friend);
@@ -429,15 +429,15 @@ public class FriendManager : Singleton<FriendManager> {
         lastRefresh = System.DateTime.UtcNow;
         // Order matters here. The inbox rebuilds allFriends, then the friends list adds PlayFab
         // info to those entries, then the friend code is fetched only if none is cached.
-        GetOrCreateInbox(result => {
-            if (result) {
-                GetFriendsList(result2 => {
-                    if (result2) {
+        GetOrCreateInbox(inboxLoaded => {
+            if (inboxLoaded) {
+                GetFriendsList(friendsListLoaded => {
+                    if (friendsListLoaded) {
                         // Check if we have a friend code. If not, get one from the backend
                         if (string.IsNullOrEmpty(Singleton<FriendManager>.instance.friendCode)) {
-                            GetOrSetFriendCode(result3 => {
+                            GetOrSetFriendCode(friendCodeLoaded => {
                                 if (callback != null) {
-                                    callback(result3);
+                                    callback(friendCodeLoaded);
                                 }
                             });
                         } else {
@@ -491,15 +491,15 @@ public class FriendManager : Singleton<FriendManager> {
                 // (you boosted), b (they boosted), c (chats) and t (tags).
                 var json = PlayFab.SimpleJson.DeserializeObject(messageValue["Value"] as string) as PlayFab.JsonObject;
 
-                object y;
+                object youBoosted;
                 // A missing y or b leaves null, which is passed on to FriendData as null.
-                json.TryGetValue("y", out y);
-                object b;
-                json.TryGetValue("b", out b);
+                json.TryGetValue(kYouBoosted, out youBoosted);
+                object theyBoosted;
+                json.TryGetValue(kTheyBoosted, out theyBoosted);
 
                 var chats = new List<FriendChatMessage>();
-                if (json.ContainsKey("c")) {
-                    var jsonchats = json["c"] as PlayFab.JsonArray;
+                if (json.ContainsKey(kChat)) {
+                    var jsonchats = json[kChat] as PlayFab.JsonArray;
                     for (var j = 0; j < jsonchats.Count; j++) {
                         var chat = new FriendChatMessage(jsonchats[j] as PlayFab.JsonObject);
                         chats.Add(chat);
@@ -507,9 +507,9 @@ public class FriendManager : Singleton<FriendManager> {
                 }
 
                 Dictionary<string, string> tags = null;
-                if (json.ContainsKey("t")) {
+                if (json.ContainsKey(kTags)) {
                     var taglist = new List<string>();
-                    var jsontags = json["t"] as PlayFab.JsonArray;
+                    var jsontags = json[kTags] as PlayFab.JsonArray;
                     for (var t = 0; t < jsontags.Count; t++) {
                         taglist.Add(jsontags[t] as string);
                     }
@@ -517,7 +517,7 @@ public class FriendManager : Singleton<FriendManager> {
                     tags = ProcessFriendTags(taglist);
                 }
 
-                var friend = new FriendData(inboxKey, null, json["s"] as string, chats, tags, (string)y, (string)b);
+                var friend = new FriendData(inboxKey, null, json[kStatus] as string, chats, tags, (string)youBoosted, (string)theyBoosted);
                 allFriends[inboxKey] = friend;
             }
 
@@ -628,7 +628,7 @@ public class FriendManager : Singleton<FriendManager> {
                     var remove = new PlayFab.ClientModels.RemoveFriendRequest();
                     remove.FriendPlayFabId = friendInfo.FriendPlayFabId;
 
-                    PlayFab.PlayFabClientAPI.RemoveFriend(remove, result2 => {
+                    PlayFab.PlayFabClientAPI.RemoveFriend(remove, removeResult => {
                         Debug.Log("Successfully removed unfriended friend");
                     }, error => {
                         Debug.Log("ERROR removing friend:");
@@ -757,11 +757,11 @@ public class FriendManager : Singleton<FriendManager> {
         PlayFab.PlayFabClientAPI.ExecuteCloudScript(request, csResult => {
             // If we got a null server response, log what the server printed
             if (csResult.FunctionResult == null) {
-                var soFar = new System.Text.StringBuilder();
+                var logText = new System.Text.StringBuilder();
                 for (var i = 0; i < csResult.Logs.Count; i++) {
-                    soFar.Append(csResult.Logs[i].Message + ": " + PlayFab.SimpleJson.SerializeObject(csResult.Logs[i].Data));
+                    logText.Append(csResult.Logs[i].Message + ": " + PlayFab.SimpleJson.SerializeObject(csResult.Logs[i].Data));
                 }
-                Debug.Log("findFacebookFriends: no function result. Logs: " + soFar.ToString());
+                Debug.Log("findFacebookFriends: no function result. Logs: " + logText.ToString());
             }
 
             if (debugLog) {
@@ -802,7 +802,7 @@ public class FriendManager : Singleton<FriendManager> {
             }
         });
 
-        GetFacebookProfileInfo(suggestedFriends, result2 => {
+        GetFacebookProfileInfo(suggestedFriends, profilesLoaded => {
             StartCoroutine(DownloadImages(suggestedFriends));
         });
     }
@@ -1108,7 +1108,7 @@ public class FriendManager : Singleton<FriendManager> {
                 // also remove from the immediate friends list, in case it needs to get orphaned
                 var removeFriend = new PlayFab.ClientModels.RemoveFriendRequest();
                 removeFriend.FriendPlayFabId = friendId;
-                PlayFab.PlayFabClientAPI.RemoveFriend(removeFriend, result2 => {
+                PlayFab.PlayFabClientAPI.RemoveFriend(removeFriend, removeResult => {
                     Debug.Log("Successfully removed friend");
                         
                     if (callback != null) {
@@ -1137,7 +1137,7 @@ public class FriendManager : Singleton<FriendManager> {
         var friend = allFriends[friendId];
         // "o" marks a message sent by this player. The date uses the same UTC string format as the
         // boost and accept timestamps.
-        var chat = new FriendChatMessage("o", message, System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+        var chat = new FriendChatMessage(FriendChatMessage.vOutgoing, message, System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"));
         if (friend.chats == null) {
             friend.chats = new List<FriendChatMessage>();
         }
@@ -1225,13 +1225,13 @@ public class FriendManager : Singleton<FriendManager> {
     /// </summary>
     private void AcceptBoosts(BackendCallback<bool> callback) {
         // copy accept queue into a dictionary, just directly loop across allPlayers and check if there's an acceptence time set
-        var acceptQueue = new Dictionary<string, string>();
+        var acceptTimes = new Dictionary<string, string>();
         var allPlayerKeys = new List<string>(allFriends.Keys);
         for (var i = 0; i < allPlayerKeys.Count; i++) {
             var key = allPlayerKeys[i];
             var player = allFriends[key];
             if (player.boostAccepted != System.DateTime.MinValue) {
-                acceptQueue[key] = player.boostAccepted.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                acceptTimes[key] = player.boostAccepted.ToString("yyyy-MM-ddTHH:mm:ssZ");
             }
         }
 
@@ -1239,7 +1239,7 @@ public class FriendManager : Singleton<FriendManager> {
         // this doesn't immediately or reliably sync with backend, so we derive our correctness without relying on this
         var request = new PlayFab.ClientModels.UpdateUserDataRequest {
             Data = new Dictionary<string, string>{
-                { "acceptQueue", PlayFab.SimpleJson.SerializeObject(acceptQueue) }
+                { "acceptQueue", PlayFab.SimpleJson.SerializeObject(acceptTimes) }
             }
         };
         PlayFab.PlayFabClientAPI.UpdateUserData(request, result => {
@@ -1446,7 +1446,7 @@ public class FriendManager : Singleton<FriendManager> {
             
             // now that we have a token, go ahead and unlink
             var unlinkRequest = new PlayFab.ClientModels.UnlinkFacebookAccountRequest();
-            PlayFab.PlayFabClientAPI.UnlinkFacebookAccount(unlinkRequest, result2 => {
+            PlayFab.PlayFabClientAPI.UnlinkFacebookAccount(unlinkRequest, unlinkResult => {
                 Debug.Log("Successfully unlinked Facebook");
 
                 if (callback != null) {
@@ -1471,12 +1471,12 @@ public class FriendManager : Singleton<FriendManager> {
     }
 
     public void InviteFriendsToFacebook(BackendCallback<bool> callback) {
-        var fromIDs = new List<string>();
+        var excludeIds = new List<string>();
         var currentFriends = new List<string>(allFriends.Keys);
         for (var i = 0; i < currentFriends.Count; i++) {
             var fbId = allFriends[currentFriends[i]].GetFacebookId();
             if (fbId != null) {
-                fromIDs.Add(fbId);
+                excludeIds.Add(fbId);
             }
         }
 
@@ -1484,7 +1484,7 @@ public class FriendManager : Singleton<FriendManager> {
         var filter = new List<object>();
         // The invite dialog is limited to Facebook friends who do not use the app yet.
         filter.Add("app_non_users");
-        Facebook.Unity.FB.AppRequest(message, null, filter, fromIDs, null, null, "Invite to Play", result => {
+        Facebook.Unity.FB.AppRequest(message, null, filter, excludeIds, null, null, "Invite to Play", result => {
             if (!string.IsNullOrEmpty(result.Error)) {
                 Debug.Log("Error inviting friends: " + result.Error);
                 if (callback != null) {
@@ -1550,7 +1550,7 @@ public class FriendManager : Singleton<FriendManager> {
                 Debug.Log(FriendData.DebugPrint(friends));
             }
 
-            GetFacebookProfileInfo(friends, result2 => {
+            GetFacebookProfileInfo(friends, profilesLoaded => {
                 if (debugLog) {
                     Debug.Log("Finished getting FB info, friends are now: ");
                     Debug.Log(FriendData.DebugPrint(friends));
@@ -1657,9 +1657,9 @@ public class FriendManager : Singleton<FriendManager> {
                 }
 
                 if (requestIds.Count > 0) {
-                    Facebook.Unity.FB.API("/?ids=" + string.Join(",", requestIds.ToArray()), Facebook.Unity.HttpMethod.DELETE, result2 => {
-                        if (!string.IsNullOrEmpty(result2.Error)) {
-                            Debug.Log("Error deleting FB apprequest: " + result2.Error);
+                    Facebook.Unity.FB.API("/?ids=" + string.Join(",", requestIds.ToArray()), Facebook.Unity.HttpMethod.DELETE, deleteResult => {
+                        if (!string.IsNullOrEmpty(deleteResult.Error)) {
+                            Debug.Log("Error deleting FB apprequest: " + deleteResult.Error);
                         } else {
                             Debug.Log("Successfully deleted FB apprequest");
                         }
