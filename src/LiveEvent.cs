@@ -106,9 +106,9 @@ public class LiveEvent
 		for(int i = 0; i < playfabIds.Count; ++i)
 		{
 			var playfabId = playfabIds[i];
-			var stringObj = leaderboardDict[playfabId] as JsonObject;
+			var userDataRecord = leaderboardDict[playfabId] as JsonObject;
 
-			var playStatsObj = SimpleJson.DeserializeObject(stringObj["Value"] as string) as JsonObject;
+			var playStatsObj = SimpleJson.DeserializeObject(userDataRecord["Value"] as string) as JsonObject;
 
 			object lObject;
 			// Entries with no event identifier are kept; entries tagged with a different event are
@@ -178,7 +178,7 @@ public class LiveEvent
 		    {
                 // Keeps the top three rows plus the rows just above, at and below the player. For
                 // example, with playerRank 10, indices 0, 1, 2, 8, 9 and 10 are kept.
-                if(i < 3 || Math.Abs(i + 1 - this.playerRank) <= 1)
+                if(i < LiveEventsManager.numDisplayTop || Math.Abs(i + 1 - this.playerRank) <= LiveEventsManager.numDisplayNeighbors)
                 { leaderboardList.Add(this.leaderboard[i].ToSaveDict()); }
 		    }
 			

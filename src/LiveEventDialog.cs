@@ -27,7 +27,7 @@ public class LiveEventDialog : MonoBehaviour {
         LiveEventsManager.instance.OnLiveEventsUpdated += LiveEventsUpdated;
     }
 
-    private void LiveEventsUpdated(bool b) {
+    private void LiveEventsUpdated(bool success) {
         if (gameObject.activeInHierarchy) {
             UpdateRewardView();
         }
@@ -85,7 +85,7 @@ public class LiveEventDialog : MonoBehaviour {
         this.liveEvent = liveEvent;
 
         for (int i = 0; i < topPlayers.Count; i++) {
-            if (i < liveEvent.leaderboard.Count && i < 3) {
+            if (i < liveEvent.leaderboard.Count && i < LiveEventsManager.numDisplayTop) {
                 topPlayers[i].gameObject.SetActive(true);
                 topPlayers[i].SetEntryData(liveEvent.leaderboard[i], i + 1);
             } else {
@@ -97,9 +97,9 @@ public class LiveEventDialog : MonoBehaviour {
         int playerCellIndex = 0;
         // Shows the entries one above and one below the player; a player at index 0 gets
         // themselves and the entry below.
-        int entryIndex = Mathf.Max(0, playerIndex - 1);
+        int entryIndex = Mathf.Max(0, playerIndex - LiveEventsManager.numDisplayNeighbors);
         while (playerCellIndex < players.Count) {
-            if (entryIndex < liveEvent.leaderboard.Count && entryIndex <= playerIndex + 1) {
+            if (entryIndex < liveEvent.leaderboard.Count && entryIndex <= playerIndex + LiveEventsManager.numDisplayNeighbors) {
                 players[playerCellIndex].gameObject.SetActive(true);
                 // Ranks are relative to the server rank of the player; index 4 at rank 50 shows
                 // entry 3 as rank 49.

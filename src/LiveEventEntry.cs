@@ -24,15 +24,15 @@ public class LiveEventEntry
 	{
 		score = Convert.ToDouble(entryData[kScore]);
 
-		object tempObject;
+		object tagsObject;
 
 		// When the key is absent, tags keep their previous value, which is null on a new entry.
-		if (entryData.TryGetValue(kTags, out tempObject))
+		if (entryData.TryGetValue(kTags, out tagsObject))
 		{
 			// Tags arrive as "name=value" strings. The split is at the first '=', so values may
 			// contain '='. Entries without '=' are dropped, and for a repeated name the last one
 			// wins.
-			var tagArray = tempObject as JsonArray;
+			var tagArray = tagsObject as JsonArray;
 			tags = new Dictionary<string, string>();
 			for (int i = 0; i < tagArray.Count; i++)
 			{
@@ -75,14 +75,14 @@ public class LiveEventEntry
 		tags = new Dictionary<string, string>();
 
 		// Anything other than a deserialized string-to-object map leaves tags empty.
-		var tempDict = entryDict[kTags] as IDictionary<string, object>;
-		if (tempDict != null)
+		var savedTags = entryDict[kTags] as IDictionary<string, object>;
+		if (savedTags != null)
 		{
-			var tagList = new List<string>(tempDict.Keys);
-			for (var i = 0; i < tagList.Count; ++i)
+			var tagNames = new List<string>(savedTags.Keys);
+			for (var i = 0; i < tagNames.Count; ++i)
 			{
-				var tagName = tagList[i];
-				tags[tagName] = tempDict[tagName] as string;
+				var tagName = tagNames[i];
+				tags[tagName] = savedTags[tagName] as string;
 			}
 		}
 	}

@@ -40,9 +40,9 @@ public class LiveEventTierCell : MonoBehaviour {
             IconLabel label = rewardLabels[i];
             if (i < rewardKeys.Count) {
                 label.gameObject.SetActive(true);
-                string reward = rewardKeys[i];
-                double value = rewardTier.rewards[reward];
-                Sprite rewardSprite = IconLabel.SpriteForCurrency(reward);
+                string currency = rewardKeys[i];
+                double value = rewardTier.rewards[currency];
+                Sprite rewardSprite = IconLabel.SpriteForCurrency(currency);
                 // Without a sprite for the currency, the label keeps its previous icon.
                 if (rewardSprite != null) {
                     label.SetIcon(rewardSprite);

@@ -46,7 +46,7 @@ public class LiveEventsButton : MonoBehaviour {
     }
 
 	private LiveEvent FindActiveEvent() {
-		LiveEvent badEvent = null;
+		LiveEvent activeEvent = null;
         List<string> liveEventKeys = new List<string>(LiveEventsManager.instance.liveEvents.Keys);
         for (int i = 0; i < liveEventKeys.Count; i++) {
             string identifier = liveEventKeys[i];
@@ -54,33 +54,33 @@ public class LiveEventsButton : MonoBehaviour {
             // A joined event has priority and ends the search; otherwise the last active event
             // found is used.
             if (liveEvent.HasJoined()) {
-                badEvent = liveEvent;
+                activeEvent = liveEvent;
                 break;
             } else if (liveEvent.IsActive()) {
-                badEvent = liveEvent;
+                activeEvent = liveEvent;
             }
         }
-		return badEvent;
+		return activeEvent;
 	}
 
 	public void OpenLiveEventList() {
 		AudioManager.instance.PlaySound(AudioManager.instance.menuTap);		
-		LiveEvent badEvent = FindActiveEvent();
-		if (badEvent == null) {
+		LiveEvent activeEvent = FindActiveEvent();
+		if (activeEvent == null) {
 			button.gameObject.SetActive(false);
 			return;
 		}
 
-		if (badEvent.HasJoined()) {
+		if (activeEvent.HasJoined()) {
 			GameController.instance.liveEventsDialog.gameObject.SetActive(true);
-			GameController.instance.liveEventsDialog.SetLiveEvent(badEvent);
+			GameController.instance.liveEventsDialog.SetLiveEvent(activeEvent);
 			AnalyticsManager.instance.TagScreen("live_events");
 		} else {
 			GameController.instance.joinEventDialog.gameObject.SetActive(true);
 			// The join dialog is rebuilt only for a different event, so its cells are not rebuilt
 			// on each open.
-			if (GameController.instance.joinEventDialog.liveEvent != badEvent) {
-				GameController.instance.joinEventDialog.SetLiveEvent(badEvent);
+			if (GameController.instance.joinEventDialog.liveEvent != activeEvent) {
+				GameController.instance.joinEventDialog.SetLiveEvent(activeEvent);
 			}
 			AnalyticsManager.instance.TagScreen("join_live_events");
 		}

@@ -37,15 +37,15 @@ public class LiveEventsManager : Singleton<LiveEventsManager> {
 	/// </summary>
 	void RecordUpdated(string record, double delta)
 	{
-		List<LiveEvent> tryKeys = new List<LiveEvent>(liveEvents.Values);
+		List<LiveEvent> events = new List<LiveEvent>(liveEvents.Values);
 		
-		for (int i=0; i<tryKeys.Count; i++)
+		for (int i=0; i<events.Count; i++)
 		{
-			var entry = tryKeys[i];
+			var liveEvent = events[i];
 					
-			if (entry.metric.Equals(record) && entry.HasJoined() && entry.TimeLeft() > 0)
+			if (liveEvent.metric.Equals(record) && liveEvent.HasJoined() && liveEvent.TimeLeft() > 0)
 			{
-				entry.UpdatePlayerScore(UpdateMetricForLiveEvent(entry, delta));
+				liveEvent.UpdatePlayerScore(UpdateMetricForLiveEvent(liveEvent, delta));
 				if (OnLiveEventsUpdated != null)
 					OnLiveEventsUpdated(true);
 			}
@@ -158,10 +158,10 @@ public class LiveEventsManager : Singleton<LiveEventsManager> {
 	{
 		if (refreshRoutine == null && liveEvents.Count > 0)
 		{
-			var liveKeys = new List<LiveEvent>(liveEvents.Values);
-			for (int i=0; i<liveKeys.Count; i++)
+			var events = new List<LiveEvent>(liveEvents.Values);
+			for (int i=0; i<events.Count; i++)
 			{
-				if (liveKeys[i].HasJoined())
+				if (events[i].HasJoined())
 				{
 					refreshRoutine = StartCoroutine(RefreshCoRoutine());
 					return;
@@ -263,10 +263,10 @@ public class LiveEventsManager : Singleton<LiveEventsManager> {
 			lineItems.Add(cloudKeys[i] + "=" + cloudDict[cloudKeys[i]]);
 		}
 		
-		var clientLang = "production2";
+		var clientVersion = "production2";
 		var requestCloudScriptParams = new ExecuteCloudScriptRequest() {
 			FunctionName = "joinLiveEvent",
-			FunctionParameter = new {identifier = liveEvent.identifier, version = clientLang, skillPrefix = skillPrefix, lineItems = lineItems}
+			FunctionParameter = new {identifier = liveEvent.identifier, version = clientVersion, skillPrefix = skillPrefix, lineItems = lineItems}
 		};
 		PlayFabClientAPI.ExecuteCloudScript(requestCloudScriptParams, (ExecuteCloudScriptResult csResult) => {
 			if (Singleton<BackendManager>.instance.CheckCloudscriptError("join_live_event", csResult))
@@ -403,10 +403,10 @@ public class LiveEventsManager : Singleton<LiveEventsManager> {
 			var result = (JsonObject)csResult.FunctionResult;
 			var leaderboards = result["groupData"] as JsonObject;
 			
-			var le = new List<string>(leaderboards.Keys);
-			for (int i=0; i<le.Count; i++)
+			var eventIds = new List<string>(leaderboards.Keys);
+			for (int i=0; i<eventIds.Count; i++)
 			{
-				var key = le[i];
+				var key = eventIds[i];
 				// Assumes every key in groupData already exists in liveEvents. An unknown key
 				// would throw here.
 				liveEvents[key].UpdateLeaderboard(leaderboards[key] as JsonObject);
