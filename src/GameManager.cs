@@ -333,16 +333,16 @@ public class GameManager : Singleton<GameManager> {
 			if (!debug && lastDate != DateTime.MinValue && lastDate.Date.Equals (DateTime.Now.Date)) {
 				// Do not want to schedule; already scheduled for today and the game has not been played
 			} else {
-				IFiniteBoost prestigeFindBoost = null;
+				IFiniteBoost spinnerBoost = null;
 				List<FiniteBoost> runningBoosts = BoostManager.instance.runningFiniteBoosts;
 				for (int i = 0; i < runningBoosts.Count; i++) {
 					// If several boosts match, the last matching one in the list is used.
 					if (runningBoosts [i].identifier.StartsWith ("political-spot")) {
-						prestigeFindBoost = runningBoosts [i];
+						spinnerBoost = runningBoosts [i];
 					}
 				}
 
-				if (prestigeFindBoost == null) {
+				if (spinnerBoost == null) {
 					DateTime notifyTime = DateTime.Now;
 					if (debug) {
 						notifyTime = notifyTime.AddSeconds (10);
@@ -362,7 +362,7 @@ public class GameManager : Singleton<GameManager> {
 					if (debug) {
 						notifyTime = notifyTime.AddSeconds (10);
 					} else {
-						notifyTime = notifyTime.AddSeconds (prestigeFindBoost.GetCurrentDuration ());
+						notifyTime = notifyTime.AddSeconds (spinnerBoost.GetCurrentDuration ());
 					}
 
 					string message = "Your Political Spin-er Ad BONUS has run out! Come back to spin again and earn even more 💰 while you’re away!";
@@ -628,10 +628,10 @@ public class GameManager : Singleton<GameManager> {
 		// Amounts below 1000 earn nothing here, which keeps the log result positive (at least log
 		// base 350 of 1000, about 1.18).
 		if (cash >= MIN_CURRENCY) {
-			double cashCap = BoostManager.instance.GetConstantValue ("prestige_session_cash_log_base", 350);
+			double cashLogBase = BoostManager.instance.GetConstantValue ("prestige_session_cash_log_base", 350);
 			// Session cash earns the logarithm of itself to a configurable base. With base 350,
 			// 42,875,000 cash (350³) gives 3 before the retirement bonus is applied.
-			double cashWon = Math.Log (cash, cashCap);
+			double cashWon = Math.Log (cash, cashLogBase);
 			cashWon = Math.Round (cashWon * capMult);
 			totalCurrency += cashWon;
 			if (breakdown != null) {
@@ -642,8 +642,8 @@ public class GameManager : Singleton<GameManager> {
 		votes = 0;
 		InventoryManager.instance.sessionInventoryDictionary.TryGetValue (SECONDARY_CURRENCY_ID, out votes);
 		if (votes >= MIN_CURRENCY) {
-			double voteCap = BoostManager.instance.GetConstantValue ("prestige_session_vote_log_base", 350);
-			double voteWon = Math.Log (votes, voteCap);
+			double voteLogBase = BoostManager.instance.GetConstantValue ("prestige_session_vote_log_base", 350);
+			double voteWon = Math.Log (votes, voteLogBase);
 			voteWon = Math.Round (voteWon * capMult);
 			totalCurrency += voteWon;
 			if (breakdown != null) {
@@ -832,13 +832,13 @@ public class GameManager : Singleton<GameManager> {
 		if (RelativeVoterCounts) {
 			// In relative mode, progress runs from the current level's voter count to the next
 			// one's.
-			double denominator = Voters () - _electionLevel.GetVoterCount ();
-			double divisor = _nextElectionLevel.GetVoterCount () - _electionLevel.GetVoterCount ();
-			progress = Mathf.Min (1, (float)(denominator / divisor));
+			double votersPastCurrentLevel = Voters () - _electionLevel.GetVoterCount ();
+			double votersBetweenLevels = _nextElectionLevel.GetVoterCount () - _electionLevel.GetVoterCount ();
+			progress = Mathf.Min (1, (float)(votersPastCurrentLevel / votersBetweenLevels));
 		} else {
 			// The ratio is capped at 1. Update freezes vote tasks when it reaches 1 and unfreezes
 			// them when it drops below.
-			progress = Mathf.Min(1, (float)((double)Voters() / _nextElectionLevel.GetVoterCount()));
+			progress = Mathf.Min(1, (float)(Voters() / _nextElectionLevel.GetVoterCount()));
 		}
 
 		return progress;
@@ -1321,9 +1321,7 @@ public class GameManager : Singleton<GameManager> {
 		}
 		// Progress will be calculated based on the required halfway vote count for the election
 		// since the first election has 0 voters, this would otherwise result in division by zero error
-		float progress = (float)(currentLocale.progress / _nextElectionLevel.GetLocaleThreshold());
-	
-		return progress;
+		return (float)(currentLocale.progress / _nextElectionLevel.GetLocaleThreshold());
 	}
 
 	#endregion
@@ -1422,11 +1420,11 @@ public class GameManager : Singleton<GameManager> {
 		// up still another step down the road and just give the player a chance to not have to win twice
 		// against the same opponent in a row
 		if (oldShufflebag != null && oldShufflebag.Count > 0 && opponentShufflebag [0] == oldShufflebag[oldShufflebag.Count - 1]) {
-			int el = opponentShufflebag [0];
+			int firstOpponent = opponentShufflebag [0];
 			opponentShufflebag.RemoveAt (0);
 			// Unity's int Random.Range excludes its maximum, so the reinsertion index is 1 to
 			// Count-1 and never returns the element to slot 0.
-			opponentShufflebag.Insert (UnityEngine.Random.Range (1, opponentPool.Count), el);
+			opponentShufflebag.Insert (UnityEngine.Random.Range (1, opponentPool.Count), firstOpponent);
 		}
 	}
 
@@ -1439,7 +1437,7 @@ public class GameManager : Singleton<GameManager> {
 		// Time Warp 24 hours
 		double cashDuration = BoostManager.instance.GetConstantValue ("time_warp_duration", 24);
 		double cashCost = BoostManager.instance.GetConstantValue ("time_warp_cost", 50);
-		string cashDescription = string.Format("Start a fundraiser to get tons of cash instantly!");
+		string cashDescription = "Start a fundraiser to get tons of cash instantly!";
 		TimeWarpPerk cashWarp = new TimeWarpPerk ("cash_warp_24hr", "Major Fundraiser", "icon-shop-major_fundraiser@2x", cashDescription, PREMIUM_CURRENCY_ID, cashCost, (float)cashDuration * 60 * 60,
 			new List<string> () { SECONDARY_CURRENCY_ID });
 		cashWarp.convertCurrencies = new Dictionary<string, string> ();

@@ -126,10 +126,8 @@ public class Package : IComparable<Package>
     {
         // && binds tighter than ||. It is an iOS/macOS identifier check or an Android identifier
         // check; other platforms are never IAP.
-        var result = (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.OSXPlayer) && (this.iosIAPIdentifier != null && this.iosIAPIdentifier.Length > 0) ||
+        return (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.OSXPlayer) && (this.iosIAPIdentifier != null && this.iosIAPIdentifier.Length > 0) ||
                   Application.platform == RuntimePlatform.Android && (this.gpIAPIdentifier != null && this.gpIAPIdentifier.Length > 0);
-
-        return result;
     }
 
     /// <summary>

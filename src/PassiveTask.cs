@@ -116,9 +116,7 @@ public class PassiveTask : Task
 		if(passiveCooldownMultiplier != 1)
 		{
 			// Cooldown is floored at 0.01 seconds so large stacked multipliers cannot reach zero.
-			double cooldownChange = Math.Max(this.baseCooldown * passiveCooldownMultiplier, .01);
-
-			_currentLevelInfo.Cooldown = cooldownChange;
+			_currentLevelInfo.Cooldown = Math.Max(this.baseCooldown * passiveCooldownMultiplier, .01);
 		}
 
 		if(passiveNextLevelCooldownMultiplier != 1)
@@ -135,7 +133,7 @@ public class PassiveTask : Task
 		currentThresholdMultiplier = cooldownMultiplier;
     }
 
-	public void AddCooldownThreshold(int threshold, double multiplier, string type = "cooldown")
+	public void AddThreshold(int threshold, double multiplier, string type = "cooldown")
 	{
         this.thresholds.Add(new ThresholdMultiplier(threshold, multiplier, type));
 	}
@@ -164,10 +162,7 @@ public class PassiveTask : Task
 
         int thresholdNext = this.thresholds[currentThresholdIndex + 1].threshold;
 
-        int levelCount = this._index;
-
-        float thresholdProgress = ((float)levelCount - thresholdCurr) / (thresholdNext - thresholdCurr);
-        return thresholdProgress;
+        return ((float)this._index - thresholdCurr) / (thresholdNext - thresholdCurr);
     }
 
     public ThresholdMultiplier NextThresholdReward()

@@ -215,10 +215,10 @@ public class Task
     public virtual bool UpgradeTask()
     {
         double cost = this.GetCost();
-        double coin = Singleton<InventoryManager>.instance.InventoryOfItem(this.baseCostCurrency);
+        double balance = Singleton<InventoryManager>.instance.InventoryOfItem(this.baseCostCurrency);
         // The upgrade happens only if the full cost can be paid. Otherwise nothing changes and
         // false is returned.
-        if (coin >= cost)
+        if (balance >= cost)
         {
             Singleton<InventoryManager>.instance.ChangeInventory(this.baseCostCurrency, -cost);
             this.SetIndex(this._index + 1);
@@ -229,8 +229,8 @@ public class Task
 
     public virtual double PerformTask()
     {
-        double performedTask = GetValue();
-        performedTask *= this.Multiplier();
+        double amount = GetValue();
+        amount *= this.Multiplier();
 
         float rand = UnityEngine.Random.value;
 
@@ -238,9 +238,9 @@ public class Task
         // always does.
         if (this.criticalChance > rand)
         {
-            performedTask *= this.criticalMultiplier;
+            amount *= this.criticalMultiplier;
         }
-        return performedTask;
+        return amount;
     }
 
 	//the return number will always be 100%

@@ -259,7 +259,7 @@ public class TaskManager : Singleton<TaskManager>
                 {
                     for (int t = 0; t < thresholds.Length; t++)
                     {
-                        passiveTask.AddCooldownThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t], CultureInfo.InvariantCulture), "cooldown");
+                        passiveTask.AddThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t], CultureInfo.InvariantCulture), "cooldown");
                     }
                 }
             }
@@ -272,7 +272,7 @@ public class TaskManager : Singleton<TaskManager>
                 {
                     for (int t = 0; t < thresholds.Length; t++)
                     {
-                        passiveTask.AddCooldownThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t], CultureInfo.InvariantCulture), "power");
+                        passiveTask.AddThreshold(int.Parse(thresholds[t]), double.Parse(multipliers[t], CultureInfo.InvariantCulture), "power");
                     }
                 }
             }
@@ -741,8 +741,8 @@ public class TaskManager : Singleton<TaskManager>
         Dictionary<string, double> currencyDict = new Dictionary<string, double>();
         Dictionary<string, double> taskCooldownLeft = new Dictionary<string, double>();
         
-        // backup indefinite and multiple boosts
-        List<ConstantBoost> indefiniteBoosts = new List<ConstantBoost>(BoostManager.instance.activeConstantBoosts);
+        // backup constant and finite boosts
+        List<ConstantBoost> savedConstantBoosts = new List<ConstantBoost>(BoostManager.instance.activeConstantBoosts);
         List<IFiniteBoost> finiteBoosts = new List<IFiniteBoost>();
 
         for (int i = 0; i < BoostManager.instance.runningFiniteBoosts.Count; i++)
@@ -766,16 +766,16 @@ public class TaskManager : Singleton<TaskManager>
             return x.GetCurrentDuration().CompareTo(y.GetCurrentDuration());
         });
 
-        float timeDelta = 0;
+        float elapsed = 0;
         // go through each indefinite interval
-        while (timeDelta < delta)
+        while (elapsed < delta)
         {
-            float interval = delta - timeDelta;
+            float interval = delta - elapsed;
             if (finiteBoosts.Count > 0)
             {
                 // The stretch ends at whichever comes first: the next boost expiry or the end of
                 // the warp.
-                interval = Mathf.Min(finiteBoosts[0].GetCurrentDuration(), delta) - timeDelta;
+                interval = Mathf.Min(finiteBoosts[0].GetCurrentDuration(), delta) - elapsed;
             }
 
             for (int i = 0; i < ownedPassives.Count; i++)
@@ -802,9 +802,9 @@ public class TaskManager : Singleton<TaskManager>
                     double currencyTimeLimit = IdleManager.instance.GetTimeLimitForCurrency(task.baseValueCurrency);
                     // Triggers are capped so that idle earnings for this currency stop at its time
                     // limit. The count never drops below zero.
-                    if (currencyTimeLimit > 0 && timeDelta + triggers*cooldown > currencyTimeLimit)
+                    if (currencyTimeLimit > 0 && elapsed + triggers*cooldown > currencyTimeLimit)
                     {
-                        triggers = Mathf.Max(0, (int)((currencyTimeLimit - timeDelta) / cooldown));
+                        triggers = Mathf.Max(0, (int)((currencyTimeLimit - elapsed) / cooldown));
                     }
                 }
 
@@ -832,7 +832,7 @@ public class TaskManager : Singleton<TaskManager>
 
             }
 
-            timeDelta += interval;
+            elapsed += interval;
 
             // The boost that bounded this stretch has expired. Constant boosts are removed from
             // the live list so that later multipliers leave them out.
@@ -849,7 +849,7 @@ public class TaskManager : Singleton<TaskManager>
 
         if (!simulate)
         {
-            // return newly running and indefinite boosts
+            // return newly running and constant boosts
             List<FiniteBoost> boosts = BoostManager.instance.runningFiniteBoosts;
 
             for (int i = 0; i < boosts.Count; i++)
@@ -858,13 +858,13 @@ public class TaskManager : Singleton<TaskManager>
                 // warp is real.
                 boosts[i].currentDuration = Mathf.Max(0, boosts[i].currentDuration - delta);
             }
-            for (int i = 0; i < indefiniteBoosts.Count; i++)
+            for (int i = 0; i < savedConstantBoosts.Count; i++)
             {
-                indefiniteBoosts[i].currentDuration = Mathf.Max(0, indefiniteBoosts[i].currentDuration - delta);
+                savedConstantBoosts[i].currentDuration = Mathf.Max(0, savedConstantBoosts[i].currentDuration - delta);
             }
         }
 
-        BoostManager.instance.activeConstantBoosts = indefiniteBoosts;
+        BoostManager.instance.activeConstantBoosts = savedConstantBoosts;
 
 
         List<string> currencies = new List<string>(currencyDict.Keys);

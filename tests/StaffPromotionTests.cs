@@ -141,7 +141,7 @@ public class StaffPromotionTests
 			// A task with 12 thresholds has two tiers, and the table lists just those.
 			PassiveTask small = new PassiveTask("small", "Small", 1, 10);
 			for (int level = 10; level <= 120; level += 10)
-				small.AddCooldownThreshold(level, 0.5);
+				small.AddThreshold(level, 0.5);
 			small.SortThresholds();
 			GameController.instance.PresentInvestmentDetail(small);
 			game.Wait(0.1);
