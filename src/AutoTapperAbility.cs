@@ -68,7 +68,7 @@ public class AutoTapperAbility : Ability
 		// increment product.
 		int rate = (int)Math.Round(baseRate);
 		rate += (int)(rateIncrement * Math.Max(0, (level - 1)));
-		return (1.0 / (double)rate);
+		return (1.0 / rate);
 	}
 
 	public double NextRate()
@@ -76,7 +76,7 @@ public class AutoTapperAbility : Ability
 		int rate = (int)Math.Round(baseRate);
 		// Same as CurrentRate, but one level higher.
 		rate += (int)(rateIncrement * Math.Max(0, level));
-		return (1.0 / (double)rate);
+		return (1.0 / rate);
 	}
 
 	public new static Ability AbilityFromDictionary(Dictionary<string, string> lineDict)

@@ -96,7 +96,7 @@ public class Boost
 	public virtual bool BoostsCurrency(string currency)
 	{
 		// Apart from flag matches, only the first passive task producing the currency is checked.
-		if (this.flag == currency || this.flag == "all")
+		if (this.flag == currency || this.flag == BoostManager.AllCurrencies)
 		{ return true; }
 		else
 		{
@@ -114,7 +114,7 @@ public class Boost
 	public virtual bool BoostsActive()
 	{
 		// Any flag other than "active" excludes the active task here, including "all".
-		if (this.flag == "active")
+		if (this.flag == BoostManager.ActiveTaskFlag)
 			return true;
 		else if (flag != null)
 			return false;

@@ -102,12 +102,12 @@ public class BoostAbility : Ability
 		{
 			// The absolute value is formatted, so a multiplier of -0.25 still reads "+25%". The
 			// template text has to carry the direction.
-			string D = (((next ? Math.Abs(NextMultiplier(i)) : Math.Abs(CurrentMultiplier(i))) * 100)).ToString("+#;-#;0") + "%";
+			string amountText = (((next ? Math.Abs(NextMultiplier(i)) : Math.Abs(CurrentMultiplier(i))) * 100)).ToString("+#;-#;0") + "%";
 			if (color != null)
 			{
-				D = "<color=" + color + ">" + D + "</color>";
+				amountText = "<color=" + color + ">" + amountText + "</color>";
 			}
-			description = description.Replace("<AMOUNT" + i + ">", D);
+			description = description.Replace("<AMOUNT" + i + ">", amountText);
 			i++;
 		}
 		return description;

@@ -363,11 +363,7 @@ public class BoostManager : Singleton<BoostManager>
         // The countdown is taken before each wait, so a 2.5 second duration runs three steps, 3
         // seconds in all.
         while (boost.currentDuration > 0 && boost.active) {
-            bool paused = false;
-
-            if (!paused) {
-                boost.currentDuration -= updateInterval;
-            }
+            boost.currentDuration -= updateInterval;
 
             yield return new WaitForSeconds(updateInterval);
         }

@@ -26,10 +26,9 @@ public class BoostThresholdMultiplier : ThresholdMultiplier
 			// every description tells us to do something different, so I needed to be able to tweak the description.
 			string boostStr = (this.boost.multiplier*100).ToString("+#;-#")+"%";
 			string whatToBoost = string.Empty;
-			string boostDesc = string.Empty;
 			// "all" and "votes" both read as all staff. Otherwise the first whitelisted task names
 			// the target, and with neither the target text stays empty.
-			if(this.boost.flag == "all" || this.boost.flag == "votes")
+			if(this.boost.flag == BoostManager.AllCurrencies || this.boost.flag == GameManager.SECONDARY_CURRENCY_ID)
 			{
 				whatToBoost = "all staff";
 			}
@@ -41,8 +40,7 @@ public class BoostThresholdMultiplier : ThresholdMultiplier
 				Task task = Singleton<TaskManager>.instance.GetPassiveTaskByName(name);
 				whatToBoost = task.displayName;
 			}
-			boostDesc = string.Format("{0} more voters from {1}", boostStr, whatToBoost);
-			return boostDesc;
+			return string.Format("{0} more voters from {1}", boostStr, whatToBoost);
 		}
 		else
 		{

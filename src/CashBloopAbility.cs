@@ -80,13 +80,13 @@ public class CashBloopAbility : BoostAbility
         {
            // Multipliers are shown as percentages with an explicit sign. For example, 0.25 becomes
            // "+25%" and -0.1 becomes "-10%".
-           string temp = ((next ? NextMultiplier(boostID) : CurrentMultiplier(boostID)) * 100).ToString("+#;-#;0") + "%" ;
+           string amountText = ((next ? NextMultiplier(boostID) : CurrentMultiplier(boostID)) * 100).ToString("+#;-#;0") + "%" ;
             
             if (color != null)
             {
-               temp = "<color=" + color + ">" + temp + "</color>";
+               amountText = "<color=" + color + ">" + amountText + "</color>";
             }
-            result = result.Replace("<AMOUNT" + boostID + ">", temp);
+            result = result.Replace("<AMOUNT" + boostID + ">", amountText);
             boostID++;
         }
 

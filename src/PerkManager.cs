@@ -130,16 +130,16 @@ public class PerkManager : Singleton<PerkManager> {
 	}
 	
 	/// <summary>
-	/// Time left shrinks by rate each second and does not count down while paused. Reaching 0 stops
+	/// Time left counts down in steps of interval seconds and does not count down while paused. Reaching 0 stops
 	/// AutoTapCo and frees the stackable slot.
 	/// </summary>
-	protected IEnumerator AutoTapLimitCo(AutoTap autoTapper, double rate = 1)
+	protected IEnumerator AutoTapLimitCo(AutoTap autoTapper, double interval = 1)
 	{
 		while (autoTapper.duration > 0)
 		{
-			yield return new WaitForSeconds((float)rate);
+			yield return new WaitForSeconds((float)interval);
 			if (!pauseAutotap)
-				autoTapper.duration -= rate;
+				autoTapper.duration -= interval;
 		}
 		
 		autoTapper.duration = 0;

@@ -21,7 +21,7 @@ public class PermanentMultiplierPerk : Perk
     {
         // Random.value makes each identifier unique so repeated purchases stack as separate
         // boosts; clearOnPrestige false keeps them after prestige.
-        var indefiniteBoost = new IndefiniteBoost(multiplier, BoostPrefix + "-" + currencyID + "-" + Random.value, currencyID == null ? "all" : currencyID);
+        var indefiniteBoost = new IndefiniteBoost(multiplier, BoostPrefix + "-" + currencyID + "-" + Random.value, currencyID == null ? BoostManager.AllCurrencies : currencyID);
         indefiniteBoost.clearOnPrestige = false;
         Singleton<BoostManager>.instance.RunBoost(indefiniteBoost);
     }

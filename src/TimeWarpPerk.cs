@@ -45,9 +45,9 @@ public class TimeWarpPerk : Perk
                     Singleton<InventoryManager>.instance.ChangeInventory(rewardKey, amount);
 
                     // Two source currencies converted to the same key add up, as in the inventory.
-                    double converted;
-                    whitelistedRewards.TryGetValue(rewardKey, out converted);
-                    whitelistedRewards[rewardKey] = converted + amount;
+                    double previousAmount;
+                    whitelistedRewards.TryGetValue(rewardKey, out previousAmount);
+                    whitelistedRewards[rewardKey] = previousAmount + amount;
                 }
             }
 

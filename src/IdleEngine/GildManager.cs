@@ -201,7 +201,7 @@ public class GildManager: Singleton<GildManager> {
 
 
             // Per-task bonus scales linearly with level. With the default 0.2, level 3 gives 0.6.
-            var indefiniteBoost = new IndefiniteBoost((double)((float)taskLevel * GildTaskBonus));
+            var indefiniteBoost = new IndefiniteBoost(taskLevel * GildTaskBonus);
             // The whitelist limits this boost to its own task.
             indefiniteBoost.whitelistedTaskIDs = new List<string>(new string[]{ passiveTask.identifier });
             indefiniteBoost.identifier = GildBoostPrefix + passiveTask.identifier;
@@ -212,12 +212,12 @@ public class GildManager: Singleton<GildManager> {
             this.taskBonusMap[passiveTask] = indefiniteBoost.multiplier;
 
             // Tier
-            this.tierBonusMap[passiveTask] = (float)tierLevel * GildTierBonus;
+            this.tierBonusMap[passiveTask] = tierLevel * GildTierBonus;
         }
 
 
         // Tier boost
-        var indefiniteBoostTier = new IndefiniteBoost((double)((float)totalTierLevel * GildTierBonus));
+        var indefiniteBoostTier = new IndefiniteBoost(totalTierLevel * GildTierBonus);
         // One global boost from the summed tiers. With a 0.1 bonus, tiers 2+1+3 give 0.6.
         indefiniteBoostTier.identifier = GildBoostPrefix + "tier";
         indefiniteBoostTier.clearOnPrestige = false;
@@ -225,7 +225,7 @@ public class GildManager: Singleton<GildManager> {
 
         // Set boost
         if ( minLevel == -1 ) minLevel = 0;
-        var indefiniteBoostSet = new IndefiniteBoost((double)((float)minLevel * GildSetBonus));
+        var indefiniteBoostSet = new IndefiniteBoost(minLevel * GildSetBonus);
         indefiniteBoostSet.identifier = GildBoostPrefix + "set";
         indefiniteBoostSet.clearOnPrestige = false;
         BoostManager.instance.AddIndefiniteBoost( indefiniteBoostSet );
