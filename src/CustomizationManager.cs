@@ -364,8 +364,7 @@ public class CustomizationManager : Singleton<CustomizationManager> {
       List<CatAccessory> accessoryList = GetAccessoriesByCategory(category);
       if (avoidEquipped != null) {
         CatAccessory avoid;
-        bool result = avoidEquipped.TryGetValue(category, out avoid);
-        if (result) {
+        if (avoidEquipped.TryGetValue(category, out avoid)) {
           // GetAccessoriesByCategory returns a fresh list when excluding exclusive items, so this
           // Remove never touches accessoriesByCategory.
           accessoryList.Remove(avoid);

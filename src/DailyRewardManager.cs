@@ -76,8 +76,7 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
             // Each row is added "weight" times so a random pick favours it. Weights 3 and 1 give
             // 75% and 25%.
             for (int i = 0; i < weight; ++i) {
-                Boost b = BoostManager.instance.CreateBoostFromDictionary(lineDict, "boost.");
-                rewardsForDay.Add(b);
+                rewardsForDay.Add(BoostManager.instance.CreateBoostFromDictionary(lineDict, "boost."));
             }
         });
 
@@ -123,19 +122,19 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
         // current values, e.g. rw 9 minus 8. Local values change immediately, without waiting for
         // the server.
         if (weekCounter > maxAvailableDays || daysGranted > maxAvailableDays) {
-            PlayFab.ClientModels.SubtractUserVirtualCurrencyRequest request = new SubtractUserVirtualCurrencyRequest();
-            request.Amount = weekCounter - 1;
-            request.VirtualCurrency = kWeekCounterCurrency;
+            PlayFab.ClientModels.SubtractUserVirtualCurrencyRequest resetWeekCounterRequest = new SubtractUserVirtualCurrencyRequest();
+            resetWeekCounterRequest.Amount = weekCounter - 1;
+            resetWeekCounterRequest.VirtualCurrency = kWeekCounterCurrency;
 
-            PlayFab.ClientModels.SubtractUserVirtualCurrencyRequest request2 = new SubtractUserVirtualCurrencyRequest();
-            request2.Amount = daysGranted;
-            request2.VirtualCurrency = kDaysGrantedCurrency;
+            PlayFab.ClientModels.SubtractUserVirtualCurrencyRequest resetDaysGrantedRequest = new SubtractUserVirtualCurrencyRequest();
+            resetDaysGrantedRequest.Amount = daysGranted;
+            resetDaysGrantedRequest.VirtualCurrency = kDaysGrantedCurrency;
 
-            PlayFabClientAPI.SubtractUserVirtualCurrency(request,
+            PlayFabClientAPI.SubtractUserVirtualCurrency(resetWeekCounterRequest,
                 null,
                 error => Debug.Log("Playfab error:" + error.ErrorMessage));
 
-            PlayFabClientAPI.SubtractUserVirtualCurrency(request2,
+            PlayFabClientAPI.SubtractUserVirtualCurrency(resetDaysGrantedRequest,
                 null,
                 error => Debug.Log("Playfab error:" + error.ErrorMessage));
 
@@ -184,10 +183,10 @@ public class DailyRewardManager : Singleton<DailyRewardManager>
                 // The reward is given only when the server confirms the increase. The rd decrement
                 // that follows has no callbacks, but the local flag is cleared regardless.
                 if (result.BalanceChange > 0) {
-                    var r = RewardsForDay(checkinIndex).GetRandom();
+                    var reward = RewardsForDay(checkinIndex).GetRandom();
 
                     if (this.OnAcceptBoost != null) {
-                        this.OnAcceptBoost(r);
+                        this.OnAcceptBoost(reward);
                     }
 
                     daysCheckedIn += result.BalanceChange;

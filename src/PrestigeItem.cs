@@ -19,12 +19,12 @@ public class PrestigeItem
 	public string bio;
     public DateTime purchaseTime;
     public List<Boost> basePerks;
-    public List<double> upgradeExponents;
+    public List<double> perkIncrements;
 
     private Sprite sprite;
     public int weight = 1;
 
-    public PrestigeItem(string identifier, string name, string description, string costCurrency, double cost, double upgradeCost, double upgradeCostExponent, List<Boost> basePerks, List<double> upgradeExponents, string bio, int weight = 1, int maxLevel = 0)
+    public PrestigeItem(string identifier, string name, string description, string costCurrency, double cost, double upgradeCost, double upgradeCostExponent, List<Boost> basePerks, List<double> perkIncrements, string bio, int weight = 1, int maxLevel = 0)
     {
         this.identifier = identifier;
         this.name = name;
@@ -34,7 +34,7 @@ public class PrestigeItem
         this.upgradeCost = upgradeCost;
         this.upgradeCostExponent = upgradeCostExponent;
         this.basePerks = basePerks;
-        this.upgradeExponents = upgradeExponents;
+        this.perkIncrements = perkIncrements;
         this.maxLevel = maxLevel;
         this.bio = bio;
         this.weight = weight;
@@ -65,13 +65,13 @@ public class PrestigeItem
     }
 
     public double CurrentPerkMultiplier(int index)
-    { return this.basePerks[index].multiplier + (this.upgradeExponents[index] * Math.Max(0, this.level - 1)); }
+    { return this.basePerks[index].multiplier + (this.perkIncrements[index] * Math.Max(0, this.level - 1)); }
 
     /// <summary>
     /// When maxLevel is set, the preview stops growing at maxLevel - 1 steps.
     /// </summary>
     public double NextPerkMultiplier(int index)
-    { return this.basePerks[index].multiplier + (this.upgradeExponents[index] * (this.maxLevel > 0 ? Math.Min(this.maxLevel-1, this.level) : this.level)); }
+    { return this.basePerks[index].multiplier + (this.perkIncrements[index] * (this.maxLevel > 0 ? Math.Min(this.maxLevel-1, this.level) : this.level)); }
 
     public string CurrentDescription(string color = null)
     { return Description(false, color); }
@@ -82,21 +82,21 @@ public class PrestigeItem
     private string Description(bool next, string color = null)
     {
         int i = 0;
-        string basePerk = this.description.Replace("<BR>", "\n");
+        string text = this.description.Replace("<BR>", "\n");
 
         // process perk descriptions
         for( ; description.Contains("<AMOUNT" + i + ">"); ++i)
         {
             // The format shows a signed percent, e.g. 0.25 becomes "+25%".
-            string add = ((next ? this.NextPerkMultiplier(i) : this.CurrentPerkMultiplier(i)) * 100.0d).ToString("+#;-#") + "%";
+            string amountText = ((next ? this.NextPerkMultiplier(i) : this.CurrentPerkMultiplier(i)) * 100.0d).ToString("+#;-#") + "%";
 
             if(color != null)
-            { add = "<color=" + color + ">" + add + "</color>"; }
+            { amountText = "<color=" + color + ">" + amountText + "</color>"; }
 
-            basePerk = basePerk.Replace("<AMOUNT" + i + ">", add);
+            text = text.Replace("<AMOUNT" + i + ">", amountText);
         }
 
-        return basePerk;
+        return text;
     }
 
     public Sprite GetSprite()

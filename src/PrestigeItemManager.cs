@@ -43,10 +43,10 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 				perks.Add(BoostManager.instance.CreateBoostFromDictionary(lineDict, "boost" + i + "."));
 			}
 
-			List<double> exponents = new List<double>();
-			string[] exponentStrings = lineDict["upgrade_exponents"].Split(',');
+			List<double> increments = new List<double>();
+			string[] incrementStrings = lineDict["upgrade_exponents"].Split(',');
 			for (int i = 0; i < perks.Count; i++) {
-				exponents.Add(i < exponentStrings.Length && exponentStrings[i].Length > 0 ? double.Parse(exponentStrings[i], CultureInfo.InvariantCulture) : 0);
+				increments.Add(i < incrementStrings.Length && incrementStrings[i].Length > 0 ? double.Parse(incrementStrings[i], CultureInfo.InvariantCulture) : 0);
 			}
 
 			PrestigeItem item = new PrestigeItem(
@@ -58,7 +58,7 @@ public class PrestigeItemManager : Singleton<PrestigeItemManager>
 				double.Parse(lineDict["upgrade_cost"], CultureInfo.InvariantCulture),
 				double.Parse(lineDict["upgrade_cost_exponent"], CultureInfo.InvariantCulture),
 				perks,
-				exponents,
+				increments,
 				lineDict["bio"],
 				int.Parse(lineDict["weight"]),
 				int.Parse(lineDict["max_level"]));
