@@ -212,8 +212,8 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             kTapHoldThreshold = tapHoldThresh;
         }
 
-        BalloonEvent newsEvent = new BalloonEvent("Balloon", (float)ballSpawnInterval, BALLOON_SORT, activeScene.balloonLayer);
-		Singleton<EventManager>.instance.AddEvent(newsEvent);
+        BalloonEvent balloonEvent = new BalloonEvent("Balloon", (float)ballSpawnInterval, BALLOON_SORT, activeScene.balloonLayer);
+		Singleton<EventManager>.instance.AddEvent(balloonEvent);
 
 		Singleton<EventManager>.instance.OnGameEventScheduled += EventScheduled;
 		Singleton<EventManager>.instance.OnGameEventFinished += EventFinished;
@@ -281,8 +281,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		cashPos = this.iconLayer.InverseTransformPoint (cashPos);
 		ClickIcon.cashDestination = cashPos;
 
-		Vector2 catPosition = CatPosition ();
-		localeProgressWidget.cashIconOrigin = catPosition;
+		localeProgressWidget.cashIconOrigin = CatPosition ();
 
 		List<ActiveTask> activeTasks = Singleton<TaskManager>.instance.activeTasks;
 		// tapTask stays null when there are no active tasks, and UpdateRateLabels then skips the
@@ -310,7 +309,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 		PresentStartupPopup ();
 
-		SocialOfferCell.CheckForRedeption ();
+		SocialOfferCell.CheckForRedemption ();
     }
 
 	private void PresentStartupPopup() {
@@ -374,8 +373,8 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 		if (Singleton<InventoryManager>.instance.IsInitialized ()) {
 			PlayerPrefs.SetInt ("package_seen-"+package.Identifier, 1);
-			GameObject bundlePrefab = (GameObject)GameObject.Instantiate (Resources.Load ("Prefabs/BundleDialog"));
-			BundleDialog dialog = bundlePrefab.GetComponent<BundleDialog> ();
+			GameObject bundleDialogObject = (GameObject)GameObject.Instantiate (Resources.Load ("Prefabs/BundleDialog"));
+			BundleDialog dialog = bundleDialogObject.GetComponent<BundleDialog> ();
 			dialog.transform.SetParent (Singleton<GameController>.instance.canvas.transform, false);
 			dialog.SetPackage (package);
 		}
@@ -614,8 +613,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             if (watchedAd) {
                 BalloonEventType balloonType = widget.balloonEvent.chosenReward;
                 if (balloonType.boost != null) {
-                    Vector2 catPos = CatPosition();
-                    widget.balloonEvent.PresentReward(balloonType, catPos);
+                    widget.balloonEvent.PresentReward(balloonType, CatPosition());
                 } else {
                     Ability ability = balloonType.Ability();
                     ability.OnAbilityComplete += ResetCooldown;
@@ -702,17 +700,17 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public ClickIcon PresentVoteIconFromAudienceMember(AudienceMember member, ClickIcon.LootType type = ClickIcon.LootType.kLootVote) {
-		Vector2 startRect = Vector2.zero;
+		Vector2 startPosition = Vector2.zero;
 		if (member != null) {
 			RectTransform memberTransform = member.transform as RectTransform;
-			startRect = new Vector2(memberTransform.localPosition.x, memberTransform.localPosition.y);
-			startRect += new Vector2(0,memberTransform.rect.height * 0.7f + 2);
-			Vector3 pos = this.activeScene.audienceArea.transform.TransformPoint (new Vector3(startRect.x, startRect.y, 0));
+			startPosition = new Vector2(memberTransform.localPosition.x, memberTransform.localPosition.y);
+			startPosition += new Vector2(0,memberTransform.rect.height * 0.7f + 2);
+			Vector3 pos = this.activeScene.audienceArea.transform.TransformPoint (new Vector3(startPosition.x, startPosition.y, 0));
 			pos = canvas.transform.InverseTransformPoint (pos);
-			startRect = new Vector2 (pos.x, pos.y);
+			startPosition = new Vector2 (pos.x, pos.y);
 		}
 
-		ClickIcon bloop = GetVoteIcon(startRect, type);
+		ClickIcon bloop = GetVoteIcon(startPosition, type);
 		bloop.BeginAnimation ();
 		return bloop;
 	}
@@ -721,11 +719,11 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		if (!tapEnabled)
 			return;
 		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.tapSounds, 255, false, true);
-		double bonusMultiplier = Singleton<BoostManager>.instance.GetConstantValue ("tap_bonus_vps_percent", 0) * Singleton<TaskManager>.instance.CurrencyPerSecond(false, false, "votes");
+		double tapBonusVotes = Singleton<BoostManager>.instance.GetConstantValue ("tap_bonus_vps_percent", 0) * Singleton<TaskManager>.instance.CurrencyPerSecond(false, false, "votes");
 		// PerformTask runs the tap task once. Its value is raised by the per-tap percent,
 		// multiplied by the cheat level, and then given the flat bonus taken from a share of votes
 		// per second. For example, 10 × 1.5 × 1 + 20 gives 35.
-		double taskValue = ActiveTask ().PerformTask () * (1 + Singleton<BoostManager>.instance.GetConstantValue ("voters_per_tap_percent", 0)) * this._cheatLevel + bonusMultiplier;
+		double taskValue = ActiveTask ().PerformTask () * (1 + Singleton<BoostManager>.instance.GetConstantValue ("voters_per_tap_percent", 0)) * this._cheatLevel + tapBonusVotes;
 		// times scales only the credited amount; the tap task itself is performed once.
 		ShowTapFeedback(taskValue * times);
 		if(animationType == null || animationType != "running_mate") {
@@ -774,11 +772,11 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		lastTap = newTime;
 
 		PointerEventData pointerEventData = baseEventData as PointerEventData;
-		Vector3 screenPos = Camera.main.ScreenToWorldPoint(new Vector3((float)pointerEventData.position.x, (float)pointerEventData.position.y, 0f));
+		Vector3 screenPos = Camera.main.ScreenToWorldPoint(new Vector3(pointerEventData.position.x, pointerEventData.position.y, 0f));
 		screenPos = canvas.transform.InverseTransformPoint(screenPos);
 
 		this.StartCoroutine (ShowClickFeedback (screenPos));
-		Singleton<AchievementManager>.instance.UpdateRecord ("num_taps", (double) 1);
+		Singleton<AchievementManager>.instance.UpdateRecord ("num_taps", 1);
 		PerformTap ();
 	}
 
@@ -804,7 +802,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		}
 
 		if (emitterObj == null) {
-			emitterObj = (GameObject) UnityEngine.Object.Instantiate (prefab);
+			emitterObj = UnityEngine.Object.Instantiate (prefab);
 			pool.Add (emitterObj);
 		}
 
@@ -939,7 +937,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public void OpenDebugMenu() {
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		this.debugMenu.gameObject.SetActive (true);
 		debugMenu.controller = this;
 
@@ -950,12 +948,12 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 	public void CloseDebugMenu() {
 		OnBackButtonPressed -= CloseDebugMenu;
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		this.debugMenu.gameObject.SetActive (false);
 	}
 
 	public void OpenAchievementsList() {
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		this.achievementList.gameObject.SetActive (true);
 		achievementList.Reset ();
 		Singleton<AnalyticsManager>.instance.TagScreen("achievements");
@@ -963,7 +961,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public void OpenFriendsList() {
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		this.friendsList.gameObject.SetActive(true);
 		Singleton<AnalyticsManager>.instance.TagScreen("friends");
 	}
@@ -971,7 +969,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 	public void CloseAchievementsList() {
 		OnBackButtonPressed -= CloseAchievementsList;
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		this.achievementList.gameObject.SetActive (false);
 	}
 
@@ -1046,7 +1044,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public GenericDialog GetGenericDialog() {
-		GenericDialog dialog = (GenericDialog)GameObject.Instantiate (genericDialogPrefab);
+		GenericDialog dialog = GameObject.Instantiate (genericDialogPrefab);
 		dialog.transform.SetParent (canvas.transform, false);
 		dialog.transform.SetAsLastSibling ();
 		return dialog;
@@ -1106,11 +1104,11 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public void GrantNewPromotion() {
-		NewPromotionDialog newTaskDialog = (NewPromotionDialog) GameObject.Instantiate(newPromotionDialogPrefab);
-		newTaskDialog.gameObject.SetActive(true);
-		newTaskDialog.transform.SetParent(canvas.transform, false);
-		newTaskDialog.transform.localPosition = new Vector3(0, 0, 0);
-		newTaskDialog.GrantAndPresentRandomPromotion();
+		NewPromotionDialog promotionDialog = GameObject.Instantiate(newPromotionDialogPrefab);
+		promotionDialog.gameObject.SetActive(true);
+		promotionDialog.transform.SetParent(canvas.transform, false);
+		promotionDialog.transform.localPosition = new Vector3(0, 0, 0);
+		promotionDialog.GrantAndPresentRandomPromotion();
 	}
 
 	public IEnumerator GemMonitor() {
@@ -1230,12 +1228,12 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public void TaskCompleted(PassiveTask task) {
-		RectTransform bandSource = this.activeScene.cameoStageLeft.transform as RectTransform;
+		RectTransform cameoTransform = this.activeScene.cameoStageLeft.transform as RectTransform;
 		Vector2 localPos = Vector2.zero;
-		if (bandSource != null) {
-			localPos = new Vector2 (bandSource.anchoredPosition.x, bandSource.anchoredPosition.y);
+		if (cameoTransform != null) {
+			localPos = new Vector2 (cameoTransform.anchoredPosition.x, cameoTransform.anchoredPosition.y);
 			//Move up top
-			Vector3 converted = bandSource.TransformPoint (new Vector3 (localPos.x, localPos.y));
+			Vector3 converted = cameoTransform.TransformPoint (new Vector3 (localPos.x, localPos.y));
 			converted = canvas.transform.InverseTransformPoint (converted);
 			localPos = new Vector2 (converted.x, converted.y);
 			localPos += new Vector2 (5 + UnityEngine.Random.Range (-20, 20), 125f * this.activeScene.transform.localScale.y + UnityEngine.Random.Range (0, 10));
@@ -1296,7 +1294,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		progressWidget.carouselRect.gameObject.SetActive (false);
 
 		activeScene.EnterElection ();
-		Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.opponent, 128);
+		Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.opponent, AudioPriority.General);
 
 		// This must be started by name so WithdrawFromElection can stop it with
 		// StopCoroutine(string).
@@ -1385,7 +1383,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		dogDPSModifiers.Shuffle ();
 
 		float dogWait = dogAttackInterval;
-		float autoWithdrawTheshold = (float) Singleton<BoostManager>.instance.GetConstantValue("election_auto_withdraw", 0);
+		float autoWithdrawThreshold = (float) Singleton<BoostManager>.instance.GetConstantValue("election_auto_withdraw", 0);
 		float landslideThreshold = (float) Singleton<BoostManager>.instance.GetConstantValue("landslide_threshold", 0.0);
 
 		int lastPercent = 50;
@@ -1428,7 +1426,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 						// A boss clip loaded through Resources may not be ready yet. Until it is,
 						// the generic per-species sound is played instead.
 						if (opponentClip != null && opponentClip.loadState == AudioDataLoadState.Loaded) {
-							Singleton<AudioManager>.instance.PlaySound (opponentClip, 128);
+							Singleton<AudioManager>.instance.PlaySound (opponentClip, AudioPriority.General);
 						} else {
 							PlayOpponentAttackSound (Singleton<GameManager>.instance.GetOpponent (null).identifier);
 						}
@@ -1450,7 +1448,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 			// Leaving the loop lets the result check below decide the outcome. Whether hitting the
 			// withdraw threshold loses depends on whether progress is above 0.5.
-			if (Singleton<GameManager>.instance.electionProgress <= autoWithdrawTheshold) {
+			if (Singleton<GameManager>.instance.electionProgress <= autoWithdrawThreshold) {
 				break;
 			}
 
@@ -1541,28 +1539,26 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
 	private void PlayOpponentAttackSound(string opponent) {
 		if (opponent.StartsWith("dog")) {
-			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.dogBark, 128);
+			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.dogBark, AudioPriority.General);
 		} else if (opponent.StartsWith("bird")) {
-			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.parakeetChirp, 128);
+			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.parakeetChirp, AudioPriority.General);
 		} else if (opponent.StartsWith("ferret")) {
-			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.ferretSqueak, 128);
+			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.ferretSqueak, AudioPriority.General);
 		} else if (opponent.StartsWith("fish")) {
-			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.fishBloop, 128);
+			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.fishBloop, AudioPriority.General);
 		} else if (opponent.StartsWith("guinea")) {
-			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.guineaPig, 128);
+			Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.guineaPig, AudioPriority.General);
 		}
 	}
 
 	public IEnumerator BlinkTimer() {
 		float elapsed = 0;
-		float interval = 1.0f;
 		CanvasRenderer rdr = electionTimeLabel.GetComponent<CanvasRenderer>();
 		while (this._activeElection) {
-			float t = elapsed;
 			// The alpha swings between 0.41 and 1.11 once per second, and the renderer may clamp
 			// the top value. The loop ends when the election is over, and alpha and colour are
 			// then restored.
-			float a = (Mathf.Cos(2 * t * Mathf.PI) * 0.35f) + 0.76f;
+			float a = (Mathf.Cos(2 * elapsed * Mathf.PI) * 0.35f) + 0.76f;
 			rdr.SetAlpha (a);
 			elapsed += Time.deltaTime;
 			yield return null;
@@ -1678,7 +1674,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
     public void PresentElectionWonReward(ElectionLevel electionWon) {
 				
-        double tokens = (double) electionWon.victoryPrestigeTokenGain;
+        double tokens = electionWon.victoryPrestigeTokenGain;
         PresentGiftBox("political_capital", tokens, .5f);
     }
 
@@ -1698,7 +1694,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
         double total = 0;
         List<double> amounts = new List<double>(currencies.Values);
         for (int i = 0; i < amounts.Count; i++) {
-            total += (double)amounts[i];
+            total += amounts[i];
         }
         // A gift with no positive total is skipped before any present is created.
         if (total <= 0) {
@@ -1706,7 +1702,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             yield break;
         }
 
-        EventPresent present = GameObject.Instantiate(presentPrefab) as EventPresent;
+        EventPresent present = GameObject.Instantiate(presentPrefab);
 
         RectTransform presentTrans = present.transform as RectTransform;
         presentTrans.SetParent(activeScene.balloonLayer, false);
@@ -1750,24 +1746,24 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
                 double amount = currencies[currencyID];
 
 
-                 string prefix = "+" + Singleton<InventoryManager>.instance.FormatValueString(amount);
+                 string amountText = "+" + Singleton<InventoryManager>.instance.FormatValueString(amount);
 
 			    ClickIcon.LootType type = ClickIcon.LootTypeForString(currencyID, amount);
 
 			    ClickIcon tokenIcon = GetVoteIcon(destination, type);
                 
-                tokenIcon.label.text = prefix;
+                tokenIcon.label.text = amountText;
 
                 tokenIcon.transform.localPosition += Vector3.up * presentTrans.rect.height;
 
-			    Vector2 modifylDest = new Vector2();
+			    Vector2 destinationOffset = new Vector2();
 			    // When no gem icons are in flight, the gem widget may not be showing, so the token
 			    // icon is shifted by the vertical gap between the capital and gem destinations.
 			    if (gemIcons.Count == 0 && type == ClickIcon.LootType.kLootPoliticalCapital) {
-				    modifylDest.Set (0, -(ClickIcon.capitalDestination - ClickIcon.gemDestination).y); 
+				    destinationOffset.Set (0, -(ClickIcon.capitalDestination - ClickIcon.gemDestination).y); 
 			    } 
 
-                tokenIcon.destination = tokenIcon.destination + modifylDest;
+                tokenIcon.destination = tokenIcon.destination + destinationOffset;
 
                 tokenIcon.scaleIn = false;
                 tokenIcon.OnIconDestinationReached += delegate () {
@@ -1795,7 +1791,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
     }
 
 	public void ShowPrestigePrompt(bool enforceMinimum=true) {
-        PrestigeDialog dialog = (PrestigeDialog)GameObject.Instantiate(prestigePrefab);
+        PrestigeDialog dialog = GameObject.Instantiate(prestigePrefab);
         dialog.gameObject.SetActive(true);
         dialog.controller = this;
         dialog.enforceMinimum = enforceMinimum;
@@ -1918,29 +1914,29 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 	}
 
 	public void PurchaseRandomPrestigeItem() {
-		NewEndorsementDialog newProductDialog = (NewEndorsementDialog)GameObject.Instantiate(newEndorsementDialogPreb);
-		newProductDialog.transform.SetParent(canvas.transform, false);
+		NewEndorsementDialog endorsementDialog = GameObject.Instantiate(newEndorsementDialogPreb);
+		endorsementDialog.transform.SetParent(canvas.transform, false);
 
 		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.endorsementUnlock, 1);
 	}
 
 	public void EndorsementDialogClosed(NewEndorsementDialog dialog) {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         Destroy(dialog.gameObject);
 		bottomMenu.Refresh ();
 	}
 
 	public void ViewEndorsementClicked(PrestigeItem item) {
-		EndorsementInfoDialog prefDialog = (EndorsementInfoDialog)GameObject.Instantiate (endorsementInfoDialogPrefab);
-		prefDialog.transform.SetParent (canvas.transform, false);
-		prefDialog.SetItem (item);
+		EndorsementInfoDialog infoDialog = GameObject.Instantiate (endorsementInfoDialogPrefab);
+		infoDialog.transform.SetParent (canvas.transform, false);
+		infoDialog.SetItem (item);
 		Singleton<AnalyticsManager>.instance.TagScreen ("endorsement_info");
-		this.OnBackButtonPressed += prefDialog.CloseClicked;
+		this.OnBackButtonPressed += infoDialog.CloseClicked;
 	}
 
 	public void EndorsementInfoDialogClosed(EndorsementInfoDialog dialog) {
 		OnBackButtonPressed -= dialog.CloseClicked;
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         Destroy(dialog.gameObject);
 		bottomMenu.Refresh ();
 	}
@@ -1983,17 +1979,17 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
                 // Doubling the reward also doubles the number of bursts, giving ten instead of
                 // five.
                 int bursts = 5 * (doubled ? 2 : 1);
-                Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, 128);
+                Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, AudioPriority.General);
                 StartCoroutine(AnimateIdleCurrency(System.Math.Round(cashGained), bursts));
             };
 
             // Figure out what cash stack size to use
-            double cashPerSec = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "votes");
-            double cashPerSecModified = cashPerSec * Singleton<IdleManager>.instance.GetMultiplierForCurrency("votes");
-            cashPerSecModified *= (1.0 + Singleton<BoostManager>.instance.GetConstantValue("idle_income_percent", 0));
+            double votesPerSec = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "votes");
+            double idleVotesPerSec = votesPerSec * Singleton<IdleManager>.instance.GetMultiplierForCurrency("votes");
+            idleVotesPerSec *= (1.0 + Singleton<BoostManager>.instance.GetConstantValue("idle_income_percent", 0));
 
             // How much time are we talking about?
-            double idleTime = cash / cashPerSecModified;
+            double idleTime = cash / idleVotesPerSec;
 
             // How many hours of cash for each stack size?
             double smallStackThreshold = Singleton<BoostManager>.instance.GetConstantValue("small_cash_stack_threshold", 0);
@@ -2037,12 +2033,8 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
         }
         string gainString = Singleton<InventoryManager>.instance.FormatValueString(cashAmount);
 
-        RectTransform catTransform = cat.transform as RectTransform;
-        ClickIcon.LootType theLootType = ClickIcon.LootType.kLootVote;
-
-        Vector2 destination = Vector2.zero;
-        theLootType = ClickIcon.LootType.kLootCash;
-        destination = ClickIcon.cashDestination;
+        ClickIcon.LootType lootType = ClickIcon.LootType.kLootCash;
+        Vector2 destination = ClickIcon.cashDestination;
 
         yield return new WaitForSeconds(0.05f);
 
@@ -2061,13 +2053,13 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
             Vector2 randomMovement = UnityEngine.Random.insideUnitCircle;
             origin += new Vector2(randomMovement.x * 150, randomMovement.y * 20);
 
-            ClickIcon cashIcon = ClickIcon.CreateAtPosition(origin, gainString, theLootType, iconLayer);
-            cashIcon.destination = destination;
-            cashIcon.scaleIn = false;
-            cashIcon.BeginAnimation();
+            ClickIcon burstIcon = ClickIcon.CreateAtPosition(origin, gainString, lootType, iconLayer);
+            burstIcon.destination = destination;
+            burstIcon.scaleIn = false;
+            burstIcon.BeginAnimation();
             // Each icon credits its own burst's amount, so the bursts add up to cashGained.
             double burstAmount = cashAmount;
-            cashIcon.OnIconDestinationReached += delegate () {
+            burstIcon.OnIconDestinationReached += delegate () {
                 Singleton<InventoryManager>.instance.ChangeInventory("coin", burstAmount);
             };
 
@@ -2083,8 +2075,8 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		}
 
 		Debug.Log ("Prompting app rating");
-		GameObject appRatingDialogPref = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/AppRatingDialog"));
-		appRatingDialog = appRatingDialogPref.GetComponent<AppRatingDialog>();
+		GameObject appRatingDialogObject = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/AppRatingDialog"));
+		appRatingDialog = appRatingDialogObject.GetComponent<AppRatingDialog>();
 
 		appRatingDialog.transform.SetParent (Singleton<GameController>.instance.bottomMenu.transform.parent, false);
 		appRatingDialog.transform.localScale = Vector3.one;
@@ -2098,8 +2090,8 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 			return;
 		}
 
-		GameObject backedPurchaseDialogPref = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/BackedPurchaseDialog"));
-		backedPurchaseDialog = backedPurchaseDialogPref.GetComponent<BackedPurchaseDialog>();
+		GameObject backedPurchaseDialogObject = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/BackedPurchaseDialog"));
+		backedPurchaseDialog = backedPurchaseDialogObject.GetComponent<BackedPurchaseDialog>();
 
 		backedPurchaseDialog.transform.SetParent (Singleton<GameController>.instance.bottomMenu.transform.parent, false);
 		backedPurchaseDialog.transform.localScale = Vector3.one;
@@ -2116,8 +2108,8 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 			return;
 		}
 
-		GameObject premiumSpeedupDialogPref = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/PremiumSpeedupDialog"));
-		premiumSpeedupDialog = premiumSpeedupDialogPref.GetComponent<PremiumSpeedupDialog>();
+		GameObject premiumSpeedupDialogObject = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/PremiumSpeedupDialog"));
+		premiumSpeedupDialog = premiumSpeedupDialogObject.GetComponent<PremiumSpeedupDialog>();
 
 		premiumSpeedupDialog.transform.SetParent (Singleton<GameController>.instance.bottomMenu.transform.parent, false);
 		premiumSpeedupDialog.transform.localScale = Vector3.one;
@@ -2150,7 +2142,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
         gain *= (1.0 + Singleton<BoostManager>.instance.GetConstantValue("bloop_popped_bonus", 0)) * (1.0 + Singleton<BoostManager>.instance.GetConstantValue("online_payout_increase", 0));
 		gain = Math.Max (1, gain);
 		DiscreteBoost dBoost = new DiscreteBoost (gain, "coin");
-		string prefix = "+" + Singleton<InventoryManager>.instance.FormatValueString (gain);
+		string amountText = "+" + Singleton<InventoryManager>.instance.FormatValueString (gain);
 
 		RectTransform trans = member.transform as RectTransform;
 		Vector2 localPos = trans.localPosition;
@@ -2158,7 +2150,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 		Vector3 converted = activeScene.audienceArea.transform.TransformPoint (new Vector3 (localPos.x, localPos.y, 0));
 		converted = canvas.transform.InverseTransformPoint (converted);
 
-		ClickIcon bloop = ClickIcon.CreateAtPosition (converted, prefix, ClickIcon.LootType.kLootCash, iconLayer);
+		ClickIcon bloop = ClickIcon.CreateAtPosition (converted, amountText, ClickIcon.LootType.kLootCash, iconLayer);
 		bloop.destination = ClickIcon.cashDestination;
 		bloop.scaleIn = false;
 		bloop.BeginAnimation();
@@ -2168,7 +2160,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 			Singleton<BoostManager>.instance.RunBoost (dBoost);
         };
 
-		Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.cashSound, 128);
+		Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.cashSound, AudioPriority.General);
 	}
 
 	private void EventScheduled(GameEvent gameEvent) {
@@ -2183,7 +2175,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 				InstantBoost iBoost = (InstantBoost)newsEvent.Boost ();
 				double currPerSec = Singleton<TaskManager>.instance.CurrencyPerSecond (false, false, iBoost.itemIdentifier);
 				double value = currPerSec * iBoost.multiplier;
-				string prefix = "+" + Singleton<InventoryManager>.instance.FormatValueString (value);
+				string amountText = "+" + Singleton<InventoryManager>.instance.FormatValueString (value);
 
                 Vector2 origin = CatPosition();
 
@@ -2201,7 +2193,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 				// A zero destination means votes are frozen and the boost is not for coin, so no
 				// icon is shown.
 				if (destination != Vector2.zero) {
-                    ClickIcon bloop = ClickIcon.CreateAtPosition(origin, prefix, lootType, iconLayer);
+                    ClickIcon bloop = ClickIcon.CreateAtPosition(origin, amountText, lootType, iconLayer);
                     bloop.destination = destination;
                     bloop.scaleIn = false;
                     bloop.BeginAnimation();
@@ -2238,7 +2230,7 @@ public class GameController : Singleton<GameController>, ITaskManagerListener {
 
     public void PoliticalSpotClicked() {
 		Singleton<AnalyticsManager>.instance.TagScreen ("political_spot");
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         spinnerDialog.gameObject.SetActive(true);
         OnBackButtonPressed += spinnerDialog.BackButtonPressed;
 

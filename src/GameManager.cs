@@ -264,7 +264,7 @@ public class GameManager : Singleton<GameManager> {
 			} else if (started) {
 				// Otherwise check for idle income after resuming
 				GenerateIdleCurrency ();
-				SocialOfferCell.CheckForRedeption ();
+				SocialOfferCell.CheckForRedemption ();
 			}
 		}
 

@@ -51,7 +51,7 @@ public class SocialOfferCell : TableViewCell {
 		}
 	}
 
-	public static void CheckForRedeption() {
+	public static void CheckForRedemption() {
 		string redemptionString = PlayerPrefs.GetString("socialOfferRedemption");
 		// Pays out only if the offer's record is still zero, so repeated redemption grants once.
 		if (!string.IsNullOrEmpty(redemptionString) && !HasClaimedOffer(redemptionString)) {
