@@ -57,11 +57,9 @@ public class ActiveSkillCell : Tacticsoft.TableViewCell, ITaskManagerListener {
 	}
 
 	public void UpgradeButtonClicked() {
-		int toUpgrade = increment;
-
-		Singleton<TaskManager>.instance.PurchaseMultipleActiveUpgrades (_task, toUpgrade);
+		Singleton<TaskManager>.instance.PurchaseMultipleActiveUpgrades (_task, increment);
 		StartCoroutine (StarParticleCoroutine());
-		Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.cashSound, 128, false, true, 1f);
+		Singleton<AudioManager>.instance.PlaySound (Singleton<AudioManager>.instance.cashSound, AudioPriority.General, false, true, 1f);
 		this.UpdateUI ();
 		this.UpdatePayoutLabels ();
 	}

@@ -148,10 +148,10 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
       // With the new-promotion cell at the top, the investments move down by one, so the promotion
       // cell sits at investments.Count + 1.
       int newPromotionOffset = ShowNewPromoCell()? 1: 0;
-			int index = investments.Count + newPromotionOffset;
+			int promotionRow = investments.Count + newPromotionOffset;
 			if (row == 0 && ShowNewPromoCell ()) {
 				return (newPromotionCell.transform as RectTransform).rect.height;
-			} else if (row == index) {
+			} else if (row == promotionRow) {
 				return (promotionMainCell.transform as RectTransform).rect.height;
 			} else {
 				return (investmentCellPrefab.transform as RectTransform).rect.height;
@@ -204,26 +204,26 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			if (row == 0) {
 				RetireCell retireCell = tableView.GetReusableCell(retireCellPrefab.reuseIdentifier) as RetireCell;
 				if (retireCell == null) {
-					retireCell = Instantiate(retireCellPrefab) as RetireCell;
+					retireCell = Instantiate(retireCellPrefab);
 				}
 				cell = retireCell;
 			} else if (row == 1) {
 				BuyEndorsementCell buyEndorsementCell = tableView.GetReusableCell(buyEndorsementCellPrefab.reuseIdentifier) as BuyEndorsementCell;
 				if (buyEndorsementCell == null) {
-					buyEndorsementCell = Instantiate(buyEndorsementCellPrefab) as BuyEndorsementCell;
+					buyEndorsementCell = Instantiate(buyEndorsementCellPrefab);
 				}
 				cell = buyEndorsementCell;
 			} else if (row == 2) {
 				BannerCell bannerCell = tableView.GetReusableCell(bannerCellPrefab.reuseIdentifier) as BannerCell;
 				if (bannerCell == null) {
-					bannerCell = Instantiate(bannerCellPrefab) as BannerCell;
+					bannerCell = Instantiate(bannerCellPrefab);
 				}
 				bannerCell.titleText.text = "Owned Endorsements";
 				cell = bannerCell;
 			} else {
 				EndorsementCell endorsementCell = tableView.GetReusableCell(endorsementCellPrefab.reuseIdentifier) as EndorsementCell;
 				if (endorsementCell == null) {
-					endorsementCell = Instantiate(endorsementCellPrefab) as EndorsementCell;
+					endorsementCell = Instantiate(endorsementCellPrefab);
 				}
 				// Owned items start after the three fixed rows.
 				endorsementCell.SetPrestigeItem(PrestigeItemManager.instance.GetOwnedPrestigeItems()[row - 3]);
@@ -233,7 +233,7 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			if (row < bundles.Count) {
 				PackageCell packageCell = tableView.GetReusableCell(packageCellPrefab.reuseIdentifier) as PackageCell;
 				if (packageCell == null) {
-					packageCell = Instantiate(packageCellPrefab) as PackageCell;
+					packageCell = Instantiate(packageCellPrefab);
 				}
 				Package package = bundles[row];				
 				packageCell.SetPackage (package);
@@ -241,7 +241,7 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			} else  if (row < bundles.Count + SocialOfferCell.ClaimableOffers()) {
 				SocialOfferCell offerCell = tableView.GetReusableCell(socialOfferCellPrefab.reuseIdentifier) as SocialOfferCell;
 				if (offerCell == null) {
-					offerCell = Instantiate(socialOfferCellPrefab) as SocialOfferCell;
+					offerCell = Instantiate(socialOfferCellPrefab);
 				}
 				// Only the first offer row can be Facebook, and only if not yet claimed; every
 				// other offer row shows Twitter.
@@ -255,7 +255,7 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			} else if (row == bundles.Count + SocialOfferCell.ClaimableOffers()) {
 				OfferwallCell offerwallCell = tableView.GetReusableCell (offerwallCellPrefab.reuseIdentifier) as OfferwallCell;
 				if (offerwallCell == null) {
-					offerwallCell = Instantiate(offerwallCellPrefab) as OfferwallCell;
+					offerwallCell = Instantiate(offerwallCellPrefab);
 				}
 				// The offerwall cell keeps its row but is hidden while it is locked, matching its
 				// zero height.
@@ -264,32 +264,32 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			} else if (row == bundles.Count + SocialOfferCell.ClaimableOffers() + 1) {
 				BannerCell bannerCell = tableView.GetReusableCell(bannerCellPrefab.reuseIdentifier) as BannerCell;
 				if (bannerCell == null) {
-					bannerCell = Instantiate(bannerCellPrefab) as BannerCell;
+					bannerCell = Instantiate(bannerCellPrefab);
 				}
 				bannerCell.titleText.text = "Super Powers";
 				cell = bannerCell;
 			} else if (row <= bundles.Count + SocialOfferCell.ClaimableOffers() + perks.Count + 1) {
 				PerkCell perkCell = tableView.GetReusableCell(perkCellPrefab.reuseIdentifier) as PerkCell;
 				if (perkCell == null) {
-					perkCell = Instantiate(perkCellPrefab) as PerkCell;
+					perkCell = Instantiate(perkCellPrefab);
 				}
 				// Subtracts the rows before the perks: bundles, offers, the offerwall and the
 				// banner.
-				Perk package = perks [row - bundles.Count - SocialOfferCell.ClaimableOffers() - 2];				
-				perkCell.SetPerk (package);
+				Perk perk = perks [row - bundles.Count - SocialOfferCell.ClaimableOffers() - 2];				
+				perkCell.SetPerk (perk);
 
 				cell = perkCell;
 			} else if (row == bundles.Count + SocialOfferCell.ClaimableOffers() + perks.Count + 2) {
 				BannerCell bannerCell = tableView.GetReusableCell(bannerCellPrefab.reuseIdentifier) as BannerCell;
 				if (bannerCell == null) {
-					bannerCell = Instantiate(bannerCellPrefab) as BannerCell;
+					bannerCell = Instantiate(bannerCellPrefab);
 				}
 				bannerCell.titleText.text = "Packages";
 				cell = bannerCell;
 			} else {
 				PackageCell packageCell = tableView.GetReusableCell(packageCellPrefab.reuseIdentifier) as PackageCell;
 				if (packageCell == null) {
-					packageCell = Instantiate(packageCellPrefab) as PackageCell;
+					packageCell = Instantiate(packageCellPrefab);
 				}
 				// Subtracts the three fixed rows as well as bundles, offers and perks; with 1
 				// bundle, 1 offer and 2 perks the first package is row 7.
@@ -301,13 +301,13 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			if (row == 0) {
 				CatCustomizationCell customCell = tableView.GetReusableCell(customizationCellPrefab.reuseIdentifier) as CatCustomizationCell;
 				if (customCell == null) {
-					customCell = Instantiate(customizationCellPrefab) as CatCustomizationCell;
+					customCell = Instantiate(customizationCellPrefab);
 				}
 				cell = customCell;
 			} else if (row == 1) {
 				ActiveSkillCell activeCell = tableView.GetReusableCell(activeCellPrefab.reuseIdentifier) as ActiveSkillCell;
 				if (activeCell == null) {
-					activeCell = Instantiate(activeCellPrefab) as ActiveSkillCell;
+					activeCell = Instantiate(activeCellPrefab);
 				}
                 activeCell.increment = increment;
 				// The first active task fills this row; a null entry leaves the reused cell
@@ -321,7 +321,7 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 			} else {
 				AbilityCell abilityCell = tableView.GetReusableCell(abilityCellPrefab.reuseIdentifier) as AbilityCell;
 				if (abilityCell == null) {
-					abilityCell = Instantiate(abilityCellPrefab) as AbilityCell;
+					abilityCell = Instantiate(abilityCellPrefab);
 				}
 				// Abilities start after the customization and active-skill rows.
 				abilityCell.SetAbility(AbilityManager.instance.abilities[row - 2]);
@@ -330,32 +330,31 @@ public class HybridTableviewController : MonoBehaviour, ITableViewDataSource
 		} else if (currentTab == InvestmentTab.Staff) {
 			bool ShowPromo = ShowNewPromoCell();
 			int newPromotionOffset = ShowPromo? 1: 0;
-			int index = investments.Count + newPromotionOffset;
+			int promotionRow = investments.Count + newPromotionOffset;
 			if (row == 0 && ShowPromo) {
 				NewPromotionCell promoCell = tableView.GetReusableCell(newPromotionCell.reuseIdentifier) as NewPromotionCell;
 				if (promoCell == null) {
-					promoCell = Instantiate(newPromotionCell) as NewPromotionCell;
+					promoCell = Instantiate(newPromotionCell);
 					promoCell.gameObject.SetActive(true);
 				}
 				cell = promoCell;
-			} else if (row == index) {
+			} else if (row == promotionRow) {
 				PromotionMainCell promoCell = tableView.GetReusableCell(promotionMainCell.reuseIdentifier) as PromotionMainCell;
 				if (promoCell == null) {
-					promoCell = Instantiate(promotionMainCell) as PromotionMainCell;
+					promoCell = Instantiate(promotionMainCell);
 					promoCell.gameObject.SetActive(true);
 				}
 				cell = promoCell;
 			} else {
 				InvestmentCell investeeCell = tableView.GetReusableCell(investmentCellPrefab.reuseIdentifier) as InvestmentCell;
 				if (investeeCell == null) {
-					investeeCell = Instantiate(investmentCellPrefab) as InvestmentCell;
+					investeeCell = Instantiate(investmentCellPrefab);
 					investeeCell.gameObject.SetActive(true);
 				}
 				investeeCell.sceneCache = sceneCache;
                 investeeCell.speedbar.texture = Resources.Load("Images/investments-speed_bar-lobbyists@2x") as Texture;
-                int promoOffset = ShowPromo? 1: 0;
 				// Shifts the row back by one when the new-promotion cell takes row 0.
-				investeeCell.SetTask(investments[row - promoOffset], increment);
+				investeeCell.SetTask(investments[row - newPromotionOffset], increment);
 				cell = investeeCell;
 			}
 		}

@@ -170,8 +170,8 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
             InvestmentCell.grayscaleMaterial = new Material(grayscaleShader);
         }
 
-        var canvasGroupBanner = thresholdHitContainer.GetComponent<CanvasGroup>();
-        canvasGroupBanner.alpha = 0f;
+        var canvasGroupThreshold = thresholdHitContainer.GetComponent<CanvasGroup>();
+        canvasGroupThreshold.alpha = 0f;
         // Kept active but at alpha 0 so the threshold fade only needs to change alpha.
         thresholdHitContainer.gameObject.SetActive(true);
     }
@@ -243,9 +243,9 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
         // A cell disabled mid animation would be left half faded and locked, since disabling
         // stops the banner coroutine, so both groups go back to rest alpha and the lock and queue
         // are cleared here.
-        var canvasGroupBanner = payoutContainer.GetComponent<CanvasGroup>();
+        var canvasGroupPayout = payoutContainer.GetComponent<CanvasGroup>();
         var canvasGroupThreshold = thresholdHitContainer.GetComponent<CanvasGroup>();
-        canvasGroupBanner.alpha = 1f;
+        canvasGroupPayout.alpha = 1f;
         canvasGroupThreshold.alpha = 0f;
         thresholdHitLock = false;
         queuedThresholds.Clear();
@@ -291,8 +291,7 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
 			return;
 		}
         if (task.Owned()) {
-            string perSec = PerString(task.PostMultiplierValue(), task.GetCoolDown());
-            bonusLabel.text = perSec;
+            bonusLabel.text = PerString(task.PostMultiplierValue(), task.GetCoolDown());
             centerableTextChanged = true;
         } else {
             bonusLabel.text = string.Empty;
@@ -344,12 +343,11 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
 
                 // Scales the scene so its width fills the container whatever size the prefab was
                 // authored at.
-                float side = sceneContainer.rect.width / investmentScene.rectTransform.rect.width;
-				investmentScene.rectTransform.localScale = Vector3.one * side;
+                float scale = sceneContainer.rect.width / investmentScene.rectTransform.rect.width;
+				investmentScene.rectTransform.localScale = Vector3.one * scale;
                 investmentScene.rectTransform.localPosition = (Vector3)sceneContainer.rect.center;
                 if (investmentScene != null) {
-                    int n = 1;
-                    investmentScene.SetPopulation(n);
+                    investmentScene.SetPopulation(1);
                 }
 			}
 		}
@@ -407,10 +405,10 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
         }
         // Thresholds come in groups of stars+1; the star count group picks the banner. E.g. with 3
         // stars and nextIndex 6, group 1, and 6 % 4 = 2 stars are filled.
-        int starIndex = Mathf.FloorToInt(nextIndex / (cooldownStars.Count + 1));
+        int starGroupIndex = Mathf.FloorToInt(nextIndex / (cooldownStars.Count + 1));
         for (int i = 0; i < cooldownStars.Count; i++) {
             // Hides stars past the last threshold so the final group shows only the stars it has.
-            if (starIndex*(cooldownStars.Count+1)+i >= task.thresholds.Count) {
+            if (starGroupIndex*(cooldownStars.Count+1)+i >= task.thresholds.Count) {
                 cooldownStars[i].gameObject.SetActive(false);
             } else if (i < nextIndex % (cooldownStars.Count + 1)) {
                 cooldownStars[i].gameObject.SetActive(true);
@@ -424,7 +422,7 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
         int bannerIndex = 0;
         if (banners.Count > 0) {
             // Clamped so groups beyond the banner list keep the last banner.
-            bannerIndex = Mathf.Clamp(starIndex, 0, banners.Count - 1);
+            bannerIndex = Mathf.Clamp(starGroupIndex, 0, banners.Count - 1);
             namingBanner.overrideSprite = banners[bannerIndex];
         }
 
@@ -444,8 +442,8 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
 			return false;
 		}
         double cost = task.CostForNextUpgrades(_increment);
-        double investmentMachineHaveAmount = Singleton<InventoryManager>.instance.InventoryOfItem(task.baseCostCurrency);
-        return investmentMachineHaveAmount >= cost;
+        double balance = Singleton<InventoryManager>.instance.InventoryOfItem(task.baseCostCurrency);
+        return balance >= cost;
     }
 
     public virtual void SetTask(PassiveTask task, int increment = 1) {
@@ -482,9 +480,8 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
 		}
 	}
     public void BuyButtonClicked() {
-        int pi = _increment;
-        Singleton<TaskManager>.instance.PurchaseMultiplePassiveUpgrades(task, pi);
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, 128, false, true, 1f);
+        Singleton<TaskManager>.instance.PurchaseMultiplePassiveUpgrades(task, _increment);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, AudioPriority.General, false, true, 1f);
         UpdateUI(IsInvestmentAffordable(), false);
     }
 
@@ -505,33 +502,31 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
         thresholdHitLock = true;
 
 
-        float lerpIndex = 0f;
+        float lerpProgress = 0f;
         float fadeDuration = 0.25f;
-        float duration = 0f;
+        float elapsed = 0f;
 
-        var canvasGroupBanner = payoutContainer.GetComponent<CanvasGroup>();
+        var canvasGroupPayout = payoutContainer.GetComponent<CanvasGroup>();
         var canvasGroupThreshold = thresholdHitContainer.GetComponent<CanvasGroup>();
         thresholdHitLabel.text = thresholdHit.GainDescription();
         // Swaps the payout and threshold groups over 0.25 s, holds 2 s, then swaps back.
-        while (lerpIndex < 1) {
-            duration += Time.deltaTime;
-            lerpIndex = duration / fadeDuration;
-            float t = lerpIndex;
-            canvasGroupBanner.alpha = 1f - t;
-            canvasGroupThreshold.alpha = t;
+        while (lerpProgress < 1) {
+            elapsed += Time.deltaTime;
+            lerpProgress = elapsed / fadeDuration;
+            canvasGroupPayout.alpha = 1f - lerpProgress;
+            canvasGroupThreshold.alpha = lerpProgress;
             yield return null;
         }
-        duration = 0f;
-        lerpIndex = 0f;
+        elapsed = 0f;
+        lerpProgress = 0f;
 
         yield return new WaitForSeconds(2f);
 
-        while (lerpIndex < 1) {
-            duration += Time.deltaTime;
-            lerpIndex = duration / fadeDuration;
-            float t = lerpIndex;
-            canvasGroupBanner.alpha = t;
-            canvasGroupThreshold.alpha = 1f - t;
+        while (lerpProgress < 1) {
+            elapsed += Time.deltaTime;
+            lerpProgress = elapsed / fadeDuration;
+            canvasGroupPayout.alpha = lerpProgress;
+            canvasGroupThreshold.alpha = 1f - lerpProgress;
             yield return null;
         }
 
@@ -540,8 +535,7 @@ public class InvestmentCell : TableViewCell, ITaskManagerListener {
         // The next queued animation inherits the lock, so the lock clears only when the queue is
         // empty.
         if (queuedThresholds.Count > 0) {
-            var corout = queuedThresholds.Pop(0);
-            StartCoroutine(corout);
+            StartCoroutine(queuedThresholds.Pop(0));
         } else {
             thresholdHitLock = false;
         }

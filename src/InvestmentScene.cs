@@ -38,16 +38,14 @@ public class InvestmentScene : MonoBehaviour {
 	public void Pause() {
 		paused = true;
 		for (int i = 0; i < characters.Count; i++) {
-			SceneCharacter character = characters[i];
-			character.Pause();
+			characters[i].Pause();
 		}
 	}
 
 	public void Unpause() {
 		paused = false; 
 		for (int i = 0; i < characters.Count; i++) {
-			SceneCharacter character = characters[i];
-			character.Unpause();
+			characters[i].Unpause();
 		}
 	}
 
@@ -124,7 +122,7 @@ public class InvestmentScene : MonoBehaviour {
 
 	public SceneCharacter CreatePerson(Vector3 position, RectTransform parent) {
 		Vector3 scale = characterPrefab.RectTransform.localScale; 
-		SceneCharacter person = Instantiate(characterPrefab) as SceneCharacter;
+		SceneCharacter person = Instantiate(characterPrefab);
 		person.gameObject.SetActive(true);
 		person.RectTransform.SetParent(parent);
 		person.RectTransform.localScale = scale;

@@ -31,7 +31,7 @@ public class PassiveTaskTableViewController : MonoBehaviour, ITableViewDataSourc
 	{
 		InvestmentCell cell = tableView.GetReusableCell(cellPrefab.reuseIdentifier) as InvestmentCell;
 		if (cell == null) {
-			cell = Instantiate(cellPrefab) as InvestmentCell;
+			cell = Instantiate(cellPrefab);
 			cell.gameObject.SetActive(true);
 			cell.sceneCache = sceneCache;
 		}
