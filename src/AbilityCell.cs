@@ -110,8 +110,8 @@ public class AbilityCell : Tacticsoft.TableViewCell
 
 	public void BuyButtonClicked() {
 		Singleton<AbilityManager>.instance.UpgradeAbility(ability);
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128, false, false, 1f);
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, 128, false, true, 1f);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General, false, false, 1f);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, AudioPriority.General, false, true, 1f);
 		// Re-running SetAbility after the upgrade refreshes cost, level and next bonus, since
 		// Update would miss a level change that leaves affordability unchanged.
 		SetAbility(ability);

@@ -86,7 +86,7 @@ public class BottomMenu : MonoBehaviour
 
 	public void TabClicked(InvestmentTab tab, Button button = null)
 	{
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 
 		// A second tap on the open tab folds the drawer away.
 		if (menuOpen && tableController.currentTab == tab) {

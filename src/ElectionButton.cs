@@ -78,16 +78,16 @@ public class ElectionButton : MonoBehaviour {
         double opponentDPS = opponentMin * BoostManager.instance.GetConstantValue("opponent_avg_dps_percent", 0.05);
         // The tap rate comes from the first active task.
         ActiveTask clickTask = TaskManager.instance.activeTasks[0];
-        double playerDPS = clickTask.GetValue() * clickTask.Multiplier();
-        playerDPS *= (1 + BoostManager.instance.GetConstantValue("voters_per_tap_percent", 0));
+        double votesPerTap = clickTask.GetValue() * clickTask.Multiplier();
+        votesPerTap *= (1 + BoostManager.instance.GetConstantValue("voters_per_tap_percent", 0));
         
         //Passive bonus to DPS from taps
         double passivedps = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0)*TaskManager.instance.CurrencyPerSecond(false, false, "votes");
-        playerDPS += passivedps;
+        votesPerTap += passivedps;
         
         double totalDPS = TaskManager.instance.CurrencyPerSecond(true, true, "votes");
         // Taps per second are assumed from a constant that defaults to 4.
-        double estimatedTapDPS = playerDPS * BoostManager.instance.GetConstantValue("estimated_taps_per_second", 4);
+        double estimatedTapDPS = votesPerTap * BoostManager.instance.GetConstantValue("estimated_taps_per_second", 4);
         totalDPS = totalDPS+estimatedTapDPS;
         
         bool easy = totalDPS > opponentDPS * BoostManager.instance.GetConstantValue("easy_election_threshold", 2);

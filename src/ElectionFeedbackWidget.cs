@@ -37,24 +37,24 @@ public class ElectionFeedbackWidget : MonoBehaviour {
 		this.opponentName.rectTransform.anchoredPosition = new Vector2(distance, opponentNameY);
 
 		float duration = 0.15f;
-		float waitForXSecs = 1.75f;
+		float holdDuration = 1.75f;
 		GoTweenChain catOnscreen = new GoTweenChain(); //this calls back to center
 		GoTweenConfig catCenter = new GoTweenConfig().anchoredPosition(new Vector2(0, catNameY)).setEaseType(GoEaseType.SineInOut).onComplete((AbstractGoTween x) => {
-			((Text)catName).GetComponent<EpicText>().BeEpic(1.25f, 0.03f);
+			catName.GetComponent<EpicText>().BeEpic(1.25f, 0.03f);
 		});
 		catOnscreen.append(new GoTween(this.catName.rectTransform, duration, catCenter));
-		catOnscreen.appendDelay(waitForXSecs);
+		catOnscreen.appendDelay(holdDuration);
 		GoTweenConfig catOffscreen = new GoTweenConfig().anchoredPosition(new Vector2(distance, catNameY)).setEaseType(GoEaseType.SineInOut);
 		catOnscreen.append(new GoTween(this.catName.rectTransform, duration, catOffscreen));
 
 		GoTweenChain opponentOnscreen = new GoTweenChain(); //this calls back to center
 		GoTweenConfig opponentCenter = new GoTweenConfig().anchoredPosition(new Vector2(0, opponentNameY)).setEaseType(GoEaseType.SineInOut).onComplete((AbstractGoTween x) => {
-			((Text)opponentName).GetComponent<EpicText>().BeEpic(1.25f, 0.03f);
+			opponentName.GetComponent<EpicText>().BeEpic(1.25f, 0.03f);
 		});
 		opponentOnscreen.append(new GoTween(this.opponentName.rectTransform, duration, opponentCenter));
-		opponentOnscreen.appendDelay(waitForXSecs);
-		GoTweenConfig opponentCenterOffscreen = new GoTweenConfig().anchoredPosition(new Vector2(-distance, opponentNameY)).setEaseType(GoEaseType.SineInOut);
-		opponentOnscreen.append(new GoTween(this.opponentName.rectTransform, duration, opponentCenterOffscreen));
+		opponentOnscreen.appendDelay(holdDuration);
+		GoTweenConfig opponentOffscreen = new GoTweenConfig().anchoredPosition(new Vector2(-distance, opponentNameY)).setEaseType(GoEaseType.SineInOut);
+		opponentOnscreen.append(new GoTween(this.opponentName.rectTransform, duration, opponentOffscreen));
 		
 		catOnscreen.autoRemoveOnComplete = true;
 		catOnscreen.play();
@@ -70,10 +70,10 @@ public class ElectionFeedbackWidget : MonoBehaviour {
 		GoTweenChain vs_tween = new GoTweenChain();
 		vs_tween.appendDelay(duration);
 		vs_tween.append(new GoTween(this.extraLabel.rectTransform, duration, new GoTweenConfig().scale(1).onComplete((AbstractGoTween x) => {
-			((Text)extraLabel).GetComponent<EpicText>().BeEpic(1.25f, 0f);
+			extraLabel.GetComponent<EpicText>().BeEpic(1.25f, 0f);
 		})));
 		// The delay is reduced by the entry duration so that "VS" disappears as the names exit.
-		vs_tween.appendDelay(waitForXSecs - duration);
+		vs_tween.appendDelay(holdDuration - duration);
 		vs_tween.append(new GoTween(this.extraLabel.rectTransform, 0.1f, new GoTweenConfig().scale(0)));
 		vs_tween.setOnCompleteHandler((AbstractGoTween x) => {
 			this.extraLabel.gameObject.SetActive(false);
@@ -87,7 +87,7 @@ public class ElectionFeedbackWidget : MonoBehaviour {
 
 		// The total length is 1.75 + 2 * 0.15 = 2.05 seconds. After that, any tween still running
 		// is forced to complete.
-		Invoke("ClearTweens", waitForXSecs + duration * 2f);
+		Invoke("ClearTweens", holdDuration + duration * 2f);
 	}
 
 	/// <summary>
@@ -103,7 +103,7 @@ public class ElectionFeedbackWidget : MonoBehaviour {
 
 		Color col;
 		ColorUtility.TryParseHtmlString(won ? "#00E505FF" : "#FA3B5BFF", out col);
-        ((Graphic)wonLabel).color = electionLabel.color = col;
+        wonLabel.color = electionLabel.color = col;
 
         //Position items
         float distance = this.rectTransform.rect.width * 0.5f + this.catName.rectTransform.rect.width * 0.5f;
@@ -113,35 +113,35 @@ public class ElectionFeedbackWidget : MonoBehaviour {
         this.wonLabel.rectTransform.anchoredPosition = new Vector2(distance, wonY);
         
         float duration = 0.15f;
-        float waitForXSecs = 0.7f;
+        float holdDuration = 0.7f;
         
-        GoTweenChain catOnscreen = new GoTweenChain(); //this calls back to center
-        GoTweenConfig catCenter = new GoTweenConfig().localPosition(new Vector2(0, electionY)).setEaseType(GoEaseType.SineInOut).onComplete((AbstractGoTween x) => {
+        GoTweenChain electionOnscreen = new GoTweenChain(); //this calls back to center
+        GoTweenConfig electionCenter = new GoTweenConfig().localPosition(new Vector2(0, electionY)).setEaseType(GoEaseType.SineInOut).onComplete((AbstractGoTween x) => {
             electionLabel.GetComponent<EpicText>().BeEpic(2f, 0.1f);
         });
-        catOnscreen.append(new GoTween(this.electionLabel.rectTransform, duration, catCenter));
-        catOnscreen.appendDelay(waitForXSecs);
-        GoTweenConfig catOffscreen = new GoTweenConfig().localPosition(new Vector2(distance, electionY)).setEaseType(GoEaseType.SineInOut);
-        catOnscreen.append(new GoTween(this.electionLabel.rectTransform, duration, catOffscreen));
+        electionOnscreen.append(new GoTween(this.electionLabel.rectTransform, duration, electionCenter));
+        electionOnscreen.appendDelay(holdDuration);
+        GoTweenConfig electionOffscreen = new GoTweenConfig().localPosition(new Vector2(distance, electionY)).setEaseType(GoEaseType.SineInOut);
+        electionOnscreen.append(new GoTween(this.electionLabel.rectTransform, duration, electionOffscreen));
         
-        GoTweenChain opponentOnscreen = new GoTweenChain(); //this calls back to center
-        GoTweenConfig opponentCenter = new GoTweenConfig().localPosition(new Vector2(0, wonY)).setEaseType(GoEaseType.SineInOut).onComplete((AbstractGoTween x) => {
-            ((Text)wonLabel).GetComponent<EpicText>().BeEpic(2f, 0.1f);
+        GoTweenChain wonOnscreen = new GoTweenChain(); //this calls back to center
+        GoTweenConfig wonCenter = new GoTweenConfig().localPosition(new Vector2(0, wonY)).setEaseType(GoEaseType.SineInOut).onComplete((AbstractGoTween x) => {
+            wonLabel.GetComponent<EpicText>().BeEpic(2f, 0.1f);
         });
-        opponentOnscreen.append(new GoTween(this.wonLabel.rectTransform, duration, opponentCenter));
-        opponentOnscreen.appendDelay(waitForXSecs);
-        GoTweenConfig opponentCenterOffscreen = new GoTweenConfig().localPosition(new Vector2(-distance, wonY)).setEaseType(GoEaseType.SineInOut);
-        opponentOnscreen.append(new GoTween(this.wonLabel.rectTransform, duration, opponentCenterOffscreen));
+        wonOnscreen.append(new GoTween(this.wonLabel.rectTransform, duration, wonCenter));
+        wonOnscreen.appendDelay(holdDuration);
+        GoTweenConfig wonOffscreen = new GoTweenConfig().localPosition(new Vector2(-distance, wonY)).setEaseType(GoEaseType.SineInOut);
+        wonOnscreen.append(new GoTween(this.wonLabel.rectTransform, duration, wonOffscreen));
         
-        catOnscreen.autoRemoveOnComplete = true;
-        catOnscreen.play();
-        opponentOnscreen.autoRemoveOnComplete = true;
-        opponentOnscreen.play();
+        electionOnscreen.autoRemoveOnComplete = true;
+        electionOnscreen.play();
+        wonOnscreen.autoRemoveOnComplete = true;
+        wonOnscreen.play();
         
-        this.activeTweens.Add(catOnscreen);
-        this.activeTweens.Add(opponentOnscreen);
+        this.activeTweens.Add(electionOnscreen);
+        this.activeTweens.Add(wonOnscreen);
         
-        Invoke("ClearTweens", waitForXSecs + duration * 2f);
+        Invoke("ClearTweens", holdDuration + duration * 2f);
 	}
 
 	/// <summary>

@@ -81,7 +81,7 @@ public class EndorsementCell : TableViewCell {
 	public void BuyButtonClicked(){
 		PrestigeItemManager.instance.PurchaseOrUpgradePrestigeItem(this.item);
 		this.SetPrestigeItem(this.item);
-		AudioManager.instance.PlaySound (AudioManager.instance.endorsementUpgrade, 128);
+		AudioManager.instance.PlaySound (AudioManager.instance.endorsementUpgrade, AudioPriority.General);
 		StartCoroutine(StarParticleCoroutine());
 	}
 

@@ -59,30 +59,30 @@ public class LocaleProgressWidget : MonoBehaviour
 
 	private void UpdateBar(float forcedProgress = 0f)
 	{
-		float num = Singleton<GameManager>.instance.LocaleProgress();
+		float targetProgress = Singleton<GameManager>.instance.LocaleProgress();
 		// Only positive values override the live progress, so passing 0 means "use live progress".
 		if (forcedProgress > 0f)
 		{
-			num = forcedProgress;
+			targetProgress = forcedProgress;
 		}
 		// Restarts the fill tween only when the target changes; a zero target snaps the bar empty
 		// without a tween.
-		if (num != _localeProgress)
+		if (targetProgress != _localeProgress)
 		{
 			if (runningBarCoroutine != null)
 			{
 				StopCoroutine(runningBarCoroutine);
 			}
-			if (num == 0f)
+			if (targetProgress == 0f)
 			{
 				localeProgressBar.fillAmount = 0f;
 			}
 			else
 			{
-				runningBarCoroutine = StartCoroutine(UpdateLocaleBar(num));
+				runningBarCoroutine = StartCoroutine(UpdateLocaleBar(targetProgress));
 			}
 		}
-		_localeProgress = num;
+		_localeProgress = targetProgress;
 	}
 
 	private IEnumerator UpdateLocaleBar(float newDestination, float duration = 0.08f)
@@ -107,14 +107,14 @@ public class LocaleProgressWidget : MonoBehaviour
 
 	private void UpdateLabel(double forcedVotes = 0.0)
 	{
-		double num = _votes;
+		double previousVotes = _votes;
 		_votes = Singleton<InventoryManager>.instance.InventoryOfItem("votes");
 		if (forcedVotes > 0.0)
 		{
 			_votes = forcedVotes;
 		}
 		// An empty label forces a first fill even if the vote count hasn't changed.
-		if (num != _votes || localeProgressLabel.text.Length == 0)
+		if (previousVotes != _votes || localeProgressLabel.text.Length == 0)
 		{
 			_votesStr = Singleton<InventoryManager>.instance.FormatValueString(_votes);
 			localeProgressLabel.text = $"{_votesStr}/{maxProgress}";
@@ -124,13 +124,13 @@ public class LocaleProgressWidget : MonoBehaviour
 	private void UpdateLocaleCountLabel()
 	{
 		ElectionLevel nextElectionLevel = Singleton<GameManager>.instance.GetNextElectionLevel();
-		double num = Singleton<InventoryManager>.instance.InventoryOfItem("defeated_locale");
+		double defeatedLocales = Singleton<InventoryManager>.instance.InventoryOfItem("defeated_locale");
 		// Hidden once the defeated locale count reaches the next level's locale count, or when
 		// there is no next level.
-		if (nextElectionLevel != null && num < nextElectionLevel.localeCount)
+		if (nextElectionLevel != null && defeatedLocales < nextElectionLevel.localeCount)
 		{
 			localeCount.gameObject.SetActive(true);
-			localeCount.text = $"{num}/{nextElectionLevel.localeCount}";
+			localeCount.text = $"{defeatedLocales}/{nextElectionLevel.localeCount}";
 		}
 		else
 		{
@@ -166,21 +166,21 @@ public class LocaleProgressWidget : MonoBehaviour
 		// The vote icon is skipped while the bottom menu is open; the cash icon is not.
 		if (localeVoteReward > 0.0 && !Singleton<GameController>.instance.bottomMenu.IsMenuOpen())
 		{
-			ClickIcon clickIcon = ClickIcon.CreateAtPosition(voteIconOrigin, "+" + Singleton<InventoryManager>.instance.FormatValueString(localeVoteReward), ClickIcon.LootType.kLootVote, Singleton<GameController>.instance.iconLayer);
-			clickIcon.destination = voteIconDestination;
-			clickIcon.scaleIn = false;
-			clickIcon.BeginAnimation();
+			ClickIcon voteIcon = ClickIcon.CreateAtPosition(voteIconOrigin, "+" + Singleton<InventoryManager>.instance.FormatValueString(localeVoteReward), ClickIcon.LootType.kLootVote, Singleton<GameController>.instance.iconLayer);
+			voteIcon.destination = voteIconDestination;
+			voteIcon.scaleIn = false;
+			voteIcon.BeginAnimation();
 		}
 		if (localeCashReward > 0.0)
 		{
-			ClickIcon clickIcon2 = ClickIcon.CreateAtPosition(cashIconOrigin, "+" + Singleton<InventoryManager>.instance.FormatValueString(localeCashReward), ClickIcon.LootType.kLootCash, Singleton<GameController>.instance.iconLayer);
-			clickIcon2.destination = cashIconDestination;
-			clickIcon2.scaleIn = false;
-			clickIcon2.BeginAnimation();
+			ClickIcon cashIcon = ClickIcon.CreateAtPosition(cashIconOrigin, "+" + Singleton<InventoryManager>.instance.FormatValueString(localeCashReward), ClickIcon.LootType.kLootCash, Singleton<GameController>.instance.iconLayer);
+			cashIcon.destination = cashIconDestination;
+			cashIcon.scaleIn = false;
+			cashIcon.BeginAnimation();
 		}
 		if (localeCashReward > 0.0)
 		{
-			Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, 128, false, true, 1f);
+			Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.cashSound, AudioPriority.General, false, true, 1f);
 		}
 		Singleton<GameController>.instance.activeScene.TransitionToNextScene(0.9f, false);
 		// Freezes the bar full and the label at the threshold until the scene transition reports
@@ -215,7 +215,7 @@ public class LocaleProgressWidget : MonoBehaviour
 		ColorUtility.TryParseHtmlString("#01BF1C", out var green);
 		ColorUtility.TryParseHtmlString("#FFE400", out var gold);
 		ColorUtility.TryParseHtmlString("#5B5B5B", out var grey);
-		while (DateTime.Now.Subtract(start).TotalSeconds < (double)transitionTime)
+		while (DateTime.Now.Subtract(start).TotalSeconds < transitionTime)
 		{
 			// Alternates between green and gold every 0.05 s, then settles on grey.
 			progressBarBack.color = ((!(progressBarBack.color == green)) ? green : gold);

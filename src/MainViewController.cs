@@ -54,7 +54,7 @@ public class MainViewController : Singleton<MainViewController>, ISaveStateListe
 		{
 			Singleton<GameManager>.instance.Prestige();
 		});
-		GameManager.ListenerDelegate item = delegate
+		GameManager.ListenerDelegate prestigeListener = delegate
 		{
 			// After prestige, labels and the table are refreshed right away instead of waiting for
 			// the next frame.
@@ -64,15 +64,15 @@ public class MainViewController : Singleton<MainViewController>, ISaveStateListe
 			passiveTaskTVC.TaskTableView.ReloadData();
 			UpdatePrestigeCurrency();
 		};
-		Singleton<GameManager>.instance.prestigeListeners.Add(item);
+		Singleton<GameManager>.instance.prestigeListeners.Add(prestigeListener);
 	}
 
 	private void Update()
 	{
-		double num = Singleton<InventoryManager>.instance.CurrentCoins();
-		double num2 = Singleton<InventoryManager>.instance.InventoryOfItem("votes");
+		double coins = Singleton<InventoryManager>.instance.CurrentCoins();
+		double votes = Singleton<InventoryManager>.instance.InventoryOfItem("votes");
 		lblAmount.text = Singleton<InventoryManager>.instance.CurrentCoinString();
-		lblVotes.text = Singleton<InventoryManager>.instance.FormatValueString(num2);
+		lblVotes.text = Singleton<InventoryManager>.instance.FormatValueString(votes);
 		if (_nextTask == null)
 		{
 			upgradeButton.interactable = false;
@@ -80,32 +80,31 @@ public class MainViewController : Singleton<MainViewController>, ISaveStateListe
 		else
 		{
 			// The upgrade button is enabled only when current coins cover the next upgrade cost.
-			upgradeButton.interactable = num >= _nextTask.GetNextCost();
+			upgradeButton.interactable = coins >= _nextTask.GetNextCost();
 		}
 	}
 
 	private void UpdateUpgradeButton()
 	{
-		Text componentInChildren = upgradeButton.GetComponentInChildren<Text>();
+		Text upgradeLabel = upgradeButton.GetComponentInChildren<Text>();
 		
 		// Update Button States
 		if (_nextTask == null)
 		{
-			componentInChildren.text = "NO MORE UPGRADES";
+			upgradeLabel.text = "NO MORE UPGRADES";
 		}
 		else
 		{
-			componentInChildren.text = "Upgrade to Lvl " + _nextTask.Level + " [" + _nextTask.GetNextCost() + "]";
+			upgradeLabel.text = "Upgrade to Lvl " + _nextTask.Level + " [" + _nextTask.GetNextCost() + "]";
 		}
 	}
 
 	private void UpdateCurrencyPerSecondLabel()
 	{
-		double num = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "coin");
-		string text = "+" + Singleton<InventoryManager>.instance.FormatValueString(num) + " coins / sec";
-		lblCurrencyPerSec.text = text;
-		double num2 = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "votes");
-		lblVotesPerSec.text = "+" + Singleton<InventoryManager>.instance.FormatValueString(num2) + " votes / sec";
+		double coinsPerSecond = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "coin");
+		lblCurrencyPerSec.text = "+" + Singleton<InventoryManager>.instance.FormatValueString(coinsPerSecond) + " coins / sec";
+		double votesPerSecond = Singleton<TaskManager>.instance.CurrencyPerSecond(true, true, "votes");
+		lblVotesPerSec.text = "+" + Singleton<InventoryManager>.instance.FormatValueString(votesPerSecond) + " votes / sec";
 	}
 
 	public void SaveStateUpdated(SaveState state)
@@ -130,7 +129,7 @@ public class MainViewController : Singleton<MainViewController>, ISaveStateListe
 
 	public void UpdatePrestigeCurrency()
 	{
-		double num = Singleton<InventoryManager>.instance.InventoryOfItem("political_capital");
-		lblPrestigeCurrency.text = "Prestige Currency: " + num;
+		double prestigeCurrency = Singleton<InventoryManager>.instance.InventoryOfItem("political_capital");
+		lblPrestigeCurrency.text = "Prestige Currency: " + prestigeCurrency;
 	}
 }

@@ -43,9 +43,9 @@ public class NewPromotionCell : Tacticsoft.TableViewCell
 	{
 		var grants = Singleton<IdleEngine.GildManager>.instance.UnusedGildCurrency();
 		// Exactly one gets the singular; zero reads as "0 New Staff Promotions".
-		var grantPluarliy = grants == 1 ? "Promotion" : "Promotions";
+		var promotionWord = grants == 1 ? "Promotion" : "Promotions";
 		var colorHex = "#6ee32aff";
-		mainLabel.text = string.Format("<color={0}>{1}</color> New Staff {2} Available!", colorHex, grants, grantPluarliy);
+		mainLabel.text = string.Format("<color={0}>{1}</color> New Staff {2} Available!", colorHex, grants, promotionWord);
 	}
 	
 	private IEnumerator MainLabelRoutine()

@@ -112,7 +112,7 @@ public class PackageCell : Tacticsoft.TableViewCell
 		if (package == null) {
 			return;
 		}
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		// Listens for this purchase's result until it arrives.
 		Singleton<InventoryManager>.instance.OnPackagePurchased -= PackagePurchased;
 		Singleton<InventoryManager>.instance.OnPackagePurchaseFailed -= PackagePurchaseFailed;

@@ -60,14 +60,14 @@ public class PerkCell : Tacticsoft.TableViewCell
 		if (perk == null || !perk.IsAvailable()) {
 			return;
 		}
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		Perk boughtPerk = perk;
 		// PurchasePerk charges the cost itself once the balance is there.
 		Singleton<InventoryManager>.instance.AttemptBackedPurchase(boughtPerk.CostCurrency, boughtPerk.CostAmount, delegate(bool success) {
 			if (success) {
 				Singleton<PerkManager>.instance.PurchasePerk(boughtPerk);
 				if (boughtPerk.CostCurrency == "gem") {
-					Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.gemSpend, 128);
+					Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.gemSpend, AudioPriority.General);
 				}
 				Singleton<GameController>.instance.bottomMenu.Refresh();
 			}

@@ -233,7 +233,7 @@ public class PollWidget : MonoBehaviour
                 // anchors.
                 StopCoroutine(runningBarCoroutine);
             }
-            runningBarCoroutine = StartCoroutine(UpdateLocaleBar(catDestination));
+            runningBarCoroutine = StartCoroutine(AnimateBarAnchors(catDestination));
         }
         else
         {
@@ -246,7 +246,7 @@ public class PollWidget : MonoBehaviour
 
     float _catContainerX;
     float _dogContainerX;
-    IEnumerator UpdateLocaleBar(Vector2 catDestination, float duration = 0.08f)
+    IEnumerator AnimateBarAnchors(Vector2 catDestination, float duration = 0.08f)
     {
         RectTransform catTrans = catPollContainer.GetComponent<RectTransform>();
         RectTransform dogTrans = dogPollContainer.GetComponent<RectTransform>();

@@ -175,7 +175,7 @@ public class SelectCatWidget : MonoBehaviour {
         config.localPosition(destinationPosition);
         config.setEaseType(GoEaseType.SineInOut);
         config.onComplete(y => {
-            Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128, false, false, 1.0f);
+            Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General, false, false, 1.0f);
 
             gameObject.SetActive(false);
             // Moves the background back down after hiding so the curtain sits in place next time

@@ -17,17 +17,16 @@ public class StarterPackButton : MonoBehaviour
 	// Use this for initialization
 	void Start () 
     {
-        // This local shadows the field and is copied to it only when every condition holds.
-        Package package;
+        Package starterPack;
         // Shown only if the live events button is hidden, launches reach min_promo_launches
         // (default 3), and the starter pack exists, was never bought and has a future expiry.
         if(!liveEventsButton.activeInHierarchy && AchievementManager.instance.launchCount >= BoostManager.instance.GetConstantValue("min_promo_launches", 3) &&
-            InventoryManager.instance.packages.TryGetValue("bundle.starter_pack", out package) &&
-            package.GetTimesPurchased() == 0 && package.HasExpiration() &&
-            package.Expiration() > DateTime.Now)
+            InventoryManager.instance.packages.TryGetValue("bundle.starter_pack", out starterPack) &&
+            starterPack.GetTimesPurchased() == 0 && starterPack.HasExpiration() &&
+            starterPack.Expiration() > DateTime.Now)
         {
             InventoryManager.instance.OnPackagePurchased += PackagePurchased;
-            this.package = package;
+            this.package = starterPack;
             UpdateUI();
         }
         else
