@@ -438,7 +438,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
         PlayerPrefs.SetString("lastCheckedMessages", newLastCheckedMessages.ToString("yyyy-MM-ddTHH:mm:ssZ"));
         PlayerPrefs.Save();
 
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 
         // Refreshes the badge after the new timestamp is saved, so friends just viewed stop
         // counting.
@@ -447,26 +447,26 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     }
 
     public void FriendCodeButtonClicked() {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         friendCodeDialog.SetActive(true);
         Singleton<GameController>.instance.OnBackButtonPressed += CloseFriendCodeDialogClicked;
     }
 
     public void CloseFriendCodeDialogClicked() {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         friendCodeDialog.SetActive(false);
         Singleton<GameController>.instance.OnBackButtonPressed -= CloseFriendCodeDialogClicked;
     }
 
     public void CloseShareFriendCodeDialogClicked()
     {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         shareFriendCodeDialog.SetActive(false);
         Singleton<GameController>.instance.OnBackButtonPressed -= CloseShareFriendCodeDialogClicked;
     }
 
     public void InviteClicked() {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         string friendCode = friendCodeInput.text;
         // The toast shows before the server replies. Errors show later as a dialog, and the field
         // is cleared on both success and failure.
@@ -489,7 +489,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
 
     public void ShareFriendCodePressed()
     {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         // Copies the code to the clipboard before the share dialog opens.
         UniClipboard.SetText("My friend code: " + Singleton<FriendManager>.instance.friendCode);
         shareFriendCodeDialog.SetActive(true);
@@ -498,7 +498,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
 
     public void CopyButtonClicked()
     {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         UniClipboard.SetText(Singleton<FriendManager>.instance.friendCode);
         shareFriendCodeDialog.SetActive(false);
         Singleton<GameController>.instance.OnBackButtonPressed -= CloseShareFriendCodeDialogClicked;
@@ -507,7 +507,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
 
     public void ShareCodeToFacebookClicked()
     {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         ShareCodeToFacebook();
     }
 
@@ -528,7 +528,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     }
 
     public void SupportAllClicked() {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         List<FriendData> friends = new List<FriendData>(Singleton<FriendManager>.instance.allFriends.Values);
         for (int i = 0; i < friends.Count; i++) {
             // Sends only to accepted friends whose support cooldown has run out.
@@ -539,7 +539,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     }
 
     public void AcceptAllClicked() {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         List<FriendData> friends = new List<FriendData>(Singleton<FriendManager>.instance.allFriends.Values);
         for (int i = 0; i < friends.Count; i++) {
             // Checks every entry in allFriends whatever its status, unlike SupportAllClicked.
@@ -550,7 +550,7 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     }
 
     public void FacebookClicked() {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         // Turned back on only inside the callback, which blocks a second login or invite while one
         // is pending.
         facebookButton.interactable = false;
