@@ -86,7 +86,7 @@ public class SpinnerDialog : MonoBehaviour
 
             float z = transform.localRotation.eulerAngles.z;
 
-            SetTickerRotation(z, TickIndex(z));
+            SetTickerRotation(z, TickWindowStart(z));
         }
 
         Singleton<AdManager>.instance.availabilityChangedCallback += (available) =>
@@ -167,9 +167,7 @@ public class SpinnerDialog : MonoBehaviour
             // Rounded up so that the last fraction of a second still shows as 1.
             int secs = (int)Math.Ceiling(runningBoost.GetCurrentDuration());
 
-            string duration = GameManager.TimeStringForSeconds(secs);
-
-            durationText.text = duration;
+            durationText.text = GameManager.TimeStringForSeconds(secs);
         }
         else
             durationText.text = GameManager.TimeStringForSeconds(0);
@@ -210,7 +208,7 @@ public class SpinnerDialog : MonoBehaviour
 
         for (int i = 0; i < bonusValues.Count; i++)
         {
-            int b = (int)bonusValues[i];
+            int bonus = (int)bonusValues[i];
 
             RectTransform slot = Instantiate(slotSlice).transform as RectTransform;
 
@@ -223,17 +221,17 @@ public class SpinnerDialog : MonoBehaviour
 
             // Slot images are indexed by bonus minus 2, so bonusValues may only hold 2, 3 or 4
             // unless slotImages grows to match.
-            int index = b - 2;
+            int index = bonus - 2;
 
             slice.slotImage.sprite = slotImages[index];
 
             // bonusesDoubled is always false here, so the displayed value always equals the
             // image's bonus.
             if (bonusesDoubled)
-                b++;
+                bonus++;
 
-            slice.value = b;
-            slice.text.text = string.Format("{0}x", b);
+            slice.value = bonus;
+            slice.text.text = string.Format("{0}x", bonus);
 
             slot.localRotation = Quaternion.Euler(new Vector3(0, 0, euler));
             euler += rotationSliceAngle;
@@ -254,31 +252,31 @@ public class SpinnerDialog : MonoBehaviour
 
         if (boost != null)
         {
-            // Pulls the text between "<" and ">"; if either is missing, i2 is not greater than i1
-            // and the fallback "None" fails TryParse, showing the wheel at zero with no winner.
-            int i1 = boost.identifier.IndexOf("<") + 1;
+            // Pulls the text between "<" and ">"; if either is missing, end is not greater than
+            // start and the fallback "None" fails TryParse, showing the wheel at zero with no winner.
+            int start = boost.identifier.IndexOf("<") + 1;
 
-            int i2 = boost.identifier.IndexOf(">");
+            int end = boost.identifier.IndexOf(">");
 
-            string slotIndex = i2 > i1 ? boost.identifier.Substring(i1, i2 - i1) : "None";
+            string slotIndexText = end > start ? boost.identifier.Substring(start, end - start) : "None";
 
-            int i = 0;
+            int slotIndex = 0;
 
             float euler = 0f;
 
-            if (int.TryParse(slotIndex, out i))
+            if (int.TryParse(slotIndexText, out slotIndex))
             {
-                SlotSlice slice = slots[i];
+                SlotSlice slice = slots[slotIndex];
 
-                Vector3 euler1 = slice.slot.localRotation.eulerAngles;
+                Vector3 slotEuler = slice.slot.localRotation.eulerAngles;
 
                 // Turns the wheel so the winning slice sits at 180 degrees, which is where the
                 // final-rotation check in SpinningWheelCoroutine treats as the winning position.
-                euler = 180 - euler1.z;
+                euler = 180 - slotEuler.z;
 
-                euler1.Set(0, 0, euler);
+                slotEuler.Set(0, 0, euler);
 
-                wheelContainer.localRotation = Quaternion.Euler(euler1);
+                wheelContainer.localRotation = Quaternion.Euler(slotEuler);
 
                 SetWinningSlotSlice(slice);
             }
@@ -289,7 +287,7 @@ public class SpinnerDialog : MonoBehaviour
                 SetWinningSlotSlice(null);
             }
 
-            SetTickerRotation(euler, TickIndex(euler));
+            SetTickerRotation(euler, TickWindowStart(euler));
         }
     }
 
@@ -306,11 +304,9 @@ public class SpinnerDialog : MonoBehaviour
 
             closeButton.interactable = true;
 
-            int difficulty = 0;
-
             // Case 0 (2x) has no effects, case 1 (3x) adds twinkles, case 2 (4x) adds fireworks
             // too. Other values leave the effects as they were.
-            int switchIndex = slotSlice.value - 2 - difficulty;
+            int switchIndex = slotSlice.value - 2;
             switch (switchIndex)
             {
                 case 0:
@@ -413,11 +409,9 @@ public class SpinnerDialog : MonoBehaviour
 
         Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap);
 
-        RectTransform rect = rectTransform;
-
 		GoTweenConfig config = new GoTweenConfig();
 		
-		config.localPosition(new Vector3(0, rect.rect.height));
+		config.localPosition(new Vector3(0, rectTransform.rect.height));
 		config.setEaseType(GoEaseType.QuadInOut);
 		// The dialog is disabled only once the slide-away finishes, which also stops SlowUpdate
 		// through OnDisable.
@@ -426,7 +420,7 @@ public class SpinnerDialog : MonoBehaviour
             gameObject.SetActive(false);
 		});
 
-		Go.to(rect, 0.8f, config);
+		Go.to(rectTransform, 0.8f, config);
     }
 
 	public IEnumerator ScaleButton(float scaleStart, float scaleEnd, float duration = .5f)
@@ -598,7 +592,7 @@ public class SpinnerDialog : MonoBehaviour
 
     }
 
-    float TickIndex(float wheelRotation)
+    float TickWindowStart(float wheelRotation)
     {
         // Returns the starting angle of the first ticker window for a given wheel rotation;
         // SpinningWheelCoroutine then moves this window 45 degrees at a time.
@@ -623,7 +617,7 @@ public class SpinnerDialog : MonoBehaviour
 
         float velocity = initialVelocity;
 
-        float tickIndex = TickIndex(rotation);
+        float tickWindowStart = TickWindowStart(rotation);
 
         bool ticking = false;
         
@@ -730,24 +724,24 @@ public class SpinnerDialog : MonoBehaviour
 
             // While the wheel is inside the current tick window, the ticker follows it. Once the
             // wheel passes the window, the window moves on by one slice, 45 degrees.
-            if (rotation > tickIndex && rotation < tickIndex + kTickSlice)
+            if (rotation > tickWindowStart && rotation < tickWindowStart + kTickSlice)
             {
 				ticking = true;
 
-				SetTickerRotation(rotation, tickIndex);
+				SetTickerRotation(rotation, tickWindowStart);
             }
-            else if (ticking || rotation > tickIndex + kTickSlice)
+            else if (ticking || rotation > tickWindowStart + kTickSlice)
             {
-				tickIndex += 45;
+				tickWindowStart += 45;
 
 				ticking = false;
 
-				SetTickerRotation(rotation, tickIndex);
+				SetTickerRotation(rotation, tickWindowStart);
             }
 
             if (!spinnerStart.isPlaying && spinnerLoop == null)
             {
-                spinnerLoop = Singleton<AudioManager>.instance.PlaySound(spinLoopSFX, 128, true);
+                spinnerLoop = Singleton<AudioManager>.instance.PlaySound(spinLoopSFX, AudioPriority.General, true);
             }
             
             if (elapsed > 0.1f && !motionBlurActive && !motionBlurStarted)
@@ -826,11 +820,11 @@ public class SpinnerDialog : MonoBehaviour
             eulerRotation.Set(0, 0, rotation);
             wheelContainer.localRotation = Quaternion.Euler(eulerRotation);
 
-            if (rotation > tickIndex && rotation < tickIndex + kTickSlice)
+            if (rotation > tickWindowStart && rotation < tickWindowStart + kTickSlice)
             {
 				ticking = true;
 
-				SetTickerRotation(rotation, tickIndex);
+				SetTickerRotation(rotation, tickWindowStart);
             
 			}
 
@@ -850,27 +844,27 @@ public class SpinnerDialog : MonoBehaviour
     /// The ticker bends over the first kTickSlice - buttonAngle = 23 degrees of the window, then
     /// snaps back over the last 3. The full bend is -53 degrees.
     /// </summary>
-    void SetTickerRotation(float wheelRotation, float tickIndex)
+    void SetTickerRotation(float wheelRotation, float tickWindowStart)
     {
-        float t;
-		float o = 0;
-        float transition = tickIndex + kTickSlice - buttonAngle;
+        float tickerAngle;
+		float bend = 0;
+        float transition = tickWindowStart + kTickSlice - buttonAngle;
         if (wheelRotation < transition)
         {
-            float d = transition - wheelRotation;
-            o = d / (kTickSlice - buttonAngle);
-            o = 1f - o;
+            float distance = transition - wheelRotation;
+            bend = distance / (kTickSlice - buttonAngle);
+            bend = 1f - bend;
         }
         else if (wheelRotation < transition + buttonAngle)
         {
-			o = (tickIndex + kTickSlice - wheelRotation) / buttonAngle;
+			bend = (tickWindowStart + kTickSlice - wheelRotation) / buttonAngle;
         }
         else
-            o = 0;
+            bend = 0;
 
-        t = Mathf.Lerp(0f, -53, o);
+        tickerAngle = Mathf.Lerp(0f, -53, bend);
 
-        Vector3 tickRotation = new Vector3(0, 0, t);
+        Vector3 tickRotation = new Vector3(0, 0, tickerAngle);
         tickerImage.transform.localRotation = Quaternion.Euler(tickRotation);
     }
 
@@ -929,10 +923,10 @@ public class SpinnerDialog : MonoBehaviour
     {
         List<FiniteBoost> runningBoosts = Singleton<BoostManager>.instance.runningFiniteBoosts;
 
-        foreach (FiniteBoost runningBoost in runningBoosts)
+        foreach (FiniteBoost boost in runningBoosts)
         {
-            if (runningBoost.identifier.StartsWith("political-spot"))
-                return runningBoost;
+            if (boost.identifier.StartsWith("political-spot"))
+                return boost;
         }
 
         return null;
@@ -960,10 +954,10 @@ public class SpinnerDialog : MonoBehaviour
         {
             List<FiniteBoost> runningBoosts = Singleton<BoostManager>.instance.runningFiniteBoosts;
 
-            foreach (FiniteBoost runningBoost in runningBoosts)
+            foreach (FiniteBoost boost in runningBoosts)
             {
-                if (runningBoost.identifier.StartsWith("political-spot"))
-                    runningBoost.currentDuration = 0;
+                if (boost.identifier.StartsWith("political-spot"))
+                    boost.currentDuration = 0;
             }
         }
     }

@@ -136,11 +136,9 @@ public class SpinnerIcon : MonoBehaviour
         runningBoost = value;
         bonusText.text = string.Format("{0}x", value);
 
-        int minimum = 0;
-
         // 2x maps to sprite 0 and 3x to sprite 1. Values below 2 clamp to the first sprite, and
         // large ones clamp to the last.
-        int imgIndex = value - 2 - minimum;
+        int imgIndex = value - 2;
 
         // Index
         imgIndex = Mathf.Clamp(imgIndex, 0, bannerSprites.Count - 1);
