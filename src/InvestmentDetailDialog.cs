@@ -65,20 +65,20 @@ public class InvestmentDetailDialog : MonoBehaviour, ITableViewDataSource {
 		nextTier = InvestmentTier.Total;
 		nextTierThreshold = null; 
 		
-		int i = 0; 
+		int tierIndex = 0; 
 		// A task with fewer than 24 thresholds yields fewer than four tiers, and the table asks for
 		// only the tiers found.
-		for (int iterating = specialInterval - 1; iterating < task.thresholds.Count; iterating += specialInterval) {
-			ThresholdMultiplier special = task.thresholds[iterating];
-			specialTierThresholds.Add(special);
+		for (int thresholdIndex = specialInterval - 1; thresholdIndex < task.thresholds.Count; thresholdIndex += specialInterval) {
+			ThresholdMultiplier tierThreshold = task.thresholds[thresholdIndex];
+			specialTierThresholds.Add(tierThreshold);
 			
 			// Only the first tier whose threshold is above the level becomes the next tier; later
 			// tiers are still listed.
-			if (nextTierThreshold == null && task.Level < special.threshold) {
-				nextTierThreshold = special;
-				nextTier = (InvestmentTier) i; 
+			if (nextTierThreshold == null && task.Level < tierThreshold.threshold) {
+				nextTierThreshold = tierThreshold;
+				nextTier = (InvestmentTier) tierIndex; 
 			}
-			i++;
+			tierIndex++;
 		}
 
 		RefreshUI();
@@ -86,11 +86,11 @@ public class InvestmentDetailDialog : MonoBehaviour, ITableViewDataSource {
 		// StartCoroutine cannot run on an inactive object, so the reload is skipped when the
 		// dialog is hidden.
 		if (isActiveAndEnabled) {
-			StartCoroutine(TacticsoftSucks());
+			StartCoroutine(ReloadTableNextFrame());
 		}
 	}
 
-	public IEnumerator TacticsoftSucks() { // coroutine??? wtf tacticsoft!! so dumb!!!!
+	public IEnumerator ReloadTableNextFrame() { // coroutine??? wtf tacticsoft!! so dumb!!!!
 		// Waits one frame before reloading the table.
 		yield return null; 
 		tierTableView.ReloadData();
@@ -164,7 +164,7 @@ public class InvestmentDetailDialog : MonoBehaviour, ITableViewDataSource {
 	public TableViewCell GetCellForRowInTableView(TableView tableView, int row) {
 		TierThresholdCell tierCell = tableView.GetReusableCell(tierCellPrefab.reuseIdentifier) as TierThresholdCell;
 		if (tierCell == null) {
-			tierCell = Instantiate(tierCellPrefab) as TierThresholdCell;
+			tierCell = Instantiate(tierCellPrefab);
 		}
 		if (task == null) {
 			return tierCell;

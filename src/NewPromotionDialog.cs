@@ -109,7 +109,7 @@ public class NewPromotionDialog : MonoBehaviour
         InvestmentScene scenePrefab = Resources.Load<InvestmentScene>(staff.image);
         if (scenePrefab != null)
         {
-            staffScene = Instantiate(scenePrefab) as InvestmentScene;
+            staffScene = Instantiate(scenePrefab);
             staffScene.gameObject.SetActive(true);
             staffScene.transform.SetParent(sceneContainer, false);
             staffScene.transform.localPosition = new Vector3(0, 25, 0);
@@ -122,7 +122,7 @@ public class NewPromotionDialog : MonoBehaviour
         mainLabel.text = string.Format("{0} Promoted!", staff.displayName);
         int gildTier = GildManager.instance.GildTierOfPassiveTask(staff);
         int gildLevel = GildManager.instance.GildLevelOfPassiveTask(staff);
-        bool nothingUpgradeable = false;
+        bool tierJustReached = false;
         
         // When the level sits exactly on the threshold of the previous tier, the tier has just
         // been reached, so the bar shows the tier that was filled instead of an empty next one.
@@ -130,14 +130,14 @@ public class NewPromotionDialog : MonoBehaviour
         {
             if (GildManager.instance.GildTierThresholds[gildTier - 1] == gildLevel)
             {
-                nothingUpgradeable = true;
+                tierJustReached = true;
             }
         }
         
         int lowTier = 0;
         int highTier = 0;
                 
-        if (nothingUpgradeable)
+        if (tierJustReached)
         {
             lowTier = gildTier - 1;
             highTier = gildTier;

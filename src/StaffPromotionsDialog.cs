@@ -55,12 +55,12 @@ public class StaffPromotionCell : MonoBehaviour
 
         // Build scene
         // @Note: Load scene based on image string, resource
-        InvestmentScene t = Resources.Load<InvestmentScene>(staff.image);
+        InvestmentScene scenePrefab = Resources.Load<InvestmentScene>(staff.image);
 
         // No preview is built when staff.image names no InvestmentScene resource.
-        if(t != null)
+        if(scenePrefab != null)
         {
-            staffScene = GameObject.Instantiate(t);
+            staffScene = GameObject.Instantiate(scenePrefab);
 
             staffScene.gameObject.SetActive(true);
             staffScene.transform.SetParent(staffSceneContainer, false);
@@ -183,12 +183,11 @@ public class StaffPromotionDialog : MonoBehaviour
         ClearAndCreateCells();
 
         // Check if we have to scroll
-        RectTransform parentTrans = cellContainer.transform.parent.transform as RectTransform;
-        RectTransform thisTrans = cellContainer.transform as RectTransform;
+        RectTransform parentTrans = cellContainer.parent as RectTransform;
         ScrollRect scrollRect = parentTrans.parent.GetComponent<ScrollRect>();
         // Scrolling is enabled only when the content is taller than its parent viewport, whose
         // parent holds the ScrollRect.
-        scrollRect.enabled = parentTrans.rect.height < thisTrans.rect.height;
+        scrollRect.enabled = parentTrans.rect.height < cellContainer.rect.height;
     }
 
     public void UpdateMaps()
@@ -208,26 +207,26 @@ public class StaffPromotionDialog : MonoBehaviour
     public void UpdateSetInfo()
     {
         string color = "#6ee32aff";
-        int minimum = GildManager.instance.completedSets;
+        int completedSets = GildManager.instance.completedSets;
 
         setProgress = 0;
         // Counts staff whose promotions already exceed the completed set count.
         for (int i = 0; i < staff.Count; i++)
         {
             PassiveTask passiveTask = staff[i];
-            int s = promoMap[passiveTask.identifier];
-            if (s > minimum)
+            int promotions = promoMap[passiveTask.identifier];
+            if (promotions > completedSets)
             {
                 setProgress += 1;
             }
         }
 
-        if (minimum > 0)
+        if (completedSets > 0)
         {
-            string promoses = minimum == 1? "promotion" : "promotions";
+            string promotionsWord = completedSets == 1? "promotion" : "promotions";
             // The bonus scales with completed sets, e.g. 2 sets at 0.05 each gives "10%".
-            string boostText = PercentForDouble(minimum * GildManager.instance.GildSetBonus);
-            currentSetBonusLabel.text = string.Format("Current Team Bonus: <color={0}>{1} All Staff Bonus</color>", color, boostText, promoses);
+            string boostText = PercentForDouble(completedSets * GildManager.instance.GildSetBonus);
+            currentSetBonusLabel.text = string.Format("Current Team Bonus: <color={0}>{1} All Staff Bonus</color>", color, boostText, promotionsWord);
         }
         else
         {
@@ -235,9 +234,9 @@ public class StaffPromotionDialog : MonoBehaviour
         }
 
         // Shows what one more completed set would pay.
-        string promoText = PercentForDouble((minimum + 1) * GildManager.instance.GildSetBonus);
-        string timesString = minimum > 0? "times" : "time";
-        nextSetBonusLabel.text = string.Format("Promote all staff <color={1}>{0}</color> {3} for <color={1}>{2} All Staff Boost</color>", minimum + 1, color, promoText, timesString);
+        string nextBonusText = PercentForDouble((completedSets + 1) * GildManager.instance.GildSetBonus);
+        string timesString = completedSets > 0? "times" : "time";
+        nextSetBonusLabel.text = string.Format("Promote all staff <color={1}>{0}</color> {3} for <color={1}>{2} All Staff Boost</color>", completedSets + 1, color, nextBonusText, timesString);
     }
 
     public void CloseDialogPressed()
@@ -354,11 +353,11 @@ public class StaffPromotionDialog : MonoBehaviour
                 Destroy(detailStaffScene.gameObject);
             }
 
-            InvestmentScene t = Resources.Load<InvestmentScene>(staff.image);
+            InvestmentScene scenePrefab = Resources.Load<InvestmentScene>(staff.image);
 
-            if(t != null)
+            if(scenePrefab != null)
             {
-                detailStaffScene = GameObject.Instantiate(t);
+                detailStaffScene = GameObject.Instantiate(scenePrefab);
 
                 detailStaffScene.gameObject.SetActive(true);
                 detailStaffScene.transform.SetParent(detailStaffSceneContainer, false);
