@@ -37,10 +37,10 @@ public class AchievementCell : Tacticsoft.TableViewCell
 		double current = achievement.GetAmount();
 		// Example: 30 of a 120 threshold gives 0.25; at or above 1 the reward becomes claimable
 		// and the bar stays full.
-		float t = (float)(current/threshold);
-		progressBar.fillAmount = (float)(current/threshold);
+		float progress = (float)(current/threshold);
+		progressBar.fillAmount = progress;
 		
-		rewardButton.interactable = t >= 1;
+		rewardButton.interactable = progress >= 1;
 		// prevAchieved makes sprite and text swaps happen only on a state change, not every frame.
 		if(rewardButton.interactable && !prevAchieved) {
 			EnableButton(true);
@@ -69,12 +69,12 @@ public class AchievementCell : Tacticsoft.TableViewCell
 		// Resetting before SetAchievement lets the next UpdateUI re-enable the button if the new
 		// level's threshold is already met.
 		EnableButton(false);
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128, false, false, 1f);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General, false, false, 1f);
 		// Gem rewards get their own sound; every other reward plays the generic achievement sound.
 		if(achievement.baseBoost is DiscreteBoost && (achievement.baseBoost as DiscreteBoost).BoostsCurrency("gem")) {
-			Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.gem, 128, false, true, 1f);
+			Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.gem, AudioPriority.General, false, true, 1f);
 		} else {
-			Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.achievement, 128, false, true, 1f);
+			Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.achievement, AudioPriority.General, false, true, 1f);
 		}
 		SetAchievement(achievement);
 	}
@@ -103,20 +103,20 @@ public class AchievementCell : Tacticsoft.TableViewCell
 			nextBonusText.enabled = true;
 			premiumBonus.SetActive(false);
 			bool cashbased = achievement.baseBoost.BoostsCurrency("coin");
-			bool upgradecrystals = achievement.baseBoost.BoostsCurrency("votes");
+			bool votesBased = achievement.baseBoost.BoostsCurrency("votes");
 			bool tapboosted = achievement.baseBoost.BoostsActive();
 			// Bonuses are fractions shown as whole percents, e.g. 0.25 becomes "+25%".
-			string cstr = "+" + (achievement.CurrentCumulativeBonus() * 100d).ToString("N0") + "%";
-			string cstr2 = "+" + (achievement.NextCumulativeBonus() * 100d).ToString("N0") + "%";
+			string currentBonus = "+" + (achievement.CurrentCumulativeBonus() * 100d).ToString("N0") + "%";
+			string nextBonus = "+" + (achievement.NextCumulativeBonus() * 100d).ToString("N0") + "%";
 			if(tapboosted) {
-				if(achievement.level > 0) currentBonusText.text = cstr + " votes/tap";
-				if(!achievement.IsMaxed()) nextBonusText.text = cstr2 + " votes/tap";
-			} else if(cashbased && upgradecrystals) {
-				if(achievement.level > 0) currentBonusText.text = cstr + " votes/sec";
-				if(!achievement.IsMaxed()) nextBonusText.text = cstr2 + " votes/sec";
+				if(achievement.level > 0) currentBonusText.text = currentBonus + " votes/tap";
+				if(!achievement.IsMaxed()) nextBonusText.text = nextBonus + " votes/tap";
+			} else if(cashbased && votesBased) {
+				if(achievement.level > 0) currentBonusText.text = currentBonus + " votes/sec";
+				if(!achievement.IsMaxed()) nextBonusText.text = nextBonus + " votes/sec";
 			} else {
-				if(achievement.level > 0) currentBonusText.text = cstr + " votes/sec";
-				if(!achievement.IsMaxed()) nextBonusText.text = cstr2 + " votes/sec";
+				if(achievement.level > 0) currentBonusText.text = currentBonus + " votes/sec";
+				if(!achievement.IsMaxed()) nextBonusText.text = nextBonus + " votes/sec";
 			}
 		}
 	}

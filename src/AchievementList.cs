@@ -35,7 +35,7 @@ public class AchievementList : MonoBehaviour, Tacticsoft.ITableViewDataSource, I
 		var cell = tableView.GetReusableCell (achievementCellPrefab.reuseIdentifier) as AchievementCell;
 		if (cell == null)
 		{
-			cell = Instantiate (achievementCellPrefab) as AchievementCell;
+			cell = Instantiate (achievementCellPrefab);
 		}
 		cell.SetAchievement(Singleton<AchievementManager>.instance.achievements[row]);
 		return cell;

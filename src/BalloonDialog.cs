@@ -39,7 +39,7 @@ public class BalloonDialog : MonoBehaviour
 
 	public void ClosePressed()
 	{
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		Respond(false);
 	}
 

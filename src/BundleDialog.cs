@@ -76,13 +76,13 @@ public class BundleDialog : MonoBehaviour
 
 	public void BuyPressed()
 	{
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		PackageCell.Purchase(package, null);
 	}
 
 	public void ClosePressed()
 	{
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 		Close();
 	}
 

@@ -297,7 +297,7 @@ public class CatCustomizationWidget : MonoBehaviour
             // choosing it unequips. Skins have no such cell, so a skin is always equipped.
             if (category != CatAccessory.AccessoryCategory.Skin)
             {
-                CatCustomCell noneCell = Instantiate(customCellPrefab) as CatCustomCell;
+                CatCustomCell noneCell = Instantiate(customCellPrefab);
                 noneCell.SetAccessory(null);
                 noneCell.transform.SetParent(grid.transform, false);
                 // category and the cell are locals inside the loop body, so each listener captures
@@ -313,7 +313,7 @@ public class CatCustomizationWidget : MonoBehaviour
             for (int j = 0; j < accessories.Count; j++)
             {
                 var accessory = accessories[j];
-                var cell = Instantiate(customCellPrefab) as CatCustomCell;
+                var cell = Instantiate(customCellPrefab);
                 cell.SetAccessory(accessory);
                 cell.transform.SetParent(grid.transform, false);
                 cell.equipButton.onClick.AddListener(delegate
@@ -395,7 +395,7 @@ public class CatCustomizationWidget : MonoBehaviour
     public void TabClicked(int index)
     {
         selectedTabIndex = index;
-        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, AudioPriority.General);
         for (int i = 0; i < contentPanes.Count; i++)
         {
             contentPanes[i].gameObject.SetActive(i == index);
@@ -459,7 +459,7 @@ public class CatCustomizationWidget : MonoBehaviour
             return;
         }
 
-        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, AudioPriority.General);
 
         // Unowned accessories cannot be equipped. The null "none" cell always passes.
         if (cell.accessory != null && !cell.accessory.owned) return;
@@ -474,18 +474,19 @@ public class CatCustomizationWidget : MonoBehaviour
 
     public void PurchaseClicked(CatAccessory.AccessoryCategory category, CatCustomCell cell)
     {
-        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, AudioPriority.General);
         var catAccessory = cell.accessory;
 
         if (catAccessory != null)
         {
             // Accessories with a packageID are real-money purchases. They are tracked through
-            // _cell and the two events until a matching package reports success or failure.
+            // pendingPurchaseCell and the two events until a matching package reports success or
+            // failure.
             if (!catAccessory.owned && !string.IsNullOrEmpty(catAccessory.packageID))
             {
                 // Only one pending real-money purchase is remembered. A second click on another
-                // cell replaces _cell and adds the handlers again.
-                _cell = cell;
+                // cell replaces pendingPurchaseCell and adds the handlers again.
+                pendingPurchaseCell = cell;
                 InventoryManager.instance.OnPackagePurchased += PackagePurchased;
                 InventoryManager.instance.OnPackagePurchaseFailed += PackagePurchaseFailed;
                 cell.purchaseButton.interactable = false;
@@ -501,7 +502,7 @@ public class CatCustomizationWidget : MonoBehaviour
                         if (success)
                         {
                             InventoryManager.instance.ChangeInventory(catAccessory.currencyID, -catAccessory.costAmount);
-                            if (catAccessory.currencyID == "gem") AudioManager.instance.PlaySound(AudioManager.instance.gemSpend, 128);
+                            if (catAccessory.currencyID == "gem") AudioManager.instance.PlaySound(AudioManager.instance.gemSpend, AudioPriority.General);
                             AccessoryPurchased(category, cell);
                         }
                     });
@@ -575,20 +576,20 @@ public class CatCustomizationWidget : MonoBehaviour
     {
         // Events for other packages are ignored, so the handlers stay attached until this cell's
         // package resolves.
-        if (_cell != null && package == _cell.accessory.GetPackage())
+        if (pendingPurchaseCell != null && package == pendingPurchaseCell.accessory.GetPackage())
         {
-            _cell.purchaseButton.interactable = true;
+            pendingPurchaseCell.purchaseButton.interactable = true;
             InventoryManager.instance.OnPackagePurchased -= PackagePurchased;
             InventoryManager.instance.OnPackagePurchaseFailed -= PackagePurchaseFailed;
-            AccessoryPurchased(_cell.accessory.category, _cell);
+            AccessoryPurchased(pendingPurchaseCell.accessory.category, pendingPurchaseCell);
         }
     }
 
     private void PackagePurchaseFailed(Package package)
     {
-        if (_cell != null && package == _cell.accessory.GetPackage())
+        if (pendingPurchaseCell != null && package == pendingPurchaseCell.accessory.GetPackage())
         {
-            _cell.purchaseButton.interactable = true;
+            pendingPurchaseCell.purchaseButton.interactable = true;
             InventoryManager.instance.OnPackagePurchased -= PackagePurchased;
             InventoryManager.instance.OnPackagePurchaseFailed -= PackagePurchaseFailed;
             GameController.instance.GetGenericDialog().ShowDialog("There was an error with your purchase. Please try again or contact customer support.");
@@ -597,7 +598,7 @@ public class CatCustomizationWidget : MonoBehaviour
 
     public void CloseClicked()
     {
-        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, 128);
+        AudioManager.instance.PlaySound(AudioManager.instance.menuTap, AudioPriority.General);
         GameManager.instance.SaveCatInformation();
         gameObject.SetActive(false);
         // Unsubscribes here, not in OnDisable. Deactivating the object any other way leaves the
@@ -655,7 +656,7 @@ public class CatCustomizationWidget : MonoBehaviour
 
     public Cat editPopupCat;
 
-    private CatCustomCell _cell;
+    private CatCustomCell pendingPurchaseCell;
 
     public void EditNameAndSloganPressed() {
         editNamePopup.gameObject.SetActive(true);
@@ -683,15 +684,15 @@ public class CatCustomizationWidget : MonoBehaviour
 
     // Replace the curses with the meows.
     private string ReplaceBadWords(string str) {
-        string defaultBadWords = "(hitler|nigger|nigga|faggot|fag|fuck|bitch|cunt|cock|pussy|nazi|shit)";
+        string badWordsPattern = "(hitler|nigger|nigga|faggot|fag|fuck|bitch|cunt|cock|pussy|nazi|shit)";
         Constant badWords = BoostManager.instance.GetConstant("bad_words");
         if (badWords != null && !string.IsNullOrEmpty(badWords.description)) {
-            defaultBadWords = badWords.description;
+            badWordsPattern = badWords.description;
         }
 
         // The pattern has no word boundaries, so matches inside longer words are replaced too. The
         // "bad_words" constant, when set, replaces the whole pattern and must be a valid regex, or
         // Regex.Replace throws.
-        return Regex.Replace(str, defaultBadWords, "meow", RegexOptions.IgnoreCase);
+        return Regex.Replace(str, badWordsPattern, "meow", RegexOptions.IgnoreCase);
     }
 }

@@ -110,10 +110,9 @@ public class DailyRewardsDialog : MonoBehaviour {
 
 	public void RewardGrantedSuccessfully(Boost reward){
 		acceptingReward = false;
-		int daysCheckedIn = this.daysCheckedIn;
 		Dictionary<string, object>parameters = new Dictionary<string, object> ();
 		// The count cached at opening is reported plus one, which includes the day just granted.
-		parameters.Add ("days_checked_in", daysCheckedIn+1);
+		parameters.Add ("days_checked_in", this.daysCheckedIn+1);
 		AnalyticsManager.instance.TagEvent ("DailyRewardAccepted", parameters);
 
 		// Detached so that a later acceptance does not call this dialog twice.
@@ -131,16 +130,16 @@ public class DailyRewardsDialog : MonoBehaviour {
 	public IEnumerator PresentReward(Boost reward){
 		Debug.Log("Got reward: " + reward.ToString());
 
-		CanvasGroup renderer = this.GetComponent<CanvasGroup> ();
+		CanvasGroup canvasGroup = this.GetComponent<CanvasGroup> ();
 		float fadeOutTime = .2f;
 		float elapsed = 0;
 		while(elapsed < fadeOutTime){
 			float t = elapsed / fadeOutTime;
-			renderer.alpha = Mathf.Lerp (1, 0, t);
+			canvasGroup.alpha = Mathf.Lerp (1, 0, t);
 			elapsed += Time.deltaTime;
 			yield return null;
 		}
-		renderer.alpha = 0;
+		canvasGroup.alpha = 0;
 
 		// A discrete boost shows its multiplier as the amount. An instant boost shows per-second
 		// income times the multiplier; for example, 50 per second with a 10x boost gives 500.

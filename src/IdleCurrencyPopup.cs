@@ -310,16 +310,15 @@ public class IdleCurrencyPopup : MonoBehaviour {
     }
 
     public IEnumerator IdleDisplayTickup() {
-        double oldCash = gainedCash / 2;
+        double shownCash = gainedCash / 2;
         // Counts up in 20 steps of 0.025 s, about 0.5 s; e.g. 100 doubled to 200 shows 105, 110,
         // ... 200.
-        double step = oldCash / 20;
+        double step = shownCash / 20;
         float interval = 0.025f;
-        while (oldCash < gainedCash) {
+        while (shownCash < gainedCash) {
             // Min makes the last step land exactly on gainedCash despite floating point error.
-            oldCash = System.Math.Min(oldCash + step, gainedCash);
-            string displayCash = "+" + InventoryManager.instance.FormatValueString(oldCash);
-            cashText.text = displayCash;
+            shownCash = System.Math.Min(shownCash + step, gainedCash);
+            cashText.text = "+" + InventoryManager.instance.FormatValueString(shownCash);
             yield return new WaitForSeconds(interval);
         }
     }

@@ -300,7 +300,7 @@ public class PoliticalSpotDialog : MonoBehaviour
           {"ads_watched", adsWatched},
           {"screen", "political_spot"}
         });
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         gameObject.SetActive(false);
     }
 

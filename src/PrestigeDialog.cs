@@ -36,27 +36,27 @@ public class PrestigeDialog : MonoBehaviour
 
         // Tap power is the level of the first active task; activeTasks must not be empty.
         int tapPower = Singleton<TaskManager>.instance.activeTasks[0].Level;
-        double minAmount = Singleton<BoostManager>.instance.GetConstantValue("prestige_political_power_minimum", 0);
+        double minTapPower = Singleton<BoostManager>.instance.GetConstantValue("prestige_political_power_minimum", 0);
         // A missing or non-positive constant falls back to a minimum of 600.
-        if (minAmount <= 0)
+        if (minTapPower <= 0)
         {
-            minAmount = 600;
+            minTapPower = 600;
         }
 
-        if (!enforceMinimum || tapPower >= minAmount)
+        if (!enforceMinimum || tapPower >= minTapPower)
         {
             message = "Earn Political Capital to spend on permanent Endorsements!";
             
             // Cash and vote shares are summed into one "Political Progress" figure; absent keys
             // add zero.
-            double totalVotes = 0;
+            double politicalProgress = 0;
             double value = 0;
             breakdown.TryGetValue("cash", out value);
-            totalVotes += value;
+            politicalProgress += value;
             breakdown.TryGetValue("vote", out value);
-            totalVotes += value;
+            politicalProgress += value;
 
-            prestigeTotalLabels[0].text = Singleton<InventoryManager>.instance.FormatValueString(totalVotes);
+            prestigeTotalLabels[0].text = Singleton<InventoryManager>.instance.FormatValueString(politicalProgress);
             breakdown.TryGetValue("election", out value);
             prestigeTotalLabels[1].text = Singleton<InventoryManager>.instance.FormatValueString(value);
             prestigeTotalLabels[2].text = Singleton<InventoryManager>.instance.FormatValueString(currencyTotal);
@@ -66,8 +66,7 @@ public class PrestigeDialog : MonoBehaviour
             {
                 if (i < prestigeBreakdownLabels.Count)
                 {
-                    Text nameText = prestigeBreakdownLabels[i];
-                    nameText.text = prestigeBreakdownNames[i];
+                    prestigeBreakdownLabels[i].text = prestigeBreakdownNames[i];
                 }
             }
 
@@ -75,7 +74,7 @@ public class PrestigeDialog : MonoBehaviour
         }
         else
         {
-            message = string.Format("Retire? You just started! Get your Tap Power to {0} first!", minAmount);
+            message = string.Format("Retire? You just started! Get your Tap Power to {0} first!", minTapPower);
             acceptButton.interactable = false;
             warningLabel.enabled = false;
 
@@ -111,12 +110,12 @@ public class PrestigeDialog : MonoBehaviour
         {
             controller.PrestigeAcceptClicked(this);
         }
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
     }
 
     public void DeclinePressed()
     {
-        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+        Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
         Singleton<GuideManager>.instance.RemoveComponentForKey("PrestigeDialog");
         Singleton<GameController>.instance.joinEventDialog.isJoining = false;
         Destroy(gameObject);

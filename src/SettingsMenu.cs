@@ -142,7 +142,7 @@ public class SettingsMenu : MonoBehaviour, IBackendDelegate {
 				if (result) {
 					Debug.Log("Attempting to link");
 
-					BackendManager.instance.LinkGamePlatform((bool result2) => {
+					BackendManager.instance.LinkGamePlatform((bool linked) => {
 						UpdateSyncUI();
 						syncButton.interactable = true;
 					});

@@ -44,8 +44,8 @@ namespace IdleEngine {
 			int installDelay = (int)BoostManager.instance.GetConstantValue("rating_prompt_delay", 5);
 			bool soonEnough = DateTime.UtcNow >= InstallDate.AddDays(installDelay);
 			if(!soonEnough) Debug.Log("Not soon enough to show rating prompt");
-			int significantEventDelay = (int)BoostManager.instance.GetConstantValue("rating_prompt_events", 6);
-			bool enoughEvents = (SignificantEventCount >= significantEventDelay);
+			int requiredEventCount = (int)BoostManager.instance.GetConstantValue("rating_prompt_events", 6);
+			bool enoughEvents = (SignificantEventCount >= requiredEventCount);
 			if(!enoughEvents) Debug.Log("Not enough events to show rating prompt");
 			bool notThisVersion = String.IsNullOrEmpty(LastRatedVersion) || !LastRatedVersion.Equals(BackendManager.instance.GetVersion());
 			if(!notThisVersion) Debug.Log("Already asked this version");
