@@ -6,7 +6,6 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Token: 0x02000531 RID: 1329
 public class ActiveScene : MonoBehaviour
 {
 	public ActiveScene()
@@ -27,12 +26,8 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x1700023B RID: 571
-	// (get) Token: 0x060027A1 RID: 10145 RVA: 0x001FCD3D File Offset: 0x001FAF3D
-	// (set) Token: 0x060027A2 RID: 10146 RVA: 0x001FCD45 File Offset: 0x001FAF45
 	public bool HasStarted { get; protected set; }
 
-	// Token: 0x060027A3 RID: 10147 RVA: 0x001FCD4E File Offset: 0x001FAF4E
 	private void Start()
 	{
 		// The plots have to exist before SetAudience, because AddAudienceMember indexes
@@ -73,7 +68,6 @@ public class ActiveScene : MonoBehaviour
 		this.HasStarted = true;
 	}
 
-	// Token: 0x060027A4 RID: 10148 RVA: 0x001FCE94 File Offset: 0x001FB094
 	private void Update()
 	{
 		float constantValue = (float)BoostManager.instance.GetConstantValue("task_cooldown_reduction_votes", 0.0);
@@ -88,7 +82,6 @@ public class ActiveScene : MonoBehaviour
 		this.starLayer.uvRect = new Rect((this.starLayer.uvRect.x - Time.deltaTime / (3f*num)) % 1f, this.starLayer.uvRect.y, this.starLayer.uvRect.width, this.starLayer.uvRect.height);
 	}
 
-	// Token: 0x060027A5 RID: 10149 RVA: 0x001FCFB6 File Offset: 0x001FB1B6
 	public void ActivateSpeedup()
 	{
 		this.speedupActive = true;
@@ -98,7 +91,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027A6 RID: 10150 RVA: 0x001FCFDF File Offset: 0x001FB1DF
 	public void DeactivateSpeedup()
 	{
 		this.speedupActive = false;
@@ -108,7 +100,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027A7 RID: 10151 RVA: 0x001FD004 File Offset: 0x001FB204
 	public void DisableBlooping()
 	{
 		this.bloopingDisabled = true;
@@ -128,13 +119,11 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027A8 RID: 10152 RVA: 0x001FD082 File Offset: 0x001FB282
 	public void EnableBlooping()
 	{
 		this.bloopingDisabled = false;
 	}
 
-	// Token: 0x060027A9 RID: 10153 RVA: 0x001FD08C File Offset: 0x001FB28C
 	public void SetElectionLocale(ElectionLocale locale)
 	{
 		this.electionLocale = locale;
@@ -145,7 +134,6 @@ public class ActiveScene : MonoBehaviour
 		this.ground.sprite = Resources.Load<Sprite>(ActiveScene.imagesPrefix + locale.ground);
 	}
 
-	// Token: 0x060027AA RID: 10154 RVA: 0x001FD128 File Offset: 0x001FB328
 	public List<GoTween> PrimaryBackgroundHideTweens(float speedup, RectTransform trans = null)
 	{
 		if (trans == null)
@@ -159,7 +147,6 @@ public class ActiveScene : MonoBehaviour
 		};
 	}
 
-	// Token: 0x060027AB RID: 10155 RVA: 0x001FD224 File Offset: 0x001FB424
 	public List<GoTween> PrimaryBackgroundShowTweens(float speedup, RectTransform trans = null, float neutralOffset = 0)
 	{
 		if (trans == null)
@@ -180,7 +167,6 @@ public class ActiveScene : MonoBehaviour
 		};
 	}
 
-	// Token: 0x060027AC RID: 10156 RVA: 0x001FD37C File Offset: 0x001FB57C
 	public List<GoTween> SecondaryBackgroundHideTweens(float speedup)
 	{
 		return new List<GoTween>
@@ -190,7 +176,6 @@ public class ActiveScene : MonoBehaviour
 		};
 	}
 
-	// Token: 0x060027AD RID: 10157 RVA: 0x001FD45C File Offset: 0x001FB65C
 	public List<GoTween> SecondaryBackgroundShowTweens(float speedup, float neutralOffset = 0)
 	{
 		// Before it rises, the secondary background spends 0.34×speedup holding a y-squash of 0.8.
@@ -208,7 +193,6 @@ public class ActiveScene : MonoBehaviour
 		};
 	}
 
-	// Token: 0x060027AE RID: 10158 RVA: 0x001FD5F0 File Offset: 0x001FB7F0
 	public void TransitionToNextScene(float transitionTime = 0.9f, bool showElection = false)
 	{
 		// Overlapping calls are dropped, not queued. StartTransition is the caller that waits on
@@ -422,7 +406,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027AF RID: 10159 RVA: 0x001FD694 File Offset: 0x001FB894
 	public void AddStageItem(string imageName, float location, bool animate = false)
 	{
 		if (imageName == null || imageName.Length == 0)
@@ -454,7 +437,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027B0 RID: 10160 RVA: 0x001FD95C File Offset: 0x001FBB5C
 	public void ClearStageItems()
 	{
 		for (int i = 0; i < this.stageItems.Count; i++)
@@ -466,7 +448,6 @@ public class ActiveScene : MonoBehaviour
 		this.stageItems = new List<Image>();
 	}
 
-	// Token: 0x060027B1 RID: 10161 RVA: 0x001FD9A8 File Offset: 0x001FBBA8
 	private IEnumerator UpdateAudience()
 	{
 		float timeSinceLastBloop = 0f;
@@ -515,7 +496,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027B2 RID: 10162 RVA: 0x001FD9B4 File Offset: 0x001FBBB4
 	private int ExpectedAudienceSize()
 	{
 		// Never fewer than 5 members, even with no progress. For example, with 0.5 progress on a
@@ -523,7 +503,6 @@ public class ActiveScene : MonoBehaviour
 		return Math.Max(5, (int)(this.LocaleProgress() * (double)(this.numRows * this.numColumns)));
 	}
 
-	// Token: 0x060027B3 RID: 10163 RVA: 0x001FD9D0 File Offset: 0x001FBBD0
 	private double LocaleProgress()
 	{
 		// Capped at 1, so defeating more locales than the next election level lists never
@@ -531,7 +510,6 @@ public class ActiveScene : MonoBehaviour
 		return Math.Min(1.0, InventoryManager.instance.InventoryOfItem("defeated_locale") / (double)GameManager.instance.GetNextElectionLevel().localeCount);
 	}
 
-	// Token: 0x060027B4 RID: 10164 RVA: 0x001FDA0C File Offset: 0x001FBC0C
 	public void SetAudience()
 	{
 		// Fills the crowd instantly, with no walk time. This loop runs until the size matches, so
@@ -549,7 +527,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027B5 RID: 10165 RVA: 0x001FDA50 File Offset: 0x001FBC50
 	private void CreateAudiencePlots()
 	{
 		RectTransform rectTransform = this.audienceMemberPrefab.transform as RectTransform;
@@ -612,7 +589,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027B6 RID: 10166 RVA: 0x001FDDC4 File Offset: 0x001FC090
 	private AudienceMember AddAudienceMember(float time = 3f)
 	{
 		// Picks the column with the lowest free row, so front rows fill first. A random column
@@ -640,7 +616,6 @@ public class ActiveScene : MonoBehaviour
 		return audienceMember;
 	}
 
-	// Token: 0x060027B7 RID: 10167 RVA: 0x001FDE90 File Offset: 0x001FC090
 	private AudienceMember RemoveAudienceMember(float time = 0.15f)
 	{
 		// Picks the column with the highest occupied row, so back rows empty first. If every
@@ -664,7 +639,6 @@ public class ActiveScene : MonoBehaviour
 		return audienceMember;
 	}
 
-	// Token: 0x060027B8 RID: 10168 RVA: 0x001FDFA0 File Offset: 0x001FC1A0
 	private int FindActiveMemberInColumn(List<AudienceMember> col)
 	{
 		for (int i = col.Count - 1; i >= 0; i--)
@@ -677,7 +651,6 @@ public class ActiveScene : MonoBehaviour
 		return -1;
 	}
 
-	// Token: 0x060027B9 RID: 10169 RVA: 0x001FDFF0 File Offset: 0x001FC1F0
 	private int FindInactiveMemberInColumn(List<AudienceMember> col)
 	{
 		for (int i = 0; i < col.Count; i++)
@@ -692,7 +665,6 @@ public class ActiveScene : MonoBehaviour
 		return 999;
 	}
 
-	// Token: 0x060027BA RID: 10170 RVA: 0x001FE03C File Offset: 0x001FC23C
 	private Vector2 RandomPositionForPlot(int columnIdx, int rowIdx, RectTransform trans)
 	{
 		float num = (float)columnIdx * this.plotWidth + trans.rect.width / 2f;
@@ -702,7 +674,6 @@ public class ActiveScene : MonoBehaviour
 		return new Vector2(UnityEngine.Random.Range(num - num2, num + num2), UnityEngine.Random.Range(num3 - num4, num3 + num4));
 	}
 
-	// Token: 0x060027BB RID: 10171 RVA: 0x001FE0D4 File Offset: 0x001FC2D4
 	public AudienceMember ProvideRandomAudienceMember()
 	{
 		AudienceMember result = null;
@@ -731,7 +702,6 @@ public class ActiveScene : MonoBehaviour
 		return result;
 	}
 
-	// Token: 0x060027BC RID: 10172 RVA: 0x001FE188 File Offset: 0x001FC388
 	public Vector2 PositionForVotes()
 	{
 		Vector2 vector;
@@ -752,13 +722,11 @@ public class ActiveScene : MonoBehaviour
 		return vector;
 	}
 
-	// Token: 0x060027BD RID: 10173 RVA: 0x001FE22C File Offset: 0x001FC42C
 	public List<AudienceMember> GetStandingAudienceMembers()
 	{
 		return new List<AudienceMember>(this.standingAudienceMembers);
 	}
 
-	// Token: 0x060027BE RID: 10174 RVA: 0x001FE23C File Offset: 0x001FC43C
 	public void SetCurtain(bool enabled, float duration = 0.25f)
 	{
 		if (this.curtainTween != null && this.curtainTween.state == GoTweenState.Running)
@@ -781,7 +749,6 @@ public class ActiveScene : MonoBehaviour
 		}));
 	}
 
-	// Token: 0x060027BF RID: 10175 RVA: 0x001FE2CF File Offset: 0x001FC4CF
 	public void EnterElection()
 	{
 		this.opponentObj.SetOpponent(GameManager.instance.currentOpponent);
@@ -795,13 +762,11 @@ public class ActiveScene : MonoBehaviour
 		base.StartCoroutine(this.StartTransition(0.9f, true));
 	}
 
-	// Token: 0x060027C0 RID: 10176 RVA: 0x001FE30C File Offset: 0x001FC50C
 	public void EndElection()
 	{
 		base.StartCoroutine(this.StartTransition(0.9f, false));
 	}
 
-	// Token: 0x060027C1 RID: 10177 RVA: 0x001FE321 File Offset: 0x001FC521
 	public IEnumerator StartTransition(float duration, bool showElection)
 	{
 		// Waits out any running transition, because TransitionToNextScene drops calls while one is
@@ -814,7 +779,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027C2 RID: 10178 RVA: 0x001FE348 File Offset: 0x001FC548
 	public void LoadCurrentBackgrounds()
 	{
 		int num = this.electionLocale.primaryBackgrounds.Count;
@@ -866,13 +830,11 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027C3 RID: 10179 RVA: 0x001FE4A0 File Offset: 0x001FC6A0
 	public void ActivateRunningMateAbility(float duration)
 	{
 		base.StartCoroutine(this._RunningMateAbility(duration));
 	}
 
-	// Token: 0x060027C4 RID: 10180 RVA: 0x001FE4B0 File Offset: 0x001FC6B0
 	private IEnumerator _RunningMateAbility(float duration)
 	{
 		this.ActivateRunningMate();
@@ -882,7 +844,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027C5 RID: 10181 RVA: 0x001FE4D4 File Offset: 0x001FC6D4
 	private void ActivateRunningMate()
 	{
 		float num = 0.2f;
@@ -900,7 +861,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027C6 RID: 10182 RVA: 0x001FE570 File Offset: 0x001FC770
 	private float DeactivateRunningMate()
 	{
 		float num = 0.2f;
@@ -921,13 +881,11 @@ public class ActiveScene : MonoBehaviour
 		return num;
 	}
 
-	// Token: 0x060027C7 RID: 10183 RVA: 0x001FE60B File Offset: 0x001FC80B
 	public IEnumerator LerpAlpha(GameObject obj, float aFrom, float aTo, float duration = 1f)
 	{
 		return GameController.instance.LerpAlpha(obj, aFrom, aTo, duration, 0f);
 	}
 
-	// Token: 0x060027C8 RID: 10184 RVA: 0x001FE634 File Offset: 0x001FC834
 	public IEnumerator CameoRoutine()
 	{
 		float defaultLifetime = 5f;
@@ -1071,7 +1029,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027C9 RID: 10185 RVA: 0x001FE650 File Offset: 0x001FC850
 	public GoTweenConfig SideCharacterAppearTween(RectTransform trans)
 	{
 		Vector3 localScale = trans.localScale;
@@ -1081,7 +1038,6 @@ public class ActiveScene : MonoBehaviour
 		return goTweenConfig;
 	}
 
-	// Token: 0x060027CA RID: 10186 RVA: 0x001FE680 File Offset: 0x001FC880
 	public Vector3 ShrunkScale(RectTransform trans)
 	{
 		// The y scale goes to nearly zero instead of exactly zero, and x to 60%, so a shrunk
@@ -1090,7 +1046,6 @@ public class ActiveScene : MonoBehaviour
 		return result;
 	}
 
-	// Token: 0x060027CB RID: 10187 RVA: 0x001FE6B8 File Offset: 0x001FC8B8
 	public GoTweenConfig SideCharacterDisappearTween(RectTransform trans)
 	{
 		Vector3 vector = this.ShrunkScale(trans);
@@ -1100,7 +1055,6 @@ public class ActiveScene : MonoBehaviour
 		return goTweenConfig;
 	}
 
-	// Token: 0x060027CC RID: 10188 RVA: 0x001FE6E4 File Offset: 0x001FC8E4
 	public void RetirementCelebrationStart()
 	{
 		// Started by name, so that StopAllFireworks can stop this endless routine with
@@ -1116,7 +1070,6 @@ public class ActiveScene : MonoBehaviour
 		this.DisableBlooping();
 	}
 
-	// Token: 0x060027CD RID: 10189 RVA: 0x001FE850 File Offset: 0x001FCA50
 	public void RetirementCelebrationEnd()
 	{
 		this.StopAllFireworks();
@@ -1129,7 +1082,6 @@ public class ActiveScene : MonoBehaviour
 		this.EnableBlooping();
 	}
 
-	// Token: 0x060027CE RID: 10190 RVA: 0x001FE8A4 File Offset: 0x001FCAA4
 	public IEnumerator CatRocketRoutine()
 	{
 		float elapsed = 0f;
@@ -1178,7 +1130,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027CF RID: 10191 RVA: 0x001FE8C0 File Offset: 0x001FCAC0
 	private IEnumerator AbilityPyrotechnicsRoutine()
 	{
 		// Holds the manager's live list, so additions and removals show up on every 0.1 s poll.
@@ -1200,7 +1151,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027D0 RID: 10192 RVA: 0x001FE8DC File Offset: 0x001FCADC
 	private IEnumerator MonitorOnFireRoutine()
 	{
 		for (; ; )
@@ -1233,7 +1183,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027D1 RID: 10193 RVA: 0x001FE8F8 File Offset: 0x001FCAF8
 	private IEnumerator OnFirePyrotechnicsRoutine()
 	{
 		double onFireThreshold = BoostManager.instance.GetConstantValue("on_fire_threshold", 5.0);
@@ -1269,7 +1218,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027D2 RID: 10194 RVA: 0x001FE914 File Offset: 0x001FCB14
 	private void ResetAndStartAnimation(SkeletonGraphic obj, string animation)
 	{
 		Spine.AnimationState animationState = obj.AnimationState;
@@ -1280,7 +1228,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027D3 RID: 10195 RVA: 0x001FE938 File Offset: 0x001FCB38
 	private void StopAnimation(SkeletonGraphic obj)
 	{
 		Spine.AnimationState animationState = obj.AnimationState;
@@ -1290,7 +1237,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027D4 RID: 10196 RVA: 0x001FE954 File Offset: 0x001FCB54
 	private void AddFirework()
 	{
 		SkeletonGraphic skeletonGraphic;
@@ -1334,7 +1280,6 @@ public class ActiveScene : MonoBehaviour
 		base.StartCoroutine(this.FireworkCoroutine(skeletonGraphic));
 	}
 
-	// Token: 0x060027D5 RID: 10197 RVA: 0x001FEB45 File Offset: 0x001FCD45
 	private IEnumerator FireworkCoroutine(SkeletonGraphic firework)
 	{
 		firework.AnimationState.ClearTracks();
@@ -1347,7 +1292,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027D6 RID: 10198 RVA: 0x001FEB61 File Offset: 0x001FCD61
 	private IEnumerator FireworksOutForCatrambe()
 	{
 		this.onFirePyroFront.gameObject.SetActive(true);
@@ -1360,7 +1304,6 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060027D7 RID: 10199 RVA: 0x001FEB80 File Offset: 0x001FCD80
 	private void StopAllFireworks()
 	{
 		this.StopAnimation(this.abilityActivePyro);
@@ -1376,7 +1319,6 @@ public class ActiveScene : MonoBehaviour
 		base.StopCoroutine("FireworksOutForCatrambe");
 	}
 
-	// Token: 0x060027D8 RID: 10200 RVA: 0x001FEBD8 File Offset: 0x001FCDD8
 	public void InitializeSky()
 	{
 		for (int i = 0; i < this.skyImages.Count; i++)
@@ -1386,7 +1328,6 @@ public class ActiveScene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060027D9 RID: 10201 RVA: 0x001FEC18 File Offset: 0x001FCE18
 	private void SetTimeOfDay(float militaryTime)
 	{
 		// Wraps the hour into 0..24 before anything else, so the segment search below always finds
@@ -1556,7 +1497,6 @@ public class ActiveScene : MonoBehaviour
 		this.sun.transform.parent.localRotation = Quaternion.Euler(0f, 0f, 180f - militaryTime / 24f * 360f);
 	}
 
-	// Token: 0x060027DA RID: 10202 RVA: 0x001FF190 File Offset: 0x001FD390
 	private IEnumerator PassingOfTimeRoutine()
 	{
 		// The int overload of Random.Range excludes its upper bound, so the starting hour is a
@@ -1586,147 +1526,101 @@ public class ActiveScene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x040025D8 RID: 9688
 	public const float audiencePlotExpansion = 0.3f;
 
-	// Token: 0x040025D9 RID: 9689
 	public const int minAudienceSize = 5;
 
 	public const string imagesPrefix = "Images/Backgrounds/";
 
 	public const string stageImagesPrefix = "Images/Backgrounds/Decorations/";
 
-	// Token: 0x040025DA RID: 9690
 	private const float kHideUnderStageHeight = 520f;
 
-	// Token: 0x040025DB RID: 9691
 	private const float kSpeedupFactor = 2f;
 
-	// Token: 0x040025DC RID: 9692
 	public Image background;
 
-	// Token: 0x040025DD RID: 9693
 	public Image primaryBackground;
 
-	// Token: 0x040025DE RID: 9694
 	public Image secondaryBackground;
 
-	// Token: 0x040025DF RID: 9695
 	public Image primaryBackgroundLights;
 
-	// Token: 0x040025E0 RID: 9696
 	public Image secondaryBackgroundLights;
 
-	// Token: 0x040025E1 RID: 9697
 	public RawImage primaryClouds;
 
-	// Token: 0x040025E2 RID: 9698
 	public Image secondaryClouds;
 
-	// Token: 0x040025E3 RID: 9699
 	public Image sun;
 
-	// Token: 0x040025E4 RID: 9700
 	public Image ground;
 
-	// Token: 0x040025E5 RID: 9701
 	public Image stage;
 
-	// Token: 0x040025E6 RID: 9702
 	public Image podium;
 
-	// Token: 0x040025E7 RID: 9703
 	public Image curtain;
 
-	// Token: 0x040025E8 RID: 9704
 	public Cat cat;
 
-	// Token: 0x040025E9 RID: 9705
 	public Cat runningMate;
 
-	// Token: 0x040025EB RID: 9707
 	public List<Image> skyImages;
 
-	// Token: 0x040025EC RID: 9708
 	public RawImage starLayer;
 
-	// Token: 0x040025ED RID: 9709
 	private float _timeOfDay;
 
-	// Token: 0x040025EE RID: 9710
 	public List<Color> backgroundColors;
 
-	// Token: 0x040025EF RID: 9711
 	public List<Color> primaryCloudColors;
 
-	// Token: 0x040025F0 RID: 9712
 	public List<Color> secondaryCloudColors;
 
-	// Token: 0x040025F1 RID: 9713
 	public RectTransform electionArea;
 
-	// Token: 0x040025F2 RID: 9714
 	public RectTransform rallyArea;
 
-	// Token: 0x040025F3 RID: 9715
 	public Image electionCatPodium;
 
-	// Token: 0x040025F4 RID: 9716
 	public Image electionDogPodium;
 
-	// Token: 0x040025F5 RID: 9717
 	public Cat electionCat;
 
-	// Token: 0x040025F6 RID: 9718
 	public OpponentObject opponentObj;
 
-	// Token: 0x040025F7 RID: 9719
 	private Vector3 rallyCatPosition;
 
-	// Token: 0x040025F8 RID: 9720
 	private Vector3 electionCatPosition;
 
-	// Token: 0x040025F9 RID: 9721
 	public AudienceMember audienceMemberPrefab;
 
-	// Token: 0x040025FA RID: 9722
 	public RectTransform audienceArea;
 
-	// Token: 0x040025FB RID: 9723
 	public RectTransform stageArea;
 
-	// Token: 0x040025FC RID: 9724
 	public RectTransform balloonLayer;
 
-	// Token: 0x040025FD RID: 9725
 	public RectTransform cameoContainer;
 
-	// Token: 0x040025FE RID: 9726
 	public SceneCharacter cameoStageLeft;
 
-	// Token: 0x040025FF RID: 9727
 	private string showingCameo;
 
-	// Token: 0x04002600 RID: 9728
 	[NonSerialized]
 	public List<Image> stageItems = new List<Image>();
 
-	// Token: 0x04002601 RID: 9729
 	public List<RectTransform> transferableLayersRally;
 
-	// Token: 0x04002602 RID: 9730
 	public List<RectTransform> transferableLayersElection;
 
-	// Token: 0x04002603 RID: 9731
 	public RectTransform fireworksLayer;
 
-	// Token: 0x04002604 RID: 9732
 	private List<SkeletonGraphic> fireworkPool = new List<SkeletonGraphic>();
 
-	// Token: 0x04002605 RID: 9733
 	public SkeletonGraphic fireworkPrefab;
 
-	// Token: 0x04002606 RID: 9734
 	private static List<string> fireworkTypes = new List<string>
 	{
 		"firework-cat",
@@ -1734,103 +1628,69 @@ public class ActiveScene : MonoBehaviour
 		"firework-large"
 	};
 
-	// Token: 0x04002607 RID: 9735
 	private static int fireworkIndex = 0;
 
-	// Token: 0x04002608 RID: 9736
 	public List<Color> fireworkColors;
 
-	// Token: 0x04002609 RID: 9737
 	private bool speedupActive;
 
-	// Token: 0x0400260A RID: 9738
 	private bool bloopingDisabled;
 
-	// Token: 0x0400260B RID: 9739
 	[NonSerialized]
 	private string newlyPurchasedStaff;
 
-	// Token: 0x0400260C RID: 9740
 	private List<List<AudienceMember>> audiencePlotColumns = new List<List<AudienceMember>>();
 
-	// Token: 0x0400260D RID: 9741
 	private List<AudienceMember> standingAudienceMembers = new List<AudienceMember>();
 
-	// Token: 0x0400260E RID: 9742
 	[NonSerialized]
 	public bool transitioning;
 
-	// Token: 0x04002611 RID: 9745
 	[NonSerialized]
 	public List<int> columnShuffle;
 
-	// Token: 0x04002612 RID: 9746
 	private int columnShuffleIndex;
 
-	// Token: 0x04002613 RID: 9747
 	private GoTweenChain _primaryChain;
 
-	// Token: 0x04002614 RID: 9748
 	private GoTweenChain _secondaryChain;
 
-	// Token: 0x04002615 RID: 9749
 	private GoTweenChain _electionChain;
 
-	// Token: 0x04002616 RID: 9750
 	private float plotWidth;
 
-	// Token: 0x04002617 RID: 9751
 	private float plotHeight;
 
-	// Token: 0x04002618 RID: 9752
 	private int numRows;
 
-	// Token: 0x04002619 RID: 9753
 	private int numColumns;
 
-	// Token: 0x0400261A RID: 9754
 	private int audienceSize;
 
-	// Token: 0x0400261B RID: 9755
 	private GoTween curtainTween;
 
-	// Token: 0x0400261C RID: 9756
 	private Vector2 curtainOrigin;
 
-	// Token: 0x0400261D RID: 9757
 	public SkeletonGraphic onFirePyroBack;
 
-	// Token: 0x0400261E RID: 9758
 	public SkeletonGraphic onFirePyroFront;
 
-	// Token: 0x0400261F RID: 9759
 	public SkeletonGraphic abilityActivePyro;
 
-	// Token: 0x04002620 RID: 9760
 	public Coroutine fireCoroutine;
 
-	// Token: 0x04002621 RID: 9761
 	private ElectionLocale electionLocale;
 
-	// Token: 0x04002622 RID: 9762
 	public ActiveScene.TransitionCompleteDelegate OnTransitionComplete;
 
-	// Token: 0x02000A50 RID: 2640
 	private enum TransferableLayers
 	{
-		// Token: 0x04002A49 RID: 10825
 		PyroBack,
-		// Token: 0x04002A4A RID: 10826
 		PyroMiddle,
-		// Token: 0x04002A4B RID: 10827
 		Cameo,
-		// Token: 0x04002A4C RID: 10828
 		Cat,
-		// Token: 0x04002A4D RID: 10829
 		PyroFront
 	}
 
-	// Token: 0x02000A51 RID: 2641
-	// (Invoke) Token: 0x060060AB RID: 24747
 	public delegate void TransitionCompleteDelegate(bool oldTownComplete, bool newTownComplete);
 }
