@@ -41,9 +41,9 @@ public class ActiveScene : MonoBehaviour
 		this.runningMate.gameObject.SetActive(false);
 		this.curtainOrigin = this.curtain.transform.localPosition;
 		this.electionArea.gameObject.SetActive(false);
-		// Parks the election area 520 below its layout position, the same distance as
-		// kHideUnderStageHeight. The election transitions depend on this offset.
-		this.electionArea.transform.localPosition += new Vector3(0f, -520f, 0f);
+		// Parks the election area kHideUnderStageHeight below its layout position. The election
+		// transitions depend on this offset.
+		this.electionArea.transform.localPosition += new Vector3(0f, -ActiveScene.kHideUnderStageHeight, 0f);
 		// These saved positions are where the cat is placed each time it moves between the rally
 		// and election layers.
 		this.rallyCatPosition = this.cat.transform.localPosition;
@@ -70,16 +70,15 @@ public class ActiveScene : MonoBehaviour
 
 	private void Update()
 	{
-		float constantValue = (float)BoostManager.instance.GetConstantValue("task_cooldown_reduction_votes", 0.0);
-		float num = 100f;
+		float cloudScrollSeconds = 100f;
 		if (this.speedupActive)
 		{
-			num = 5.5f;
+			cloudScrollSeconds = 5.5f;
 		}
 		// The clouds scroll one texture width every 100 s, or 5.5 s while speedup is active. The
 		// stars scroll three times slower. Taking % 1 keeps the UV offset in (-1, 1).
-		this.primaryClouds.uvRect = new Rect((this.primaryClouds.uvRect.x - Time.deltaTime / num) % 1f, this.primaryClouds.uvRect.y, this.primaryClouds.uvRect.width, this.primaryClouds.uvRect.height);
-		this.starLayer.uvRect = new Rect((this.starLayer.uvRect.x - Time.deltaTime / (3f*num)) % 1f, this.starLayer.uvRect.y, this.starLayer.uvRect.width, this.starLayer.uvRect.height);
+		this.primaryClouds.uvRect = new Rect((this.primaryClouds.uvRect.x - Time.deltaTime / cloudScrollSeconds) % 1f, this.primaryClouds.uvRect.y, this.primaryClouds.uvRect.width, this.primaryClouds.uvRect.height);
+		this.starLayer.uvRect = new Rect((this.starLayer.uvRect.x - Time.deltaTime / (3f*cloudScrollSeconds)) % 1f, this.starLayer.uvRect.y, this.starLayer.uvRect.width, this.starLayer.uvRect.height);
 	}
 
 	public void ActivateSpeedup()
@@ -87,7 +86,7 @@ public class ActiveScene : MonoBehaviour
 		this.speedupActive = true;
 		if (this.cameoStageLeft != null)
 		{
-			this.cameoStageLeft.SetTimeScale(2.0f);
+			this.cameoStageLeft.SetTimeScale(ActiveScene.kSpeedupFactor);
 		}
 	}
 
@@ -143,7 +142,7 @@ public class ActiveScene : MonoBehaviour
 		return new List<GoTween>
 		{
 			new GoTween(trans, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 0.97f, 1f), false).localPosition(trans.localPosition + new Vector3(0f, 27f, 0f), false).setEaseType(GoEaseType.SineIn), null),
-			new GoTween(trans, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(trans.localPosition + new Vector3(0f, -520f, 0f), false).setEaseType(GoEaseType.SineIn), null)
+			new GoTween(trans, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(trans.localPosition + new Vector3(0f, -ActiveScene.kHideUnderStageHeight, 0f), false).setEaseType(GoEaseType.SineIn), null)
 		};
 	}
 
@@ -172,7 +171,7 @@ public class ActiveScene : MonoBehaviour
 		return new List<GoTween>
 		{
 			new GoTween(this.secondaryBackground.transform, 0.17f * speedup, new GoTweenConfig().scale(new Vector3(1f, 0.97f, 1f), false).localPosition(this.secondaryBackground.transform.localPosition + new Vector3(0f, 27f, 0f), false).setEaseType(GoEaseType.SineIn), null),
-			new GoTween(this.secondaryBackground.transform, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(this.secondaryBackground.transform.localPosition + new Vector3(0f, -520f, 0f), false).setEaseType(GoEaseType.SineIn), null)
+			new GoTween(this.secondaryBackground.transform, 0.2f * speedup, new GoTweenConfig().scale(new Vector3(1f, 1.1f, 1f), false).localPosition(this.secondaryBackground.transform.localPosition + new Vector3(0f, -ActiveScene.kHideUnderStageHeight, 0f), false).setEaseType(GoEaseType.SineIn), null)
 		};
 	}
 
@@ -209,9 +208,7 @@ public class ActiveScene : MonoBehaviour
 		// so the background colour set above does not survive as a fallback.
 		ColorUtility.TryParseHtmlString(this.electionLocale.GetCurrentSkyColor(), out targetSkyColor);
 		this.transitioning = true;
-		float num = 0.4f;
-		Vector3 localScale = this.primaryBackground.transform.localScale;
-		Vector3 localScale2 = this.secondaryBackground.transform.localScale;
+		float speedup = 0.4f;
 		// Finishing any leftover chains snaps their targets to their end state first. The new
 		// chains below then read those settled positions as their base.
 		if (this._primaryChain != null)
@@ -229,73 +226,72 @@ public class ActiveScene : MonoBehaviour
 		this._primaryChain = new GoTweenChain();
 		this._secondaryChain = new GoTweenChain();
 		this._electionChain = new GoTweenChain();
-		// num (0.4) scales every tween duration in the chain helpers. For example, the 0.17 s step
+		// speedup (0.4) scales every tween duration in the chain helpers. For example, the 0.17 s step
 		// becomes 0.068 s.
-		this._primaryChain.prependDelay(0.17f * num);
-		float num2 = 0f;
+		this._primaryChain.prependDelay(0.17f * speedup);
+		float electionHideDuration = 0f;
 		if (showElection)
 		{
-			this._electionChain.prependDelay(0.17f * num);
-			List<GoTween> list = this.PrimaryBackgroundHideTweens(num, this.rallyArea);
-			for (int i = 0; i < list.Count; i++)
+			this._electionChain.prependDelay(0.17f * speedup);
+			List<GoTween> rallyHideTweens = this.PrimaryBackgroundHideTweens(speedup, this.rallyArea);
+			for (int i = 0; i < rallyHideTweens.Count; i++)
 			{
-				GoTween goTween = list[i];
-				if (i == list.Count - 1)
+				GoTween tween = rallyHideTweens[i];
+				if (i == rallyHideTweens.Count - 1)
 				{
 					// The cat, cameo and pyro layers are moved under the election layers only when
 					// the rally hide finishes, so they disappear with the rally stage instead of
-					// jumping early. The indices follow TransferableLayers: 0 PyroBack, 1
-					// PyroMiddle, 2 Cameo, 3 Cat, 4 PyroFront.
-					goTween.setOnCompleteHandler(delegate(AbstractGoTween x)
+					// jumping early.
+					tween.setOnCompleteHandler(delegate(AbstractGoTween x)
 					{
-						this.cat.transform.SetParent(this.transferableLayersElection[3].transform, false);
+						this.cat.transform.SetParent(this.transferableLayersElection[(int)TransferableLayers.Cat].transform, false);
 						this.cat.transform.localPosition = this.electionCatPosition;
 						this.cat.StopAllAnimation();
 						this.cat.StartStageBehavior();
-						this.cameoStageLeft.transform.SetParent(this.transferableLayersElection[2].transform, false);
-						this.onFirePyroFront.transform.SetParent(this.transferableLayersElection[1].transform, false);
-						this.abilityActivePyro.transform.SetParent(this.transferableLayersElection[4].transform, false);
-						this.onFirePyroBack.transform.SetParent(this.transferableLayersElection[0].transform, false);
+						this.cameoStageLeft.transform.SetParent(this.transferableLayersElection[(int)TransferableLayers.Cameo].transform, false);
+						this.onFirePyroFront.transform.SetParent(this.transferableLayersElection[(int)TransferableLayers.PyroMiddle].transform, false);
+						this.abilityActivePyro.transform.SetParent(this.transferableLayersElection[(int)TransferableLayers.PyroFront].transform, false);
+						this.onFirePyroBack.transform.SetParent(this.transferableLayersElection[(int)TransferableLayers.PyroBack].transform, false);
 						this.onFirePyroBack.rectTransform.localPosition = new Vector2(this.electionCatPosition.x, this.onFirePyroBack.transform.localPosition.y);
 					});
 				}
-				this._electionChain.append(goTween);
+				this._electionChain.append(tween);
 			}
 			this.electionArea.gameObject.SetActive(true);
 			// The election area was moved down 520 in Start, so its show tweens settle at that
 			// position shifted up by kHideUnderStageHeight.
-			List<GoTween> list2 = this.PrimaryBackgroundShowTweens(num, this.electionArea, ActiveScene.kHideUnderStageHeight);
-			for (int j = 0; j < list2.Count; j++)
+			List<GoTween> electionShowTweens = this.PrimaryBackgroundShowTweens(speedup, this.electionArea, ActiveScene.kHideUnderStageHeight);
+			for (int j = 0; j < electionShowTweens.Count; j++)
 			{
-				this._electionChain.append(list2[j]);
+				this._electionChain.append(electionShowTweens[j]);
 			}
 		}
 		if (hidingUnderStage)
 		{
-			List<GoTween> list3 = this.PrimaryBackgroundHideTweens(num, this.electionArea);
-			for (int k = 0; k < list3.Count; k++)
+			List<GoTween> electionHideTweens = this.PrimaryBackgroundHideTweens(speedup, this.electionArea);
+			for (int k = 0; k < electionHideTweens.Count; k++)
 			{
-				this._electionChain.append(list3[k]);
-				GoTween goTween2 = list3[k];
-				if (k == list3.Count - 1)
+				this._electionChain.append(electionHideTweens[k]);
+				GoTween tween = electionHideTweens[k];
+				if (k == electionHideTweens.Count - 1)
 				{
 					// When the election area has finished hiding, the rally backgrounds are
 					// reloaded and the characters are moved back to the rally layers. After that,
 					// OnTransitionComplete(true, false) reports that the old stage is finished.
-					goTween2.setOnCompleteHandler(delegate(AbstractGoTween x)
+					tween.setOnCompleteHandler(delegate(AbstractGoTween x)
 					{
 						this.primaryBackground.transform.localScale = new Vector3(1f, 0.8f, 1f);
 						this.LoadCurrentBackgrounds();
 						this.electionArea.gameObject.SetActive(false);
 						this.opponentObj.StopAllAnimations();
-						this.cat.transform.SetParent(this.transferableLayersRally[3]);
+						this.cat.transform.SetParent(this.transferableLayersRally[(int)TransferableLayers.Cat]);
 						this.cat.transform.localPosition = this.rallyCatPosition;
 						this.cat.StopAllAnimation();
 						this.cat.StartStageBehavior();
-						this.cameoStageLeft.transform.SetParent(this.transferableLayersRally[2].transform, false);
-						this.onFirePyroFront.transform.SetParent(this.transferableLayersRally[1].transform, false);
-						this.abilityActivePyro.transform.SetParent(this.transferableLayersRally[4].transform, false);
-						this.onFirePyroBack.transform.SetParent(this.transferableLayersRally[0].transform, false);
+						this.cameoStageLeft.transform.SetParent(this.transferableLayersRally[(int)TransferableLayers.Cameo].transform, false);
+						this.onFirePyroFront.transform.SetParent(this.transferableLayersRally[(int)TransferableLayers.PyroMiddle].transform, false);
+						this.abilityActivePyro.transform.SetParent(this.transferableLayersRally[(int)TransferableLayers.PyroFront].transform, false);
+						this.onFirePyroBack.transform.SetParent(this.transferableLayersRally[(int)TransferableLayers.PyroBack].transform, false);
 						this.onFirePyroBack.rectTransform.localPosition = new Vector2(this.rallyCatPosition.x, this.onFirePyroBack.transform.localPosition.y);
 						if (this.OnTransitionComplete != null)
 						{
@@ -307,24 +303,24 @@ public class ActiveScene : MonoBehaviour
 			// Records how long the election chain takes up to this point. The primary and
 			// secondary chains wait this long before they show, so the rally backgrounds do not
 			// rise until the election stage has gone.
-			num2 = this._electionChain.totalDuration;
-			List<GoTween> list4 = this.PrimaryBackgroundShowTweens(num, this.rallyArea, ActiveScene.kHideUnderStageHeight);
-			for (int l = 0; l < list4.Count; l++)
+			electionHideDuration = this._electionChain.totalDuration;
+			List<GoTween> rallyShowTweens = this.PrimaryBackgroundShowTweens(speedup, this.rallyArea, ActiveScene.kHideUnderStageHeight);
+			for (int l = 0; l < rallyShowTweens.Count; l++)
 			{
-				this._electionChain.append(list4[l]);
+				this._electionChain.append(rallyShowTweens[l]);
 			}
 		}
 		// The background is only hidden when it is showing. Coming back from the election, it
 		// stayed in place while the election area covered it.
 		if (!hidingUnderStage)
 		{
-			List<GoTween> list5 = this.PrimaryBackgroundHideTweens(num, null);
-			for (int m = 0; m < list5.Count; m++)
+			List<GoTween> backgroundHideTweens = this.PrimaryBackgroundHideTweens(speedup, null);
+			for (int m = 0; m < backgroundHideTweens.Count; m++)
 			{
-				GoTween goTween3 = list5[m];
-				if (m == list5.Count - 1)
+				GoTween tween = backgroundHideTweens[m];
+				if (m == backgroundHideTweens.Count - 1)
 				{
-					goTween3.setOnCompleteHandler(delegate(AbstractGoTween x)
+					tween.setOnCompleteHandler(delegate(AbstractGoTween x)
 					{
 						// The squashed 0.8 y-scale is where the show tweens start from, and it
 						// matches the first frame of SecondaryBackgroundShowTweens.
@@ -336,28 +332,28 @@ public class ActiveScene : MonoBehaviour
 						}
 					});
 				}
-				this._primaryChain.append(goTween3);
+				this._primaryChain.append(tween);
 			}
-			List<GoTween> list6 = this.SecondaryBackgroundHideTweens(num);
-			for (int n = 0; n < list6.Count; n++)
+			List<GoTween> secondaryHideTweens = this.SecondaryBackgroundHideTweens(speedup);
+			for (int n = 0; n < secondaryHideTweens.Count; n++)
 			{
-				this._secondaryChain.append(list6[n]);
+				this._secondaryChain.append(secondaryHideTweens[n]);
 			}
 		}
 		if (!showElection)
 		{
-			this._primaryChain.appendDelay(num2);
-			this._secondaryChain.appendDelay(num2);
+			this._primaryChain.appendDelay(electionHideDuration);
+			this._secondaryChain.appendDelay(electionHideDuration);
 			float neutralOffset = hidingUnderStage ? ActiveScene.kHideUnderStageHeight : 0f;
-			List<GoTween> list7 = this.PrimaryBackgroundShowTweens(num, null, neutralOffset);
-			for (int i = 0; i < list7.Count; i++)
+			List<GoTween> backgroundShowTweens = this.PrimaryBackgroundShowTweens(speedup, null, neutralOffset);
+			for (int i = 0; i < backgroundShowTweens.Count; i++)
 			{
-				this._primaryChain.append(list7[i]);
+				this._primaryChain.append(backgroundShowTweens[i]);
 			}
-			List<GoTween> list8 = this.SecondaryBackgroundShowTweens(num, neutralOffset);
-			for (int i = 0; i < list8.Count; i++)
+			List<GoTween> secondaryShowTweens = this.SecondaryBackgroundShowTweens(speedup, neutralOffset);
+			for (int i = 0; i < secondaryShowTweens.Count; i++)
 			{
-				this._secondaryChain.append(list8[i]);
+				this._secondaryChain.append(secondaryShowTweens[i]);
 			}
 		}
 		this._primaryChain.autoRemoveOnComplete = true;
@@ -398,11 +394,11 @@ public class ActiveScene : MonoBehaviour
 		if (showElection)
 		{
 			// The curtain drop takes 0.37 of the timing factor.
-			this.SetCurtain(true, num * 0.37f);
+			this.SetCurtain(true, speedup * 0.37f);
 		}
 		else if (hidingUnderStage)
 		{
-			this.SetCurtain(false, num * 0.37f);
+			this.SetCurtain(false, speedup * 0.37f);
 		}
 	}
 
@@ -500,27 +496,27 @@ public class ActiveScene : MonoBehaviour
 	{
 		// Never fewer than 5 members, even with no progress. For example, with 0.5 progress on a
 		// 4×20 grid the target is 40.
-		return Math.Max(5, (int)(this.LocaleProgress() * (double)(this.numRows * this.numColumns)));
+		return Math.Max(ActiveScene.minAudienceSize, (int)(this.LocaleProgress() * (double)(this.numRows * this.numColumns)));
 	}
 
 	private double LocaleProgress()
 	{
 		// Capped at 1, so defeating more locales than the next election level lists never
 		// overfills the grid.
-		return Math.Min(1.0, InventoryManager.instance.InventoryOfItem("defeated_locale") / (double)GameManager.instance.GetNextElectionLevel().localeCount);
+		return Math.Min(1.0, InventoryManager.instance.InventoryOfItem(GameManager.LOCALE_CURRENCY_ID) / (double)GameManager.instance.GetNextElectionLevel().localeCount);
 	}
 
 	public void SetAudience()
 	{
 		// Fills the crowd instantly, with no walk time. This loop runs until the size matches, so
 		// it relies on the grid having at least as many plots as the target.
-		for (int num = this.ExpectedAudienceSize(); this.audienceSize != num; )
+		for (int targetSize = this.ExpectedAudienceSize(); this.audienceSize != targetSize; )
 		{
-			if (num > this.audienceSize)
+			if (targetSize > this.audienceSize)
 			{
 				this.AddAudienceMember(0f);
 			}
-			else if (num < this.audienceSize)
+			else if (targetSize < this.audienceSize)
 			{
 				this.RemoveAudienceMember(0f);
 			}
@@ -529,63 +525,63 @@ public class ActiveScene : MonoBehaviour
 
 	private void CreateAudiencePlots()
 	{
-		RectTransform rectTransform = this.audienceMemberPrefab.transform as RectTransform;
-		this.plotWidth = rectTransform.rect.width;
+		RectTransform memberRect = this.audienceMemberPrefab.transform as RectTransform;
+		this.plotWidth = memberRect.rect.width;
 		// Rows overlap by half a member's height, so the audience stacks tightly in depth.
-		this.plotHeight = rectTransform.rect.height / 2f;
+		this.plotHeight = memberRect.rect.height / 2f;
 		this.numRows = Mathf.RoundToInt(this.audienceArea.rect.height / this.plotHeight);
-		RectTransform rectTransform2 = base.transform as RectTransform;
-		RectTransform rectTransform3 = base.transform.parent as RectTransform;
-		float num = this.stage.rectTransform.rect.yMin - this.audienceArea.rect.height;
+		RectTransform sceneRect = base.transform as RectTransform;
+		RectTransform parentRect = base.transform.parent as RectTransform;
+		float audienceAreaY = this.stage.rectTransform.rect.yMin - this.audienceArea.rect.height;
 
-		this.audienceArea.localPosition = new Vector2(this.audienceArea.localPosition.x, num);
+		this.audienceArea.localPosition = new Vector2(this.audienceArea.localPosition.x, audienceAreaY);
 
 		// The area is reparented to the scene's parent while keeping its world position, so its
 		// width can span the whole parent.
-		this.audienceArea.SetParent(rectTransform3, true);
+		this.audienceArea.SetParent(parentRect, true);
 		this.audienceArea.localScale = base.transform.localScale;
-		float num2 = rectTransform3.rect.width / rectTransform2.localScale.x;
-		this.numColumns = Mathf.RoundToInt(num2 / this.plotWidth);
+		float areaWidth = parentRect.rect.width / sceneRect.localScale.x;
+		this.numColumns = Mathf.RoundToInt(areaWidth / this.plotWidth);
 		// The column count is rounded, and the leftover width is split evenly between both sides
 		// to centre the grid. For example, a parent 1000 wide with plots 90 wide gives 11 columns,
 		// 990 wide, inset by 5.
-		float num3 = (float)this.numColumns * rectTransform.rect.width;
-		float num4 = (num2 - num3) * 0.5f;
-		num2 = num3;
-		this.audienceArea.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, num4, num2);
+		float gridWidth = (float)this.numColumns * memberRect.rect.width;
+		float inset = (areaWidth - gridWidth) * 0.5f;
+		areaWidth = gridWidth;
+		this.audienceArea.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, inset, areaWidth);
 		this.columnShuffle = new List<int>();
 		for (int i = 0; i < this.numColumns; i++)
 		{
 			this.columnShuffle.Add(i);
 		}
 		this.columnShuffle.Shuffle<int>();
-		List<AudienceMember> list = new List<AudienceMember>();
+		List<AudienceMember> allMembers = new List<AudienceMember>();
 		for (int j = 0; j < this.numColumns; j++)
 		{
-			List<AudienceMember> list2 = new List<AudienceMember>();
-			this.audiencePlotColumns.Add(list2);
+			List<AudienceMember> column = new List<AudienceMember>();
+			this.audiencePlotColumns.Add(column);
 			for (int k = 0; k < this.numRows; k++)
 			{
 				AudienceMember audienceMember = UnityEngine.Object.Instantiate<AudienceMember>(this.audienceMemberPrefab);
 				audienceMember.SetColors(AudienceManager.instance.GetRandomColorForCategory("hair"), AudienceManager.instance.GetRandomColorForCategory("skin"), AudienceManager.instance.GetRandomColorForCategory("shirt"), AudienceManager.instance.GetRandomColorForCategory("pants"));
 				audienceMember.transform.SetParent(this.audienceArea, false);
-				audienceMember.destinationPos = this.RandomPositionForPlot(j, k, rectTransform);
+				audienceMember.destinationPos = this.RandomPositionForPlot(j, k, memberRect);
 				// Each member starts two of its own heights below the plot, so walking in rises
 				// from below the screen.
-				audienceMember.originalPos = new Vector2(audienceMember.destinationPos.x, -rectTransform.rect.height * 2f);
+				audienceMember.originalPos = new Vector2(audienceMember.destinationPos.x, -memberRect.rect.height * 2f);
 				audienceMember.gameObject.SetActive(false);
 				audienceMember.transform.localPosition = (Vector3)audienceMember.originalPos;
 				audienceMember.OnBloopPopped += new AudienceMember.BloopPoppedDelegate(GameController.instance.BloopPopped);
-				list2.Add(audienceMember);
-				list.Add(audienceMember);
+				column.Add(audienceMember);
+				allMembers.Add(audienceMember);
 			}
 		}
 		// Members are sorted so higher plots are drawn first. Lower, closer members then render on
 		// top of those behind them.
-		list.Sort((AudienceMember a, AudienceMember b) => b.destinationPos.y.CompareTo(a.destinationPos.y));
-		for (int l = 0; l < list.Count; l++)
+		allMembers.Sort((AudienceMember a, AudienceMember b) => b.destinationPos.y.CompareTo(a.destinationPos.y));
+		for (int l = 0; l < allMembers.Count; l++)
 		{
-			list[l].transform.SetSiblingIndex(l);
+			allMembers[l].transform.SetSiblingIndex(l);
 		}
 	}
 
@@ -593,18 +589,18 @@ public class ActiveScene : MonoBehaviour
 	{
 		// Picks the column with the lowest free row, so front rows fill first. A random column
 		// wins ties. A fully occupied column reports 999, which loses every comparison.
-		int num = UnityEngine.Random.Range(0, this.audiencePlotColumns.Count);
-		int num2 = this.FindInactiveMemberInColumn(this.audiencePlotColumns[num]);
+		int column = UnityEngine.Random.Range(0, this.audiencePlotColumns.Count);
+		int row = this.FindInactiveMemberInColumn(this.audiencePlotColumns[column]);
 		for (int i = 0; i < this.audiencePlotColumns.Count; i++)
 		{
-			int num3 = this.FindInactiveMemberInColumn(this.audiencePlotColumns[i]);
-			if (num3 < num2)
+			int freeRow = this.FindInactiveMemberInColumn(this.audiencePlotColumns[i]);
+			if (freeRow < row)
 			{
-				num2 = num3;
-				num = i;
+				row = freeRow;
+				column = i;
 			}
 		}
-		AudienceMember audienceMember = this.audiencePlotColumns[num][num2];
+		AudienceMember audienceMember = this.audiencePlotColumns[column][row];
 		audienceMember.gameObject.SetActive(true);
 		audienceMember.WalkToStage(time, delegate()
 		{
@@ -620,18 +616,18 @@ public class ActiveScene : MonoBehaviour
 	{
 		// Picks the column with the highest occupied row, so back rows empty first. If every
 		// column is empty, the result stays at -1 and the indexing fails.
-		int num = UnityEngine.Random.Range(0, this.audiencePlotColumns.Count);
-		int num2 = this.FindActiveMemberInColumn(this.audiencePlotColumns[num]);
+		int column = UnityEngine.Random.Range(0, this.audiencePlotColumns.Count);
+		int row = this.FindActiveMemberInColumn(this.audiencePlotColumns[column]);
 		for (int i = 0; i < this.audiencePlotColumns.Count; i++)
 		{
-			int num3 = this.FindActiveMemberInColumn(this.audiencePlotColumns[i]);
-			if (num3 > num2)
+			int occupiedRow = this.FindActiveMemberInColumn(this.audiencePlotColumns[i]);
+			if (occupiedRow > row)
 			{
-				num2 = num3;
-				num = i;
+				row = occupiedRow;
+				column = i;
 			}
 		}
-		AudienceMember audienceMember = this.audiencePlotColumns[num][num2];
+		AudienceMember audienceMember = this.audiencePlotColumns[column][row];
 
 		audienceMember.WalkAway(time, null);
 		this.audienceSize--;
@@ -667,11 +663,11 @@ public class ActiveScene : MonoBehaviour
 
 	private Vector2 RandomPositionForPlot(int columnIdx, int rowIdx, RectTransform trans)
 	{
-		float num = (float)columnIdx * this.plotWidth + trans.rect.width / 2f;
-		float num2 = trans.rect.width * 0.15f;
-		float num3 = -((float)rowIdx * this.plotHeight + trans.rect.height * trans.localScale.y / 2f);
-		float num4 = trans.rect.height * trans.localScale.y * 0.15f;
-		return new Vector2(UnityEngine.Random.Range(num - num2, num + num2), UnityEngine.Random.Range(num3 - num4, num3 + num4));
+		float centerX = (float)columnIdx * this.plotWidth + trans.rect.width / 2f;
+		float jitterX = trans.rect.width * 0.15f;
+		float centerY = -((float)rowIdx * this.plotHeight + trans.rect.height * trans.localScale.y / 2f);
+		float jitterY = trans.rect.height * trans.localScale.y * 0.15f;
+		return new Vector2(UnityEngine.Random.Range(centerX - jitterX, centerX + jitterX), UnityEngine.Random.Range(centerY - jitterY, centerY + jitterY));
 	}
 
 	public AudienceMember ProvideRandomAudienceMember()
@@ -692,10 +688,10 @@ public class ActiveScene : MonoBehaviour
 				// columnShuffleIndex can reach numColumns, and the modulo folds that back to
 				// column 0.
 				int idx = this.columnShuffle[this.columnShuffleIndex % this.numColumns];
-				int num = this.FindActiveMemberInColumn(this.audiencePlotColumns[idx]);
-				if (num != -1)
+				int row = this.FindActiveMemberInColumn(this.audiencePlotColumns[idx]);
+				if (row != -1)
 				{
-					result = this.audiencePlotColumns[idx][num];
+					result = this.audiencePlotColumns[idx][row];
 				}
 			}
 		}
@@ -704,22 +700,22 @@ public class ActiveScene : MonoBehaviour
 
 	public Vector2 PositionForVotes()
 	{
-		Vector2 vector;
+		Vector2 position;
 		AudienceMember member = this.ProvideRandomAudienceMember();
 		RectTransform rectTransform = (member != null) ? (member.transform as RectTransform) : null;
 		if (rectTransform != null)
 		{
-			vector = rectTransform.localPosition;
+			position = rectTransform.localPosition;
 			// Places the vote popup just above the member's head, at 0.7 of its height plus 2.
-			vector += new Vector2(0f, rectTransform.rect.height * 0.7f + 2f);
+			position += new Vector2(0f, rectTransform.rect.height * 0.7f + 2f);
 		}
 		else
 		{
 			// If nobody is standing, a random point anywhere in the audience area is used.
 			Rect rect = this.audienceArea.GetComponent<RectTransform>().rect;
-			vector = new Vector2(UnityEngine.Random.Range(rect.xMin, rect.xMax), UnityEngine.Random.Range(rect.yMin, rect.yMax));
+			position = new Vector2(UnityEngine.Random.Range(rect.xMin, rect.xMax), UnityEngine.Random.Range(rect.yMin, rect.yMax));
 		}
-		return vector;
+		return position;
 	}
 
 	public List<AudienceMember> GetStandingAudienceMembers()
@@ -781,47 +777,47 @@ public class ActiveScene : MonoBehaviour
 
 	public void LoadCurrentBackgrounds()
 	{
-		int num = this.electionLocale.primaryBackgrounds.Count;
-		Sprite sprite = null;
-		Sprite sprite2 = null;
-		Sprite sprite3 = null;
-		Sprite sprite4 = null;
-		string str = "-lights";
-		// Tries each primary background at most once. A locale whose primary or secondary sprite
+		int attemptsLeft = this.electionLocale.primaryBackgrounds.Count;
+		Sprite primarySprite = null;
+		Sprite secondarySprite = null;
+		Sprite primaryLightsSprite = null;
+		Sprite secondaryLightsSprite = null;
+		string lightsSuffix = "-lights";
+		// Tries each primary background at most once. A locale whose primary or secondary primarySprite
 		// is missing is skipped by advancing the locale index.
-		while ((sprite == null || sprite2 == null) && num > 0)
+		while ((primarySprite == null || secondarySprite == null) && attemptsLeft > 0)
 		{
-			string str2 = ActiveScene.imagesPrefix + this.electionLocale.GetCurrentPrimaryBackground();
-			string str3 = ActiveScene.imagesPrefix + this.electionLocale.GetCurrentSecondaryBackground();
-			sprite = BackendManager.instance.LoadAsset<Sprite>(str2);
-			sprite2 = BackendManager.instance.LoadAsset<Sprite>(str3);
+			string primaryPath = ActiveScene.imagesPrefix + this.electionLocale.GetCurrentPrimaryBackground();
+			string secondaryPath = ActiveScene.imagesPrefix + this.electionLocale.GetCurrentSecondaryBackground();
+			primarySprite = BackendManager.instance.LoadAsset<Sprite>(primaryPath);
+			secondarySprite = BackendManager.instance.LoadAsset<Sprite>(secondaryPath);
 			// The lights overlays are optional. When one is missing, its layer is just hidden.
-			sprite3 = BackendManager.instance.LoadAsset<Sprite>(str2 + str);
-			sprite4 = BackendManager.instance.LoadAsset<Sprite>(str3 + str);
-			num--;
-			if (sprite == null || sprite2 == null)
+			primaryLightsSprite = BackendManager.instance.LoadAsset<Sprite>(primaryPath + lightsSuffix);
+			secondaryLightsSprite = BackendManager.instance.LoadAsset<Sprite>(secondaryPath + lightsSuffix);
+			attemptsLeft--;
+			if (primarySprite == null || secondarySprite == null)
 			{
 				this.electionLocale.index++;
 			}
 		}
-		this.primaryBackground.sprite = sprite;
+		this.primaryBackground.sprite = primarySprite;
 		this.primaryBackground.SetNativeSize();
-		this.secondaryBackground.sprite = sprite2;
+		this.secondaryBackground.sprite = secondarySprite;
 		this.secondaryBackground.SetNativeSize();
-		if (sprite3 != null)
+		if (primaryLightsSprite != null)
 		{
 			this.primaryBackgroundLights.gameObject.SetActive(true);
-			this.primaryBackgroundLights.sprite = sprite3;
+			this.primaryBackgroundLights.sprite = primaryLightsSprite;
 			this.primaryBackgroundLights.SetNativeSize();
 		}
 		else
 		{
 			this.primaryBackgroundLights.gameObject.SetActive(false);
 		}
-		if (sprite4 != null)
+		if (secondaryLightsSprite != null)
 		{
 			this.secondaryBackgroundLights.gameObject.SetActive(true);
-			this.secondaryBackgroundLights.sprite = sprite4;
+			this.secondaryBackgroundLights.sprite = secondaryLightsSprite;
 			this.secondaryBackgroundLights.SetNativeSize();
 		}
 		else
@@ -846,24 +842,24 @@ public class ActiveScene : MonoBehaviour
 
 	private void ActivateRunningMate()
 	{
-		float num = 0.2f;
+		float showDuration = 0.2f;
 		if (this.runningMate != null)
 		{
 			this.runningMate.gameObject.SetActive(true);
 			RectTransform rectTransform = this.runningMate.transform as RectTransform;
-			Vector3 vector = this.ShrunkScale(rectTransform);
+			Vector3 shrunkScale = this.ShrunkScale(rectTransform);
 			GoTweenConfig config = this.SideCharacterAppearTween(rectTransform);
-			rectTransform.localScale = vector;
+			rectTransform.localScale = shrunkScale;
 			config.onComplete((AbstractGoTween x) => {
 				this.runningMate.TalkInfinitely();
 			});
-			Go.to(rectTransform, num, config);
+			Go.to(rectTransform, showDuration, config);
 		}
 	}
 
 	private float DeactivateRunningMate()
 	{
-		float num = 0.2f;
+		float hideDuration = 0.2f;
 		if (this.runningMate != null)
 		{
 			this.runningMate.StopAllAnimation();
@@ -876,9 +872,9 @@ public class ActiveScene : MonoBehaviour
 				this.runningMate.gameObject.SetActive(false);
 				this.runningMate.transform.localScale = startScale;
 			});
-			Go.to(rectTransform, num, config);
+			Go.to(rectTransform, hideDuration, config);
 		}
-		return num;
+		return hideDuration;
 	}
 
 	public IEnumerator LerpAlpha(GameObject obj, float aFrom, float aTo, float duration = 1f)
@@ -982,7 +978,7 @@ public class ActiveScene : MonoBehaviour
 				cameoRect.localScale = oldCameo.rectTransform.localScale;
 				if (this.speedupActive)
 				{
-					this.cameoStageLeft.SetTimeScale(2f);
+					this.cameoStageLeft.SetTimeScale(ActiveScene.kSpeedupFactor);
 				}
 				else
 				{
@@ -1002,7 +998,7 @@ public class ActiveScene : MonoBehaviour
 				{
 					// Both waits count game time at double speed during speedup, to match the
 					// cameo's doubled time scale.
-					elapsed += Time.deltaTime * ((this.speedupActive) ? 2f : 1f);
+					elapsed += Time.deltaTime * ((this.speedupActive) ? ActiveScene.kSpeedupFactor : 1f);
 					yield return null;
 				}
 				GoTweenConfig appear = this.SideCharacterAppearTween(cameoRect);
@@ -1013,7 +1009,7 @@ public class ActiveScene : MonoBehaviour
 				elapsed = 0f;
 				while (elapsed < lifetime)
 				{
-					elapsed += Time.deltaTime * ((this.speedupActive) ? 2f : 1f);
+					elapsed += Time.deltaTime * ((this.speedupActive) ? ActiveScene.kSpeedupFactor : 1f);
 					// A new staff purchase cuts the current cameo short after 1 s, so the purchase
 					// appears promptly.
 					if (this.newlyPurchasedStaff != null)
@@ -1042,15 +1038,14 @@ public class ActiveScene : MonoBehaviour
 	{
 		// The y scale goes to nearly zero instead of exactly zero, and x to 60%, so a shrunk
 		// character still has a scale that can be inverted.
-		Vector3 result = new Vector3(trans.localScale.x * 0.6f, 0.001f, trans.localScale.z);
-		return result;
+		return new Vector3(trans.localScale.x * 0.6f, 0.001f, trans.localScale.z);
 	}
 
 	public GoTweenConfig SideCharacterDisappearTween(RectTransform trans)
 	{
-		Vector3 vector = this.ShrunkScale(trans);
+		Vector3 shrunkScale = this.ShrunkScale(trans);
 		GoTweenConfig goTweenConfig = new GoTweenConfig();
-		goTweenConfig.scale(vector, false);
+		goTweenConfig.scale(shrunkScale, false);
 		goTweenConfig.setEaseType(GoEaseType.ElasticIn);
 		return goTweenConfig;
 	}
@@ -1106,8 +1101,8 @@ public class ActiveScene : MonoBehaviour
 			float t = elapsed / warmUpDuration;
 			// The cat wobbles 5 times (sin over 10π) with a 7 px amplitude while it rises 60 px
 			// during the warm-up.
-			catTrans.anchoredPosition = new Vector2(catStartPosition.x + waver * Mathf.Sin(10f * t * 3.1415927f), catStartPosition.y + t * raiseUp);
-			rocketTrans.anchoredPosition = new Vector2(rocketStartPosition.x + waver * Mathf.Sin(10f * t * 3.1415927f), rocketStartPosition.y + t * raiseUp);
+			catTrans.anchoredPosition = new Vector2(catStartPosition.x + waver * Mathf.Sin(10f * t * Mathf.PI), catStartPosition.y + t * raiseUp);
+			rocketTrans.anchoredPosition = new Vector2(rocketStartPosition.x + waver * Mathf.Sin(10f * t * Mathf.PI), rocketStartPosition.y + t * raiseUp);
 			elapsed += Time.deltaTime;
 			yield return null;
 		}
@@ -1163,19 +1158,19 @@ public class ActiveScene : MonoBehaviour
 			if (this.fireCoroutine == null && GameController.instance.secondsClicking >= onFireThreshold)
 			{
 				this.fireCoroutine = base.StartCoroutine(this.OnFirePyrotechnicsRoutine());
-				double crowdSize = this.LocaleProgress();
+				double crowdProgress = this.LocaleProgress();
 				// The cheer gets louder with crowd progress, in thirds.
-				if (crowdSize <= 0.33)
+				if (crowdProgress <= 0.33)
 				{
-					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer1, 128, false, false, 1f);
+					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer1, AudioChannels.CrowdOverlayAudioChannel, false, false, 1f);
 				}
-				else if (crowdSize <= 0.66)
+				else if (crowdProgress <= 0.66)
 				{
-					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer2, 128, false, false, 1f);
+					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer2, AudioChannels.CrowdOverlayAudioChannel, false, false, 1f);
 				}
 				else
 				{
-					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer3, 128, false, false, 1f);
+					AudioManager.instance.PlaySound(AudioManager.instance.crowdCheer3, AudioChannels.CrowdOverlayAudioChannel, false, false, 1f);
 				}
 			}
 			yield return new WaitForSeconds(0.25f);
@@ -1356,21 +1351,21 @@ public class ActiveScene : MonoBehaviour
 		{
 			for (int j = 0; j < this.skyImages.Count; j++)
 			{
-				Image image2 = this.skyImages[j];
-				image2.transform.SetSiblingIndex(this.skyImages.Count - j - 1);
-				image2.transform.localScale = new Vector3(-1f, 1f, 1f);
+				Image image = this.skyImages[j];
+				image.transform.SetSiblingIndex(this.skyImages.Count - j - 1);
+				image.transform.localScale = new Vector3(-1f, 1f, 1f);
 				// In the afternoon layout the last image becomes the base layer and stays opaque,
 				// because the stack is reversed.
 				if (j != this.skyImages.Count - 1)
 				{
-					image2.GetComponent<CanvasRenderer>().SetAlpha(0f);
+					image.GetComponent<CanvasRenderer>().SetAlpha(0f);
 				}
 			}
 		}
 
 		// Segment boundaries every 3 hours. Each segment crossfades one sky image into the next,
 		// so 8 segments cover the day.
-		List<float> list = new List<float>
+		List<float> hourBoundaries = new List<float>
 		{
 			0f,
 			3f,
@@ -1382,115 +1377,115 @@ public class ActiveScene : MonoBehaviour
 			21f,
 			24f
 		};
-		for (int k = 0; k < list.Count - 1; k++)
+		for (int k = 0; k < hourBoundaries.Count - 1; k++)
 		{
 			// Both comparisons are strict, so an hour that lands exactly on a boundary (0, 3, …,
 			// 21) matches no segment and leaves the alphas and colours from the previous frame.
-			if (list[k] < militaryTime && militaryTime < list[k + 1])
+			if (hourBoundaries[k] < militaryTime && militaryTime < hourBoundaries[k + 1])
 			{
-				int index2;
-				int index3;
+				int fromIndex;
+				int toIndex;
 				// Up to the last sky image the segment walks forward through the images. After
 				// that it walks back down them, which mirrors the morning sequence in the
 				// afternoon. For example, with 5 images, segment k=5 (15–18h) blends image 3 into
 				// image 2, because 9-5-1=3 and 9-5-2=2.
 				if (k < this.skyImages.Count - 1)
 				{
-					index2 = k;
-					index3 = k + 1;
+					fromIndex = k;
+					toIndex = k + 1;
 				}
 				else
 				{
 					// The mirrored indices assume there are at most as many sky images as
 					// boundaries, and that the colour lists have at least as many entries as the
-					// sky images. Otherwise index2 or index3 runs past the lists.
-					index2 = list.Count - k - 1;
-					index3 = list.Count - k - 2;
+					// sky images. Otherwise fromIndex or toIndex runs past the lists.
+					fromIndex = hourBoundaries.Count - k - 1;
+					toIndex = hourBoundaries.Count - k - 2;
 				}
-				Image image3 = this.skyImages[index2];
-				Image image4 = this.skyImages[index3];
+				Image fromImage = this.skyImages[fromIndex];
+				Image toImage = this.skyImages[toIndex];
 				// For 0.02 hours at each end of a segment the sky is held at the pure start or end
 				// state. This snaps the colours exactly onto the palette entries.
-				float num = 0.02f;
-				float num2 = militaryTime - list[k];
-				float num3 = 1f;
+				float holdHours = 0.02f;
+				float hoursIntoSegment = militaryTime - hourBoundaries[k];
+				float fromAlpha = 1f;
 				float alpha;
-				if (num2 < num)
+				if (hoursIntoSegment < holdHours)
 				{
 					alpha = 0f;
-					primaryBackground.color = this.backgroundColors[index2];
-					secondaryBackground.color = this.backgroundColors[index2];
-					primaryClouds.color = this.primaryCloudColors[index2];
-					secondaryClouds.color = this.secondaryCloudColors[index2];
+					primaryBackground.color = this.backgroundColors[fromIndex];
+					secondaryBackground.color = this.backgroundColors[fromIndex];
+					primaryClouds.color = this.primaryCloudColors[fromIndex];
+					secondaryClouds.color = this.secondaryCloudColors[fromIndex];
 				}
-				else if (num2 > list[k + 1] - list[k] - num)
+				else if (hoursIntoSegment > hourBoundaries[k + 1] - hourBoundaries[k] - holdHours)
 				{
-					num3 = 0f;
+					fromAlpha = 0f;
 					alpha = 1f;
-					primaryBackground.color = this.backgroundColors[index3];
-					secondaryBackground.color = this.backgroundColors[index3];
-                    primaryClouds.color = this.primaryCloudColors[index3];
-					secondaryClouds.color = this.secondaryCloudColors[index3];
+					primaryBackground.color = this.backgroundColors[toIndex];
+					secondaryBackground.color = this.backgroundColors[toIndex];
+                    primaryClouds.color = this.primaryCloudColors[toIndex];
+					secondaryClouds.color = this.secondaryCloudColors[toIndex];
 				}
 				else
 				{
-					float num4 = list[k + 1] - list[k];
+					float segmentHours = hourBoundaries[k + 1] - hourBoundaries[k];
 					// Rescales the middle part of the segment onto 0..1. For example, in a 3h
 					// segment at 1.5h in: t = (1.5-0.02)/(3-0.04) = 0.5.
-					float t = (num2 - num) / (num4 - 2f * num);
+					float t = (hoursIntoSegment - holdHours) / (segmentHours - 2f * holdHours);
 					alpha = Mathf.Lerp(0f, 1f, t);
-					primaryBackground.color = Color.Lerp(this.backgroundColors[index2], this.backgroundColors[index3], t);
-					secondaryBackground.color = Color.Lerp(this.backgroundColors[index2], this.backgroundColors[index3], t);
-					primaryClouds.color = Color.Lerp(this.primaryCloudColors[index2], this.primaryCloudColors[index3], t);
-					secondaryClouds.color = Color.Lerp(this.secondaryCloudColors[index2], this.secondaryCloudColors[index3], t);
+					primaryBackground.color = Color.Lerp(this.backgroundColors[fromIndex], this.backgroundColors[toIndex], t);
+					secondaryBackground.color = Color.Lerp(this.backgroundColors[fromIndex], this.backgroundColors[toIndex], t);
+					primaryClouds.color = Color.Lerp(this.primaryCloudColors[fromIndex], this.primaryCloudColors[toIndex], t);
+					secondaryClouds.color = Color.Lerp(this.secondaryCloudColors[fromIndex], this.secondaryCloudColors[toIndex], t);
 				}
-				image3.GetComponent<CanvasRenderer>().SetAlpha(num3);
-				image4.GetComponent<CanvasRenderer>().SetAlpha(alpha);
+				fromImage.GetComponent<CanvasRenderer>().SetAlpha(fromAlpha);
+				toImage.GetComponent<CanvasRenderer>().SetAlpha(alpha);
 				break;
 			}
 		}
 		// Star visibility: fully shown before 3h and after 21h, fading out between 3h and 6h,
 		// fading in between 18h and 21h, and hidden from 6h to 18h. For example, at 4.5h the alpha
 		// is (6-4.5)/3 = 0.5.
-		float alpha2 = 0f;
-		if (militaryTime < list[1] || militaryTime > list[7])
+		float starAlpha = 0f;
+		if (militaryTime < hourBoundaries[1] || militaryTime > hourBoundaries[7])
 		{
-			alpha2 = 1f;
+			starAlpha = 1f;
 		}
-		else if (militaryTime < list[2])
+		else if (militaryTime < hourBoundaries[2])
 		{
-			alpha2 = (list[2] - militaryTime) / (list[2] - list[1]);
+			starAlpha = (hourBoundaries[2] - militaryTime) / (hourBoundaries[2] - hourBoundaries[1]);
 		}
-		else if (militaryTime > list[6])
+		else if (militaryTime > hourBoundaries[6])
 		{
-			alpha2 = (militaryTime - list[6]) / (list[7] - list[6]);
+			starAlpha = (militaryTime - hourBoundaries[6]) / (hourBoundaries[7] - hourBoundaries[6]);
 		}
-		this.starLayer.GetComponent<CanvasRenderer>().SetAlpha(alpha2);
+		this.starLayer.GetComponent<CanvasRenderer>().SetAlpha(starAlpha);
 		if (this.primaryBackgroundLights.isActiveAndEnabled)
 		{
-			CanvasRenderer component = this.primaryBackgroundLights.GetComponent<CanvasRenderer>();
+			CanvasRenderer primaryLightsRenderer = this.primaryBackgroundLights.GetComponent<CanvasRenderer>();
 			// The building lights just switch on or off once it is dark enough. Primary lights use
 			// a 0.1 threshold and secondary lights use 0.15, so the two layers switch at slightly
 			// different times. The alpha is only set when it changes.
-			if (alpha2 > 0.1f && component.GetAlpha() != 1f)
+			if (starAlpha > 0.1f && primaryLightsRenderer.GetAlpha() != 1f)
 			{
-				component.SetAlpha(1f);
+				primaryLightsRenderer.SetAlpha(1f);
 			}
-			else if (alpha2 <= 0.1f && component.GetAlpha() != 0f)
+			else if (starAlpha <= 0.1f && primaryLightsRenderer.GetAlpha() != 0f)
 			{
-				component.SetAlpha(0f);
+				primaryLightsRenderer.SetAlpha(0f);
 			}
 		}
 		if (this.secondaryBackgroundLights.isActiveAndEnabled)
 		{
-			CanvasRenderer component2 = this.secondaryBackgroundLights.GetComponent<CanvasRenderer>();
-			if (alpha2 > 0.15f && component2.GetAlpha() != 1f)
+			CanvasRenderer secondaryLightsRenderer = this.secondaryBackgroundLights.GetComponent<CanvasRenderer>();
+			if (starAlpha > 0.15f && secondaryLightsRenderer.GetAlpha() != 1f)
 			{
-				component2.SetAlpha(1f);
+				secondaryLightsRenderer.SetAlpha(1f);
 			}
-			else if (alpha2 <= 0.15f && component2.GetAlpha() != 0f)
+			else if (starAlpha <= 0.15f && secondaryLightsRenderer.GetAlpha() != 0f)
 			{
-				component2.SetAlpha(0f);
+				secondaryLightsRenderer.SetAlpha(0f);
 			}
 		}
 		// The sun pivot turns one full revolution per day: 180° at midnight, 0° at noon.
