@@ -105,8 +105,8 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 	void IBackendDelegate.GameLinkedToDifferentPlatformId(BackendManager.BackendCallback<bool> callback)
 	{
 		errorPanel.SetActive(true);
-		string text = ((Application.platform == RuntimePlatform.IPhonePlayer) ? "Game Center" : "Google Play");
-		errorText.text = "This savegame is linked to a different " + text + " account. Hit Cancel to continue or click Switch to load the savegame associated with the current account";
+		string platformName = ((Application.platform == RuntimePlatform.IPhonePlayer) ? "Game Center" : "Google Play");
+		errorText.text = "This savegame is linked to a different " + platformName + " account. Hit Cancel to continue or click Switch to load the savegame associated with the current account";
 		// Relabels the shared error panel buttons, so the update button means Switch and the
 		// accept button means Quit.
 		updateButton.GetComponentInChildren<Text>().text = "Switch";
@@ -122,9 +122,9 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 
 	void IBackendDelegate.AskForGamePlatformLogin(BackendManager.BackendCallback<bool> callback)
 	{
-		string text = ((Application.platform == RuntimePlatform.IPhonePlayer) ? "Game Center" : "Google Play");
+		string platformName = ((Application.platform == RuntimePlatform.IPhonePlayer) ? "Game Center" : "Google Play");
 		dialog.gameObject.SetActive(true);
-		dialogLabel.text = "Would you like to sign into " + text + " to backup your saved game in the cloud?";
+		dialogLabel.text = "Would you like to sign into " + platformName + " to backup your saved game in the cloud?";
 		// Listeners are added on every call and never removed, so a repeat prompt would fire the
 		// callback once per earlier call.
 		okButton.onClick.AddListener(delegate
@@ -173,11 +173,9 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 	{
 		// Splash art is scaled down to fit short screens but never enlarged: a 960 high screen
 		// with a 1280 high splash gives 0.75, and ratios clamp to 0.5..1.
-		RectTransform val = BackgroundRect.transform as RectTransform;
-		RectTransform val2 = splashContainer.transform as RectTransform;
-		float num = Mathf.Clamp(val.rect.height / val2.rect.height, 0.5f, 1f);
-		Debug.LogFormat("Screen {0} Splash {1} Ratio {2}", val.rect.height, val2.rect.height, num);
-		((Component)splashContainer).transform.localScale = Vector3.one * num;
+		float scale = Mathf.Clamp(BackgroundRect.rect.height / splashContainer.rect.height, 0.5f, 1f);
+		Debug.LogFormat("Screen {0} Splash {1} Ratio {2}", BackgroundRect.rect.height, splashContainer.rect.height, scale);
+		splashContainer.localScale = Vector3.one * scale;
 	}
 
 	private void Start()
@@ -217,12 +215,12 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 		// Starts the curtain one full height above its laid-out position and tweens it back down
 		// to cover the screen.
 		float height = curtainTransform.rect.height;
-		Vector2 vector = new Vector2(0f, height);
-		Vector2 anchoredPosition = curtainTransform.transform.localPosition;
-		curtainTransform.localPosition = vector;
+		Vector2 raisedPosition = new Vector2(0f, height);
+		Vector2 restPosition = curtainTransform.transform.localPosition;
+		curtainTransform.localPosition = raisedPosition;
 		curtainTransform.gameObject.SetActive(true);
 		GoTweenConfig goTweenConfig = new GoTweenConfig();
-		goTweenConfig.localPosition(anchoredPosition, false);
+		goTweenConfig.localPosition(restPosition, false);
 		goTweenConfig.setEaseType(GoEaseType.SineInOut);
 		goTweenConfig.onComplete(delegate
 		{
@@ -235,14 +233,14 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 
 	private void CurtainRise()
 	{
-		Scene sceneByName = SceneManager.GetSceneByName("CatClicker");
+		Scene gameScene = SceneManager.GetSceneByName("CatClicker");
 		// Moves this canvas into the game scene so it survives the loading scene being unloaded.
-		SceneManager.MoveGameObjectToScene(base.gameObject, sceneByName);
-		Canvas component = GetComponent<Canvas>();
+		SceneManager.MoveGameObjectToScene(base.gameObject, gameScene);
+		Canvas canvas = GetComponent<Canvas>();
 		// Silences this canvas's camera listener so it doesn't compete with the one in the game
 		// scene.
-		component.worldCamera.GetComponent<AudioListener>().enabled = false;
-		component.renderMode = RenderMode.WorldSpace;
+		canvas.worldCamera.GetComponent<AudioListener>().enabled = false;
+		canvas.renderMode = RenderMode.WorldSpace;
 		float height = BackgroundRect.rect.height;
 		Vector2 anchoredPosition = BackgroundRect.localPosition + new Vector3(0f, height);
 		GoTweenConfig goTweenConfig = new GoTweenConfig();
@@ -322,13 +320,13 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 			// Background (0) and Globe (8) stay as laid out. Glow, Stars2 and Rays start
 			// transparent, Stars1 starts at zero scale, and the cat layers start one container
 			// height below their final spot.
-			if (i != 0 && i != 8)
+			if (i != (int)SplashLayers.Background && i != (int)SplashLayers.Globe)
 			{
-				if (i == 4 || i == 2 || i == 1)
+				if (i == (int)SplashLayers.Glow || i == (int)SplashLayers.Stars2 || i == (int)SplashLayers.Rays)
 				{
-					((Component)rectTransform).GetComponent<CanvasRenderer>().SetAlpha(0f);
+					rectTransform.GetComponent<CanvasRenderer>().SetAlpha(0f);
 				}
-				else if (i == 3)
+				else if (i == (int)SplashLayers.Stars1)
 				{
 					rectTransform.transform.localScale = Vector3.zero;
 				}
@@ -349,25 +347,25 @@ public class LoadingScreen : MonoBehaviour, IBackendDelegate
 		LogoRect.anchoredPosition = logoStart;
 		// Cats rise low, mid, high (7, 6, 5), each starting 0.3 s after the previous one.
 		yield return new WaitForSeconds(standardDuration + standardDelay);
-		RectTransform trans = splashImages[7].rectTransform;
+		RectTransform trans = splashImages[(int)SplashLayers.CatsLow].rectTransform;
 		Vector2 start = trans.anchoredPosition;
-		Vector2 end = (Vector2)splashFinalLocations[7];
+		Vector2 end = (Vector2)splashFinalLocations[(int)SplashLayers.CatsLow];
 		StartCoroutine(SlideUp(trans, start, end, standardDuration));
 		yield return new WaitForSeconds(standardDuration + standardDelay);
-		trans = splashImages[6].rectTransform;
+		trans = splashImages[(int)SplashLayers.CatsMid].rectTransform;
 		start = trans.anchoredPosition;
-		end = (Vector2)splashFinalLocations[6];
+		end = (Vector2)splashFinalLocations[(int)SplashLayers.CatsMid];
 		StartCoroutine(SlideUp(trans, start, end, standardDuration));
 		yield return new WaitForSeconds(standardDuration + standardDelay);
-		trans = splashImages[5].rectTransform;
+		trans = splashImages[(int)SplashLayers.CatsHigh].rectTransform;
 		start = trans.anchoredPosition;
-		end = (Vector2)splashFinalLocations[5];
+		end = (Vector2)splashFinalLocations[(int)SplashLayers.CatsHigh];
 		StartCoroutine(SlideUp(trans, start, end, standardDuration));
 		yield return new WaitForSeconds(standardDuration + standardDelay);
-		RectTransform glowTrans = splashImages[4].rectTransform;
-		RectTransform star1Trans = splashImages[3].rectTransform;
-		RectTransform star2Trans = splashImages[2].rectTransform;
-		RectTransform raysTrans = splashImages[1].rectTransform;
+		RectTransform glowTrans = splashImages[(int)SplashLayers.Glow].rectTransform;
+		RectTransform star1Trans = splashImages[(int)SplashLayers.Stars1].rectTransform;
+		RectTransform star2Trans = splashImages[(int)SplashLayers.Stars2].rectTransform;
+		RectTransform raysTrans = splashImages[(int)SplashLayers.Rays].rectTransform;
 		CanvasRenderer glowRdr = glowTrans.GetComponent<CanvasRenderer>();
 		CanvasRenderer star2Rdr = star2Trans.GetComponent<CanvasRenderer>();
 		CanvasRenderer rayRdr = raysTrans.GetComponent<CanvasRenderer>();
