@@ -38,7 +38,7 @@ public class EndorsementGuide : GuidedGameplay<EndorsementGuide>
 		{
 			electionThreshold = 8;
 		}
-		var electionsWon = InventoryManager.instance.InventoryOfItem("elections_won_0323");
+		var electionsWon = InventoryManager.instance.InventoryOfItem(GameManager.ELECTION_CURRENCY_ID);
 		return (GuideManager.instance.HasGuideFinished() && electionsWon >= electionThreshold);	
 	}
 

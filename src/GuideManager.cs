@@ -98,8 +98,8 @@ public class GuideManager : GuidedGameplay<GuideManager>
 		// flags cleared.
 		if (Finger == null)
 		{
-			var prefab = Instantiate(Resources.Load("Prefabs/GuideFinger")) as GameObject;
-			Finger = prefab.GetComponent<GuideFinger>();
+			var fingerObject = Instantiate(Resources.Load("Prefabs/GuideFinger")) as GameObject;
+			Finger = fingerObject.GetComponent<GuideFinger>();
 		}
 		else
 		{

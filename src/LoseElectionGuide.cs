@@ -32,7 +32,7 @@ public class LoseElectionGuide : GuidedGameplay<LoseElectionGuide>
         {
             repeatThreshold = 9;
         }
-        var electionsWon = InventoryManager.instance.InventoryOfItem("elections_won_0323");
+        var electionsWon = InventoryManager.instance.InventoryOfItem(GameManager.ELECTION_CURRENCY_ID);
         if (electionsWon > repeatThreshold)
         {
             GuideFinish();
@@ -42,26 +42,26 @@ public class LoseElectionGuide : GuidedGameplay<LoseElectionGuide>
 		ElectionLevel nextElection = GameManager.instance.GetNextElectionLevel();
         double nextElectionDemand = nextElection.GetVoterCount();
         // Voter count times the opponent rate, default 0.05: 1000 voters gives 50.
-        double nextElectionSeconds = nextElectionDemand * BoostManager.instance.GetConstantValue("opponent_avg_dps_percent", 0.05);
+        double opponentVotesPerSecond = nextElectionDemand * BoostManager.instance.GetConstantValue("opponent_avg_dps_percent", 0.05);
 
         // Reads the first active task; an empty list throws.
         ActiveTask task = TaskManager.instance.activeTasks[0];
         double votesPerTap = task.GetValue() * task.Multiplier() * (1 + BoostManager.instance.GetConstantValue("voters_per_tap_percent", 0f));
         // Each tap also earns a share of per-second income, so that share is added to the per-tap
         // value.
-        double votesPerSecond = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0f) * TaskManager.instance.CurrencyPerSecond(false, false, "votes");
-        votesPerTap += votesPerSecond;
+        double tapBonusVotes = BoostManager.instance.GetConstantValue("tap_bonus_vps_percent", 0f) * TaskManager.instance.CurrencyPerSecond(false, false, "votes");
+        votesPerTap += tapBonusVotes;
 
         double passiveVotes = TaskManager.instance.CurrencyPerSecond(true, true, "votes");
 
-        UnityEngine.Debug.Log("LoseElection: " + votesPerTap + "x4 + " + passiveVotes + " > " + nextElectionSeconds);
+        UnityEngine.Debug.Log("LoseElection: " + votesPerTap + "x4 + " + passiveVotes + " > " + opponentVotesPerSecond);
 
         // Estimated votes per second are passive income plus taps at the estimated rate (default
         // 4): 10 per tap with 20 passive gives 60.
         passiveVotes += votesPerTap * BoostManager.instance.GetConstantValue("estimated_taps_per_second", 4);
 
 		// Needs the main tutorial finished and the estimate above the election figure.
-		return (GuideManager.instance.HasGuideFinished() && passiveVotes > nextElectionSeconds);			
+		return (GuideManager.instance.HasGuideFinished() && passiveVotes > opponentVotesPerSecond);			
 	}
 
 	public override bool GuideStart()

@@ -36,10 +36,10 @@ public class PrestigeGuide : GuidedGameplay<PrestigeGuide>
 			requiredLevel = 600;
 		}
 		// The level of the first active task; an empty list throws.
-		var endorsementLevel = TaskManager.instance.activeTasks[0].Level;
+		var tapPowerLevel = TaskManager.instance.activeTasks[0].Level;
 		// Needs both the main tutorial and SupportersGuide finished, so this always comes after
 		// them.
-		return (GuideManager.instance.HasGuideFinished() && SupportersGuide.instance.HasGuideFinished() && endorsementLevel >= requiredLevel);			
+		return (GuideManager.instance.HasGuideFinished() && SupportersGuide.instance.HasGuideFinished() && tapPowerLevel >= requiredLevel);			
 	}
 
 	public override bool GuideStart()

@@ -29,14 +29,14 @@ public class SupportersGuide : GuidedGameplay<SupportersGuide>
 		}
 
 		// Holds the required count of elections won; zero or below falls back to 2.
-		var electionsWon = BoostManager.instance.GetConstantValue("supporters_elections_minimum", 0);
-		if (electionsWon <= 0)
+		var requiredElections = BoostManager.instance.GetConstantValue("supporters_elections_minimum", 0);
+		if (requiredElections <= 0)
 		{
-			electionsWon = 2;
+			requiredElections = 2;
 		}
-		var elections = InventoryManager.instance.InventoryOfItem("elections_won_0323");
+		var electionsWon = InventoryManager.instance.InventoryOfItem(GameManager.ELECTION_CURRENCY_ID);
 		// Also needs the main tutorial finished.
-		return (GuideManager.instance.HasGuideFinished() && elections >= electionsWon);			
+		return (GuideManager.instance.HasGuideFinished() && electionsWon >= requiredElections);			
 	}
 
 	public override bool GuideStart()

@@ -41,7 +41,7 @@ public class UpgradePassiveGuide : GuidedGameplay<UpgradePassiveGuide>
         {
             repeatThreshold = 9;
         }
-        var electionsWon = InventoryManager.instance.InventoryOfItem("elections_won_0323");
+        var electionsWon = InventoryManager.instance.InventoryOfItem(GameManager.ELECTION_CURRENCY_ID);
         if (electionsWon > repeatThreshold)
         {
             GuideFinish();
