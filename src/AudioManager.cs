@@ -104,7 +104,7 @@ public class AudioManager : Singleton<AudioManager>
 	/// AudioSource.priority (0 most important, 255 least); randomizePitch varies the pitch a little
 	/// around pitch, for sounds that repeat quickly.
 	/// </summary>
-	public AudioSource PlaySound(AudioClip clip, int priority = 128, bool loop = false, bool randomizePitch = false, float pitch = 1f)
+	public AudioSource PlaySound(AudioClip clip, int priority = AudioPriority.General, bool loop = false, bool randomizePitch = false, float pitch = 1f)
 	{
 		AudioSource source = null;
 		for (int i = 0; i < effectSources.Count; i++)
@@ -133,7 +133,7 @@ public class AudioManager : Singleton<AudioManager>
 	/// <summary>
 	/// Plays one of the clips, picked at random.
 	/// </summary>
-	public AudioSource PlaySound(AudioClip[] clips, int priority = 128, bool loop = false, bool randomizePitch = false, float pitch = 1f)
+	public AudioSource PlaySound(AudioClip[] clips, int priority = AudioPriority.General, bool loop = false, bool randomizePitch = false, float pitch = 1f)
 	{
 		return PlaySound(clips[Random.Range(0, clips.Length)], priority, loop, randomizePitch, pitch);
 	}

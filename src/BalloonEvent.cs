@@ -20,7 +20,7 @@ public class BalloonEvent : GameEvent
 	private EventBalloon balloon;
 	private bool popped;
 
-	public BalloonEvent(string name, float frequency, int sortOrder, RectTransform layer) : base(name, frequency)
+	public BalloonEvent(string name, float interval, int sortOrder, RectTransform layer) : base(name, interval)
 	{
 		this.sortOrder = sortOrder;
 		this.layer = layer;
@@ -65,21 +65,21 @@ public class BalloonEvent : GameEvent
 	private EventBalloon CreateBalloon()
 	{
 		GameObject prefab = Resources.Load<GameObject>("Prefabs/EventBalloon");
-		GameObject obj = prefab != null ? (GameObject)Object.Instantiate(prefab) : new GameObject("EventBalloon");
-		obj.SetActive(true);
+		GameObject balloonObject = prefab != null ? Object.Instantiate(prefab) : new GameObject("EventBalloon");
+		balloonObject.SetActive(true);
 
-		EventBalloon eventBalloon = obj.GetComponent<EventBalloon>();
+		EventBalloon eventBalloon = balloonObject.GetComponent<EventBalloon>();
 		if (eventBalloon == null) {
-			eventBalloon = obj.AddComponent<EventBalloon>();
+			eventBalloon = balloonObject.AddComponent<EventBalloon>();
 		}
 
-		obj.transform.SetParent(layer, false);
-		obj.transform.SetSiblingIndex(Mathf.Min(sortOrder, layer.childCount - 1));
+		balloonObject.transform.SetParent(layer, false);
+		balloonObject.transform.SetSiblingIndex(Mathf.Min(sortOrder, layer.childCount - 1));
 
 		// The whole balloon is the tap target.
-		Button button = obj.GetComponent<Button>();
+		Button button = balloonObject.GetComponent<Button>();
 		if (button == null) {
-			button = obj.AddComponent<Button>();
+			button = balloonObject.AddComponent<Button>();
 		}
 		button.onClick.AddListener(Pop);
 
@@ -130,7 +130,7 @@ public class BalloonEvent : GameEvent
 			poppedBalloon.present.sprite = poppedBalloon.openedPresentSprite;
 			Singleton<EventManager>.instance.StartCoroutine(RemoveAfterDelay(poppedBalloon, 0.5f));
 		}
-		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, 128);
+		Singleton<AudioManager>.instance.PlaySound(Singleton<AudioManager>.instance.menuTap, AudioPriority.General);
 
 		Singleton<GameController>.instance.PresentBalloonDialog(this);
 		Finish();

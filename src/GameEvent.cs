@@ -9,21 +9,21 @@ public class GameEvent
 	public delegate void GameEventFinished(GameEvent gameEvent);
 	public GameEventFinished OnGameEventFinished;
 	public string name;
-	private float frequency;
+	private float interval;
 	public bool executing;
 	protected float lastExecutionTime;
 
-	public GameEvent(string name, float frequency)
+	public GameEvent(string name, float interval)
 	{
 		this.name = name;
-		this.frequency = frequency;
+		this.interval = interval;
 		// The first interval counts from construction.
 		lastExecutionTime = Time.time;
 	}
 
 	public virtual bool IsReady()
 	{
-		return ((!executing) && (Time.time - lastExecutionTime) > GetFrequency());
+		return ((!executing) && (Time.time - lastExecutionTime) > GetInterval());
 	}
 
 	public virtual void RunEvent()
@@ -38,10 +38,10 @@ public class GameEvent
 		executing = false;
 	}
 
-	public virtual float GetFrequency()
+	public virtual float GetInterval()
 	{
 		// The constant name comes from the event name. For example, "Bonus Wave" reads
 		// "bonus_wave_interval_speedup", and -0.25 shortens the interval to 75%.
-		return this.frequency * (1f + (float)BoostManager.instance.GetConstantValue(name.ToLower().Replace(" ", "_") + "_interval_speedup"));
+		return this.interval * (1f + (float)BoostManager.instance.GetConstantValue(name.ToLower().Replace(" ", "_") + "_interval_speedup"));
 	}
 }

@@ -7,7 +7,7 @@ public class NewsEvent : GameEvent
 	public string headline;
 	private Boost boost;
 
-	public NewsEvent(string name, float frequency, string headline, Boost boost) : base(name, frequency)
+	public NewsEvent(string name, float interval, string headline, Boost boost) : base(name, interval)
 	{
 		this.headline = headline;
 		this.boost = boost;

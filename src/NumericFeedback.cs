@@ -41,7 +41,7 @@ public class NumericFeedback : MonoBehaviour
             // from 0.6 s to 1 s.
             if (fade && elapsed > ttl * 0.6)
             {
-                progress = (float)(elapsed - (ttl * 0.6f)) / (ttl * 0.4f);
+                progress = (elapsed - (ttl * 0.6f)) / (ttl * 0.4f);
                 Color prevColor = label.canvasRenderer.GetColor();
                 label.canvasRenderer.SetColor(new Color(prevColor.r, prevColor.g, prevColor.b, 1f * (1f - progress)));
             }

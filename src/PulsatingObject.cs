@@ -50,11 +50,11 @@ public class PulsatingObject : MonoBehaviour {
         // 1.0 and 1.06.
         Vector3 minScaleV = startingScale * minScale;
         Vector3 maxScaleV = startingScale * maxScale;
-        PulseRegulator nateDogg = Singleton<PulseRegulator>.instance;
+        PulseRegulator regulator = Singleton<PulseRegulator>.instance;
 
         while(Pulsing) {
 
-            float mod = nateDogg.scaleModifier;
+            float mod = regulator.scaleModifier;
 
             Vector3 scaleV = Vector3.Lerp(minScaleV, maxScaleV, mod);
 

@@ -50,27 +50,27 @@ public class TestManager : MonoBehaviour
 		TaskManager.instance.TimeWarp (55);
 
 		double coin = InventoryManager.instance.InventoryOfItem ("coin");
-		double desired = 0;
+		double expectedCoin = 0;
 
-		if (Math.Abs(coin-desired) < 0.001)
+		if (Math.Abs(coin-expectedCoin) < 0.001)
 		{
 			Debug.Log("TestTimeWarp() - coin - SUCCESS!");
 		}
 		else
 		{
-			Debug.Log("TestTimeWarp() - coin - FAIL! Expected: " + desired + " Got: " + coin);
+			Debug.Log("TestTimeWarp() - coin - FAIL! Expected: " + expectedCoin + " Got: " + coin);
 		}
 
 		double votes = InventoryManager.instance.InventoryOfItem ("votes");
-		double desired2 = 190;
+		double expectedVotes = 190;
 
-		if (Math.Abs(votes-desired2) < 0.001)
+		if (Math.Abs(votes-expectedVotes) < 0.001)
 		{
 			Debug.Log("TestTimeWarp() - votes - SUCCESS!");
 		}
 		else
 		{
-			Debug.Log("TestTimeWarp() - votes - FAIL! Expected: " + desired2 + " Got: " + votes);
+			Debug.Log("TestTimeWarp() - votes - FAIL! Expected: " + expectedVotes + " Got: " + votes);
 		}
 	}
 	
