@@ -783,7 +783,7 @@ public class ActiveScene : MonoBehaviour
 		Sprite primaryLightsSprite = null;
 		Sprite secondaryLightsSprite = null;
 		string lightsSuffix = "-lights";
-		// Tries each primary background at most once. A locale whose primary or secondary primarySprite
+		// Tries each primary background at most once. A locale whose primary or secondary sprite
 		// is missing is skipped by advancing the locale index.
 		while ((primarySprite == null || secondarySprite == null) && attemptsLeft > 0)
 		{

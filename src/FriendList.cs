@@ -250,8 +250,8 @@ public class FriendList : MonoBehaviour, ITableViewDataSource {
     }
 
     /// <summary>
-    /// Rebuilds the sections and their order from scratch. A status of "t" means a received request and
-    /// "s" a suggestion. Only "f" entries with new messages go to the inbox. Everything else,
+    /// Rebuilds the sections and their order from scratch. A status of "t" means a received request
+    /// and "s" a suggestion. Only "f" entries with new messages go to the inbox. Everything else,
     /// including other statuses, falls into Friends.
     /// </summary>
     private void UpdateFriendsList() {

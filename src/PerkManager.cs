@@ -130,8 +130,8 @@ public class PerkManager : Singleton<PerkManager> {
 	}
 	
 	/// <summary>
-	/// Time left counts down in steps of interval seconds and does not count down while paused. Reaching 0 stops
-	/// AutoTapCo and frees the stackable slot.
+	/// Time left counts down in steps of interval seconds and does not count down while paused.
+	/// Reaching 0 stops AutoTapCo and frees the stackable slot.
 	/// </summary>
 	protected IEnumerator AutoTapLimitCo(AutoTap autoTapper, double interval = 1)
 	{
